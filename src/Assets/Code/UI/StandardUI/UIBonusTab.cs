@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIBonusTab : MonoBehaviour
+{
+    [SerializeField]
+    public Text m_text;
+}

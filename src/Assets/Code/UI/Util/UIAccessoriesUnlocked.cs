@@ -1,0 +1,80 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIAccessoriesUnlocked : MonoBehaviour
+{
+    [SerializeField]
+    private Text m_wheelsText;
+
+    [SerializeField]
+    private Image m_wheelsBackingImage;
+
+    [SerializeField]
+    private Text m_aerialsText;
+
+    [SerializeField]
+    private Image m_aerialsBackingImage;
+
+    [SerializeField]
+    private Text m_decalsText;
+
+    [SerializeField]
+    private Image m_decalsBackingImage;
+
+    [SerializeField]
+    private Text m_hornsText;
+
+    [SerializeField]
+    private Image m_hornsBackingImage;
+
+    public float m_completionRatio;
+
+    public int m_allUnlocked;
+
+    public int m_allCount;
+
+    private void OnEnable()
+    {
+        SetUp(InventoryManager.ItemGroup.Wheels, m_wheelsText, m_wheelsBackingImage, "Change Wheels");
+
+        SetUp(InventoryManager.ItemGroup.Aerials, m_aerialsText, m_aerialsBackingImage, "Change Aerials");
+
+        SetUp(InventoryManager.ItemGroup.Decals, m_decalsText, m_decalsBackingImage, "Apply Decals");
+
+        SetUp(InventoryManager.ItemGroup.Horns, m_hornsText, m_hornsBackingImage, "Customise Horn");
+
+        m_completionRatio = (float)m_allUnlocked / (float)m_allCount;
+    }
+
+    private void SetUp(InventoryManager.ItemGroup item, Text t, Image i, string s)
+    {
+        int num = 0;
+        int num2 = 0;
+        if (Bootstrap.Instance == null)
+        {
+            return;
+        }
+        foreach (EquipItemProperties item2 in Bootstrap.Instance.InventoryManager.GetItemListSorted(item))
+        {
+            if (Bootstrap.Instance.InventoryManager.HasItem(item2))
+            {
+                num++;
+                m_allUnlocked++;
+            }
+            num2++;
+            m_allCount++;
+        }
+        if (item == InventoryManager.ItemGroup.Decals || item == InventoryManager.ItemGroup.Aerials)
+        {
+            num--;
+            m_allUnlocked--;
+        }
+        t.text = I2.Loc.ScriptLocalization.GetFormat("Unlocked Progress", new object[3]
+        {
+            num.ToString(),
+            num2.ToString(),
+            I2.Loc.ScriptLocalization.Get(s)
+        });
+        i.fillAmount = (float)num / (float)num2;
+    }
+}

@@ -1,0 +1,58 @@
+using UnityEngine;
+
+public class WeaponTargettingLaser : MonoBehaviour
+{
+    [SerializeField]
+    private float m_maxDistance;
+	[SerializeField]
+    private float m_maxX; // Max scale
+	
+    //The length and width of the laser increase along their respective curves over time.
+	[SerializeField]
+    private AnimationCurve m_extendCurve; // Length
+	[SerializeField]
+    private AnimationCurve m_xCurve; // Width
+    [SerializeField]
+    private float m_extendTime; // The length of time the length and width take to increase to 
+    private float m_xTimer;		// maximum.
+
+    public void UpdateLength(Car source, Car target, bool canFire)
+    {
+        // Use the curve to determine target distance from m_maxDistance
+        float x = this.transform.localScale.z; // Distance from target is scaled on Z axis
+        float num2 = 0f;
+        if (target != null && canFire)
+        {
+            num2 = Mathf.Min(this.m_maxDistance, Vector3.Distance(source.transform.position, target.transform.position));
+        }
+        if (num2 == 0f)
+        {
+            this.m_xTimer = 0f;
+        }
+        else if ((num2 > 0f) && (this.m_xTimer < this.m_extendTime))
+        {
+            this.m_xTimer += Time.deltaTime;
+            this.m_xTimer = Mathf.Min(this.m_xTimer, this.m_extendTime);
+        }
+        if (x < num2)
+        {
+            float y = MathExtensions.AnimCurveBinSearch(this.m_extendCurve, false, (x / this.m_maxDistance), 0.05f);
+            float time = y * this.m_extendTime;
+            time += Time.deltaTime;
+            time /= this.m_extendTime;
+            time = Mathf.Min(time, 1f);
+            float num5 = this.m_extendCurve.Evaluate(time) * this.m_maxDistance;
+            if (num5 > num2)
+            {
+                num5 = num2;
+            }
+
+            this.gameObject.transform.localScale = new Vector3(this.m_xCurve.Evaluate(this.m_xTimer / this.m_extendTime) * this.m_maxX,
+               1f, num5);
+            return;
+        }
+
+        this.gameObject.transform.localScale = new Vector3(this.m_xCurve.Evaluate(this.m_xTimer / this.m_extendTime) * this.m_maxX,
+              1f, num2);
+    }
+}

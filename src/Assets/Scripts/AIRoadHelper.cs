@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AIRoadHelper : MonoBehaviour 
+{
+    [SerializeField]
+    public float[] m_possibleDirections;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+#if DEVELOPMENT_BUILD
+
+
+#endif
+
+public class SROptions
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UIGoToStore : MonoBehaviour {
+
+    public void Go()
+    {
+        Bootstrap.Instance.OpenMarketPage();
+    }
+}

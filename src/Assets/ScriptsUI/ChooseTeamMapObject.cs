@@ -1,0 +1,27 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ChooseTeamMapObject : MonoBehaviour 
+{
+	[SerializeField]
+	private UIBlockingMessageManager m_messageManager;
+	[SerializeField]
+	private UIMenuGenericMessagePopUp m_chooseTeam;
+
+    private bool m_triggered = false;
+    private void OnTriggerEnter(Collider other)
+    {
+        if (!m_triggered && other.gameObject.GetComponent<Car>() != null)
+        {
+            m_triggered = true;
+            Car c = other.gameObject.GetComponent<Car>();
+            if(c == Car.LocalPlayerCar)
+            {
+                for(int i = 0; i < 2; i++)
+                {
+                    Game.Instance.AIManager.CreateTutorialAI(i, Game.Instance.m_AISpawnersTutorial[i].transform);
+                }
+            }
+        }
+    }
+}
