@@ -1,0 +1,518 @@
+// Stand-in for UnityEngine's rendering, physics, animation and particle components. Not rebuilt: they keep what they are given,
+// and Physics.Raycast hits nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Renderer : Component
+	{
+		public bool enabled = true;
+		public Material material;
+		public Material sharedMaterial { get { return material; } set { material = value; } }
+		public Material[] sharedMaterials = new Material[0];
+		public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
+		public Rendering.ShadowCastingMode shadowCastingMode;
+		public bool receiveShadows;
+		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		public bool isVisible { get { return enabled; } }
+	}
+
+	public class MeshRenderer : Renderer { }
+
+	public class SkinnedMeshRenderer : Renderer
+	{
+		public Mesh sharedMesh;
+	}
+
+	public class TrailRenderer : Renderer
+	{
+		public float time;
+		public bool emitting = true;
+		public void Clear() { }
+	}
+
+	public class LineRenderer : Renderer
+	{
+		public int positionCount;
+		public void SetPosition(int index, Vector3 position) { }
+	}
+
+	public class MeshFilter : Component
+	{
+		public Mesh sharedMesh;
+		public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+	}
+
+	public class Mesh : Object
+	{
+		public Vector3[] vertices = new Vector3[0];
+		public Vector3[] normals = new Vector3[0];
+		public Vector2[] uv = new Vector2[0];
+		public Color32[] colors32 = new Color32[0];
+		public int[] triangles = new int[0];
+		readonly List<int[]> m_subMeshes = new List<int[]>();
+		public int vertexCount { get { return vertices.Length; } }
+		public int subMeshCount
+		{
+			get { return Math.Max(1, m_subMeshes.Count); }
+			set
+			{
+				while (m_subMeshes.Count < value)
+					m_subMeshes.Add(new int[0]);
+			}
+		}
+		public int[] GetTriangles(int submesh) { return submesh < m_subMeshes.Count ? m_subMeshes[submesh] : triangles; }
+		public void SetTriangles(int[] tris, int submesh)
+		{
+			subMeshCount = submesh + 1;
+			m_subMeshes[submesh] = tris;
+		}
+		public void UploadMeshData(bool markNoLongerReadable) { }
+		public void RecalculateBounds() { }
+	}
+
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object
+	{
+		readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
+		readonly HashSet<string> m_keywords = new HashSet<string>();
+		public Shader shader;
+		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+
+		public Material(Material source)
+		{
+			if (source == null)
+				return;
+			name = source.name;
+			shader = source.shader;
+			foreach (var pair in source.m_values)
+				m_values[pair.Key] = pair.Value;
+			m_keywords.UnionWith(source.m_keywords);
+		}
+		public Material(Shader shader) { this.shader = shader; }
+		public Material() { }
+
+		public void SetFloat(string property, float value) { m_values[property] = value; }
+		public float GetFloat(string property) { return m_values.TryGetValue(property, out object v) ? (float)v : 0f; }
+		public void SetColor(string property, Color value) { m_values[property] = value; }
+		public Color GetColor(string property) { return m_values.TryGetValue(property, out object v) ? (Color)v : Color.white; }
+		public void SetTexture(string property, Texture value) { m_values[property] = value; }
+		public Texture GetTexture(string property) { return m_values.TryGetValue(property, out object v) ? (Texture)v : null; }
+		public void SetTextureOffset(string property, Vector2 offset) { m_values[property + "_Offset"] = offset; }
+		public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
+		public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
+		public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }
+		public bool SetPass(int pass) { return true; }
+	}
+
+	public class Texture : Object
+	{
+		public virtual int width { get; set; }
+		public virtual int height { get; set; }
+	}
+
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
+	public class Texture2D : Texture
+	{
+		Color32[] m_pixels;
+
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
+		public Texture2D(int width, int height, TextureFormat format, bool mipChain)
+		{
+			this.width = width;
+			this.height = height;
+			m_pixels = new Color32[width * height];
+		}
+		public Color32[] GetPixels32() { return (Color32[])m_pixels.Clone(); }
+		public void SetPixels32(Color32[] pixels) { m_pixels = (Color32[])pixels.Clone(); }
+		public void ReadPixels(Rect source, int destX, int destY) { }
+		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+		public void Apply() { }
+		public byte[] EncodeToPNG() { return new byte[0]; }
+	}
+
+	public class RenderTexture : Texture
+	{
+		public static RenderTexture active;
+		public RenderTexture(int width, int height, int depth)
+		{
+			this.width = width;
+			this.height = height;
+		}
+	}
+
+	public class Sprite : Object
+	{
+		public Texture2D texture { get; private set; }
+		public Rect rect { get; private set; }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+		{
+			return new Sprite { texture = texture, rect = rect };
+		}
+	}
+
+	public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
+
+	public class Camera : Behaviour
+	{
+		public static Camera main
+		{
+			get
+			{
+				GameObject g = GameObject.FindGameObjectWithTag("MainCamera");
+				return g == null ? null : g.GetComponent<Camera>();
+			}
+		}
+		public float fieldOfView = 60f;
+		public float nearClipPlane = 0.3f;
+		public float farClipPlane = 1000f;
+		public float aspect = Screen.width / (float)Screen.height;
+		public int cullingMask = -1;
+		public DepthTextureMode depthTextureMode;
+		public RenderTexture targetTexture;
+		public Color backgroundColor;
+		public float orthographicSize = 5f;
+		public bool orthographic;
+		Matrix4x4? m_projection;
+		public Matrix4x4 projectionMatrix
+		{
+			get { return m_projection ?? Matrix4x4.identity; }
+			set { m_projection = value; }
+		}
+		public void ResetProjectionMatrix() { m_projection = null; }
+		public void Render() { }
+		public void SetReplacementShader(Shader shader, string replacementTag) { }
+		public void ResetReplacementShader() { }
+
+		public Vector3 WorldToViewportPoint(Vector3 position)
+		{
+			Vector3 local = transform.InverseTransformPoint(position);
+			float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			if (Mathf.Abs(local.z) < 1e-6f)
+				return new Vector3(0.5f, 0.5f, local.z);
+			return new Vector3(0.5f + local.x / (local.z * t * aspect) * 0.5f, 0.5f + local.y / (local.z * t) * 0.5f, local.z);
+		}
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			Vector3 v = WorldToViewportPoint(position);
+			return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+		}
+		public Vector3 ViewportToWorldPoint(Vector3 v)
+		{
+			float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			return transform.TransformPoint(new Vector3((v.x - 0.5f) * 2f * v.z * t * aspect, (v.y - 0.5f) * 2f * v.z * t, v.z));
+		}
+		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(new Vector3(p.x / Screen.width, p.y / Screen.height, p.z)); }
+		public Ray ScreenPointToRay(Vector3 p)
+		{
+			Vector3 far = ScreenToWorldPoint(new Vector3(p.x, p.y, 1f));
+			return new Ray(transform.position, far - transform.position);
+		}
+	}
+
+	public enum LightShadows { None, Hard, Soft }
+
+	public class Light : Behaviour
+	{
+		public LightShadows shadows;
+		public Color color = Color.white;
+		public float intensity = 1f;
+	}
+
+	public static class RenderSettings
+	{
+		public static Material skybox;
+	}
+
+	public struct AnimatorStateInfo
+	{
+		internal int m_hash;
+		internal float m_normalizedTime;
+		public float normalizedTime { get { return m_normalizedTime; } }
+		public float length { get { return 1f; } }
+		public bool IsName(string name) { return m_hash == Animator.StringToHash(name); }
+	}
+
+	public class Animator : Behaviour
+	{
+		public float speed = 1f;
+		public readonly List<string> Triggers = new List<string>();
+		readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
+		string m_state = "";
+
+		public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
+		public void SetTrigger(string name) { Triggers.Add(name); }
+		public void ResetTrigger(string name) { Triggers.Remove(name); }
+		public void SetBool(string name, bool value) { m_parameters[name] = value; }
+		public bool GetBool(string name) { return m_parameters.TryGetValue(name, out object v) && (bool)v; }
+		public void SetFloat(string name, float value) { m_parameters[name] = value; }
+		public void SetInteger(string name, int value) { m_parameters[name] = value; }
+		public void Play(string stateName) { m_state = stateName; }
+		public void Play(string stateName, int layer, float normalizedTime) { m_state = stateName; }
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { m_hash = StringToHash(m_state), m_normalizedTime = 1f }; }
+	}
+
+	public class AnimationClip : Object
+	{
+		public float length;
+	}
+
+	public class Animation : Behaviour
+	{
+		public AnimationClip clip;
+		public bool isPlaying { get; private set; }
+		public bool Play() { isPlaying = true; return true; }
+		public bool Play(string name) { isPlaying = true; return true; }
+		public void Stop() { isPlaying = false; }
+	}
+
+	public class ParticleSystem : Component
+	{
+		public bool isPlaying { get; private set; }
+		public bool isStopped { get { return !isPlaying; } }
+		public bool isPaused { get; private set; }
+		public EmissionModule emission { get { return new EmissionModule(this); } }
+		public MainModule main { get { return new MainModule(this); } }
+		public Color startColor { get; set; } = Color.white;
+		internal bool m_emissionEnabled = true;
+		internal Burst[] m_bursts = new Burst[0];
+
+		public void Play() { Play(true); }
+		public void Play(bool withChildren)
+		{
+			isPlaying = true;
+			isPaused = false;
+			if (withChildren)
+				foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>())
+					if (p != this)
+						p.Play(false);
+		}
+		public void Stop() { Stop(true); }
+		public void Stop(bool withChildren)
+		{
+			isPlaying = false;
+			if (withChildren)
+				foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>())
+					if (p != this)
+						p.Stop(false);
+		}
+		public void Pause()
+		{
+			isPlaying = false;
+			isPaused = true;
+		}
+		public void Clear() { }
+		public void Emit(int count) { }
+
+		public struct EmissionModule
+		{
+			readonly ParticleSystem m_system;
+			internal EmissionModule(ParticleSystem system) { m_system = system; }
+			public bool enabled { get { return m_system.m_emissionEnabled; } set { m_system.m_emissionEnabled = value; } }
+			public int burstCount { get { return m_system.m_bursts.Length; } }
+			public void SetBursts(Burst[] bursts) { m_system.m_bursts = (Burst[])bursts.Clone(); }
+			public int GetBursts(Burst[] bursts)
+			{
+				Array.Copy(m_system.m_bursts, bursts, Math.Min(bursts.Length, m_system.m_bursts.Length));
+				return m_system.m_bursts.Length;
+			}
+		}
+
+		public struct MainModule
+		{
+			readonly ParticleSystem m_system;
+			internal MainModule(ParticleSystem system) { m_system = system; }
+			public Color startColor { get { return m_system.startColor; } set { m_system.startColor = value; } }
+		}
+
+		public struct Burst
+		{
+			public float time;
+			public short minCount, maxCount;
+			public Burst(float time, short minCount, short maxCount)
+			{
+				this.time = time;
+				this.minCount = minCount;
+				this.maxCount = maxCount;
+			}
+		}
+	}
+
+	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity;
+		public Vector3 angularVelocity;
+		public bool isKinematic;
+		public bool useGravity = true;
+		public float mass = 1f;
+		public float drag;
+		public Vector3 centerOfMass;
+		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
+		public void MovePosition(Vector3 p) { position = p; }
+		public void MoveRotation(Quaternion r) { rotation = r; }
+		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { velocity += Change(force, mode); }
+		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.TransformDirection(force), mode); }
+		Vector3 Change(Vector3 force, ForceMode mode)
+		{
+			switch (mode)
+			{
+				case ForceMode.VelocityChange: return force;
+				case ForceMode.Impulse: return force / mass;
+				case ForceMode.Acceleration: return force * Time.fixedDeltaTime;
+				default: return force * Time.fixedDeltaTime / mass;
+			}
+		}
+	}
+
+	public class Collider : Component
+	{
+		public bool enabled = true;
+		public bool isTrigger;
+		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = default(RaycastHit);
+			return false;
+		}
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center;
+		public Vector3 size = Vector3.one;
+	}
+
+	public class SphereCollider : Collider
+	{
+		public float radius = 0.5f;
+	}
+
+	public class MeshCollider : Collider
+	{
+		public Mesh sharedMesh;
+	}
+
+	public struct ContactPoint
+	{
+		public Vector3 point;
+		public Vector3 normal;
+		public Collider thisCollider;
+		public Collider otherCollider;
+	}
+
+	public class Collision
+	{
+		public Collider collider;
+		public ContactPoint[] contacts = new ContactPoint[0];
+		public Vector3 relativeVelocity;
+		public GameObject gameObject { get { return collider?.gameObject; } }
+		public Transform transform { get { return collider?.transform; } }
+		public Rigidbody rigidbody { get { return collider?.GetComponent<Rigidbody>(); } }
+	}
+
+	public struct RaycastHit
+	{
+		public Vector3 point;
+		public Vector3 normal;
+		public float distance;
+		public Collider collider;
+		public Transform transform { get { return collider?.transform; } }
+	}
+
+	// No physics scene: rays hit nothing.
+	public static class Physics
+	{
+		public const int DefaultRaycastLayers = -5;
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return false; }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			hitInfo = default(RaycastHit);
+			return false;
+		}
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			hitInfo = default(RaycastHit);
+			return false;
+		}
+		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return false; }
+		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return 0; }
+		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return 0; }
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return new Collider[0]; }
+	}
+
+	public static class Gizmos
+	{
+		public static Color color;
+		public static readonly List<Bounds> Cubes = new List<Bounds>();
+		public static void DrawCube(Vector3 center, Vector3 size) { Cubes.Add(new Bounds(center, size)); }
+		public static void DrawWireCube(Vector3 center, Vector3 size) { }
+		public static void DrawLine(Vector3 from, Vector3 to) { }
+	}
+
+	public static class GL
+	{
+		public const int LINES = 1;
+		public static void Begin(int mode) { }
+		public static void End() { }
+		public static void Color(Color c) { }
+		public static void Vertex(Vector3 v) { }
+		public static void PushMatrix() { }
+		public static void PopMatrix() { }
+	}
+
+	public static class GUI
+	{
+		public static int depth;
+		public static void DrawTexture(Rect position, Texture image) { }
+	}
+
+	public class Canvas : Behaviour
+	{
+		public int sortingOrder;
+		public bool overrideSorting;
+		public static void ForceUpdateCanvases() { }
+	}
+
+	public class CanvasGroup : Component
+	{
+		public float alpha = 1f;
+		public bool interactable = true;
+		public bool blocksRaycasts = true;
+	}
+
+	public class TextAsset : Object
+	{
+		public string text = "";
+	}
+
+	public class Font : Object { }
+
+	public class AudioClip : Object
+	{
+		public float length;
+	}
+
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public float volume = 1f;
+		public bool isPlaying { get; private set; }
+		public void Play() { isPlaying = true; }
+		public void Stop() { isPlaying = false; }
+	}
+}
+
+namespace UnityEngine.Rendering
+{
+	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+}

@@ -1,0 +1,316 @@
+// Stand-in for UnityEngine (Unity's object model): Object, GameObject, Component, Behaviour, MonoBehaviour, ScriptableObject.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class Object
+	{
+		static int s_nextID;
+		readonly int m_instanceID = ++s_nextID;
+		internal bool m_destroyed;
+		string m_name;
+
+		public string name { get { return m_name ?? ""; } set { m_name = value; } }
+		public HideFlags hideFlags { get; set; }
+		public int GetInstanceID() { return m_instanceID; }
+		public override string ToString() { return name + " (" + GetType().Name + ")"; }
+
+		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
+		public static bool operator ==(Object a, Object b)
+		{
+			bool an = IsNull(a), bn = IsNull(b);
+			if (an || bn)
+				return an && bn;
+			return ReferenceEquals(a, b);
+		}
+		public static bool operator !=(Object a, Object b) { return !(a == b); }
+		public static implicit operator bool(Object o) { return !IsNull(o); }
+		public override bool Equals(object other) { return other is Object o ? this == o : other == null && IsNull(this); }
+		public override int GetHashCode() { return m_instanceID; }
+
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+		public static void Destroy(Object obj, float t)
+		{
+			if (IsNull(obj))
+				return;
+			Engine.QueueDestroy(obj, t);
+		}
+		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
+		public static void DontDestroyOnLoad(Object target) { }
+
+		internal virtual void OnDestroyed() { }
+
+		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, false); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent, false); }
+		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Engine.Clone(original, parent, worldPositionStays); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Instantiate(original, position, rotation, null); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+		{
+			T clone = (T)Engine.Clone(original, parent, false);
+			Transform t = clone is GameObject g ? g.transform : (clone as Component)?.transform;
+			if (t != null)
+			{
+				t.position = position;
+				t.rotation = rotation;
+			}
+			return clone;
+		}
+		public static Object Instantiate(Object original) { return Engine.Clone(original, null, false); }
+
+		public static T FindObjectOfType<T>() where T : Object
+		{
+			foreach (GameObject g in GameObject.All)
+				if (g.activeInHierarchy)
+				{
+					T c = g.GetComponent(typeof(T)) as T;
+					if (c != null)
+						return c;
+				}
+			return null;
+		}
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			List<T> found = new List<T>();
+			foreach (GameObject g in GameObject.All)
+				if (g.activeInHierarchy)
+					foreach (Component c in g.Components)
+						if (c is T t)
+							found.Add(t);
+			return found.ToArray();
+		}
+	}
+
+	[Flags]
+	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
+
+	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
+	public sealed class GameObject : Object
+	{
+		internal static readonly List<GameObject> All = new List<GameObject>();
+		internal readonly List<Component> Components = new List<Component>();
+		bool m_activeSelf = true;
+		public Transform transform { get; private set; }
+
+		public GameObject() : this("New Game Object") { }
+		public GameObject(string name, params Type[] components)
+		{
+			this.name = name;
+			All.Add(this);
+			transform = name != null && components.Length > 0 && components[0] == typeof(RectTransform) ? new RectTransform() : new Transform();
+			Attach(transform);
+			foreach (Type t in components)
+				if (!typeof(Transform).IsAssignableFrom(t))
+					AddComponent(t);
+		}
+
+		public GameObject gameObject { get { return this; } }
+		public string tag { get; set; } = "Untagged";
+		public int layer { get; set; }
+		public bool activeSelf { get { return m_activeSelf; } }
+		internal bool m_asset;
+		public bool activeInHierarchy
+		{
+			get { return m_activeSelf && !m_destroyed && (transform.parent == null ? !m_asset : transform.parent.gameObject.activeInHierarchy); }
+		}
+
+		// A prefab asset: it is never in the scene, so none of its behaviours run; Instantiate makes live copies of it.
+		public static GameObject CreatePrefab(string name, params Type[] components)
+		{
+			GameObject g = new GameObject(name);
+			g.m_asset = true;
+			All.Remove(g);
+			foreach (Type t in components)
+				g.AddComponent(t);
+			return g;
+		}
+		public bool CompareTag(string t) { return tag == t; }
+		[Obsolete("GetActive is deprecated: use activeSelf")]
+		public bool GetActive() { return m_activeSelf; }
+
+		public void SetActive(bool value)
+		{
+			if (m_activeSelf == value)
+				return;
+			bool wasActive = activeInHierarchy;
+			m_activeSelf = value;
+			if (wasActive != activeInHierarchy)
+				Engine.ActiveChanged(this, !wasActive);
+		}
+
+		internal void Attach(Component c)
+		{
+			c.m_gameObject = this;
+			Components.Add(c);
+		}
+
+		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+		public Component AddComponent(Type type)
+		{
+			if (typeof(Transform).IsAssignableFrom(type))
+				return ReplaceTransform(type);
+			Component c = (Component)Activator.CreateInstance(type, true);
+			c.name = name;
+			Attach(c);
+			if (c is Behaviour b)
+				Engine.Created(b);
+			return c;
+		}
+
+		Transform ReplaceTransform(Type type)
+		{
+			Transform old = transform;
+			if (type.IsInstanceOfType(old))
+				return old;
+			transform = (Transform)Activator.CreateInstance(type, true);
+			transform.name = name;
+			Components[Components.IndexOf(old)] = transform;
+			transform.m_gameObject = this;
+			transform.localPosition = old.localPosition;
+			transform.localRotation = old.localRotation;
+			transform.localScale = old.localScale;
+			Transform p = old.parent;
+			int index = old.GetSiblingIndex();
+			old.SetParent(null, false);
+			transform.SetParent(p, false);
+			transform.SetSiblingIndex(index);
+			foreach (Transform child in old.m_children.ToArray())
+				child.SetParent(transform, false);
+			return transform;
+		}
+
+		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+		public Component GetComponent(Type type)
+		{
+			foreach (Component c in Components)
+				if (type.IsInstanceOfType(c) && !c.m_destroyed)
+					return c;
+			return null;
+		}
+		public T[] GetComponents<T>()
+		{
+			List<T> list = new List<T>();
+			foreach (Component c in Components)
+				if (c is T t && !c.m_destroyed)
+					list.Add(t);
+			return list.ToArray();
+		}
+		public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
+		public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
+
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			foreach (Component c in Components.ToArray())
+				if (c is MonoBehaviour mb)
+					Engine.Call(mb, methodName, value);
+		}
+		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			SendMessage(methodName, value, options);
+			for (int i = 0; i < transform.childCount; i++)
+				transform.GetChild(i).gameObject.BroadcastMessage(methodName, value, options);
+		}
+
+		public static GameObject Find(string name)
+		{
+			if (name.Contains("/"))
+			{
+				string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
+				foreach (GameObject g in All)
+					if (g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy)
+					{
+						Transform t = g.transform.Find(parts[1]);
+						if (t != null && t.gameObject.activeInHierarchy)
+							return t.gameObject;
+					}
+				return null;
+			}
+			foreach (GameObject g in All)
+				if (g.name == name && g.activeInHierarchy)
+					return g;
+			return null;
+		}
+		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+		public static GameObject FindGameObjectWithTag(string tag)
+		{
+			foreach (GameObject g in All)
+				if (g.tag == tag && g.activeInHierarchy)
+					return g;
+			return null;
+		}
+		public static GameObject[] FindGameObjectsWithTag(string tag) { return All.FindAll(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
+
+		internal override void OnDestroyed() { All.Remove(this); }
+	}
+
+	public class Component : Object
+	{
+		internal GameObject m_gameObject;
+
+		public GameObject gameObject { get { return m_gameObject; } }
+		public Transform transform { get { return m_gameObject?.transform; } }
+		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
+		public bool CompareTag(string t) { return m_gameObject.CompareTag(t); }
+
+		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
+		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
+		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
+		public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.SendMessage(methodName, value, options); }
+		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.BroadcastMessage(methodName, value, options); }
+	}
+
+	public class Behaviour : Component
+	{
+		bool m_enabled = true;
+		internal bool m_awoken, m_started, m_onEnabled;
+
+		public bool enabled
+		{
+			get { return m_enabled; }
+			set
+			{
+				if (m_enabled == value)
+					return;
+				m_enabled = value;
+				Engine.EnabledChanged(this);
+			}
+		}
+		public bool isActiveAndEnabled { get { return m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy; } }
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)Engine.Call(this, methodName, null)); }
+		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine); }
+		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, routine); }
+		public void StopCoroutine(string methodName) { Engine.StopCoroutine(this, methodName); }
+		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
+
+		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
+		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
+		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
+		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
+
+		public static void print(object message) { Debug.Log(message); }
+	}
+
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject
+		{
+			T so = (T)Activator.CreateInstance(typeof(T), true);
+			Engine.Call(so, "Awake", null);
+			Engine.Call(so, "OnEnable", null);
+			return so;
+		}
+	}
+}
