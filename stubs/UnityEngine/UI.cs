@@ -204,15 +204,21 @@ namespace UnityEngine.UI
 		public RectTransform viewport;
 		public Vector2 velocity;
 		public bool horizontal = true, vertical = true;
-		public float verticalNormalizedPosition { get; set; } = 1f;
-		public float horizontalNormalizedPosition { get; set; }
+		[Serializable]
+		public class ScrollRectEvent : UnityEvent<Vector2> { }
+		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
+		Vector2 m_position = new Vector2(0f, 1f);
+		public float verticalNormalizedPosition { get { return m_position.y; } set { normalizedPosition = new Vector2(m_position.x, value); } }
+		public float horizontalNormalizedPosition { get { return m_position.x; } set { normalizedPosition = new Vector2(value, m_position.y); } }
 		public Vector2 normalizedPosition
 		{
-			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+			get { return m_position; }
 			set
 			{
-				horizontalNormalizedPosition = value.x;
-				verticalNormalizedPosition = value.y;
+				if (m_position == value)
+					return;
+				m_position = value;
+				onValueChanged.Invoke(value);
 			}
 		}
 		public bool Dragging { get; private set; }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using ExitGames.Client.Photon;
-using CrashyTownServerData;
 using UnityEngine.SceneManagement;
 using PlayFab.ClientModels;
 

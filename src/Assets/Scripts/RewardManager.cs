@@ -1,7 +1,5 @@
-using RewardDefinitionData;
 using UnityEngine;
 using System.Collections.Generic;
-using CrashyTownServer.Structure;
 
 public class RewardManager : MonoBehaviour
 {

@@ -3,8 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using CrashyTownServerData;
-using CrashyTownServerCommon;
 using Object = System.Object;
 
 public class WeaponInstance : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CrashyTownServer.Structure;
 using System;
 using System.Collections.Generic;
 

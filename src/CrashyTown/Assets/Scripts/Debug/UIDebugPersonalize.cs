@@ -1,5 +1,4 @@
 using UnityEngine;
-using CrashyTownSerialization;
 
 public class UIDebugPersonalize : MonoBehaviour
 {

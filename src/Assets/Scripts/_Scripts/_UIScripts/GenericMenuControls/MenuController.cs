@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using CrashyTownServerData;
 using Facebook.Unity;
 
 public class MenuController : MonoBehaviour {

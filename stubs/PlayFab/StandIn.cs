@@ -1,0 +1,177 @@
+// Stand-in for PlayFab's back end: the title's player accounts kept in memory (sign-in by custom id, virtual currencies, inventory, statistics, user and read-only data).
+using System;
+using System.Collections.Generic;
+using PlayFab.AdminModels;
+using PlayFab.ClientModels;
+
+namespace PlayFab
+{
+	internal static class StandIn
+	{
+		internal class Account
+		{
+			public string PlayFabId;
+			public string CustomId;
+			public string DisplayName;
+			public DateTime Created;
+			public DateTime? LastLogin;
+			public readonly Dictionary<string, int> Currencies = new Dictionary<string, int>();
+			public readonly List<ItemInstance> Inventory = new List<ItemInstance>();
+			public readonly Dictionary<string, StatisticValue> Statistics = new Dictionary<string, StatisticValue>();
+			public readonly Dictionary<string, UserDataRecord> UserData = new Dictionary<string, UserDataRecord>();
+			public readonly Dictionary<string, UserDataRecord> ReadOnlyData = new Dictionary<string, UserDataRecord>();
+			public uint DataVersion;
+			public uint ReadOnlyDataVersion;
+
+			// The balance, starting at the title's initial deposit for a currency this account has not held yet.
+			public int Balance(string code)
+			{
+				int balance;
+				if (!Currencies.TryGetValue(code, out balance))
+				{
+					PlayFabClientAPI.StandInVirtualCurrencies.TryGetValue(code, out balance);
+					Currencies[code] = balance;
+				}
+				return balance;
+			}
+
+			// Sets the given keys (a null value removes its key), removes keysToRemove; the new version of that kind of data.
+			public uint Write(bool readOnly, Dictionary<string, string> data, List<string> keysToRemove, UserDataPermission permission)
+			{
+				Dictionary<string, UserDataRecord> records = readOnly ? ReadOnlyData : UserData;
+				if (data != null)
+					foreach (KeyValuePair<string, string> pair in data)
+						if (pair.Value == null)
+							records.Remove(pair.Key);
+						else
+							records[pair.Key] = new UserDataRecord { LastUpdated = DateTime.UtcNow, Permission = permission, Value = pair.Value };
+				if (keysToRemove != null)
+					foreach (string key in keysToRemove)
+						records.Remove(key);
+				return readOnly ? ++ReadOnlyDataVersion : ++DataVersion;
+			}
+
+			public ItemInstance Grant(string itemId, string itemClass, Dictionary<string, string> customData)
+			{
+				ItemInstance item = new ItemInstance
+				{
+					ItemId = itemId,
+					ItemClass = itemClass,
+					ItemInstanceId = NewId(),
+					PurchaseDate = DateTime.UtcNow,
+					CustomData = customData == null ? null : new Dictionary<string, string>(customData)
+				};
+				Inventory.Add(item);
+				return item;
+			}
+
+			public void Update(StatisticUpdate update)
+			{
+				StatisticValue stat;
+				if (!Statistics.TryGetValue(update.StatisticName, out stat))
+				{
+					Statistics[update.StatisticName] = new StatisticValue { StatisticName = update.StatisticName, Value = update.Value };
+					return;
+				}
+				StatisticAggregationMethod method;
+				PlayFabClientAPI.StandInStatisticAggregation.TryGetValue(update.StatisticName, out method);
+				switch (method)
+				{
+					case StatisticAggregationMethod.Min:
+						stat.Value = Math.Min(stat.Value, update.Value);
+						break;
+					case StatisticAggregationMethod.Max:
+						stat.Value = Math.Max(stat.Value, update.Value);
+						break;
+					case StatisticAggregationMethod.Sum:
+						stat.Value = (int)Math.Clamp((long)stat.Value + update.Value, int.MinValue, int.MaxValue);
+						break;
+					default:
+						stat.Value = update.Value;
+						break;
+				}
+			}
+		}
+
+		static readonly Dictionary<string, Account> s_byCustomId = new Dictionary<string, Account>();
+		static readonly Dictionary<string, Account> s_byPlayFabId = new Dictionary<string, Account>();
+		static readonly Random s_random = new Random();
+
+		internal static IEnumerable<Account> Accounts { get { return s_byPlayFabId.Values; } }
+
+		internal static Account WithCustomId(string customId)
+		{
+			Account account;
+			s_byCustomId.TryGetValue(customId, out account);
+			return account;
+		}
+
+		internal static Account Find(string playFabId)
+		{
+			Account account;
+			s_byPlayFabId.TryGetValue(playFabId, out account);
+			return account;
+		}
+
+		internal static Account Create(string customId)
+		{
+			Account account = new Account { PlayFabId = NewId(), CustomId = customId, Created = DateTime.UtcNow };
+			foreach (KeyValuePair<string, int> currency in PlayFabClientAPI.StandInVirtualCurrencies)
+				account.Currencies[currency.Key] = currency.Value;
+			s_byCustomId[customId] = account;
+			s_byPlayFabId[account.PlayFabId] = account;
+			return account;
+		}
+
+		internal static void Reset()
+		{
+			s_byCustomId.Clear();
+			s_byPlayFabId.Clear();
+		}
+
+		// Sixteen hex digits, as PlayFab's ids.
+		internal static string NewId()
+		{
+			byte[] bytes = new byte[8];
+			s_random.NextBytes(bytes);
+			return Convert.ToHexString(bytes);
+		}
+
+		internal static PlayFabError Error(PlayFabErrorCode code, string message)
+		{
+			return new PlayFabError { HttpCode = code == PlayFabErrorCode.NotAuthenticated ? 401 : 400, HttpStatus = code == PlayFabErrorCode.NotAuthenticated ? "Unauthorized" : "BadRequest", Error = code, ErrorMessage = message };
+		}
+
+		internal static ItemInstance Copy(ItemInstance item)
+		{
+			return new ItemInstance
+			{
+				Annotation = item.Annotation,
+				BundleContents = item.BundleContents == null ? null : new List<string>(item.BundleContents),
+				BundleParent = item.BundleParent,
+				CatalogVersion = item.CatalogVersion,
+				CustomData = item.CustomData == null ? null : new Dictionary<string, string>(item.CustomData),
+				DisplayName = item.DisplayName,
+				Expiration = item.Expiration,
+				ItemClass = item.ItemClass,
+				ItemId = item.ItemId,
+				ItemInstanceId = item.ItemInstanceId,
+				PurchaseDate = item.PurchaseDate,
+				RemainingUses = item.RemainingUses,
+				UnitCurrency = item.UnitCurrency,
+				UnitPrice = item.UnitPrice,
+				UsesIncrementedBy = item.UsesIncrementedBy
+			};
+		}
+
+		// The records asked for (all where keys is null or empty), copied; only the public ones where another player reads them.
+		internal static Dictionary<string, UserDataRecord> Records(Dictionary<string, UserDataRecord> from, List<string> keys, bool publicOnly)
+		{
+			Dictionary<string, UserDataRecord> records = new Dictionary<string, UserDataRecord>();
+			foreach (KeyValuePair<string, UserDataRecord> pair in from)
+				if ((keys == null || keys.Count == 0 || keys.Contains(pair.Key)) && (!publicOnly || pair.Value.Permission == UserDataPermission.Public))
+					records[pair.Key] = new UserDataRecord { LastUpdated = pair.Value.LastUpdated, Permission = pair.Value.Permission, Value = pair.Value.Value };
+			return records;
+		}
+	}
+}
