@@ -779,7 +779,7 @@ public partial class Car : MonoBehaviour
 		m_axles[0].GetComponent<MeshRenderer>().sharedMaterial = paintMat;
 		m_axles[1].GetComponent<MeshRenderer>().sharedMaterial = paintMat;
 
-		for (CarWheel.Index i = CarWheel.Index.First; i < CarWheel.Index.Count; ++i)
+		for (CarWheel.Index i = CarWheel.Index.First; i < CarWheel.Index.Max; ++i)
         {
             GetWheel(i).Node.transform.GetComponent<MeshRenderer>().sharedMaterial = paintMat;
         }
@@ -957,7 +957,7 @@ public partial class Car : MonoBehaviour
 				this.GetBodyMeshMeshObject().GetChild( 0 ).GetComponent< MeshRenderer > ().sharedMaterials = mats;
 			}
 
-			for( CarWheel.Index i = CarWheel.Index.First; i < CarWheel.Index.Count; ++i )
+			for( CarWheel.Index i = CarWheel.Index.First; i < CarWheel.Index.Max; ++i )
 			{
 				GetWheel( i ).Node.transform.GetChild( 0 ).GetComponent< MeshRenderer > ().sharedMaterial = m_ghostMaterial;
 

@@ -686,7 +686,7 @@ public partial class Car : MonoBehaviour  {
 
         Upgrade up = null;
         if (m_upgradeMap.TryGetValue(slot, out up)) {
-            MasterAudioLoopLink link = null;
+            MasterAudioLoopLink link = default(MasterAudioLoopLink);
             if (m_upgradeAudioLoopSlot.TryGetValue(slot, out link) && link.IsPlaying) {
                 if (!value) {
                     link.Stop();

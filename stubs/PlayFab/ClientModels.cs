@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab SDK's request and result models (PlayFab.SharedModels, PlayFab.ClientModels, PlayFab.AdminModels), in the SDK's own shapes, for the calls the stand-in answers.
+// Stand-in for the PlayFab SDK's request and result models (PlayFab.SharedModels, PlayFab.ClientModels, PlayFab.AdminModels; the server calls' models that the stand-in's client may make), in the SDK's own shapes, for the calls the stand-in answers.
 using System;
 using System.Collections.Generic;
 using PlayFab.SharedModels;
@@ -181,5 +181,172 @@ namespace PlayFab.ClientModels
 	public class UpdateUserTitleDisplayNameResult : PlayFabResultCommon
 	{
 		public string DisplayName;
+	}
+
+	public class LoginWithFacebookRequest : PlayFabRequestCommon
+	{
+		public string AccessToken;
+		public bool? CreateAccount;
+		public string TitleId;
+	}
+
+	public class LinkFacebookAccountRequest : PlayFabRequestCommon
+	{
+		public string AccessToken;
+		public bool? ForceLink;
+	}
+
+	public class LinkFacebookAccountResult : PlayFabResultCommon
+	{
+	}
+
+	public enum LoginIdentityProvider
+	{
+		Custom = 2,
+		Facebook = 9
+	}
+
+	public class LinkedPlatformAccountModel
+	{
+		public LoginIdentityProvider? Platform;
+		public string PlatformUserId;
+	}
+
+	public class ValueToDateModel
+	{
+		public string Currency;
+		public uint TotalValue;
+		public string TotalValueAsDecimal;
+	}
+
+	public class PlayerProfileViewConstraints
+	{
+		public bool ShowCreated;
+		public bool ShowDisplayName;
+		public bool ShowLinkedAccounts;
+		public bool ShowValuesToDate;
+	}
+
+	public class PlayerProfileModel
+	{
+		public DateTime? Created;
+		public string DisplayName;
+		public List<LinkedPlatformAccountModel> LinkedAccounts;
+		public string PlayerId;
+		public List<ValueToDateModel> ValuesToDate;
+	}
+
+	public class GetPlayerProfileRequest : PlayFabRequestCommon
+	{
+		public string PlayFabId;
+		public PlayerProfileViewConstraints ProfileConstraints;
+	}
+
+	public class GetPlayerProfileResult : PlayFabResultCommon
+	{
+		public PlayerProfileModel PlayerProfile;
+	}
+
+	public class TitleNewsItem
+	{
+		public string Body;
+		public string NewsId;
+		public DateTime Timestamp;
+		public string Title;
+	}
+
+	public class GetTitleNewsRequest : PlayFabRequestCommon
+	{
+		public int? Count;
+	}
+
+	public class GetTitleNewsResult : PlayFabResultCommon
+	{
+		public List<TitleNewsItem> News;
+	}
+
+	public class CatalogItemBundleInfo
+	{
+		public List<string> BundledItems;
+		public Dictionary<string, uint> BundledVirtualCurrencies;
+	}
+
+	public class CatalogItem
+	{
+		public CatalogItemBundleInfo Bundle;
+		public string DisplayName;
+		public string ItemClass;
+		public string ItemId;
+		public Dictionary<string, uint> VirtualCurrencyPrices;
+	}
+
+	public class GetCatalogItemsRequest : PlayFabRequestCommon
+	{
+		public string CatalogVersion;
+	}
+
+	public class GetCatalogItemsResult : PlayFabResultCommon
+	{
+		public List<CatalogItem> Catalog;
+	}
+
+	public class PurchaseItemRequest : PlayFabRequestCommon
+	{
+		public string ItemId;
+		public int Price;
+		public string VirtualCurrency;
+	}
+
+	public class PurchaseItemResult : PlayFabResultCommon
+	{
+		public List<ItemInstance> Items;
+	}
+
+	public class ValidateGooglePlayPurchaseRequest : PlayFabRequestCommon
+	{
+		public string CurrencyCode;
+		public uint? PurchasePrice;
+		public string ReceiptJson;
+		public string Signature;
+	}
+
+	public class ValidateGooglePlayPurchaseResult : PlayFabResultCommon
+	{
+	}
+
+	public class ValidateIOSReceiptRequest : PlayFabRequestCommon
+	{
+		public string CurrencyCode;
+		public int PurchasePrice;
+		public string ReceiptData;
+	}
+
+	public class ValidateIOSReceiptResult : PlayFabResultCommon
+	{
+	}
+
+	// The server API's models (PlayFab.ServerModels) of the item calls that the stand-in lets its client make.
+	public class RevokeInventoryItemRequest : PlayFabRequestCommon
+	{
+		public string CharacterId;
+		public string ItemInstanceId;
+		public string PlayFabId;
+	}
+
+	public class RevokeInventoryResult : PlayFabResultCommon
+	{
+	}
+
+	public class UpdateUserInventoryItemDataRequest : PlayFabRequestCommon
+	{
+		public string CharacterId;
+		public Dictionary<string, string> Data;
+		public string ItemInstanceId;
+		public List<string> KeysToRemove;
+		public string PlayFabId;
+	}
+
+	public class EmptyResponse : PlayFabResultCommon
+	{
 	}
 }

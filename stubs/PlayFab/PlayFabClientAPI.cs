@@ -1,4 +1,5 @@
 // Stand-in for the PlayFab client SDK's PlayFabClientAPI: each call is served at once by the accounts that StandIn keeps in memory and answers through its callbacks on the next frame, as the SDK's web requests do.
+// The title lets its client make two of the server API's item calls (RevokeInventoryItem, UpdateUserInventoryItemCustomData), with its models.
 using System;
 using System.Collections.Generic;
 using PlayFab.AdminModels;
@@ -17,6 +18,13 @@ namespace PlayFab
 		public static Dictionary<string, StatisticAggregationMethod> StandInStatisticAggregation = new Dictionary<string, StatisticAggregationMethod>();
 		// Custom ids whose accounts the title has banned: their log-in is refused with AccountBanned.
 		public static HashSet<string> StandInBannedCustomIds = new HashSet<string>();
+		// The title's catalog, the catalog items it gives every new player, and its news.
+		public static List<CatalogItem> StandInCatalog = new List<CatalogItem>();
+		public static List<string> StandInNewPlayerItems = new List<string>();
+		public static List<TitleNewsItem> StandInTitleNews = new List<TitleNewsItem>();
+
+		static HashSet<string> s_approvedReceipts = new HashSet<string>();
+		static HashSet<string> s_usedReceipts = new HashSet<string>();
 
 		static StandIn.Account s_player;
 		static string s_sessionTicket;
@@ -31,6 +39,23 @@ namespace PlayFab
 			StandInVirtualCurrencies = new Dictionary<string, int>();
 			StandInStatisticAggregation = new Dictionary<string, StatisticAggregationMethod>();
 			StandInBannedCustomIds = new HashSet<string>();
+			StandInCatalog = new List<CatalogItem>();
+			StandInNewPlayerItems = new List<string>();
+			StandInTitleNews = new List<TitleNewsItem>();
+			s_approvedReceipts = new HashSet<string>();
+			s_usedReceipts = new HashSet<string>();
+		}
+
+		// For tests only: the store's receipt of a purchase that was paid. A receipt validates only once a test has approved it, and only once.
+		public static void StandInApproveReceipt(string receipt)
+		{
+			s_approvedReceipts.Add(receipt);
+		}
+
+		// The title's server writing a player's read-only data (the server API's UpdateUserReadOnlyData), for the host or a test.
+		public static void StandInUpdateReadOnlyData(string playFabId, Dictionary<string, string> data)
+		{
+			StandIn.Find(playFabId).Write(true, data, null, UserDataPermission.Private);
 		}
 
 		public static bool IsClientLoggedIn()
@@ -92,8 +117,8 @@ namespace PlayFab
 		public static void LoginWithCustomID(LoginWithCustomIDRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
 			PlayFabError error = null;
-			LoginResult result = null;
 			StandIn.Account account = null;
+			bool created = false;
 			if (request == null || string.IsNullOrEmpty(request.CustomId))
 				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
 			else if (StandInBannedCustomIds.Contains(request.CustomId))
@@ -101,25 +126,257 @@ namespace PlayFab
 			else
 			{
 				account = StandIn.WithCustomId(request.CustomId);
-				bool created = false;
 				if (account == null && request.CreateAccount == true)
 				{
-					account = StandIn.Create(request.CustomId);
+					account = StandIn.Create(request.CustomId, null);
 					created = true;
 				}
-				if (account == null)
-					error = StandIn.Error(PlayFabErrorCode.AccountNotFound, "User not found");
-				else
-				{
-					result = new LoginResult { PlayFabId = account.PlayFabId, SessionTicket = account.PlayFabId + "-" + StandIn.NewId(), NewlyCreated = created, LastLoginTime = account.LastLogin };
-					account.LastLogin = DateTime.UtcNow;
-				}
 			}
-			Answer("LoginWithCustomID", request, result, error, resultCallback, errorCallback, customData, () =>
+			LogIn("LoginWithCustomID", request, account, created, error, resultCallback, errorCallback, customData);
+		}
+
+		// The access token stands for its Facebook user: there is no Facebook here to ask whose token it is.
+		public static void LoginWithFacebook(LoginWithFacebookRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error = null;
+			StandIn.Account account = null;
+			bool created = false;
+			if (request == null || string.IsNullOrEmpty(request.AccessToken))
+				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+			else
+			{
+				account = StandIn.WithFacebook(request.AccessToken);
+				if (account == null && request.CreateAccount == true)
+				{
+					account = StandIn.Create(null, request.AccessToken);
+					created = true;
+				}
+				if (account != null && account.CustomId != null && StandInBannedCustomIds.Contains(account.CustomId))
+					error = StandIn.Error(PlayFabErrorCode.AccountBanned, "The account making this request is currently banned");
+			}
+			LogIn("LoginWithFacebook", request, account, created, error, resultCallback, errorCallback, customData);
+		}
+
+		static void LogIn(string api, PlayFabRequestCommon request, StandIn.Account account, bool created, PlayFabError error, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData)
+		{
+			LoginResult result = null;
+			if (error == null && account == null)
+				error = StandIn.Error(PlayFabErrorCode.AccountNotFound, "User not found");
+			else if (error == null)
+			{
+				result = new LoginResult { PlayFabId = account.PlayFabId, SessionTicket = account.PlayFabId + "-" + StandIn.NewId(), NewlyCreated = created, LastLoginTime = account.LastLogin };
+				account.LastLogin = DateTime.UtcNow;
+			}
+			Answer(api, request, result, error, resultCallback, errorCallback, customData, () =>
 			{
 				s_player = account;
 				s_sessionTicket = result.SessionTicket;
 			});
+		}
+
+		// An account holds one Facebook user; ForceLink takes the user from the account that holds it.
+		public static void LinkFacebookAccount(LinkFacebookAccountRequest request, Action<LinkFacebookAccountResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error;
+			LinkFacebookAccountResult result = null;
+			StandIn.Account player = Player(out error);
+			if (player != null)
+			{
+				StandIn.Account holder = request == null || string.IsNullOrEmpty(request.AccessToken) ? null : StandIn.WithFacebook(request.AccessToken);
+				if (request == null || string.IsNullOrEmpty(request.AccessToken))
+					error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+				else if (player.FacebookToken != null && player.FacebookToken != request.AccessToken)
+					error = StandIn.Error(PlayFabErrorCode.AccountAlreadyLinked, "The account is already linked to another Facebook user");
+				else if (holder != null && holder != player && request.ForceLink != true)
+					error = StandIn.Error(PlayFabErrorCode.LinkedAccountAlreadyClaimed, "The Facebook user is already linked to another account");
+				else
+				{
+					if (holder != null)
+						holder.FacebookToken = null;
+					player.FacebookToken = request.AccessToken;
+					result = new LinkFacebookAccountResult();
+				}
+			}
+			Answer("LinkFacebookAccount", request, result, error, resultCallback, errorCallback, customData);
+		}
+
+		// The fields that the constraints ask for (the player id always); a player's custom id and Facebook user among the linked accounts.
+		public static void GetPlayerProfile(GetPlayerProfileRequest request, Action<GetPlayerProfileResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error;
+			GetPlayerProfileResult result = null;
+			StandIn.Account player = Player(out error);
+			if (player != null)
+			{
+				StandIn.Account owner = request == null || string.IsNullOrEmpty(request.PlayFabId) ? player : StandIn.Find(request.PlayFabId);
+				PlayerProfileViewConstraints show = request == null || request.ProfileConstraints == null ? new PlayerProfileViewConstraints() : request.ProfileConstraints;
+				if (owner == null)
+					error = StandIn.Error(PlayFabErrorCode.AccountNotFound, "User not found");
+				else
+				{
+					PlayerProfileModel profile = new PlayerProfileModel { PlayerId = owner.PlayFabId };
+					if (show.ShowCreated)
+						profile.Created = owner.Created;
+					if (show.ShowDisplayName)
+						profile.DisplayName = owner.DisplayName;
+					if (show.ShowLinkedAccounts)
+					{
+						profile.LinkedAccounts = new List<LinkedPlatformAccountModel>();
+						if (owner.CustomId != null)
+							profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Custom, PlatformUserId = owner.CustomId });
+						if (owner.FacebookToken != null)
+							profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Facebook, PlatformUserId = owner.FacebookToken });
+					}
+					if (show.ShowValuesToDate)
+					{
+						profile.ValuesToDate = new List<ValueToDateModel>();
+						foreach (KeyValuePair<string, uint> value in owner.ValuesToDate)
+							profile.ValuesToDate.Add(new ValueToDateModel { Currency = value.Key, TotalValue = value.Value, TotalValueAsDecimal = (value.Value / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture) });
+					}
+					result = new GetPlayerProfileResult { PlayerProfile = profile };
+				}
+			}
+			Answer("GetPlayerProfile", request, result, error, resultCallback, errorCallback, customData);
+		}
+
+		// The title's news, newest first, Count of them (10 where none is given).
+		public static void GetTitleNews(GetTitleNewsRequest request, Action<GetTitleNewsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error;
+			GetTitleNewsResult result = null;
+			if (Player(out error) != null)
+			{
+				List<TitleNewsItem> news = StandInTitleNews.ConvertAll(item => new TitleNewsItem { Body = item.Body, NewsId = item.NewsId, Timestamp = item.Timestamp, Title = item.Title });
+				news.Sort((a, b) => b.Timestamp.CompareTo(a.Timestamp));
+				int count = request == null || request.Count == null ? 10 : request.Count.Value;
+				result = new GetTitleNewsResult { News = news.GetRange(0, Math.Min(Math.Max(count, 0), news.Count)) };
+			}
+			Answer("GetTitleNews", request, result, error, resultCallback, errorCallback, customData);
+		}
+
+		public static void GetCatalogItems(GetCatalogItemsRequest request, Action<GetCatalogItemsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error;
+			GetCatalogItemsResult result = null;
+			if (Player(out error) != null)
+				result = new GetCatalogItemsResult { Catalog = StandInCatalog.ConvertAll(StandIn.Copy) };
+			Answer("GetCatalogItems", request, result, error, resultCallback, errorCallback, customData);
+		}
+
+		// Buys a catalog item at its price in the currency asked for: the price leaves the balance (refused where the balance is short),
+		// and the item is granted, for a bundle with the items and currencies it holds.
+		public static void PurchaseItem(PurchaseItemRequest request, Action<PurchaseItemResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error;
+			PurchaseItemResult result = null;
+			StandIn.Account player = Player(out error);
+			CatalogItem item = request == null ? null : StandIn.InCatalog(request.ItemId);
+			uint price = 0;
+			if (player == null)
+			{
+			}
+			else if (request == null || string.IsNullOrEmpty(request.VirtualCurrency))
+				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+			else if (item == null)
+				error = StandIn.Error(PlayFabErrorCode.ItemNotFound, "Item not found");
+			else if (item.VirtualCurrencyPrices == null || !item.VirtualCurrencyPrices.TryGetValue(request.VirtualCurrency, out price))
+				error = StandIn.Error(PlayFabErrorCode.WrongVirtualCurrency, "The item is not sold for " + request.VirtualCurrency);
+			else if (request.Price != price)
+				error = StandIn.Error(PlayFabErrorCode.WrongPrice, "The item's price is " + price);
+			else if (player.Balance(request.VirtualCurrency) < price)
+				error = StandIn.Error(PlayFabErrorCode.InsufficientFunds, "Insufficient funds");
+			else
+			{
+				player.Currencies[request.VirtualCurrency] -= (int)price;
+				List<ItemInstance> granted = new List<ItemInstance>();
+				player.Grant(item, request.VirtualCurrency, price, null, granted);
+				result = new PurchaseItemResult { Items = granted.ConvertAll(StandIn.Copy) };
+			}
+			Answer("PurchaseItem", request, result, error, resultCallback, errorCallback, customData);
+		}
+
+		// The server API's call, which this title lets its client make for the player's own items.
+		public static void RevokeInventoryItem(RevokeInventoryItemRequest request, Action<RevokeInventoryResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error;
+			RevokeInventoryResult result = null;
+			ItemInstance item = OwnItem(request == null ? null : request.PlayFabId, request == null ? null : request.ItemInstanceId, out error);
+			if (item != null)
+			{
+				s_player.Inventory.Remove(item);
+				result = new RevokeInventoryResult();
+			}
+			Answer("RevokeInventoryItem", request, result, error, resultCallback, errorCallback, customData);
+		}
+
+		// The server API's call, which this title lets its client make for the player's own items: a key given a null value is removed, as are the keys in KeysToRemove.
+		public static void UpdateUserInventoryItemCustomData(UpdateUserInventoryItemDataRequest request, Action<EmptyResponse> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error;
+			EmptyResponse result = null;
+			ItemInstance item = OwnItem(request == null ? null : request.PlayFabId, request == null ? null : request.ItemInstanceId, out error);
+			if (item != null)
+			{
+				if (item.CustomData == null)
+					item.CustomData = new Dictionary<string, string>();
+				if (request.Data != null)
+					foreach (KeyValuePair<string, string> pair in request.Data)
+						if (pair.Value == null)
+							item.CustomData.Remove(pair.Key);
+						else
+							item.CustomData[pair.Key] = pair.Value;
+				if (request.KeysToRemove != null)
+					foreach (string key in request.KeysToRemove)
+						item.CustomData.Remove(key);
+				result = new EmptyResponse();
+			}
+			Answer("UpdateUserInventoryItemCustomData", request, result, error, resultCallback, errorCallback, customData);
+		}
+
+		static ItemInstance OwnItem(string playFabId, string itemInstanceId, out PlayFabError error)
+		{
+			StandIn.Account player = Player(out error);
+			if (player == null)
+				return null;
+			ItemInstance item = player.Inventory.Find(i => i.ItemInstanceId == itemInstanceId);
+			if (string.IsNullOrEmpty(itemInstanceId) || (!string.IsNullOrEmpty(playFabId) && playFabId != player.PlayFabId))
+				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+			else if (item == null)
+				error = StandIn.Error(PlayFabErrorCode.ItemNotOwned, "Item not owned");
+			return error == null ? item : null;
+		}
+
+		public static void ValidateGooglePlayPurchase(ValidateGooglePlayPurchaseRequest request, Action<ValidateGooglePlayPurchaseResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error = request == null ? StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters") : Validate(request.ReceiptJson, request.CurrencyCode, request.PurchasePrice ?? 0);
+			Answer("ValidateGooglePlayPurchase", request, error == null ? new ValidateGooglePlayPurchaseResult() : null, error, resultCallback, errorCallback, customData);
+		}
+
+		public static void ValidateIOSReceipt(ValidateIOSReceiptRequest request, Action<ValidateIOSReceiptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			PlayFabError error = request == null ? StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters") : Validate(request.ReceiptData, request.CurrencyCode, (uint)Math.Max(request.PurchasePrice, 0));
+			Answer("ValidateIOSReceipt", request, error == null ? new ValidateIOSReceiptResult() : null, error, resultCallback, errorCallback, customData);
+		}
+
+		// A receipt is good only where a test approved it, and only the first time; the price (in hundredths) is added to what the player has spent in that currency.
+		// Nothing is granted: the title's catalog holds no real-money products.
+		static PlayFabError Validate(string receipt, string currency, uint price)
+		{
+			PlayFabError error;
+			StandIn.Account player = Player(out error);
+			if (player == null)
+				return error;
+			if (string.IsNullOrEmpty(receipt) || string.IsNullOrEmpty(currency))
+				return StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+			if (s_usedReceipts.Contains(receipt))
+				return StandIn.Error(PlayFabErrorCode.ReceiptAlreadyUsed, "Receipt already used");
+			if (!s_approvedReceipts.Contains(receipt))
+				return StandIn.Error(PlayFabErrorCode.InvalidReceipt, "Invalid receipt");
+			s_usedReceipts.Add(receipt);
+			uint spent;
+			player.ValuesToDate.TryGetValue(currency, out spent);
+			player.ValuesToDate[currency] = spent + price;
+			return null;
 		}
 
 		public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)

@@ -1,4 +1,4 @@
-// Stand-in for PlayFab's back end: the title's player accounts kept in memory (sign-in by custom id, virtual currencies, inventory, statistics, user and read-only data).
+// Stand-in for PlayFab's back end: the title's player accounts kept in memory (sign-in by custom id or Facebook, virtual currencies, inventory, statistics, user and read-only data, money spent).
 using System;
 using System.Collections.Generic;
 using PlayFab.AdminModels;
@@ -13,6 +13,7 @@ namespace PlayFab
 			public string PlayFabId;
 			public string CustomId;
 			public string DisplayName;
+			public string FacebookToken;
 			public DateTime Created;
 			public DateTime? LastLogin;
 			public readonly Dictionary<string, int> Currencies = new Dictionary<string, int>();
@@ -20,6 +21,7 @@ namespace PlayFab
 			public readonly Dictionary<string, StatisticValue> Statistics = new Dictionary<string, StatisticValue>();
 			public readonly Dictionary<string, UserDataRecord> UserData = new Dictionary<string, UserDataRecord>();
 			public readonly Dictionary<string, UserDataRecord> ReadOnlyData = new Dictionary<string, UserDataRecord>();
+			public readonly Dictionary<string, uint> ValuesToDate = new Dictionary<string, uint>();
 			public uint DataVersion;
 			public uint ReadOnlyDataVersion;
 
@@ -51,18 +53,32 @@ namespace PlayFab
 				return readOnly ? ++ReadOnlyDataVersion : ++DataVersion;
 			}
 
-			public ItemInstance Grant(string itemId, string itemClass, Dictionary<string, string> customData)
+			// Grants a catalog item, and for a bundle the catalog items and the currencies it holds; adds the instances made to granted.
+			public void Grant(CatalogItem item, string currency, uint price, string bundleParent, List<ItemInstance> granted)
 			{
-				ItemInstance item = new ItemInstance
+				ItemInstance instance = new ItemInstance
 				{
-					ItemId = itemId,
-					ItemClass = itemClass,
+					ItemId = item.ItemId,
+					ItemClass = item.ItemClass,
+					DisplayName = item.DisplayName,
 					ItemInstanceId = NewId(),
 					PurchaseDate = DateTime.UtcNow,
-					CustomData = customData == null ? null : new Dictionary<string, string>(customData)
+					UnitCurrency = currency,
+					UnitPrice = price,
+					BundleParent = bundleParent,
+					BundleContents = item.Bundle == null || item.Bundle.BundledItems == null ? null : new List<string>(item.Bundle.BundledItems)
 				};
-				Inventory.Add(item);
-				return item;
+				Inventory.Add(instance);
+				granted.Add(instance);
+				if (item.Bundle == null)
+					return;
+				if (item.Bundle.BundledVirtualCurrencies != null)
+					foreach (KeyValuePair<string, uint> bundled in item.Bundle.BundledVirtualCurrencies)
+						Currencies[bundled.Key] = (int)Math.Min((long)Balance(bundled.Key) + bundled.Value, int.MaxValue);
+				if (item.Bundle.BundledItems != null)
+					foreach (string itemId in item.Bundle.BundledItems)
+						if (InCatalog(itemId) != null)
+							Grant(InCatalog(itemId), null, 0, instance.ItemInstanceId, granted);
 			}
 
 			public void Update(StatisticUpdate update)
@@ -113,12 +129,30 @@ namespace PlayFab
 			return account;
 		}
 
-		internal static Account Create(string customId)
+		internal static Account WithFacebook(string token)
 		{
-			Account account = new Account { PlayFabId = NewId(), CustomId = customId, Created = DateTime.UtcNow };
+			foreach (Account account in s_byPlayFabId.Values)
+				if (account.FacebookToken == token)
+					return account;
+			return null;
+		}
+
+		internal static CatalogItem InCatalog(string itemId)
+		{
+			return PlayFabClientAPI.StandInCatalog.Find(item => item.ItemId == itemId);
+		}
+
+		// A new account gets each currency's initial deposit and the items the title gives every new player.
+		internal static Account Create(string customId, string facebookToken)
+		{
+			Account account = new Account { PlayFabId = NewId(), CustomId = customId, FacebookToken = facebookToken, Created = DateTime.UtcNow };
 			foreach (KeyValuePair<string, int> currency in PlayFabClientAPI.StandInVirtualCurrencies)
 				account.Currencies[currency.Key] = currency.Value;
-			s_byCustomId[customId] = account;
+			foreach (string itemId in PlayFabClientAPI.StandInNewPlayerItems)
+				if (InCatalog(itemId) != null)
+					account.Grant(InCatalog(itemId), null, 0, null, new List<ItemInstance>());
+			if (customId != null)
+				s_byCustomId[customId] = account;
 			s_byPlayFabId[account.PlayFabId] = account;
 			return account;
 		}
@@ -161,6 +195,22 @@ namespace PlayFab
 				UnitCurrency = item.UnitCurrency,
 				UnitPrice = item.UnitPrice,
 				UsesIncrementedBy = item.UsesIncrementedBy
+			};
+		}
+
+		internal static CatalogItem Copy(CatalogItem item)
+		{
+			return new CatalogItem
+			{
+				ItemId = item.ItemId,
+				ItemClass = item.ItemClass,
+				DisplayName = item.DisplayName,
+				VirtualCurrencyPrices = item.VirtualCurrencyPrices == null ? null : new Dictionary<string, uint>(item.VirtualCurrencyPrices),
+				Bundle = item.Bundle == null ? null : new CatalogItemBundleInfo
+				{
+					BundledItems = item.Bundle.BundledItems == null ? null : new List<string>(item.Bundle.BundledItems),
+					BundledVirtualCurrencies = item.Bundle.BundledVirtualCurrencies == null ? null : new Dictionary<string, uint>(item.Bundle.BundledVirtualCurrencies)
+				}
 			};
 		}
 

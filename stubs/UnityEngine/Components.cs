@@ -209,11 +209,43 @@ namespace UnityEngine
 			float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			return transform.TransformPoint(new Vector3((v.x - 0.5f) * 2f * v.z * t * aspect, (v.y - 0.5f) * 2f * v.z * t, v.z));
 		}
+		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
 		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(new Vector3(p.x / Screen.width, p.y / Screen.height, p.z)); }
+		public Ray ViewportPointToRay(Vector3 v)
+		{
+			Vector3 far = ViewportToWorldPoint(new Vector3(v.x, v.y, 1f));
+			return new Ray(transform.position, far - transform.position);
+		}
 		public Ray ScreenPointToRay(Vector3 p)
 		{
 			Vector3 far = ScreenToWorldPoint(new Vector3(p.x, p.y, 1f));
 			return new Ray(transform.position, far - transform.position);
+		}
+	}
+
+	public static partial class GeometryUtility
+	{
+		// The camera's frustum, normals inwards, in Unity's order: left, right, bottom, top, near, far.
+		public static Plane[] CalculateFrustumPlanes(Camera camera)
+		{
+			Transform t = camera.transform;
+			Vector3 eye = t.position;
+			float v = camera.fieldOfView * 0.5f * Mathf.Deg2Rad;
+			float h = Mathf.Atan(Mathf.Tan(v) * camera.aspect);
+			Vector3[] normals =
+			{
+				t.rotation * (Quaternion.AngleAxis(-h * Mathf.Rad2Deg, Vector3.up) * Vector3.right),
+				t.rotation * (Quaternion.AngleAxis(h * Mathf.Rad2Deg, Vector3.up) * Vector3.left),
+				t.rotation * (Quaternion.AngleAxis(v * Mathf.Rad2Deg, Vector3.right) * Vector3.up),
+				t.rotation * (Quaternion.AngleAxis(-v * Mathf.Rad2Deg, Vector3.right) * Vector3.down),
+				t.forward,
+				-t.forward,
+			};
+			Vector3[] points = { eye, eye, eye, eye, eye + t.forward * camera.nearClipPlane, eye + t.forward * camera.farClipPlane };
+			Plane[] planes = new Plane[6];
+			for (int i = 0; i < 6; i++)
+				planes[i] = new Plane(normals[i], -Vector3.Dot(normals[i], points[i]));
+			return planes;
 		}
 	}
 

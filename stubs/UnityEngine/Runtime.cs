@@ -126,7 +126,10 @@ namespace UnityEngine
 		public static readonly HashSet<KeyCode> KeysHeld = new HashSet<KeyCode>();
 		public static readonly HashSet<KeyCode> KeysUp = new HashSet<KeyCode>();
 
+		public static readonly HashSet<int> MouseButtonsHeld = new HashSet<int>();
+
 		public static bool GetMouseButtonDown(int button) { return MouseButtonsDown.Contains(button); }
+		public static bool GetMouseButton(int button) { return MouseButtonsHeld.Contains(button); }
 		public static bool GetKey(KeyCode key) { return KeysHeld.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return KeysUp.Contains(key); }
 
@@ -134,6 +137,7 @@ namespace UnityEngine
 		{
 			mousePosition = Vector3.zero;
 			MouseButtonsDown.Clear();
+			MouseButtonsHeld.Clear();
 			KeysHeld.Clear();
 			KeysUp.Clear();
 		}

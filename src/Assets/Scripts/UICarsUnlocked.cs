@@ -1,4 +1,3 @@
-using CrashyTownServerData;
 using I2.Loc;
 using System.Collections.Generic;
 using System.Linq;

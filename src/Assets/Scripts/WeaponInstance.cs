@@ -160,7 +160,7 @@ public class WeaponInstance : MonoBehaviour
 		{
 			if (m_target == null)
 			{
-				if (m_car.NetworkShopState == EShopState.NONE)
+				if (m_car.NetworkShopState == Car.KinematicState.None)
 				{
 					m_target = m_car.FindClosestOtherTeam(m_definition.m_lockOnRange);
 				}
@@ -168,7 +168,7 @@ public class WeaponInstance : MonoBehaviour
 			else
 			{
 				if (Vector3.Distance(m_car.transform.position, m_target.transform.position) > m_definition.m_lockOnRange ||
-				    m_target.IsDead || m_target.IsDisabledForROI || m_target.NetworkShopState != EShopState.NONE || m_car.NetworkShopState != EShopState.NONE)
+				    m_target.IsDead || m_target.IsDisabledForROI || m_target.NetworkShopState != Car.KinematicState.None || m_car.NetworkShopState != Car.KinematicState.None)
 				{
 					LoseTarget();
 				}
@@ -413,7 +413,7 @@ public class WeaponInstance : MonoBehaviour
 
 	public void FireAt(Car target)
 	{
-		if (m_car.NetworkShopState != EShopState.NONE)
+		if (m_car.NetworkShopState != Car.KinematicState.None)
 		{
 			return;
 		}

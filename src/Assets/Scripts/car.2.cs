@@ -567,13 +567,6 @@ public partial class Car : MonoBehaviour
 		public float timeLastShot;
 	}
 
-	public enum AIBehaviour
-	{
-		DriveAndShoot,
-		Drive,
-		Stop
-	}
-
 	public class PerkSlot
 	{
 		public PerkDefinition.Category m_category;	// useful for UI
@@ -592,6 +585,8 @@ public partial class Car : MonoBehaviour
 	{
 		None,
 
+		Running = None,	//!< driving in the world, out of every shop sequence
+
 		Waiting,
 
 		MoveToLaunch,
@@ -603,6 +598,19 @@ public partial class Car : MonoBehaviour
 		Moving,
 
 		Falling,
+	}
+
+	// the shop state that the HUD and the healer ask for: a car in the world, as NetworkShopState has it
+	public static class ShopState
+	{
+		public const KinematicState NotInShop = KinematicState.None;
+		public const KinematicState InWorld = KinematicState.None;
+	}
+
+	// the events a car sends about itself, with PhotonManager's player codes
+	public enum RaiseEvent : byte
+	{
+		RequestSelfDestruct = 60,
 	}
 
 	public struct UpgradeSlotComparer : IEqualityComparer<Upgrade.UpgradeFunction.Slot>

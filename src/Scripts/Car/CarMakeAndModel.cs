@@ -57,6 +57,18 @@ public class CarMakeAndModel : ScriptableObject
         public InventoryManager.ComponentRarity m_rarity;
     }
 
+    public class CarComponent
+    {
+        // the order of m_components
+        public enum ComponentType
+        {
+            FrontLight,
+            Spoiler,
+            Chassis,
+            Exhaust,
+        }
+    }
+
     [System.Serializable]
     public class ComponentList
     {

@@ -20,6 +20,14 @@ namespace UnityEngine
 		public static float Abs(float f) { return Math.Abs(f); }
 		public static int Abs(int value) { return Math.Abs(value); }
 		public static float Min(float a, float b) { return a < b ? a : b; }
+		public static float Min(params float[] values)
+		{
+			float min = values.Length == 0 ? 0f : values[0];
+			foreach (float v in values)
+				if (v < min)
+					min = v;
+			return min;
+		}
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }

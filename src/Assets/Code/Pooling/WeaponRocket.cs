@@ -108,7 +108,7 @@ public class WeaponRocket : MonoBehaviour
 
     public void DoFireVisual()
     {
-        if (m_hitType != WeaponInstance.HitType.Accurate && m_target != null)
+        if (m_hitType != WeaponInstance.HitType.Miss && m_target != null)
         {
             RaycastHit hit;
             Ray ray = new Ray(m_source.BodyMeshColliderHome.transform.position, (m_target.transform.position - transform.position).normalized);
@@ -150,7 +150,7 @@ public class WeaponRocket : MonoBehaviour
     {
         if (other.tag == Tags.Walls || other.tag == Tags.AIWalls || other.gameObject.layer == Layers.Ground || other.gameObject.layer == Layers.HigherGround)
         {
-            if (m_hitType == WeaponInstance.HitType.Accurate)
+            if (m_hitType == WeaponInstance.HitType.Miss)
             {
                 VisualDestroy();
                 Transform explosion = m_definition.m_missExplosion;
@@ -181,7 +181,7 @@ public class WeaponRocket : MonoBehaviour
         if (m_target != null
             && other.tag == Tags.Player
             && other.transform.root == m_target.transform.root
-            && m_hitType != WeaponInstance.HitType.Accurate
+            && m_hitType != WeaponInstance.HitType.Miss
             && VisualDestroy())
         {
             m_target.DoWeaponVisualHit(m_definition, m_hitType, m_points, m_source, transform.position, 0);
@@ -313,7 +313,7 @@ public class WeaponRocket : MonoBehaviour
                 }
                 else
                 {
-                    if (m_hitType == WeaponInstance.HitType.Accurate)
+                    if (m_hitType == WeaponInstance.HitType.Miss)
                     {
                         if (m_definition.m_missExplosion != null)
                         {

@@ -1,13 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using APS;
-using CrashyShared;
-using DG.Tweening;
-using Google.ProtocolBuffers;
 using UnityEngine;
-using LatencyLib;
-using Crashy;
 
 public partial class Car : MonoBehaviour
 {
@@ -38,7 +32,7 @@ public partial class Car : MonoBehaviour
 				continue;
 			}
 
-			if (kvp.Value.NetworkShopState != CrashyShared.NetworkState.SIntroduce)
+			if (kvp.Value.NetworkShopState != KinematicState.None)
 			{
 				continue;
 			}
@@ -483,7 +477,7 @@ public partial class Car : MonoBehaviour
 			m_shieldInstance.transform.rotation = m_weaponNode.transform.rotation;
 			if (IsMyCar)
 			{
-				m_shieldInstance.transform.localScale = NetworkShopState == CrashyShared.NetworkState.SIntroduce ? Vector3.one : Vector3.zero;
+				m_shieldInstance.transform.localScale = NetworkShopState == KinematicState.None ? Vector3.one : Vector3.zero;
 			}
 		}
 		if(MathExtensions.TimerTowardsZeroLazy(ref m_shieldTimer))

@@ -634,6 +634,11 @@ public void StartBoostTest(bool fromNetwork = false)
         }
     }
 
+    public void AddScore(int amount)
+    {
+        AddScore(amount, false);
+    }
+
     public void SetScoreRemote(int amount)
     {
     }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PropHunt;
-using CrashyTownServerData;
 
 #pragma warning disable 0649
 public partial class Car : MonoBehaviour

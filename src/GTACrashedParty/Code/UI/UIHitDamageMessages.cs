@@ -102,7 +102,7 @@ public class UIHitDamageMessages : MonoBehaviour
 
 		StartCoroutine(ShowDamage(temp,hitType,_debugTransforms[0],Vector3.zero,damage,false));
 	}
-	public void CreateMessage(int damage, WeaponInstance.HitType hitType, Transform target, Vector3 targetPosition, bool isWeaponHit)
+	public void CreateMessage(int damage, WeaponInstance.HitType hitType, Transform target, Vector3 targetPosition = default(Vector3), bool isWeaponHit = false)
 	{
 		UIHitNumber temp = Instantiate(m_template,transform,true);
 		if(!m_isKilledMessage)

@@ -39,7 +39,7 @@ public class UICameraShakeable : MonoBehaviour
     /// Used to modify the force's amplitude.  This is multiplied by the user's player pref option
     /// for the level of force motions in the game.
     /// </param>
-    public void ApplyForceEffect(ForceEffect effect, float intensity)
+    public void ApplyForceEffect(ForceEffect effect, float intensity = 1.0f)
     {
         if (m_currentForceEffect != null && m_currentForceEffect.m_priority > effect.m_priority)
             return;

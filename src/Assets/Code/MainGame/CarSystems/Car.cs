@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using CrashyTownServerData;
-using RVOSimulator;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -143,8 +141,6 @@ public partial class Car : MonoBehaviour
     Transform m_shieldInstance = null;
 	private bool m_isLocal;
     bool m_isAI;
-	bool m_forUI;
-    bool m_forMaskedUIList;
 	public static List<Car> m_allCarsList = new List<Car>();
 	float m_timeAlive;
     [SerializeField]
@@ -213,7 +209,6 @@ public partial class Car : MonoBehaviour
 
     public CarInstanceDefinition m_carDefinition;
 
-    bool m_forDeathScene;
     bool m_cinematic;
     public bool m_hasSunk;
     float m_wobbleDistance;
@@ -259,12 +254,6 @@ public partial class Car : MonoBehaviour
     float m_tokenChanceIn = 50f;
     int m_currentROIPulseIndex;
     int m_totalTokensSpawned;
-    class ROIPulseTrack
-    {
-        public Vector3 m_position;
-        public float m_timer;
-        public float m_totalTime;
-    };
     List<ROIPulseTrack> m_roiPulseTrack = new List<ROIPulseTrack>();
 
     public HealerInstance m_currentHealer;
@@ -311,14 +300,6 @@ public partial class Car : MonoBehaviour
         Token,
     }
 
-    class POIItem
-    {
-        public POIType m_type;
-        public Transform m_trackerTransform;
-        public Transform m_locationTransform;
-        public int m_id;
-        public bool m_isFriendly;
-    }
     POIItem m_livePOIItem;
     List<POIItem> m_POIItems = new List<POIItem>();
     Dictionary<int, POIItem> m_POIItemsHash = new Dictionary<int, POIItem>();
@@ -400,11 +381,6 @@ public partial class Car : MonoBehaviour
     [Header("Skids")]
     [SerializeField]
     bool m_useFrontSkids = false;
-    enum SkidReason
-    {
-        Brake,
-        Drift
-    }
     SkidReason m_currentFrontReasons;
     SkidReason m_currentBackReasons;
 
@@ -418,13 +394,6 @@ public partial class Car : MonoBehaviour
     
     Dictionary<Upgrade.UpgradeFunction.Slot, List<ParticleSystem>> m_upgradeParticlesSlot = new Dictionary<Upgrade.UpgradeFunction.Slot, List<ParticleSystem>>();
     Dictionary<Upgrade.UpgradeFunction.Slot, MasterAudioLoopLink> m_upgradeAudioLoopSlot = new Dictionary<Upgrade.UpgradeFunction.Slot, MasterAudioLoopLink>();
-	class UpgradeTimeout
-	{
-	    public float m_time;
-		public Upgrade m_upgrade;
-	    public bool m_active;
-	    public float m_timer;
-	};
 	List<UpgradeTimeout> m_upgradeTimeouts = new List<UpgradeTimeout>();
     List<Upgrade> m_haltedUpgrades = new List<Upgrade>();
 
@@ -449,13 +418,6 @@ public partial class Car : MonoBehaviour
     float m_lastTransformReceivedTime;
     float m_networkTimeAheadWeHave;
 
-    enum ShopHoldState
-    {
-        None,
-        Entering,
-        Waiting,
-        Launching,
-    }
     Quaternion m_packetLossStartRotation = Quaternion.identity;
     ShopHoldState m_shopHoldState;
 
@@ -540,13 +502,6 @@ public partial class Car : MonoBehaviour
     MasterAudioLoopLink m_shieldLoopLink;
     bool m_pendingShield;
     GameObject m_ghostObject;
-    class ComponentWrapper
-    {
-        public Collider m_collider;
-        public Renderer m_renderer;
-        public Transform m_transform;
-        public GameObject m_gameObject;
-    }
     ComponentWrapper[] m_components;
     Color m_trailColorBDRF;
     Color m_bottomBRDFColor;

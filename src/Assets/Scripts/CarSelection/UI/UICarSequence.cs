@@ -766,7 +766,7 @@ public class UICarSequence : MonoBehaviour
 
         var rs = GameObject.Instantiate(m_rewardStamp, m_rewardStamp.transform.parent, false) as UIRewardStamp;
         rs.gameObject.SetActive(true);
-        rs.ShowStamp(UIRewardStamp.CurrencyType.XP, Bootstrap.Instance.PlayfabManager.GetTrashXP(m_carToShow.Value.m_rarityIndex));
+        rs.ShowStamp(0, Bootstrap.Instance.PlayfabManager.GetTrashXP(m_carToShow.Value.m_rarityIndex));
         m_stamps.Add(rs);
         m_sellRewardAudioLink.Play();
 

@@ -764,7 +764,7 @@ public class InventoryManager : MonoBehaviour
 		}
 		if ( Car.LocalPlayerCar != null )
 		{
-			Car.LocalPlayerCar.UpdateFromGarageInfo(CurrentCar,false);
+			Car.LocalPlayerCar.UpdateFromGarageInfo(CurrentCar);
 		}
 		return true;
 	}
@@ -823,7 +823,7 @@ public class InventoryManager : MonoBehaviour
 
 		if (Car.LocalPlayerCar != null)
 		{
-			Car.LocalPlayerCar.UpdateFromGarageInfo(CurrentCar, false);
+			Car.LocalPlayerCar.UpdateFromGarageInfo(CurrentCar);
 		}
 	}
 

@@ -608,6 +608,11 @@ public partial class Car : MonoBehaviour
         return val;
     }
 
+    public float GetPerkFloatValue(float val, PerkDefinition.PerkItem.ApplyTo applyTo, string field)
+    {
+        return GetPerkFloatValue(val, applyTo, field, string.Empty);
+    }
+
     public int GetPerkIntValue(int val, PerkDefinition.PerkItem.ApplyTo applyTo, string field, string weaponID)
     {
         foreach (PerkDefinition p in m_perks)
@@ -625,6 +630,11 @@ public partial class Car : MonoBehaviour
             }
         }
         return val;
+    }
+
+    public int GetPerkIntValue(int val, PerkDefinition.PerkItem.ApplyTo applyTo, string field)
+    {
+        return GetPerkIntValue(val, applyTo, field, string.Empty);
     }
 
     public void SetPerkSlots(string perkSlots)

@@ -102,7 +102,7 @@ public class UIMessageManager : MonoBehaviour
         StartCoroutine(ShowMessage(msgToSpawn, delay, displayCallback));
     }
 
-    public void CreateMessage(MessageSprite icon, Color color, string messageTop, string messageBottom, bool largeTextOnTop, UIMessageTemplate.WarnLocalisation warnLoc = UIMessageTemplate.WarnLocalisation.Both, float delay = 0f, System.Action displayCallback = null)
+    public void CreateMessage(MessageSprite icon, Color color, string messageTop, string messageBottom, bool largeTextOnTop = false, UIMessageTemplate.WarnLocalisation warnLoc = UIMessageTemplate.WarnLocalisation.Both, float delay = 0f, System.Action displayCallback = null)
     {
         //create message object
         UIMessageTemplate msgToSpawn = (UIMessageTemplate)Instantiate(m_templateMessage, transform, true);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ServerData.CrashyTown;
 using System.Collections.Generic;
 using System.Linq;
 
