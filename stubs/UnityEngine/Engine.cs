@@ -103,6 +103,7 @@ namespace UnityEngine
 			PlayerPrefs.DeleteAll();
 			SceneManagement.SceneManager.Reset();
 			Input.Reset();
+			Resources.Clear();
 		}
 
 		static Behaviour[] Live() { return s_behaviours.ToArray(); }
@@ -407,6 +408,31 @@ namespace UnityEngine
 				}
 			}
 			c.m_destroyed = true;
+		}
+
+		// As Unity's serializer does for a new object: serialized fields of array, list, string and [Serializable] class types are
+		// never null.
+		internal static void InitSerialized(object target, int depth = 0)
+		{
+			for (Type t = target.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(target) != null)
+						continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string))
+						f.SetValue(target, "");
+					else if (ft.IsArray)
+						f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+						f.SetValue(target, Activator.CreateInstance(ft));
+					else if (depth < 7 && ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object value = Activator.CreateInstance(ft);
+						InitSerialized(value, depth + 1);
+						f.SetValue(target, value);
+					}
+				}
 		}
 
 		// Instantiate: copies the object with its children and its components' fields; references inside the copied tree point at the copies.

@@ -13,7 +13,7 @@ namespace UnityEngine
 		internal bool m_destroyed;
 		string m_name;
 
-		public string name { get { return m_name ?? ""; } set { m_name = value; } }
+		public virtual string name { get { return m_name ?? ""; } set { m_name = value; } }
 		public HideFlags hideFlags { get; set; }
 		public int GetInstanceID() { return m_instanceID; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
@@ -153,6 +153,7 @@ namespace UnityEngine
 			if (typeof(Transform).IsAssignableFrom(type))
 				return ReplaceTransform(type);
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Engine.InitSerialized(c);
 			c.name = name;
 			Attach(c);
 			if (c is Behaviour b)
@@ -253,6 +254,17 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return m_gameObject; } }
 		public Transform transform { get { return m_gameObject?.transform; } }
+		public override string name
+		{
+			get { return m_gameObject == null ? base.name : m_gameObject.name; }
+			set
+			{
+				if (m_gameObject == null)
+					base.name = value;
+				else
+					m_gameObject.name = value;
+			}
+		}
 		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
 		public bool CompareTag(string t) { return m_gameObject.CompareTag(t); }
 
@@ -308,6 +320,7 @@ namespace UnityEngine
 		public static T CreateInstance<T>() where T : ScriptableObject
 		{
 			T so = (T)Activator.CreateInstance(typeof(T), true);
+			Engine.InitSerialized(so);
 			Engine.Call(so, "Awake", null);
 			Engine.Call(so, "OnEnable", null);
 			return so;

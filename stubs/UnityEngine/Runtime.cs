@@ -95,12 +95,23 @@ namespace UnityEngine
 		}
 	}
 
+	// No assets ship: Load finds only what the host has put at a path.
 	public static class Resources
 	{
-		public static Object Load(string path) { return null; }
-		public static T Load<T>(string path) where T : Object { return null; }
-		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest(); }
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest(); }
+		static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>();
+
+		public static void Put(string path, Object asset) { s_assets[path] = asset; }
+		internal static void Clear() { s_assets.Clear(); }
+
+		public static Object Load(string path) { return Load<Object>(path); }
+		public static T Load<T>(string path) where T : Object
+		{
+			if (!s_assets.TryGetValue(path, out Object asset))
+				return null;
+			return asset as T ?? (asset is GameObject g && typeof(Component).IsAssignableFrom(typeof(T)) ? (T)(Object)g.GetComponent(typeof(T)) : null);
+		}
+		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest { m_asset = Load<Object>(path) }; }
+		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest { m_asset = Load<T>(path) }; }
 	}
 
 	public class AsyncOperation : YieldInstruction
@@ -114,7 +125,8 @@ namespace UnityEngine
 
 	public class ResourceRequest : AsyncOperation
 	{
-		public Object asset { get { return null; } }
+		internal Object m_asset;
+		public Object asset { get { return m_asset; } }
 	}
 
 	public enum KeyCode { None, Escape = 27, Space = 32, Return = 13 }

@@ -26,6 +26,7 @@ namespace UnityEngine
 	{
 		Keyframe[] m_keys;
 
+		public AnimationCurve() : this(new Keyframe[0]) { }
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			m_keys = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone();

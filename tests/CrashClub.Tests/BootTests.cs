@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// J1: Bootstrap starts the managers, logs in, and goes on to the tutorial or the main menu.
+public class BootTests : SceneTest
+{
+	static Bootstrap Boot()
+	{
+		Bootstrap bootstrap = LoadingScene.Build();
+		for (int frame = 0; frame < 300 && bootstrap.PhotonManager == null; frame++)
+		{
+			Engine.Frame();
+		}
+		Engine.Frame();
+		return bootstrap;
+	}
+
+	[Fact]
+	public void ANewPlayerIsLoggedInAndSentToTheTutorial()
+	{
+		Bootstrap bootstrap = Boot();
+
+		Assert.True(bootstrap.PlayfabManager.Connected);
+		Assert.NotNull(bootstrap.InventoryManager);
+		Assert.NotNull(bootstrap.RewardManager);
+		Assert.NotNull(bootstrap.ComboManager);
+		Assert.NotNull(bootstrap.AdManager);
+		Assert.NotNull(bootstrap.MasterAudio);
+		Assert.NotNull(bootstrap.PhotonManager);
+		Assert.Equal("tutorial", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void APlayerWhoHasDoneTheTutorialGoesToTheMainMenu()
+	{
+		PlayerPrefs.SetString("PlayFabCustomID", "returning-player");
+		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "returning-player", CreateAccount = true },
+			login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
+			null);
+		Engine.Frames(3);
+
+		Boot();
+
+		Assert.Equal("mainMenu", SceneManager.GetActiveScene().name);
+		Assert.DoesNotContain("tutorial", SceneManager.Loaded);
+	}
+
+	[Fact]
+	public void WithoutDeleteSceneObjectsNoManagerIsMade()
+	{
+		Bootstrap bootstrap = new GameObject("Bootstrap").AddComponent<Bootstrap>();
+
+		Engine.Frames(5);
+
+		Assert.True(Logged(LogType.Error, "Where is loading's DeleteSceneObject component?"));
+		Assert.Null(bootstrap.PlayfabManager);
+	}
+
+	[Fact]
+	public void AGameSceneStartedWithoutBootstrapLoadsTheLoadingScene()
+	{
+		SceneManager.LoadScene("game");
+		new GameObject("Ensure").AddComponent<EnsureBootstrapper>();
+
+		Engine.Frame();
+
+		Assert.Equal("loading", SceneManager.GetActiveScene().name);
+	}
+}
