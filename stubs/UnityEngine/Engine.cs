@@ -417,22 +417,41 @@ namespace UnityEngine
 			for (Type t = target.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(target) != null)
+					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
 						continue;
 					Type ft = f.FieldType;
+					if (f.GetValue(target) is Array items)
+					{
+						if (depth < 7 && Serializable(ft.GetElementType()))
+							for (int i = 0; i < items.Length; i++)
+								if (items.GetValue(i) == null)
+								{
+									object item = Activator.CreateInstance(ft.GetElementType());
+									InitSerialized(item, depth + 1);
+									items.SetValue(item, i);
+								}
+						continue;
+					}
+					if (f.GetValue(target) != null)
+						continue;
 					if (ft == typeof(string))
 						f.SetValue(target, "");
 					else if (ft.IsArray)
 						f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
 						f.SetValue(target, Activator.CreateInstance(ft));
-					else if (depth < 7 && ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+					else if (depth < 7 && Serializable(ft))
 					{
 						object value = Activator.CreateInstance(ft);
 						InitSerialized(value, depth + 1);
 						f.SetValue(target, value);
 					}
 				}
+		}
+
+		static bool Serializable(Type t)
+		{
+			return t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null;
 		}
 
 		// Instantiate: copies the object with its children and its components' fields; references inside the copied tree point at the copies.
