@@ -62,4 +62,62 @@ public static class Placeholders
 			return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 		return null;
 	}
+
+	// The car's art: blank models with the nodes the car looks up by name, each a blank mesh, where Resources finds them.
+	public static void CarModels(PropCarMakeModelList cars)
+	{
+		Resources.Put("CarModels/StandardCarParts", Model("StandardCarParts", "Axle", "Suspension"));
+		Resources.Put("CarModels/Wheels", Model("Wheels", "Wheel"));
+		Resources.Put("CarModels/Wheels_Monster", Model("Wheels_Monster", "Wheel"));
+		foreach (CarMakeAndModel car in cars.m_carDefinitionList)
+		{
+			Transform chassis = Model(car.m_chassis, "Body", "DiffNode", "Weapon", "Damage", "Aerial", "Shadow_Body", "BrakeLightL", "BrakeLightR", "SuspensionFrontLeft", "SuspensionBackRight", "Visual_SuspensionFrontLeft", "Visual_SuspensionBackRight");
+			foreach (string end in new[] { "Front", "Back" })
+			{
+				foreach (string side in new[] { "L", "R" })
+				{
+					// the wheels at the corners
+					Vector3 corner = new Vector3(side == "L" ? -1f : 1f, 0f, end == "Front" ? 1.5f : -1.5f);
+					foreach (string node in new[] { "Wheel" + end + side, "Wheel" + end + "Skid" + side, "Shadow_Wheel" + end + side })
+					{
+						Model(node, chassis, corner);
+					}
+				}
+			}
+			Resources.Put("CarModels/" + car.m_chassis, chassis);
+			// a body is its mesh, painted and windowed
+			foreach (CarMakeAndModel.ComponentItem body in car.m_bodyData)
+			{
+				Transform model = Model(body.m_path, "Mesh");
+				model.GetChild(0).GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material { name = "CarPaint" }, new Material { name = "CarWindshield" } };
+				Resources.Put("CarModels/" + body.m_path, model);
+			}
+			foreach (CarMakeAndModel.ComponentList list in car.m_components)
+			{
+				foreach (CarMakeAndModel.ComponentItem component in list.m_components)
+				{
+					Resources.Put("CarModels/" + component.m_path, Model(component.m_path, "Mesh"));
+				}
+			}
+		}
+	}
+
+	static Transform Model(string name, params string[] nodes)
+	{
+		Transform model = GameObject.CreatePrefab(name).transform;
+		foreach (string node in nodes)
+		{
+			Model(node, model, Vector3.zero);
+		}
+		return model;
+	}
+
+	static void Model(string name, Transform parent, Vector3 position)
+	{
+		GameObject node = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
+		node.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
+		node.GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material { name = name } };
+		node.transform.SetParent(parent, false);
+		node.transform.localPosition = position;
+	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing), the billing store: it initialises with the products it is given; every purchase fails, unpaid, unless a test approves it.
+// Stand-in for Unity IAP (UnityEngine.Purchasing), the billing store: it initialises with the products it is given (the catalog among the resources); every purchase fails, unpaid, unless a test approves it.
 using System;
 using System.Collections.Generic;
 
@@ -59,12 +59,21 @@ namespace UnityEngine.Purchasing
 		}
 	}
 
-	// No store quotes prices here, so the metadata stays blank.
+	// No store quotes prices here: as Unity's fake store, a product's price is its catalog price in USD, else the metadata stays blank.
 	public class ProductMetadata
 	{
 		public string localizedPriceString { get; private set; } = "";
 		public decimal localizedPrice { get; private set; }
 		public string isoCurrencyCode { get; private set; } = "";
+
+		internal ProductMetadata() { }
+
+		internal ProductMetadata(decimal price)
+		{
+			localizedPriceString = price.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			localizedPrice = price;
+			isoCurrencyCode = "USD";
+		}
 	}
 
 	public class Product
@@ -74,10 +83,10 @@ namespace UnityEngine.Purchasing
 		public bool availableToPurchase { get; private set; }
 		public string receipt { get; internal set; }
 
-		internal Product(ProductDefinition definition)
+		internal Product(ProductDefinition definition, ProductMetadata metadata)
 		{
 			this.definition = definition;
-			metadata = new ProductMetadata();
+			this.metadata = metadata;
 			availableToPurchase = true;
 		}
 	}
@@ -115,21 +124,45 @@ namespace UnityEngine.Purchasing
 		public string id;
 	}
 
+	public class Price
+	{
+		public decimal value;
+	}
+
 	public class ProductCatalogItem
 	{
 		public string id;
 		public ProductType type;
 		public List<StoreID> allStoreIDs = new List<StoreID>();
+		public Price googlePrice = new Price();
 	}
 
 	public class ProductCatalog
 	{
-		readonly List<ProductCatalogItem> m_products = new List<ProductCatalogItem>();
+		internal readonly List<ProductCatalogItem> m_products = new List<ProductCatalogItem>();
 
 		public ICollection<ProductCatalogItem> allProducts { get { return m_products; } }
 
-		// Unity reads the catalog from the build's resources; no catalog is shipped, so it is empty.
-		public static ProductCatalog LoadDefaultCatalog() { return new ProductCatalog(); }
+		// As Unity IAP: the catalog is the text asset "IAPProductCatalog" among the build's resources, in the IAP Catalog window's JSON
+		// ({"products":[{"id":..,"type":0,"googlePrice":{"num":0.99}}]}); none is shipped, so it is empty unless the host puts one there.
+		public static ProductCatalog LoadDefaultCatalog()
+		{
+			ProductCatalog catalog = new ProductCatalog();
+			TextAsset asset = Resources.Load<TextAsset>("IAPProductCatalog");
+			if (asset == null)
+				return catalog;
+			using (System.Text.Json.JsonDocument json = System.Text.Json.JsonDocument.Parse(asset.text))
+				foreach (System.Text.Json.JsonElement product in json.RootElement.GetProperty("products").EnumerateArray())
+				{
+					ProductCatalogItem item = new ProductCatalogItem { id = product.GetProperty("id").GetString() };
+					if (product.TryGetProperty("type", out System.Text.Json.JsonElement type))
+						item.type = (ProductType)type.GetInt32();
+					if (product.TryGetProperty("googlePrice", out System.Text.Json.JsonElement price) && price.TryGetProperty("num", out System.Text.Json.JsonElement num))
+						item.googlePrice.value = num.GetDecimal();
+					catalog.m_products.Add(item);
+				}
+			return catalog;
+		}
 	}
 
 	public class StandardPurchasingModule : IPurchasingModule
@@ -175,7 +208,12 @@ namespace UnityEngine.Purchasing
 				listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
 				return;
 			}
-			List<Product> products = builder.m_products.ConvertAll(d => new Product(d));
+			ProductCatalog catalog = ProductCatalog.LoadDefaultCatalog();
+			List<Product> products = builder.m_products.ConvertAll(d =>
+			{
+				ProductCatalogItem item = catalog.m_products.Find(p => p.id == d.id);
+				return new Product(d, item == null ? new ProductMetadata() : new ProductMetadata(item.googlePrice.value));
+			});
 			listener.OnInitialized(new StandInStore.Controller(listener, products), StandInStore.Instance);
 		}
 	}

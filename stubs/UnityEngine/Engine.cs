@@ -537,9 +537,26 @@ namespace UnityEngine
 				{
 					if (f.DeclaringType == typeof(Component) || f.DeclaringType == typeof(Behaviour) && f.Name != "m_enabled")
 						continue;
+					if (map != null && !Serialized(f))
+						continue;
 					f.SetValue(to, Remap(f.GetValue(from), map));
 				}
 			return to;
+		}
+
+		// What Unity's serializer holds of a script, and so what the copy gets: its public and [SerializeField] fields of the types it can
+		// hold (no dictionaries, queues, sets or delegates). The script's other fields keep the copy's own initial values. The stand-in's
+		// own components are copied whole.
+		static bool Serialized(FieldInfo f)
+		{
+			if (f.DeclaringType.Assembly == typeof(Engine).Assembly)
+				return true;
+			if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
+				return false;
+			Type t = f.FieldType;
+			if (t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) || t == typeof(string))
+				return true;
+			return typeof(Object).IsAssignableFrom(t) || (t.IsPrimitive || t.IsEnum || t.IsSerializable) && !typeof(IEnumerable).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t);
 		}
 
 		static object Remap(object value, Dictionary<Object, Object> map)
@@ -548,6 +565,9 @@ namespace UnityEngine
 				return value;
 			if (value is Object o)
 				return map.TryGetValue(o, out Object copy) ? copy : value;
+			// a serialized class value is the copy's own, as Unity's serializer rebuilds it
+			if (value.GetType().IsClass && value.GetType().IsSerializable && !(value is string) && !(value is Delegate) && !(value is IEnumerable))
+				return CopyFields(value, Activator.CreateInstance(value.GetType(), true), map);
 			if (value is Array a && typeof(Object).IsAssignableFrom(a.GetType().GetElementType()))
 			{
 				Array copy = (Array)a.Clone();

@@ -20,7 +20,7 @@ public class UICurrencyText : MonoBehaviour
 
     private Coroutine m_tickRoutine;
 
-    private void Start()
+    private void Awake()
     {
         m_origScale = transform.localScale;
 

@@ -392,7 +392,7 @@ public class MenuController : MonoBehaviour {
 			case RateMeStatus.NotAsked:
                 break;
             case RateMeStatus.AskedChecked:
-				m_rateMeStatus = RateMeStatus.AskedHappy;
+				m_rateMeStatus = RateMeStatus.AskedUnhappy;
 				m_messageManager.CreateMessage(m_rateMeMessage, "Rate Us Title", "Rate Us Fail", "Rate Us Fail Yes", "Rate Us Fail No");
 				break;
             case RateMeStatus.AskedHappy:

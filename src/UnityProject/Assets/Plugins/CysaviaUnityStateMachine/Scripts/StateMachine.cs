@@ -22,7 +22,7 @@ public class StateMachine : ScriptableObject
 		
 		var timeInStateVar = new Variable();
 		timeInStateVar.name = "timeInState";
-		timeInStateVar.typeName = "System.Single, mscorlib, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
+		timeInStateVar.typeName = typeof(float).AssemblyQualifiedName;
 
 		m_variables = new List<Variable> { timeInStateVar }; 
 	}

@@ -1,0 +1,716 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// J6 to J11 and J40: the garage, the car shop, customising, perks, level-up prizes and the debug tools, on a game booted to the main menu.
+public class GarageTests : SceneTest
+{
+	const string Crate = "CHESTCARCompactV3";
+
+	Bootstrap m_game;
+	UIBlockingMessageManager m_messages;
+
+	InventoryManager Inventory
+	{
+		get { return m_game.InventoryManager; }
+	}
+
+	PlayfabManager Account
+	{
+		get { return m_game.PlayfabManager; }
+	}
+
+	// A returning player (tutorial done) whose garage holds these cars ("rarity perks slots": the rarity letter, perk names and perk
+	// slot letters kept in each car item's data as the game keeps it), with the coins, gems and XP given; the title sells crates of
+	// compact cars (its other title data and catalog are each test's own); the inventory prefab holds the four car rarities and the
+	// accessories given.
+	void Boot(string[] cars, int coins = 0, int gems = 0, int xp = 0, bool admin = false, Action<InventoryManager> accessories = null)
+	{
+		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = Crate, ItemClass = "Car", VirtualCurrencyPrices = new Dictionary<string, uint> { { "CN", 100 } } });
+		PlayFabClientAPI.StandInVirtualCurrencies = new Dictionary<string, int> { { "CN", coins }, { "GM", gems }, { "XP", xp } };
+		foreach (string car in cars)
+		{
+			PlayFabClientAPI.StandInNewPlayerItems.Add(Crate);
+		}
+		PlayerPrefs.SetString("PlayFabCustomID", "player");
+		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true }, login =>
+		{
+			if (admin)
+			{
+				PlayFabClientAPI.StandInUpdateReadOnlyData(login.PlayFabId, new Dictionary<string, string> { { "Admin", "true" } });
+			}
+			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null);
+			PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), inventory =>
+			{
+				for (int i = 0; i < cars.Length; i++)
+				{
+					string[] car = cars[i].Split(' ');
+					Dictionary<string, string> data = new Dictionary<string, string>
+					{
+						{ "Body", "Compact,0,0," + car[0] + "," + (car.Length > 2 ? car[2] : "") },
+						{ "Components", "" },
+						{ "Custom", i + ",0,-1,-1," + i + ",-1,-1,0,0" },
+						{ "Facade", "0,0,0,1,2" },
+						{ "Rarity", car[0] },
+						{ "Perks", car.Length > 1 ? car[1] : "" }
+					};
+					PlayFabClientAPI.UpdateUserInventoryItemCustomData(new UpdateUserInventoryItemDataRequest { ItemInstanceId = inventory.Inventory[i].ItemInstanceId, Data = data }, null, null);
+				}
+			}, null);
+		}, null);
+		Engine.Frames(4);
+
+		m_game = LoadingScene.Build();
+		InventoryManager prefab = Get<InventoryManager>(m_game, "m_inventoryManagerPrefab");
+		string[] rarities = { "Common", "Special", "Rare", "Legendary" };
+		prefab.m_carValues = new InventoryManager.CarValue[rarities.Length];
+		for (int i = 0; i < rarities.Length; i++)
+		{
+			RarityProperties rarity = ScriptableObject.CreateInstance<RarityProperties>();
+			rarity.m_name = rarities[i];
+			rarity.m_sellXPValue = 100 * (i + 1);
+			prefab.m_carValues[i] = new InventoryManager.CarValue { m_rarityProperties = rarity, m_rarityIndex = i };
+		}
+		if (accessories != null)
+		{
+			accessories(prefab);
+		}
+		for (int frame = 0; frame < 300 && m_game.PhotonManager == null; frame++)
+		{
+			Engine.Frame();
+		}
+		Engine.Frame();
+		m_messages = Messages();
+	}
+
+	// Builds a menu object as the scene holds it, its serialized fields set before it wakes: the game's parts it points at as the
+	// test gives them, the rest (objects, texts, images, art) blank.
+	static T Build<T>(string name, Action<T> fields = null, Transform parent = null) where T : Component
+	{
+		GameObject g = new GameObject(name);
+		g.SetActive(false);
+		if (parent != null)
+		{
+			g.transform.SetParent(parent, false);
+		}
+		T component = g.AddComponent<T>();
+		List<FieldInfo> serialized = new List<FieldInfo>();
+		for (Type t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+		{
+			serialized.AddRange(Array.FindAll(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly), f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null));
+		}
+		object[] initial = serialized.ConvertAll(f => f.GetValue(component)).ToArray();
+		if (fields != null)
+		{
+			fields(component);
+		}
+		for (int i = 0; i < serialized.Count; i++)
+		{
+			FieldInfo f = serialized[i];
+			Type type = f.FieldType;
+			object value = f.GetValue(component);
+			if (type == typeof(AnimationCurve) && value == initial[i])
+			{
+				f.SetValue(component, Line());
+			}
+			else if (value != null)
+			{
+			}
+			else if (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly != typeof(Bootstrap).Assembly)
+			{
+				GameObject part = new GameObject(f.Name);
+				part.transform.SetParent(g.transform, false);
+				f.SetValue(component, type == typeof(GameObject) ? part : type == typeof(Transform) ? part.transform : (object)(part.GetComponent(type) ?? part.AddComponent(type)));
+			}
+			else if (type == typeof(Material))
+			{
+				f.SetValue(component, new Material { name = f.Name });
+			}
+			else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+			{
+				f.SetValue(component, typeof(ScriptableObject).GetMethod("CreateInstance").MakeGenericMethod(type).Invoke(null, null));
+			}
+		}
+		g.SetActive(true);
+		return component;
+	}
+
+	static AnimationCurve Line()
+	{
+		return new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+	}
+
+	static Button3D Button(string name, Transform parent = null)
+	{
+		return Build<Button3D>(name, button =>
+		{
+			GameObject visual = new GameObject(name + "Visual", typeof(Image));
+			visual.transform.SetParent(button.transform, false);
+			Set(button, "m_buttonVisual", visual);
+		}, parent);
+	}
+
+	// The menu's message manager, with a prefab of each of its popups.
+	static UIBlockingMessageManager Messages()
+	{
+		GameObject g = new GameObject("Messages");
+		g.SetActive(false);
+		UIBlockingMessageManager messages = g.AddComponent<UIBlockingMessageManager>();
+		messages.m_genericMessageTemplate = Popup("Generic", messages);
+		messages.m_loadingSwirlMessageTemplate = Popup("Loading", messages);
+		messages.m_notEnoughCoins = Popup("NotEnoughCoins", messages);
+		messages.m_notEnoughGems = Popup("NotEnoughGems", messages);
+		messages.m_genericError = Popup("Error", messages);
+		messages.m_levelUp = Popup("LevelUp", messages);
+		g.SetActive(true);
+		return messages;
+	}
+
+	static UIMenuGenericMessagePopUp Popup(string name, UIBlockingMessageManager messages)
+	{
+		UIMenuGenericMessagePopUp popup = GameObject.CreatePrefab(name).AddComponent<UIMenuGenericMessagePopUp>();
+		Set(popup, "m_blockingMessageManager", messages);
+		Set(popup, "m_PopInTime", 0.2f);
+		Set(popup, "m_PopOutTime", 0.2f);
+		foreach (string curve in new[] { "m_popInAnimation", "m_popOutAnimation", "m_backingFadeInAnimation", "m_backingFadeOutAnimation" })
+		{
+			Set(popup, curve, Line());
+		}
+		Set(popup, "m_button", Button("Button", popup.transform));
+		Set(popup, "m_button2", Button("Button2", popup.transform));
+		Placeholders.Fill(popup, 0);
+		return popup;
+	}
+
+	// The popup shown now (the front of the queue), or null.
+	UIMenuGenericMessagePopUp Shown()
+	{
+		Queue queue = Get<Queue>(m_messages, "m_messages");
+		return queue.Count == 0 ? null : (UIMenuGenericMessagePopUp)queue.Peek();
+	}
+
+	static string Heading(UIMenuGenericMessagePopUp popup)
+	{
+		return Get<Text>(popup, "m_headingText").text;
+	}
+
+	Car CarPrefab
+	{
+		get { return Get<Car>(m_game, "m_carPrefab"); }
+	}
+
+	// The showroom: the current car on its stand (the local player's car in the menu), and the switcher that slides cars on and off it.
+	UISwitchCars Showroom()
+	{
+		UICarController stand = Build<UICarController>("CarStand", controller =>
+		{
+			Set(controller, "m_prefab", CarPrefab);
+			Set(controller, "m_car", UnityEngine.Object.Instantiate(CarPrefab, controller.transform));
+		});
+		return Build<UISwitchCars>("SwitchCars", switcher =>
+		{
+			Set(switcher, "m_carStand", stand.transform);
+			Set(switcher, "m_carController", stand);
+			Set(switcher, "m_animTime", 0.5f);
+			Set(switcher, "m_offscreenX", 10f);
+		});
+	}
+
+	// The garage screen: a car button (with the car it shows) and an empty slot, the templates of its list.
+	UIMyCarsMenu Garage(UISwitchCars switcher)
+	{
+		return Build<UIMyCarsMenu>("MyCars", menu =>
+		{
+			Transform list = new GameObject("List").transform;
+			list.SetParent(menu.transform, false);
+			Set(menu, "m_carListButton", Build<UICarListButton>("CarButton", button =>
+			{
+				Set(button, "m_car", UnityEngine.Object.Instantiate(CarPrefab, button.transform));
+				Set(button, "m_imageGradient", Build<UIImageGradient>("Gradient", gradient => gradient.gameObject.AddComponent<Image>(), button.transform));
+				Set(button, "m_myCarsMenu", menu);
+				Set(button, "m_switchCars", switcher);
+				Set(button, "m_yourCarScreen", Build<UIYourCarScreen>("YourCar"));
+			}, list));
+			Set(menu, "m_emptySlot", Build<UIEmptyCarSlot>("EmptySlot", null, list));
+		});
+	}
+
+	static List<UICarListButton> Buttons(UIMyCarsMenu garage)
+	{
+		return Get<List<UICarListButton>>(garage, "m_buttons");
+	}
+
+	// The car shop's crate screen, showing the crate of compact cars.
+	UICarSequence CarSequence()
+	{
+		return Build<UICarSequence>("CarSequence", sequence =>
+		{
+			Set(sequence, "m_messageManager", m_messages);
+			Set(sequence, "m_notEnoughSpaceMessage", Popup("NotEnoughSpace", m_messages));
+			sequence.m_purchaseID = Crate;
+		});
+	}
+
+	static EquipItemProperties Accessory(string name, InventoryManager.ItemGroup group)
+	{
+		EquipItemProperties item = ScriptableObject.CreateInstance<EquipItemProperties>();
+		item.name = name;
+		item.m_group = group;
+		item.m_sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+		return item;
+	}
+
+	// Puts accessories on one of the inventory prefab's lists ("m_wheelItems", "m_alwaysGiveList", ...).
+	static void Add(InventoryManager inventory, string list, params EquipItemProperties[] items)
+	{
+		Get<List<EquipItemProperties>>(inventory, list).AddRange(items);
+	}
+
+	// The menu's walls, the current one showing a canvas.
+	static WallController Walls()
+	{
+		WallController walls = Build<WallController>("Walls");
+		walls.m_currentCanvas = Build<CanvasController>("Canvas", canvas => Set(canvas, "m_wallController", walls), walls.transform);
+		return walls;
+	}
+
+	UICarSlotManager SlotOffer()
+	{
+		return Build<UICarSlotManager>("SlotOffer", slots =>
+		{
+			Set(slots, "m_wallController", Walls());
+			Set(slots, "m_blockingMessageManager", m_messages);
+			Set(slots, "m_error", Popup("SlotError", m_messages));
+		});
+	}
+
+	// J6: the garage lists the cars, the current one highlighted, and the free slots.
+	[Fact]
+	public void TheGarageListsTheCarsAndTheFreeSlots()
+	{
+		PlayFabClientAPI.StandInTitleData["StartingSlots"] = "3";
+		Boot(new[] { "C", "C" });
+
+		UIMyCarsMenu garage = Garage(Showroom());
+		Engine.Frames(2);
+
+		List<UICarListButton> buttons = Buttons(garage);
+		Assert.Equal(2, buttons.Count);
+		Assert.True(Get<Image>(buttons[0], "m_highlight").gameObject.activeSelf);
+		Assert.False(Get<Image>(buttons[1], "m_highlight").gameObject.activeSelf);
+		Assert.Single(Get<List<UIEmptyCarSlot>>(garage, "m_emptySlots"));
+	}
+
+	// J6: a car moved up the list is stored in its new place.
+	[Fact]
+	public void ACarMovedUpIsSavedInItsNewPlace()
+	{
+		Boot(new[] { "C", "C" });
+		UIMyCarsMenu garage = Garage(Showroom());
+		List<UICarListButton> buttons = Buttons(garage);
+		CarInstanceDefinition second = Inventory.CarList[1];
+
+		garage.EnableEdit();
+		buttons[1].SwitchUp();
+		garage.SaveCarOrder();
+		Engine.Frames(3);
+
+		Assert.Equal(0, buttons[1].transform.GetSiblingIndex() - buttons[0].transform.GetSiblingIndex() + 1);
+		Assert.Equal("0", Stored(second)["Custom"].Split(',')[4]);
+		Assert.Equal("1", Stored(Inventory.CarList[0])["Custom"].Split(',')[4]);
+	}
+
+	// J6: the first car cannot go up, nor the last down.
+	[Fact]
+	public void TheEndsOfTheListDoNotMoveOut()
+	{
+		Boot(new[] { "C", "C" });
+		UIMyCarsMenu garage = Garage(Showroom());
+		List<UICarListButton> buttons = Buttons(garage);
+
+		garage.EnableEdit();
+		buttons[0].SwitchUp();
+		buttons[1].SwitchDown();
+		garage.SaveCarOrder();
+		Engine.Frames(3);
+
+		Assert.Equal(0, garage.GetGarageIndex(Inventory.CarList[0]));
+		Assert.Equal(1, garage.GetGarageIndex(Inventory.CarList[1]));
+		Assert.Equal("0", Stored(Inventory.CarList[0])["Custom"].Split(',')[4]);
+	}
+
+	// J6: the car chosen in the garage becomes the current car, kept with the account, and slides onto the stand.
+	[Fact]
+	public void TheCarChosenSlidesOntoTheStand()
+	{
+		Boot(new[] { "C", "C" });
+		UISwitchCars switcher = Showroom();
+		Transform stand = Get<Transform>(switcher, "m_carStand");
+		List<UICarListButton> buttons = Buttons(Garage(switcher));
+		CarInstanceDefinition second = Inventory.CarList[1];
+
+		buttons[1].SwitchCar();
+		Engine.RunFor(0.25f);
+		Assert.True(stand.localPosition.x > 0f);
+		Engine.RunFor(1.5f);
+
+		Assert.Same(second, Inventory.CurrentCar);
+		Assert.Same(second, Car.LocalPlayerCar.m_carDefinition);
+		Assert.Equal(0f, stand.localPosition.x);
+		Account.RequestUserData();
+		Engine.Frames(4);
+		Assert.Same(second, Inventory.CurrentCar);
+	}
+
+	// J6: choosing the current car again changes nothing.
+	[Fact]
+	public void ChoosingTheCurrentCarDoesNothing()
+	{
+		Boot(new[] { "C", "C" });
+		UISwitchCars switcher = Showroom();
+		Car shown = Car.LocalPlayerCar;
+		List<UICarListButton> buttons = Buttons(Garage(switcher));
+
+		buttons[0].SwitchCar();
+		Engine.RunFor(0.25f);
+
+		Assert.Equal(0f, Get<Transform>(switcher, "m_carStand").localPosition.x);
+		Assert.Same(shown, Car.LocalPlayerCar);
+	}
+
+	// J7: the only car cannot be sold.
+	[Fact]
+	public void TheOnlyCarCannotBeSold()
+	{
+		Boot(new[] { "C" });
+		UICarSequence sequence = CarSequence();
+
+		sequence.SellButtonPressed();
+		Engine.Frames(2);
+
+		Assert.Equal("Cannot Sell Car", Heading(Shown()));
+		Assert.Equal(1, Inventory.CarCount);
+	}
+
+	// J8: a crate is not opened where the garage has no free slot, nor where the coins are short.
+	[Fact]
+	public void ACrateIsNotBoughtIntoAFullGarage()
+	{
+		Boot(new[] { "C" }, coins: 500);
+
+		CarSequence().BeginSequence();
+		Engine.Frames(2);
+
+		Assert.Equal("NotEnoughSpace(Clone)", Shown().name);
+		Assert.Equal(500, Account.GetCurrency("CN"));
+		Assert.Equal(1, Inventory.CarCount);
+	}
+
+	[Fact]
+	public void ACrateIsNotBoughtWithoutItsPrice()
+	{
+		PlayFabClientAPI.StandInTitleData["StartingSlots"] = "2";
+		Boot(new[] { "C" }, coins: 99);
+
+		CarSequence().BeginSequence();
+		Engine.Frames(2);
+
+		Assert.Equal("NotEnoughCoins(Clone)", Shown().name);
+		Assert.Equal(99, Account.GetCurrency("CN"));
+		Assert.Equal(1, Inventory.CarCount);
+	}
+
+	// J8: a garage slot is bought with gems (10, the title's default first price), the wait popup closes and the wall is shown again.
+	[Fact]
+	public void AGarageSlotIsBoughtWithGems()
+	{
+		Boot(new[] { "C" }, gems: 15);
+		UICarSlotManager offer = SlotOffer();
+		Assert.Equal("10", Get<Text>(offer, "m_priceText").text);
+
+		offer.AttemptPurchase();
+		Engine.RunFor(1f);
+
+		Assert.Equal(2, Inventory.CarSlots);
+		Assert.Equal(5, Account.Gems);
+		Assert.Null(Shown());
+		// the slot is kept with the account
+		Account.RequestUserData();
+		Engine.Frames(4);
+		Assert.Equal(2, Inventory.CarSlots);
+	}
+
+	[Fact]
+	public void AGarageSlotIsNotBoughtWithoutItsGems()
+	{
+		Boot(new[] { "C" }, gems: 9);
+
+		SlotOffer().AttemptPurchase();
+		Engine.RunFor(1f);
+
+		Assert.Equal("NotEnoughGems(Clone)", Shown().name);
+		Assert.Equal(1, Inventory.CarSlots);
+		Assert.Equal(9, Account.Gems);
+	}
+
+	[Fact]
+	public void NoSlotIsOfferedOnceTheGarageHasTheMost()
+	{
+		PlayFabClientAPI.StandInTitleData["MaxSlots"] = "1";
+		Boot(new[] { "C" }, gems: 100);
+
+		Assert.False(SlotOffer().gameObject.activeSelf);
+	}
+
+	// J9: an accessory the player does not own stays off the car.
+	[Fact]
+	public void AnAccessoryNotOwnedIsNotEquipped()
+	{
+		EquipItemProperties locked = Accessory("GoldWheels", InventoryManager.ItemGroup.Wheels);
+		Boot(new[] { "C" }, accessories: inventory => Add(inventory, "m_wheelItems", locked));
+		UIInventoryItemButton button = Build<UIInventoryItemButton>("GoldWheels", b => b.m_item = locked);
+
+		button.EquipItem();
+
+		Assert.Equal(0, Inventory.CurrentCar.m_wheels);
+		Assert.False(Inventory.IsEquipped(locked));
+	}
+
+	// J9: a horn owned goes on the car; its tick moves to it and the horn's emoji is shown.
+	[Fact]
+	public void AHornOwnedIsEquippedAndShown()
+	{
+		EquipItemProperties[] horns = { Accessory("Trumpet", InventoryManager.ItemGroup.Horns), Accessory("Klaxon", InventoryManager.ItemGroup.Horns) };
+		Boot(new[] { "C" }, accessories: inventory =>
+		{
+			Add(inventory, "m_hornItems", horns);
+			Add(inventory, "m_alwaysGiveList", horns);
+		});
+		UIPartMenu menu = Build<UIPartMenu>("Horns");
+		UIShowHorn display = Build<UIShowHorn>("HornDisplay", d => Set(d, "m_animTime", 0.5f));
+		UIDecalInventoryItem[] buttons = Array.ConvertAll(horns, horn => Build<UIDecalInventoryItem>(horn.name, b =>
+		{
+			b.m_item = horn;
+			Set(b, "m_isHorn", true);
+			Set(b, "m_partMenu", menu);
+			Set(b, "m_displayHorn", display);
+		}, menu.transform));
+
+		buttons[1].EquipItem();
+		Engine.Frame();
+
+		Assert.Equal(Inventory.GetItemList(InventoryManager.ItemGroup.Horns).IndexOf(horns[1]), Inventory.CurrentCar.m_horn);
+		Assert.False(buttons[0].m_tick.activeSelf);
+		Assert.True(buttons[1].m_tick.activeSelf);
+		Assert.Same(horns[1].m_sprite, Get<Image>(display, "m_emoji").sprite);
+	}
+
+	// J10: a tune-up the coins do not cover is not started.
+	[Fact]
+	public void ATuneUpNeedsItsCoins()
+	{
+		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = "UPGRADECAR_C", VirtualCurrencyPrices = new Dictionary<string, uint> { { "CN", 50 } } });
+		Boot(new[] { "C" }, coins: 49);
+		UITuneUpShowroom showroom = Build<UITuneUpShowroom>("TuneUp", t =>
+		{
+			Set(t, "m_carRotator", Build<CarRotationUI>("Rotator"));
+			Set(t, "m_messageManager", m_messages);
+		});
+
+		showroom.TuneUp();
+		Engine.RunFor(1f);
+
+		Assert.Equal("NotEnoughCoins(Clone)", Shown().name);
+		Assert.Equal("C", Inventory.CurrentCar.m_rarity);
+		Assert.Equal(49, Account.GetCurrency("CN"));
+	}
+
+	// J11: the prizes of a level: locked below it; on reaching it the padlock explodes once, and after that the prize is just unlocked.
+	UICheckForLevel LevelPrize(LevelRewardProperties reward, GameObject locked, GameObject unlocked, Button3D button)
+	{
+		return Build<UICheckForLevel>("LevelPrize", check =>
+		{
+			Set(check, "m_levelReward", reward);
+			Set(check, "m_locked", new[] { locked });
+			Set(check, "m_unlocked", new[] { unlocked });
+			Set(check, "m_button", button);
+			Set(check, "m_hasExplodeSequence", true);
+			Set(check, "m_cam", Build<UICameraShakeable>("Camera", cam => cam.gameObject.AddComponent<Camera>()));
+		});
+	}
+
+	static LevelRewardProperties Reward(int level)
+	{
+		LevelRewardProperties reward = ScriptableObject.CreateInstance<LevelRewardProperties>();
+		reward.name = "GoldWheels";
+		reward.m_unlocksAtLevel = level;
+		return reward;
+	}
+
+	[Fact]
+	public void APrizeIsLockedBelowItsLevel()
+	{
+		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[100,250]";
+		Boot(new[] { "C" }, xp: 150);
+		GameObject locked = new GameObject("Padlock");
+		GameObject unlocked = new GameObject("Prize");
+		Button3D button = Button("Choose");
+
+		LevelPrize(Reward(2), locked, unlocked, button);
+		Engine.Frames(2);
+
+		Assert.True(locked.activeSelf);
+		Assert.False(unlocked.activeSelf);
+		Assert.True(button.isDisabled);
+	}
+
+	[Fact]
+	public void ThePadlockOfAPrizeReachedExplodesOnce()
+	{
+		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[100,250]";
+		Boot(new[] { "C" }, xp: 260);
+		GameObject locked = new GameObject("Padlock");
+		GameObject unlocked = new GameObject("Prize");
+		Button3D button = Button("Choose");
+
+		UICheckForLevel check = LevelPrize(Reward(2), locked, unlocked, button);
+		Engine.Frames(2);
+		Assert.True(locked.activeSelf);
+		Assert.True(button.isDisabled);
+		Engine.RunFor(4f);
+		Assert.False(locked.activeSelf);
+		Assert.True(unlocked.activeSelf);
+		Assert.False(button.isDisabled);
+
+		check.gameObject.SetActive(false);
+		check.gameObject.SetActive(true);
+		Engine.Frames(2);
+		Assert.False(locked.activeSelf);
+		Assert.True(unlocked.activeSelf);
+	}
+
+	// J11: a prize box gives an accessory at random; one already owned shows "Try Again" and is not given twice.
+	[Fact]
+	public void APrizeAlreadyOwnedSaysTryAgain()
+	{
+		EquipItemProperties aerial = Accessory("Aerial1", InventoryManager.ItemGroup.Aerials);
+		Boot(new[] { "C" }, accessories: inventory =>
+		{
+			// the box's one prize: the aerial (the wheels the host gives are standard, not prizes)
+			inventory.GetItemList(InventoryManager.ItemGroup.Wheels).ForEach(wheels => wheels.m_unlockable = false);
+			Add(inventory, "m_aerialItems", aerial);
+		});
+		GameObject part = new GameObject("UnlockedPart");
+		part.SetActive(false);
+		UIPurchaseSequence box = Build<UIPurchaseSequence>("PrizeBox", b => Set(b, "m_unlockedPart", part));
+		UIUnlockedPart unlocked = Build<UIUnlockedPart>("Part", p =>
+		{
+			Set(p, "m_sequence", box);
+			Set(p, "m_rarity", new[] { ScriptableObject.CreateInstance<RarityProperties>() });
+			Set(p, "m_particleEffects", new[] { new GameObject("Sparkle") });
+		}, part.transform);
+		Engine.RunFor(1.5f);
+		Assert.Equal("New Accessory", Get<Text>(unlocked, "m_headingText").text);
+		Assert.True(Inventory.HasItem(aerial));
+
+		box.gameObject.SetActive(false);
+		box.gameObject.SetActive(true);
+		Engine.RunFor(1.5f);
+
+		Assert.Equal("Try Again", Get<Text>(unlocked, "m_headingText").text);
+		Assert.True(Get<GameObject>(unlocked, "m_duplicateInfo").activeSelf);
+		Assert.Equal(1, Inventory.GetUnlockedCount(InventoryManager.ItemGroup.Aerials));
+	}
+
+	// The player's game in a room of the local server; the events it sends there.
+	List<byte> InRoom()
+	{
+		Resources.Put("Constant", ScriptableObject.CreateInstance<Constant>());
+		List<byte> sent = new List<byte>();
+		PhotonNetwork.OnEventCall += (code, content, sender) => sent.Add(code);
+		m_game.PhotonManager.JoinRandomRoom();
+		Engine.Frames(10);
+		return sent;
+	}
+
+	UIDebugSmashables SmashablesDebugButton()
+	{
+		return Build<UIDebugSmashables>("DebugSmashables", d =>
+		{
+			Set(d, "m_numberOfClicks", 3);
+			Set(d, "m_clickTime", 0.5f);
+		});
+	}
+
+	// The car item's data as the account keeps it.
+	Dictionary<string, string> Stored(CarInstanceDefinition car)
+	{
+		Dictionary<string, string> data = null;
+		PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), result => data = result.Inventory.Find(item => item.ItemInstanceId == car.m_playfabID).CustomData, null);
+		Engine.Frame();
+		return data;
+	}
+
+	// J40: three quick taps on the debug button have an admin's game ask the server to check the smashables (event 106); an admin
+	// uploads the car as edited.
+	[Fact]
+	public void AnAdminsDebugToolsReachTheServer()
+	{
+		Boot(new[] { "C" }, admin: true);
+		List<byte> sent = InRoom();
+		UIDebugSmashables button = SmashablesDebugButton();
+
+		for (int tap = 0; tap < 3; tap++)
+		{
+			button.Clicked();
+			Engine.Frames(5);
+		}
+		Inventory.CurrentCar.m_color = 9;
+		Build<UIDebugPersonalize>("DebugPersonalize").UploadCar();
+		Engine.Frames(3);
+
+		Assert.Contains((byte)106, sent);
+		Assert.StartsWith("9,", Stored(Inventory.CurrentCar)["Custom"]);
+	}
+
+	[Fact]
+	public void TheDebugToolsRefuseAPlayerWhoIsNoAdmin()
+	{
+		Boot(new[] { "C" });
+		List<byte> sent = InRoom();
+		UIDebugSmashables button = SmashablesDebugButton();
+
+		for (int tap = 0; tap < 3; tap++)
+		{
+			button.Clicked();
+			Engine.Frames(5);
+		}
+		Inventory.CurrentCar.m_color = 9;
+		Build<UIDebugPersonalize>("DebugPersonalize").UploadCar();
+		Engine.Frames(3);
+
+		Assert.True(Logged(LogType.Log, "No Admin rights"));
+		Assert.DoesNotContain((byte)106, sent);
+		Assert.StartsWith("0,", Stored(Inventory.CurrentCar)["Custom"]);
+	}
+
+	// J40: the tuning imported (title data's form, {"ID":value,...}) replaces the constants it names; the others keep their values.
+	[Fact]
+	public void ImportedTuningReplacesTheConstantsItNames()
+	{
+		Resources.Put("Constant", ScriptableObject.CreateInstance<Constant>());
+
+		Constant.Import("{\"MaxHP\":150,\"BoostMax\":5,\"FstPlcPntMul\":0.3}");
+
+		Assert.Equal(150f, Constant.MaxHealth);
+		Assert.Equal(5, Constant.BoostsMax);
+		Assert.Equal(0.3f, Constant.FirstPlacePointsMultiplier);
+		Assert.Equal(5, Constant.MaxDailyGems);
+	}
+}

@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// J2-J5: the main menu's popups, news and ticker; navigation, back, quit, rate-me and links; the nickname; popups and toasts.
+public class MenuTests : MenuScene
+{
+	// J2
+	[Fact]
+	public void TheMainMenuPlaysItsMusicShowsTheNewsAndScrollsTheTicker()
+	{
+		PlayFabClientAPI.StandInTitleData["Ticker"] = "Double coins this weekend!";
+		PlayFabClientAPI.StandInTitleNews.Add(new TitleNewsItem { Title = "Season 2", Body = "New cars are in the shop", Timestamp = DateTime.UtcNow });
+		Bootstrap bootstrap = Boot();
+		MainMenu scene = Menu();
+		UIMarqueeText ticker = Make<UIMarqueeText>("Ticker", scene.Root.transform);
+		ticker.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(400, 40);
+		Text text = Make<Text>("TickerText", ticker.transform);
+		text.gameObject.AddComponent<RectTransform>();
+		Set(ticker, "m_text", text.gameObject);
+		Set(ticker, "m_scrollSpeed", 100f);
+		Set(ticker, "m_messageGap", 20f);
+
+		scene.Open();
+		Engine.RunFor(1f);
+
+		Assert.Equal("MainMenu", bootstrap.MasterPlaylist.GetComponentInChildren<DarkTonic.MasterAudio.PlaylistController>().PlaylistName);
+		Assert.Equal(new[] { "New Content", "New cars are in the shop" }, Queued(scene.Messages));
+		Transform copy = ticker.transform.GetChild(1);
+		Assert.Equal("Double coins this weekend!", copy.GetComponent<Text>().text);
+		Assert.InRange(text.transform.localPosition.x, -110f, -90f);
+		Assert.Equal(text.transform.localPosition.x + text.preferredWidth + 20f, copy.localPosition.x, 3);
+	}
+
+	[Fact]
+	public void APlayerWithoutANicknameIsSentToTheUsernameScreenWithNoWayBack()
+	{
+		Boot(nickname: null);
+		MainMenu scene = Menu().Open();
+
+		Assert.True(scene.UsernameMenu.activeInHierarchy);
+		Assert.False(scene.UsernameBack.activeSelf);
+	}
+
+	[Fact]
+	public void AnOutdatedGameUnderMaintenanceAfterADroppedGameShowsEachStatusInTurn()
+	{
+		PlayFabClientAPI.StandInTitleData["MinGameVersion"] = "2";
+		PlayFabClientAPI.StandInTitleData["Maintenance"] = "true";
+		Bootstrap bootstrap = Boot();
+		bootstrap.m_showDisconnectError = true;
+		MainMenu scene = Menu().Open();
+
+		Assert.Equal(new[] { "Update Required", "Maintenance", "Player Disconnected", "New Content" }, Queued(scene.Messages));
+		Assert.True(scene.Messages.transform.Find("Update Required(Clone)").gameObject.activeSelf);
+		scene.Messages.DismissMessage();
+		Engine.RunFor(0.5f);
+		// only an admin may close the maintenance popup
+		Transform maintenance = Front(scene.Messages).transform;
+		Assert.Equal("Maintenance", Front(scene.Messages).Style);
+		Assert.False(maintenance.Find("MessageRect/Buttons").gameObject.activeSelf);
+		Assert.False(bootstrap.m_showDisconnectError);
+	}
+
+	// J3
+	[Fact]
+	public void TheShowroomSlidesInAndOutButNotWhileTheWallTurns()
+	{
+		Boot();
+		MainMenu scene = Menu().Open();
+		GameObject garage = Child("Garage", scene.Showroom.transform);
+		garage.SetActive(false);
+		UIGoToShowroomCheck goToGarage = Make<UIGoToShowroomCheck>("GarageButton", scene.Root.transform);
+		Set(goToGarage, "m_showroomController", scene.Showroom);
+		Set(goToGarage, "m_showRoom", garage);
+		Set(goToGarage, "m_menuController", scene.Controller);
+		Set(goToGarage, "m_wallController", scene.Wall);
+
+		scene.Wall.GoToWallByMenu(Canvas("Settings", scene.Wall, 1));
+		goToGarage.TryGoToShowroom();
+		Assert.False(garage.activeSelf);
+		Engine.RunFor(0.6f);
+		goToGarage.TryGoToShowroom();
+		Engine.RunFor(0.25f);
+		Assert.True(garage.activeSelf);
+		Assert.InRange(scene.Portrait.transform.position.y, 4f, 6f);
+		Engine.RunFor(0.3f);
+		Assert.Equal(10f, scene.Portrait.transform.position.y, 3);
+
+		scene.Showroom.ExitShowroom();
+		Engine.RunFor(0.6f);
+		Assert.Equal(0f, scene.Portrait.transform.position.y, 3);
+		Assert.False(garage.activeSelf);
+	}
+
+	[Fact]
+	public void LeavingTheShowroomShowsALevelUpThenAsksForARatingOnce()
+	{
+		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[100,250]";
+		PlayFabClientAPI.StandInTitleData["RateMeGames"] = "1";
+		Boot(xp: 150);
+		MainMenu scene = Menu().Open();
+		scene.Messages.DismissMessage(true);
+
+		scene.Controller.ExitShowroom();
+		Assert.Equal(new[] { "Level Up" }, Queued(scene.Messages));
+		Assert.True(scene.BlankShowroom.activeSelf);
+
+		scene.Messages.DismissMessage(true);
+		scene.Controller.ExitShowroom();
+		scene.Controller.ExitShowroom();
+		Assert.Equal(new[] { "Rate Us Check" }, Queued(scene.Messages));
+	}
+
+	[Fact]
+	public void APlayerWhoRatedThisVersionIsNotAskedAgain()
+	{
+		// this version was started before: its new content seen, and rated
+		PlayerPrefs.SetFloat("LastVersion", 1f);
+		PlayerPrefs.SetInt("ShowUpdateContent", 1);
+		PlayerPrefs.SetInt("Rated", 1);
+		PlayFabClientAPI.StandInTitleData["RateMeGames"] = "1";
+		Boot();
+		MainMenu scene = Menu().Open();
+
+		scene.Controller.ExitShowroom();
+
+		Assert.Empty(Queued(scene.Messages));
+	}
+
+	[Fact]
+	public void AHappyPlayerIsSentToTheStoreAndAnUnhappyOneToSupport()
+	{
+		Boot();
+		MainMenu scene = Menu().Open();
+
+		scene.Controller.KickOffRateMe();
+		scene.Controller.RateMeHappy();
+		scene.Controller.RateMeHappy();
+		Assert.Equal("market://details?id=com.drasatec.crashclub", Application.OpenedURLs[0]);
+
+		PlayerPrefs.SetInt("Rated", 0);
+		scene.Controller.KickOffRateMe();
+		scene.Controller.RateMeUnhappy();
+		scene.Controller.RateMeHappy();
+		Assert.Equal(2, Application.OpenedURLs.Count);
+		Assert.StartsWith("mailto:support@helpdesk.example?subject=Driver:%20Feedback", Application.OpenedURLs[1]);
+		Assert.Equal(new[] { "Rate Us Check", "Rate Us Success", "Rate Us Check", "Rate Us Fail" }, Queued(scene.Messages).GetRange(1, 4));
+	}
+
+	[Fact]
+	public void EscapeAsksToQuitAndTheHelpLinkOpensAMailToSupport()
+	{
+		Bootstrap bootstrap = Boot();
+		MainMenu scene = Menu();
+		UIAndroidQuitCaller quit = Make<UIAndroidQuitCaller>("Quit", scene.Root.transform);
+		Set(quit, "m_manager", scene.Messages);
+		Set(quit, "m_message", Popup(scene.Messages, "Quit?"));
+		UIGoToURL help = Make<UIGoToURL>("Help", scene.Root.transform);
+		Set(help, "m_email", "help@crashclub.example");
+		Set(help, "m_subject", "Help me");
+		scene.Open();
+		scene.Messages.DismissMessage(true);
+
+		Input.KeysUp.Add(KeyCode.Escape);
+		Engine.Frame();
+		Input.KeysUp.Clear();
+		help.GoToURL();
+
+		Assert.Equal(new[] { "Quit?" }, Queued(scene.Messages));
+		Assert.False(quit.gameObject.activeSelf);
+		Assert.Equal("mailto:help@crashclub.example?subject=Driver:%20Help%20me&body=%0A%0A---PlayerInfo---%0APlayer%20ID:%20" + bootstrap.PlayfabManager.PlayFabID
+			+ "%0APlatform:%20Stand-in%0AOS:%20" + WWW.EscapeURL(SystemInfo.operatingSystem).Replace("+", "%20"), Application.OpenedURLs[0]);
+	}
+
+	// J4
+	[Fact]
+	public void ANewNicknameIsStoredAndTheNameScreenCloses()
+	{
+		Bootstrap bootstrap = Boot(nickname: null);
+		MainMenu scene = Menu().Open();
+
+		scene.NameEntry.text = "Crusher";
+		scene.Controller.SetName();
+		Assert.Equal(new[] { "Loading" }, Queued(scene.Messages));
+		Engine.RunFor(1f);
+
+		// the loading popup is gone; back in the menu, this version's new content shows
+		Assert.Equal("Crusher", bootstrap.PlayfabManager.Nickname);
+		Assert.Equal(new[] { "New Content" }, Queued(scene.Messages));
+		Assert.False(scene.UsernameMenu.activeSelf);
+	}
+
+	[Fact]
+	public void ANameTooShortTooLongOrTakenIsRefused()
+	{
+		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "other-player", CreateAccount = true },
+			login => PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = "Taken" }, null, null), null);
+		Engine.Frames(3);
+		Bootstrap bootstrap = Boot(nickname: null);
+		MainMenu scene = Menu().Open();
+		scene.Messages.DismissMessage(true);
+		Engine.RunFor(0.5f);
+
+		List<string> refusals = new List<string>();
+		foreach (string name in new[] { "Al", "FourteenLetter", "Taken" })
+		{
+			scene.NameEntry.text = name;
+			scene.Controller.SetName();
+			Engine.RunFor(1f);
+			refusals.AddRange(Queued(scene.Messages));
+			scene.Messages.DismissMessage();
+			Engine.RunFor(0.5f);
+		}
+
+		Assert.Null(bootstrap.PlayfabManager.Nickname);
+		Assert.Equal(new[] { "Too Short", "Too Short", "Profanity" }, refusals);
+		Assert.True(scene.UsernameMenu.activeSelf);
+	}
+
+	// J5
+	[Fact]
+	public void PopupsQueueAndShowOneAtATime()
+	{
+		Boot();
+		MainMenu scene = Menu().Open();
+		UIBlockingMessageManager messages = scene.Messages;
+		messages.DismissMessage(true);
+		Engine.RunFor(0.5f);
+
+		messages.CreateGenericMessage("Shop", "Oops", "Not now", "OK");
+		messages.CreatePrefilledMessage(null);
+		messages.CreateMessage(messages.m_news, "Hello", "Welcome back", "OK", "Later");
+		Engine.RunFor(0.5f);
+		UIMenuGenericMessagePopUp first = Front(messages);
+		Assert.Equal(new[] { "Not now", "Welcome back" }, Queued(messages));
+		Assert.True(first.gameObject.activeSelf);
+		Assert.Equal(Vector3.zero, first.transform.Find("MessageRect").localPosition);
+		Assert.False(messages.transform.Find("News(Clone)").gameObject.activeSelf);
+
+		messages.DismissMessage();
+		Engine.RunFor(0.5f);
+
+		Assert.True(first == null);
+		UIMenuGenericMessagePopUp second = Front(messages);
+		Assert.True(second.gameObject.activeSelf);
+		Assert.True(second.transform.Find("MessageRect/Buttons2").gameObject.activeSelf);
+		Assert.Equal("Later", Get<Text>(second, "m_buttonText2").text);
+	}
+
+	[Fact]
+	public void AToastGrowsAndGoesAndTheOldestOfTooManyIsRetiredEarly()
+	{
+		Make<Camera>("Main Camera").tag = "MainCamera";
+		GameObject template = new GameObject("Toast");
+		template.SetActive(false);
+		UIMessageTemplate toast = template.AddComponent<UIMessageTemplate>();
+		foreach (string part in new[] { "m_singleLine", "m_multiLine", "shine" })
+		{
+			Set(toast, part, Child(part, template.transform));
+		}
+		Set(toast, "m_singleLineText", Make<Text>("Text", template.transform));
+		Set(toast, "m_icon", Make<Image>("Icon", template.transform));
+		Set(toast, "m_backingImage", Make<Image>("Backing", template.transform));
+		UIMessageManager toasts = Make<UIMessageManager>("Toasts");
+		Set(toasts, "m_templateMessage", toast);
+		Set(toasts, "m_messageTime", 2f);
+		Set(toasts, "m_xScale", Linear());
+		Set(toasts, "m_yScale", Linear());
+		Set(toasts, "m_shineX", Linear());
+		Set(toasts, "m_maxScale", 1f);
+		Set(toasts, "m_sprites", new Sprite[11]);
+
+		toasts.CreateMessage(UIMessageManager.MessageSprite.TOKEN, Color.yellow, "Not Enough Tokens");
+		Engine.RunFor(1f);
+		Transform shown = toasts.transform.GetChild(0);
+		Assert.Equal("Not Enough Tokens", shown.GetComponentInChildren<Text>().text);
+		Assert.InRange(shown.localScale.x, 0.4f, 0.6f);
+		Engine.RunFor(1.1f);
+		Assert.Equal(0, toasts.transform.childCount);
+
+		for (int i = 0; i < 10; i++)
+		{
+			toasts.CreateMessage(UIMessageManager.MessageSprite.DEATH, Color.red, "Toast " + i);
+		}
+		Engine.Frames(2);
+		Assert.Equal(9, toasts.transform.childCount);
+		Assert.Equal("Toast 1", toasts.transform.GetChild(0).GetComponentInChildren<Text>().text);
+	}
+}
