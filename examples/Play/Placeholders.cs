@@ -67,8 +67,8 @@ public static class Placeholders
 	public static void CarModels(PropCarMakeModelList cars)
 	{
 		Resources.Put("CarModels/StandardCarParts", Model("StandardCarParts", "Axle", "Suspension"));
-		Resources.Put("CarModels/Wheels", Model("Wheels", "Wheel"));
-		Resources.Put("CarModels/Wheels_Monster", Model("Wheels_Monster", "Wheel"));
+		Resources.Put("CarModels/Wheels", Model("Wheels", "Wheel0", "Wheel1", "Wheel2"));
+		Resources.Put("CarModels/Wheels_Monster", Model("Wheels_Monster", "Wheel0", "Wheel1", "Wheel2"));
 		foreach (CarMakeAndModel car in cars.m_carDefinitionList)
 		{
 			Transform chassis = Model(car.m_chassis, "Body", "DiffNode", "Weapon", "Damage", "Aerial", "Shadow_Body", "BrakeLightL", "BrakeLightR", "SuspensionFrontLeft", "SuspensionBackRight", "Visual_SuspensionFrontLeft", "Visual_SuspensionBackRight");

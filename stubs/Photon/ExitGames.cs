@@ -45,8 +45,8 @@ namespace ExitGames.Client.Photon
 		{
 		}
 
-		// The local server is on this machine: nothing is on the way.
-		public int RoundTripTime { get { return 0; } }
+		// The local server is on this machine: nothing is on the way, unless a test sets a slow line.
+		public int RoundTripTime { get; set; }
 
 		// As Photon: false when the type or the code is taken already.
 		public static bool RegisterType(Type customType, byte code, SerializeMethod serializeMethod, DeserializeMethod constructor)

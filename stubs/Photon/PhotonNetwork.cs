@@ -69,6 +69,7 @@ public static class PhotonNetwork
 		AuthValues = null;
 		PhotonServerSettings = new ServerSettings();
 		player = new PhotonPlayer();
+		networkingPeer.RoundTripTime = 0;
 		PhotonPeer.ResetTypes();
 	}
 

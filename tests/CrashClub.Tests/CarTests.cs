@@ -1,14 +1,758 @@
+using System.Collections.Generic;
+using System.Linq;
+using DarkTonic.MasterAudio;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
+// The car's jobs: J20 drive, J21 build and dress, J22 boost, J23 horn, J24 weapons and healer, J25 damage and death, J26 smash and
+// score, J27 upgrades and shields, J31 network sync; then the rules they rest on.
 public class CarTests : SceneTest
 {
-	[Fact]
-	public void CarScratch()
+	// what the car sends, as the server gets it
+	readonly List<byte> m_sent = new List<byte>();
+	readonly List<object> m_content = new List<object>();
+
+	// The game scene with the local player's car.
+	Car Play()
 	{
-		Game game = GameScene.Build();
-		Car car = Car.LocalPlayerCar;
-		Engine.Frames(5);
+		GameScene.Build();
+		MasterAudio.SoundsPlayed.Clear();
+		PhotonNetwork.OnEventCall += (code, content, sender) =>
+		{
+			m_sent.Add(code);
+			m_content.Add(content);
+		};
+		return Car.LocalPlayerCar;
+	}
+
+	T Sent<T>(byte code)
+	{
+		return (T)m_content[m_sent.IndexOf(code)];
+	}
+
+	// A finger on the screen (the middle unless given), for a frame.
+	static void Tap(Vector3? at = null)
+	{
+		Input.mousePosition = at ?? new Vector3(Screen.width / 2, Screen.height / 2);
+		Input.MouseButtonsHeld.Add(0);
+		Engine.Frame();
+		Input.MouseButtonsHeld.Remove(0);
+		Engine.Frame();
+	}
+
+	// A finger dragged from the middle of the screen, by so many screen heights over some frames, and let go.
+	static void Swipe(float x, float y, int frames)
+	{
+		Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2);
+		Input.MouseButtonsHeld.Add(0);
+		Engine.Frame();
+		for (int frame = 0; frame < frames; frame++)
+		{
+			Input.mousePosition += new Vector3(x, y) * Screen.height / frames;
+			Engine.Frame();
+		}
+		Input.MouseButtonsHeld.Remove(0);
+		Engine.Frame();
+	}
+
+	static void AssertStopped(Car car)
+	{
+		Vector3 stopped = car.transform.position;
+		Engine.RunFor(0.5f);
+		Assert.Equal(stopped, car.transform.position);
+	}
+
+	// J20
+
+	[Fact]
+	public void ATapSetsTheCarGoingASwipeAcrossSteersItAndASwipeDownStopsIt()
+	{
+		Car car = Play();
+
+		Tap();
+		Engine.RunFor(1f);
+		Assert.True(car.transform.position.z > 3f);
+		Assert.Equal(0f, car.transform.rotation.eulerAngles.y, 1);
+
+		Swipe(0.5f, 0f, 30);
+		Assert.InRange(car.transform.rotation.eulerAngles.y, 2f, 90f);
+
+		Swipe(0f, -0.3f, 5);
+		Engine.RunFor(1.5f);
+		AssertStopped(car);
+		Assert.False(Logged(LogType.Exception, ""));
+	}
+
+	[Fact]
+	public void AWallHitHeadOnKicksTheCarAside()
+	{
+		Car car = Play();
+		Tap();
+		Engine.RunFor(1f);
+		GameObject wall = new GameObject("Wall", typeof(BoxCollider));
+		wall.tag = "Walls";
+
+		car.OnCollisionEnter(new Collision { collider = wall.GetComponent<Collider>(), contacts = new[] { new ContactPoint { normal = Vector3.back } } });
+		Engine.RunFor(1f);
+
+		Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(0f, car.transform.rotation.eulerAngles.y)), 60f, 120f);
+	}
+
+	[Fact]
+	public void WithInputOffATapLeavesTheCarStill()
+	{
+		Car car = Play();
+		car.InputEnabled = false;
+
+		Tap();
+		Engine.RunFor(1f);
+
+		Assert.Equal(Vector3.zero, car.transform.position);
+	}
+
+	[Fact]
+	public void OnAHighPingTheCarBrakesToAStop()
+	{
+		Car car = Play();
+		Tap();
+		Engine.RunFor(1f);
+
+		PhotonNetwork.networkingPeer.RoundTripTime = 1000;
+		Engine.RunFor(1.5f);
+
+		AssertStopped(car);
+	}
+
+	// J21
+
+	static Bootstrap Boot()
+	{
+		Bootstrap bootstrap = LoadingScene.Build();
+		for (int frame = 0; frame < 300 && bootstrap.PhotonManager == null; frame++)
+		{
+			Engine.Frame();
+		}
+		return bootstrap;
+	}
+
+	[Fact]
+	public void AGarageCarLoadsItsPartsAndWearsItsPaintDecalAndDirt()
+	{
+		Bootstrap bootstrap = Boot();
+		CarInstanceDefinition definition = bootstrap.InventoryManager.CurrentCar;
+		definition.m_color = 3;
+		definition.m_decal = 0;
+		definition.m_owners = 2;
+
+		Car car = bootstrap.CreateCarForUI(definition, null);
+		Engine.Frames(2);
 		Assert.True(car.IsReady);
+		Assert.Equal("Body (Compact_Body)", car.Body.name);
+		Material paint = car.GetMaterial("CarPaint");
+		Assert.Equal(3 / 64f + 1 / 128f, paint.GetFloat("_BRDFIndex"));
+		Assert.Same(bootstrap.InventoryManager.GetItemList(InventoryManager.ItemGroup.Decals)[0].m_texture, paint.GetTexture("_MainTex"));
+		Assert.Same(bootstrap.InventoryManager.m_ownerDirtinessMap[2].m_texture, paint.GetTexture("_Dirtiness"));
+
+		definition.m_color = 5;
+		definition.m_decal = -1;
+		car.UpdateFromGarageInfo(definition);
+		Assert.Equal(5 / 64f + 1 / 128f, paint.GetFloat("_BRDFIndex"));
+		Assert.False(paint.IsKeywordEnabled("DECALS"));
+	}
+
+	[Fact]
+	public void NoCarIsMadeWithoutADefinitionAndAGarageCarKeepsItsMake()
+	{
+		Bootstrap bootstrap = Boot();
+		Assert.Null(bootstrap.CreateCarForUI(null, null));
+
+		Car car = bootstrap.CreateCarForUI(bootstrap.InventoryManager.CurrentCar, null);
+		Engine.Frames(2);
+		CarMakeAndModel sedan = ScriptableObject.CreateInstance<CarMakeAndModel>();
+		sedan.m_chassis = "Sedan";
+		car.UpdateFromGarageInfo(new CarInstanceDefinition(sedan) { m_owners = 3 });
+
+		Assert.True(Logged(LogType.Error, "Changing MakeAndModel is not supported"));
+		Assert.Equal("Body (Compact_Body)", car.Body.name);
+		Assert.Null(car.GetMaterial("CarPaint").GetTexture("_Dirtiness"));
+	}
+
+	// J22
+
+	static UIBoost BoostButton()
+	{
+		return Game.Instance.BoostButton.transform.parent.GetComponent<UIBoost>();
+	}
+
+	static float Speed(Car car)
+	{
+		Vector3 from = car.transform.position;
+		Engine.RunFor(0.25f);
+		return (car.transform.position - from).magnitude / 0.25f;
+	}
+
+	[Fact]
+	public void BoostSpendsAnAmmoAndSpeedsTheCarUp()
+	{
+		Car car = Play();
+		Tap();
+		Engine.RunFor(1f);
+		float speed = Speed(car);
+
+		BoostButton().Boost();
+		Engine.RunFor(1f);
+
+		Assert.Contains((byte)62, m_sent);
+		Assert.Equal(2, car.BoostAmmo);
+		Assert.True(car.IsBoosting);
+		Assert.True(Speed(car) > speed * 1.2f);
+	}
+
+	[Fact]
+	public void WithoutAmmoOrWhileBoostingTheButtonShakesAndNothingStarts()
+	{
+		Car car = Play();
+		UIBoost boost = BoostButton();
+		boost.Boost();
+		boost.Boost();
+		Assert.Equal(2, car.BoostAmmo);
+		for (int ammo = 1; ammo >= 0; ammo--)
+		{
+			Engine.RunFor(3f);
+			boost.Boost();
+			Assert.Equal(ammo, car.BoostAmmo);
+		}
+		Engine.RunFor(3f);
+
+		boost.Boost();
+		Engine.Frame();
+
+		Assert.False(car.IsBoosting);
+		Assert.Equal(0, car.BoostAmmo);
+		Assert.True(Get<float>(boost, "m_currentShakeTime") > 0f);
+		Assert.Equal(3, m_sent.Count(code => code == 62));
+	}
+
+	// J23
+
+	[Fact]
+	public void TheHornSoundsWithAnEmojiOverTheCarWhileHeld()
+	{
+		Car car = Play();
+		UIEmojiPopUps emoji = Game.Instance.m_emojiPopups;
+
+		emoji.PressedEmojiButton(0);
+		Engine.Frame();
+		Assert.Contains("Horn0", MasterAudio.SoundsPlayed);
+		Assert.Same(car.transform, emoji.GetComponentInChildren<UIEmojiBubble>().m_transformPos);
+
+		Engine.RunFor(1f);
+		emoji.ReleasedEmojiButton(0);
+		Engine.Frame();
+		Assert.False(car.IsHonking);
+	}
+
+	[Fact]
+	public void AShortPressSoundsTheHornForItsLeastTime()
+	{
+		Car car = Play();
+
+		Game.Instance.m_emojiPopups.PressedEmojiButton(0);
+		Game.Instance.m_emojiPopups.ReleasedEmojiButton(0);
+		Engine.RunFor(0.2f);
+		Assert.True(car.IsHonking);
+		Engine.RunFor(0.3f);
+
+		Assert.False(car.IsHonking);
+	}
+
+	[Fact]
+	public void WithHornsOffTheHornIsSilent()
+	{
+		PlayerPrefs.SetInt("AllowHorns", 0);
+		Car car = Play();
+
+		Game.Instance.m_emojiPopups.PressedEmojiButton(0);
+		Engine.Frame();
+
+		Assert.False(car.IsHonking);
+		Assert.DoesNotContain("Horn0", MasterAudio.SoundsPlayed);
+		Assert.Null(Game.Instance.m_emojiPopups.GetComponentInChildren<UIEmojiBubble>());
+	}
+
+	// J24
+
+	// Another player's car, as the room brings it: the player's car properties, then the car registered under the player's view.
+	static Car RemotePlayer(int actor, Vector3 position)
+	{
+		Car.ReceivePropsSync(actor, new ExitGames.Client.Photon.Hashtable { { "MakeModel", "Compact" } });
+		Car car = Object.Instantiate(Game.Instance.CarPrefab, position, Quaternion.identity);
+		car.RegisterAsNetworkCar(actor, actor * 1000 + 1, true, true);
+		Engine.Frames(3);
+		return car;
+	}
+
+	// A rocket launcher of the scene's list: its gun with a muzzle, and rockets that always hit.
+	static WeaponProperties Rockets(int ammo)
+	{
+		WeaponProperties rockets = ScriptableObject.CreateInstance<WeaponProperties>();
+		rockets.name = "Rockets";
+		rockets.m_weaponType = WeaponProperties.WeaponType.Projectile;
+		rockets.m_startingAmmo = ammo;
+		rockets.m_attacksPerShot = 1;
+		rockets.m_critChance = 0f;
+		rockets.m_projectileAccuracy = new AnimationCurve(new Keyframe(0f, 1f));
+		rockets.m_projectileMaxSpeed = 50f;
+		rockets.m_warmupAnimation = new AnimationClip();
+		WeaponVisual gun = GameObject.CreatePrefab("Gun", typeof(Animator), typeof(WeaponVisual)).GetComponent<WeaponVisual>();
+		gun.m_spawnTransforms = new[] { Make<Transform>("Muzzle", gun.transform) };
+		gun.m_animator = gun.GetComponent<Animator>();
+		rockets.m_visualGun = gun.transform;
+		rockets.m_projectilePrefab = GameObject.CreatePrefab("Rocket", typeof(WeaponRocket)).GetComponent<WeaponRocket>();
+		Game.Instance.m_registeredWeapons.Add(rockets);
+		return rockets;
+	}
+
+	// The local player's car armed, and another player's car ahead.
+	Car Armed(int ammo, out Car other)
+	{
+		Car car = Play();
+		other = RemotePlayer(2, new Vector3(0f, 0f, 8f));
+		car.GiveWeapon(Rockets(ammo).name);
+		Engine.Frames(2);
+		return car;
+	}
+
+	[Fact]
+	public void ATapOnAnotherPlayerSendsARocketAndTheHitTheServerAnswersScores()
+	{
+		Car car = Armed(3, out Car other);
+
+		Tap(Game.Instance.Camera.Camera.WorldToScreenPoint(other.transform.position));
+		Engine.Frame();
+		WeaponFireRequest request = Sent<WeaponFireRequest>(49);
+		Assert.Equal(other.NetworkViewID, request.m_targetViewID);
+		Assert.Equal(Game.Instance.GetWeapon("Rockets").CRC, request.m_weaponID);
+		Assert.False(car.Weapon.HasFullAmmo);
+
+		car.Weapon.FireNetworkRemote(other.NetworkViewID, new WeaponFireResult { m_time = request.m_time, m_hits = 1, m_hitPnts = 12 });
+		Engine.RunFor(1f);
+		Assert.Equal(12, car.Score);
+		Assert.Equal("12", Game.Instance.UIHitDamageHandler.GetComponentInChildren<UIHitNumber>().m_damage.text);
+	}
+
+	[Fact]
+	public void AHealForAnotherPlayerGoesToTheServer()
+	{
+		Car car = Play();
+		Car other = RemotePlayer(2, new Vector3(0f, 0f, 8f));
+
+		car.m_currentHealer.SendHealthTo(other);
+		Engine.Frame();
+
+		Assert.Equal(new[] { car.NetworkViewID, other.NetworkViewID }, Sent<int[]>(55).Take(2));
+	}
+
+	[Fact]
+	public void NoShotIsFiredFromTheShopOrOnAHighPing()
+	{
+		Car car = Armed(3, out Car other);
+
+		car.SetNetworkShopAction(Car.KinematicState.Waiting);
+		car.Weapon.FireAt(other);
+		car.m_currentHealer.SendHealthTo(other);
+		car.SetNetworkShopAction(Car.KinematicState.None);
+		PhotonNetwork.networkingPeer.RoundTripTime = 1000;
+		car.Weapon.FireAt(other);
+		car.m_currentHealer.SendHealthTo(other);
+		Engine.Frame();
+
+		Assert.DoesNotContain((byte)49, m_sent);
+		Assert.DoesNotContain((byte)55, m_sent);
+		Assert.True(car.Weapon.HasFullAmmo);
+	}
+
+	[Fact]
+	public void AWeaponOutOfAmmoFiresNoMoreAndIsDropped()
+	{
+		Car car = Armed(1, out Car other);
+		car.Weapon.FireAt(other);
+		Engine.Frame();
+		car.Weapon.FireNetworkRemote(other.NetworkViewID, new WeaponFireResult { m_time = Sent<WeaponFireRequest>(49).m_time, m_misses = 1 });
+		Engine.RunFor(1.6f);
+
+		car.Weapon.FireAt(other);
+		Engine.RunFor(3f);
+
+		Assert.Equal(1, m_sent.Count(code => code == 49));
+		Assert.Contains((byte)51, m_sent);
+		Assert.False(car.HasWeapon);
+	}
+
+	// J25
+
+	static UISelfDestruct SelfDestructButton()
+	{
+		GameObject button = new GameObject("SelfDestruct");
+		button.SetActive(false);
+		UISelfDestruct selfDestruct = button.AddComponent<UISelfDestruct>();
+		selfDestruct.m_version = Make<Text>("Version");
+		selfDestruct.m_error = Make<Text>("Error");
+		button.SetActive(true);
+		return selfDestruct;
+	}
+
+	[Fact]
+	public void SelfDestructBlowsTheCarUpAndTheDriverGoesBackToTheMenu()
+	{
+		Car car = Play();
+
+		SelfDestructButton().Selfdestruct();
+		Engine.Frame();
+
+		Assert.True(car.IsDead);
+		Assert.False(car.gameObject.activeSelf);
+		Assert.NotNull(Object.FindObjectOfType<CarExplosion>());
+		Assert.Contains((byte)60, m_sent);
+		Engine.RunFor(4.5f);
+		Assert.Equal("mainMenu", SceneManager.GetActiveScene().name);
+		Assert.True(Bootstrap.Instance.m_goToRewardsList);
+	}
+
+	[Fact]
+	public void ACarThatSankCannotSelfDestruct()
+	{
+		Car car = Play();
+		car.transform.position = new Vector3(0f, -3f, 0f);
+		Engine.Frame();
+		Assert.NotNull(Object.FindObjectOfType<CarSink>());
+
+		SelfDestructButton().Selfdestruct();
+		Engine.Frame();
+
+		Assert.False(car.IsDead);
+		Assert.DoesNotContain((byte)60, m_sent);
+	}
+
+	// J26
+
+	// The town's smashables, as the scene holds them: each a collider tagged Smashable with a piece that flies off.
+	static SmashableMaster Smashables(int count)
+	{
+		GameObject town = new GameObject("Smashables");
+		town.SetActive(false);
+		SmashableMaster smashables = town.AddComponent<SmashableMaster>();
+		smashables.m_smashables = new Smashable[count];
+		for (int i = 0; i < count; i++)
+		{
+			GameObject smashable = new GameObject("Hydrant " + i, typeof(BoxCollider));
+			smashable.tag = "Smashable";
+			smashable.transform.SetParent(town.transform, false);
+			Make<Rigidbody>("Piece", smashable.transform).isKinematic = true;
+			smashables.m_smashables[i] = smashable.AddComponent<Smashable>();
+		}
+		town.SetActive(true);
+		smashables.AssignGuids();
+		return smashables;
+	}
+
+	[Fact]
+	public void SmashingScoresAndPicksUpTheTokenAndTheGemItHolds()
+	{
+		Car car = Play();
+		SmashableMaster smashables = Smashables(2);
+		smashables.MarkGemSpawner(1);
+		car.NextTokenReady = true;
+		Collider hydrant = smashables.m_smashables[1].GetComponent<Collider>();
+
+		car.OnTriggerEnter(hydrant);
+		car.OnTriggerEnter(hydrant);
+		Engine.Frames(2);
+
+		Assert.Equal(10, car.Score);
+		Assert.Equal(1, car.Tokens);
+		Assert.Equal(1, Bootstrap.Instance.PlayfabManager.GetDailyGemsCollected(false));
+		Assert.Equal(1, Bootstrap.Instance.PlayfabManager.GetCurrency("GM"));
+		Assert.Contains((byte)53, m_sent);
+		Assert.Contains((byte)68, m_sent);
+		Assert.True(hydrant.GetComponentInChildren<Rigidbody>().velocity.y > 0f);
+	}
+
+	[Fact]
+	public void AGemOnASmashableThatIsNotThereIsLoggedAndNotMarked()
+	{
+		Play();
+		SmashableMaster smashables = Smashables(2);
+
+		smashables.MarkGemSpawner(5);
+
+		Assert.True(Logged(LogType.Log, "Trying to respawn smashable 5, but list is 2 items long"));
+		Assert.Equal(float.MaxValue, smashables.ClosestGemDistance());
+	}
+
+	// A combo style of the combo manager, as its prefab lists them: so many of a kind, each within the cut-off of the last, make the
+	// combo, whose toast shows its progress ID.
+	static void Combo(string type, float cutOff, int count, string id)
+	{
+		System.Type style = typeof(ComboManager).GetNestedType("Style", System.Reflection.BindingFlags.NonPublic);
+		object sequence = System.Activator.CreateInstance(style.GetNestedType("Sequence"));
+		Set(sequence, "m_progressId", id);
+		Set(sequence, "m_count", count);
+		Set(sequence, "m_message", id);
+		Set(sequence, "m_audio", new MasterAudioLink());
+		System.Array sequences = System.Array.CreateInstance(sequence.GetType(), 1);
+		sequences.SetValue(sequence, 0);
+		object combo = System.Activator.CreateInstance(style);
+		Set(combo, "m_type", type);
+		Set(combo, "m_cutOffTime", cutOff);
+		Set(combo, "m_comboList", sequences);
+		Get<System.Collections.IList>(Bootstrap.Instance.ComboManager, "m_styleList").Add(combo);
+	}
+
+	[Fact]
+	public void KillsInQuickSuccessionMakeAComboThatIsShownSavedAndSent()
+	{
+		Play();
+		Combo("kill", 5f, 2, "DoubleKill");
+		ComboManager combos = Bootstrap.Instance.ComboManager;
+
+		combos.AddCombo("kill", 1);
+		combos.AddCombo("kill", 2);
+		Engine.RunFor(0.3f);
+
+		Assert.Equal("DoubleKill", PlayerPrefs.GetString(ComboManager.COMBO_SAVE_KEY));
+		Assert.True(combos.GetComboProgess()["DoubleKill"]);
+		Assert.Contains(Game.Instance.UIMessageManager.GetComponentsInChildren<Text>(), text => text.text == "DoubleKill");
+		Assert.True(Logged(LogType.Log, "Send combo string : DoubleKill"));
+	}
+
+	[Fact]
+	public void ASlowSecondKillStartsTheComboOver()
+	{
+		Play();
+		Combo("kill", 0.01f, 2, "DoubleKill");
+		ComboManager combos = Bootstrap.Instance.ComboManager;
+
+		combos.AddCombo("kill", 1);
+		System.Threading.Thread.Sleep(50);
+		combos.AddCombo("kill", 2);
+
+		Assert.False(combos.GetComboProgess()["DoubleKill"]);
+	}
+
+	// J27
+
+	// An upgrade of the scene's list: a speed-up, for good or for some seconds, with its particles on the body.
+	static Upgrade SpeedUp(string name, float time = 0f, Upgrade prerequisite = null)
+	{
+		Upgrade upgrade = ScriptableObject.CreateInstance<Upgrade>();
+		upgrade.name = name;
+		upgrade.m_time = time;
+		upgrade.m_prerequisite = prerequisite;
+		upgrade.m_functions.Add(new Upgrade.UpgradeFunction { m_slot = Upgrade.UpgradeFunction.Slot.MaxSpeed, m_function = Upgrade.UpgradeFunction.Function.Multiply, m_value = 1.5f });
+		upgrade.m_particles = GameObject.CreatePrefab(name + " Particles", typeof(ParticleSystem)).transform;
+		Game.Instance.m_registeredUpgrades.Add(upgrade);
+		return upgrade;
+	}
+
+	[Fact]
+	public void AnUpgradeBoughtIsSentAndWornAndAShieldGoesUpForItsTime()
+	{
+		Car car = Play();
+		Upgrade engine = SpeedUp("Engine");
+		float speed = car.MaxVelocity;
+
+		car.AddUpgrade(engine, true);
+		car.DeployShield(1f);
+		Engine.Frame();
+
+		Assert.Equal(new[] { car.NetworkViewID, (int)engine.CRC }, Sent<int[]>(52));
+		Assert.Equal(speed * 1.5f, car.MaxVelocity);
+		Assert.NotNull(car.Body.GetComponentInChildren<ParticleSystem>());
+		Assert.True(car.HasShield);
+		Engine.RunFor(1f);
+		Assert.False(car.HasShield);
+	}
+
+	[Fact]
+	public void ATimedUpgradeRunsOutAndAPermanentOneStays()
+	{
+		Car car = Play();
+		Upgrade engine = SpeedUp("Engine");
+		Upgrade nitro = SpeedUp("Nitro", 2f);
+		float speed = car.MaxVelocity;
+
+		car.AddNetworkUpgrade(engine.CRC);
+		car.AddNetworkUpgrade(nitro.CRC);
+		Engine.RunFor(1f);
+		Assert.Equal(speed * 1.5f * 1.5f, car.MaxVelocity);
+		Engine.RunFor(1.1f);
+
+		Assert.False(car.HasUpgrade(nitro));
+		Assert.Equal(speed * 1.5f, car.MaxVelocity);
+	}
+
+	[Fact]
+	public void AnUpgradeNotOnOfferIsIgnored()
+	{
+		Car car = Play();
+		Upgrade engine = SpeedUp("Engine");
+		Upgrade turbo = SpeedUp("Turbo", 0f, engine);
+		Upgrade unlisted = SpeedUp("Unlisted");
+		Game.Instance.m_registeredUpgrades.Remove(unlisted);
+		float speed = car.MaxVelocity;
+
+		car.AddUpgrade(turbo);
+		car.AddUpgrade(unlisted);
+		car.AddUpgrade(engine);
+		car.AddUpgrade(engine);
+
+		Assert.Equal(1, car.UpgradeCount);
+		Assert.Equal(speed * 1.5f, car.MaxVelocity);
+	}
+
+	// J31
+
+	// The car's sync packets as the server gets them: the car is registered under the player's view, and sends as it drives.
+	List<Car.NetworkSyncPacket> Drive(Car car, float seconds)
+	{
+		car.RegisterAsNetworkCar(PhotonNetwork.player.ID, 1, false, true);
+		Tap();
+		for (float end = Time.time + seconds; Time.time < end;)
+		{
+			car.TrySendNetwork();
+			Engine.Frame();
+		}
+		Engine.Frame();
+		return m_content.OfType<Car.NetworkSyncPacket>().ToList();
+	}
+
+	[Fact]
+	public void TheCarSendsWhereItIsAndARemoteCarMovesToThePlacesItGets()
+	{
+		Car car = Play();
+		List<Car.NetworkSyncPacket> packets = Drive(car, 1f);
+		Assert.InRange(m_sent.Count(code => code == 48), 9, 11);
+		Assert.Equal(car.transform.position.z, packets[packets.Count - 1].m_position.z, 0);
+
+		Car other = RemotePlayer(2, Vector3.zero);
+		other.ReceiveTransform(packets[2]);
+		other.ReceiveTransform(packets[3]);
+		Assert.Equal(packets[2].m_position, other.transform.position);
+		Engine.RunFor(0.05f);
+		Assert.InRange(other.transform.position.z, packets[2].m_position.z + 0.01f, packets[3].m_position.z - 0.01f);
+	}
+
+	[Fact]
+	public void AnOldPacketIsDroppedAndAFarOneTeleports()
+	{
+		List<Car.NetworkSyncPacket> packets = Drive(Play(), 1f);
+		Car other = RemotePlayer(2, Vector3.zero);
+		packets[0].m_lbPosition = 1;
+		Car.NetworkSyncPacket old = (Car.NetworkSyncPacket)Car.NetworkSyncPacket.Deserialize(Car.NetworkSyncPacket.Serialize(packets[0]));
+		for (int packet = 0; packet < 3; packet++)
+		{
+			other.ReceiveTransform(packets[packet]);
+		}
+
+		other.ReceiveTransform(old);
+		Assert.Equal(0, other.LeaderboardPosition);
+
+		Car.NetworkSyncPacket far = packets[packets.Count - 1];
+		far.m_position += new Vector3(50f, 0f, 0f);
+		other.ReceiveTransform(far);
+		Assert.Equal(far.m_position, other.transform.position);
+	}
+
+	// The rules: damage and death, score, network packets
+
+	// A local AI car, as AIManager makes one (a random car of the list), held still.
+	static Car LocalAI(Vector3 position)
+	{
+		CarInstanceDefinition definition = new CarInstanceDefinition(Game.Instance.CarMakeModelList.m_carDefinitionList[0]);
+		definition.Randomise();
+		Car ai = Object.Instantiate(Game.Instance.CarPrefab, position, Quaternion.identity);
+		ai.SetAI(definition);
+		ai.UpdateFromGarageInfo(definition);
+		Engine.Frames(3);
+		ai.SetBehaviour(Car.AIBehaviour.Stop);
+		return ai;
+	}
+
+	[Fact]
+	public void RocketsWearAnAICarDownAQuarterAtATimeAndTheLastQuarterWrecksIt()
+	{
+		Car car = Play();
+		Car ai = LocalAI(new Vector3(0f, 0f, 8f));
+		Rockets(5).m_damagePerImpact = 25;
+		car.GiveWeapon("Rockets");
+		Engine.Frames(2);
+
+		List<int> health = new List<int>();
+		for (int shot = 0; shot < 3; shot++)
+		{
+			car.Weapon.FireAt(ai);
+			Engine.RunFor(2f);
+			health.Add(ai.Health);
+		}
+
+		Assert.Equal(new[] { 2, 1, 0 }, health);
+		Assert.True(ai.IsDead);
+		Assert.False(ai.gameObject.activeSelf);
+		Assert.Equal(24, car.Score);
+		Assert.Contains(ai.m_carDefinition, Bootstrap.Instance.RewardManager.Killed);
+	}
+
+	[Fact]
+	public void TheServersCountOfSmashedPointsCorrectsTheScore()
+	{
+		Car car = Play();
+		car.AddScore(10, true);
+		int first = car.GetAndSaveROIPulseTracking();
+		car.AddScore(5, true);
+		int second = car.GetAndSaveROIPulseTracking();
+		car.AddScore(20);
+
+		car.ValidateROIPulseScore(first, 0);
+		Assert.Equal(25, car.Score);
+		car.ValidateROIPulseScore(second, 5);
+		Assert.Equal(25, car.Score);
+	}
+
+	[Fact]
+	public void ASyncPacketReadsBackAsItWasWritten()
+	{
+		Car.NetworkSyncPacket sent = new Car.NetworkSyncPacket
+		{
+			m_position = new Vector3(-12.5f, 3.25f, 100.75f),
+			m_rotation = Quaternion.AngleAxis(-60f, Vector3.up),
+			m_time = 12.5f,
+			m_visualTime = 7.25f,
+			m_skids = true,
+			m_velocity = 0.5f,
+			m_turnRate = -0.25f,
+			m_shopLaunchState = (byte)Car.KinematicState.Launching,
+			m_healing = true,
+			m_AI_ID = 7,
+			m_lbPosition = 2,
+			m_honking = true,
+		};
+
+		Car.NetworkSyncPacket read = (Car.NetworkSyncPacket)Car.NetworkSyncPacket.Deserialize(Car.NetworkSyncPacket.Serialize(sent));
+
+		Assert.Equal(sent.m_position, read.m_position);
+		Assert.True(Quaternion.Angle(sent.m_rotation, read.m_rotation) < 1f);
+		Assert.Equal(sent.m_time, read.m_time);
+		Assert.Equal(sent.m_visualTime, read.m_visualTime);
+		Assert.True(read.m_skids);
+		Assert.Equal(0.5f, read.m_velocity, 0.01f);
+		Assert.Equal(-0.25f, read.m_turnRate, 0.01f);
+		Assert.Equal(sent.m_shopLaunchState, read.m_shopLaunchState);
+		Assert.True(read.m_healing);
+		Assert.Equal(7u, read.m_AI_ID);
+		Assert.Equal(2, read.m_lbPosition);
+		Assert.True(read.m_honking);
 	}
 }

@@ -5,13 +5,34 @@ using PlayFab.ClientModels;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static LoadingScene;
 
 // The scene "game" as Unity loads it when a match is joined: a player who has done the tutorial, booted through LoadingScene and in
 // the server's room; then the Game object with its serialized parts set as the scene file sets them (the camera, the Car prefab, the
-// HUD), and Game.Start makes the local player's car. The HUD shows once the car is there. Shared by the in-game tests.
+// HUD; the parts no car job reads get blank placeholders), and Game.Start makes the local player's car. The HUD shows once the car
+// is there. Shared by the in-game tests.
 public static class GameScene
 {
 	public static Game Build()
+	{
+		Bootstrap bootstrap = JoinMatch();
+		SceneManager.LoadScene("game");
+		GameObject scene = new GameObject("Game");
+		scene.SetActive(false);
+		Game game = scene.AddComponent<Game>();
+		Set(game, "m_camera", Camera(scene.transform));
+		Set(game, "m_carPrefab", typeof(Bootstrap).GetField("m_carPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bootstrap));
+		GameObject hud = Hud(game, scene.transform);
+		Placeholders.Fill(game, 3);
+		scene.SetActive(true);
+		Engine.Frame();
+		hud.SetActive(true);
+		Engine.Frame();
+		return game;
+	}
+
+	// The start for a returning player, and the room the start game button joins.
+	static Bootstrap JoinMatch()
 	{
 		PlayerPrefs.SetString("PlayFabCustomID", "player");
 		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true },
@@ -30,65 +51,100 @@ public static class GameScene
 		{
 			Engine.Frame();
 		}
-		SceneManager.LoadScene("game");
-
-		GameObject scene = new GameObject("Game");
-		scene.SetActive(false);
-		Game game = scene.AddComponent<Game>();
-		GameCamera camera = Child("Camera", scene.transform, typeof(Camera)).AddComponent<GameCamera>();
-		camera.tag = "MainCamera";
-		LoadingScene.Set(game, "m_camera", camera);
-		LoadingScene.Set(game, "m_carPrefab", typeof(Bootstrap).GetField("m_carPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bootstrap));
-		GameObject hud = Child("HUD", scene.transform, typeof(RectTransform), typeof(CanvasGroup));
-		hud.SetActive(false);
-		LoadingScene.Set(game, "m_hud", hud.GetComponent<CanvasGroup>());
-		// the boost button on its holder, and the fire button, each sliding on and off screen
-		UIBoost boost = Child("Boost", hud.transform, typeof(RectTransform)).AddComponent<UIBoost>();
-		Button3D boostButton = Button("BoostButton", boost.transform);
-		LoadingScene.Set(boost, "m_button", boostButton);
-		LoadingScene.Set(boost, "m_buttonSlideOnOff", Slider(boost.gameObject));
-		LoadingScene.Set(game, "m_boostButton", boostButton);
-		LoadingScene.Set(game, "m_fireButton", Slider(Child("Fire", hud.transform, typeof(RectTransform))));
-		foreach (MonoBehaviour part in new MonoBehaviour[] { boost, game })
-		{
-			Placeholders.Fill(part);
-		}
-		foreach (GameObject part in new[] { camera.gameObject, hud })
-		{
-			foreach (MonoBehaviour behaviour in part.GetComponentsInChildren<MonoBehaviour>(true))
-			{
-				Placeholders.Fill(behaviour);
-			}
-		}
-		scene.SetActive(true);
-		Engine.Frame();
-		hud.SetActive(true);
-		Engine.Frame();
-		return game;
+		return bootstrap;
 	}
 
-	static GameObject Child(string name, Transform parent, params System.Type[] components)
+	// The main camera, with the car's weapon ranges, portrait and landscape, on a holder of their own that follows the car.
+	static GameCamera Camera(Transform scene)
+	{
+		GameCamera camera = Part("Camera", scene, typeof(Camera)).AddComponent<GameCamera>();
+		camera.tag = "MainCamera";
+		GameObject ranges = Part("WeaponRanges", scene);
+		foreach (string range in new[] { "Portrait", "Landscape" })
+		{
+			Set(camera, "m_weaponRangeCollider" + range, Part(range, ranges.transform, typeof(SphereCollider)).AddComponent<CarWeaponBounds>());
+		}
+		return Placeholders.Fill(camera, 0);
+	}
+
+	static GameObject Hud(Game game, Transform scene)
+	{
+		GameObject hud = Part("HUD", scene, typeof(RectTransform), typeof(CanvasGroup));
+		hud.SetActive(false);
+		Set(game, "m_hud", hud.GetComponent<CanvasGroup>());
+		// the boost button on its holder with the boost ammo, shaking half a second when refused; the fire button with the weapon's
+		// ammo; each slides on and off screen
+		UIBoost boost = Ui<UIBoost>("Boost", hud.transform);
+		Button3D boostButton = Ui<Button3D>("BoostButton", boost.transform);
+		Set(boostButton, "m_buttonVisual", Ui<Image>("Visual", boostButton.transform).gameObject);
+		Ui<Text>("Text", boostButton.transform.GetChild(0));
+		Set(boost, "m_button", boostButton);
+		Set(boost, "m_buttonSlideOnOff", Slider(boost.gameObject));
+		Set(boost, "m_boostAmmo", Ammo("BoostAmmo", boost.transform));
+		Set(boost, "m_shakeTime", 0.5f);
+		Set(game, "m_boostButton", boostButton);
+		Set(game, "m_fireButton", Slider(Part("Fire", hud.transform, typeof(RectTransform))));
+		Set(game, "m_onscreenAmmo", Ammo("WeaponAmmo", hud.transform));
+		// the leaderboard, which the car labels read too
+		UILeaderboardManager leaderboard = Placeholders.Fill(Ui<UILeaderboardManager>("Leaderboard", hud.transform));
+		UICarLabels labels = Ui<UICarLabels>("CarLabels", hud.transform);
+		UICarLabelTemplate label = Ui<UICarLabelTemplate>("Label", labels.transform);
+		Set(label, "m_labelManager", labels);
+		Set(labels, "m_labelTemplate", Placeholders.Fill(label));
+		Set(labels, "m_leaderboardManager", leaderboard);
+		Set(game, "m_leaderboardManager", leaderboard);
+		Set(game, "m_carLabels", labels);
+		// the toasts, two seconds on screen: a template message of one line or two, and an icon for each kind
+		UIMessageManager messages = Ui<UIMessageManager>("Messages", hud.transform);
+		UIMessageTemplate message = Ui<UIMessageTemplate>("Message", messages.transform);
+		Set(message, "m_multiLine", Part("MultiLine", message.transform, typeof(RectTransform)));
+		Set(message, "m_multiLineTextMajor", Ui<Text>("Major", message.transform.GetChild(0)));
+		Set(message, "m_multiLineTextMinor", Ui<Text>("Minor", message.transform.GetChild(0)));
+		Set(messages, "m_templateMessage", Placeholders.Fill(message));
+		Set(messages, "m_messageTime", 2f);
+		Set(messages, "m_sprites", System.Array.ConvertAll((UIMessageManager.MessageSprite[])System.Enum.GetValues(typeof(UIMessageManager.MessageSprite)), kind => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
+		Set(game, "m_messageManager", Placeholders.Fill(messages));
+		// the hit and wreck numbers, a second on screen
+		foreach (string numbers in new[] { "m_hitDamageHandler", "m_wreckedPointHandler" })
+		{
+			UIHitDamageMessages handler = Placeholders.Fill(Ui<UIHitDamageMessages>(numbers, hud.transform));
+			foreach (string time in new[] { "m_regularTime", "m_critTime", "m_missTime" })
+			{
+				Set(handler, time, new MinMax { Min = 1f, Max = 1f });
+			}
+			Set(game, numbers, handler);
+		}
+		game.m_miniMap = Placeholders.Fill(Ui<UIMiniMap>("MiniMap", hud.transform));
+		game.m_emojiPopups = Placeholders.Fill(Ui<UIEmojiPopUps>("Emoji", hud.transform));
+		return hud;
+	}
+
+	static GameObject Part(string name, Transform parent, params System.Type[] components)
 	{
 		GameObject g = new GameObject(name, components);
 		g.transform.SetParent(parent, false);
 		return g;
 	}
 
-	// A 3D button: its visual, an image with a text.
-	static Button3D Button(string name, Transform parent)
+	static T Ui<T>(string name, Transform parent) where T : Component
 	{
-		GameObject g = Child(name, parent, typeof(RectTransform));
-		Button3D button = g.AddComponent<Button3D>();
-		Image visual = Child("Visual", g.transform, typeof(RectTransform)).AddComponent<Image>();
-		Child("Text", visual.transform, typeof(RectTransform)).AddComponent<Text>();
-		LoadingScene.Set(button, "m_buttonVisual", visual.gameObject);
-		return button;
+		return Part(name, parent, typeof(RectTransform)).AddComponent<T>();
 	}
 
 	static UIButtonSlideOnOff Slider(GameObject holder)
 	{
 		UIButtonSlideOnOff slider = holder.AddComponent<UIButtonSlideOnOff>();
-		LoadingScene.Set(slider, "m_button", holder.GetComponent<RectTransform>());
+		Set(slider, "m_button", holder.GetComponent<RectTransform>());
 		return slider;
+	}
+
+	// A row of ammo blips, made from a template blip with its image.
+	static UIWeaponAmmo Ammo(string name, Transform parent)
+	{
+		UIWeaponAmmo ammo = Ui<UIWeaponAmmo>(name, parent);
+		UIAmmoBlip blip = Ui<UIAmmoBlip>("Blip", ammo.transform);
+		Set(blip, "m_images", new[] { blip.gameObject.AddComponent<Image>() });
+		Set(ammo, "m_blipTemplate", blip);
+		return ammo;
 	}
 }

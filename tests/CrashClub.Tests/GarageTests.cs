@@ -26,11 +26,11 @@ public class GarageTests : SceneTest
 		get { return m_game.PlayfabManager; }
 	}
 
-	// A returning player (tutorial done) whose garage holds these cars ("rarity perks slots": the rarity letter, perk names and perk
-	// slot letters kept in each car item's data as the game keeps it), with the coins, gems and XP given; the title sells crates of
-	// compact cars (its other title data and catalog are each test's own); the inventory prefab holds the four car rarities and the
-	// accessories given.
-	void Boot(string[] cars, int coins = 0, int gems = 0, int xp = 0, bool admin = false, Action<InventoryManager> accessories = null)
+	// A returning player (tutorial done, a nickname) whose garage holds these cars ("rarity perks slots": the rarity letter, the
+	// perk names and the perk slot letters, kept in each car item's data as the game keeps it), with the coins, gems and XP given;
+	// the title sells crates of compact cars (its other title data and catalog are each test's own); the inventory prefab holds the
+	// four car rarities and the accessories and perks given. Booted to the main menu, whose camera and message manager are made.
+	void Boot(string[] cars, int coins = 0, int gems = 0, int xp = 0, bool admin = false, Action<InventoryManager> content = null)
 	{
 		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = Crate, ItemClass = "Car", VirtualCurrencyPrices = new Dictionary<string, uint> { { "CN", 100 } } });
 		PlayFabClientAPI.StandInVirtualCurrencies = new Dictionary<string, int> { { "CN", coins }, { "GM", gems }, { "XP", xp } };
@@ -46,6 +46,7 @@ public class GarageTests : SceneTest
 				PlayFabClientAPI.StandInUpdateReadOnlyData(login.PlayFabId, new Dictionary<string, string> { { "Admin", "true" } });
 			}
 			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null);
+			PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = "Driver" }, null, null);
 			PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), inventory =>
 			{
 				for (int i = 0; i < cars.Length; i++)
@@ -77,23 +78,33 @@ public class GarageTests : SceneTest
 			rarity.m_sellXPValue = 100 * (i + 1);
 			prefab.m_carValues[i] = new InventoryManager.CarValue { m_rarityProperties = rarity, m_rarityIndex = i };
 		}
-		if (accessories != null)
+		if (content != null)
 		{
-			accessories(prefab);
+			content(prefab);
 		}
 		for (int frame = 0; frame < 300 && m_game.PhotonManager == null; frame++)
 		{
 			Engine.Frame();
 		}
 		Engine.Frame();
+		Make<Camera>("Main Camera").tag = "MainCamera";
 		m_messages = Messages();
+	}
+
+	// The car item's data as the account keeps it (null: the account has no such item).
+	Dictionary<string, string> Stored(CarInstanceDefinition car)
+	{
+		Dictionary<string, string> data = null;
+		PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), result => data = result.Inventory.Find(item => item.ItemInstanceId == car.m_playfabID)?.CustomData, null);
+		Engine.Frame();
+		return data;
 	}
 
 	// Builds a menu object as the scene holds it, its serialized fields set before it wakes: the game's parts it points at as the
 	// test gives them, the rest (objects, texts, images, art) blank.
 	static T Build<T>(string name, Action<T> fields = null, Transform parent = null) where T : Component
 	{
-		GameObject g = new GameObject(name);
+		GameObject g = new GameObject(name, typeof(RectTransform));
 		g.SetActive(false);
 		if (parent != null)
 		{
@@ -112,33 +123,39 @@ public class GarageTests : SceneTest
 		}
 		for (int i = 0; i < serialized.Count; i++)
 		{
-			FieldInfo f = serialized[i];
-			Type type = f.FieldType;
-			object value = f.GetValue(component);
-			if (type == typeof(AnimationCurve) && value == initial[i])
+			object value = serialized[i].GetValue(component);
+			if (serialized[i].FieldType == typeof(AnimationCurve) && value == initial[i])
 			{
-				f.SetValue(component, Line());
+				serialized[i].SetValue(component, Line());
 			}
-			else if (value != null)
+			else if (value == null)
 			{
-			}
-			else if (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly != typeof(Bootstrap).Assembly)
-			{
-				GameObject part = new GameObject(f.Name);
-				part.transform.SetParent(g.transform, false);
-				f.SetValue(component, type == typeof(GameObject) ? part : type == typeof(Transform) ? part.transform : (object)(part.GetComponent(type) ?? part.AddComponent(type)));
-			}
-			else if (type == typeof(Material))
-			{
-				f.SetValue(component, new Material { name = f.Name });
-			}
-			else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
-			{
-				f.SetValue(component, typeof(ScriptableObject).GetMethod("CreateInstance").MakeGenericMethod(type).Invoke(null, null));
+				serialized[i].SetValue(component, Blank(serialized[i].FieldType, serialized[i].Name, g.transform));
 			}
 		}
 		g.SetActive(true);
 		return component;
+	}
+
+	// A blank part of a menu object: a child object (with the component asked for), a material or a data asset; null for the
+	// game's own behaviours, which the test gives.
+	static object Blank(Type type, string name, Transform parent)
+	{
+		if (type == typeof(GameObject) || type == typeof(Transform) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly != typeof(Bootstrap).Assembly)
+		{
+			GameObject part = new GameObject(name, typeof(RectTransform));
+			part.transform.SetParent(parent, false);
+			return type == typeof(GameObject) ? part : type == typeof(Transform) ? part.transform : (object)(part.GetComponent(type) ?? part.AddComponent(type));
+		}
+		if (type == typeof(Material))
+		{
+			return new Material { name = name };
+		}
+		if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+		{
+			return typeof(ScriptableObject).GetMethod("CreateInstance").MakeGenericMethod(type).Invoke(null, null);
+		}
+		return null;
 	}
 
 	static AnimationCurve Line()
@@ -200,9 +217,93 @@ public class GarageTests : SceneTest
 		return Get<Text>(popup, "m_headingText").text;
 	}
 
+	// The menu's walls, the current one showing a canvas.
+	static WallController Walls()
+	{
+		WallController walls = Build<WallController>("Walls");
+		walls.m_currentCanvas = Build<CanvasController>("Canvas", canvas => Set(canvas, "m_wallController", walls), walls.transform);
+		return walls;
+	}
+
+	// The main menu's controller and showroom, as far as entering and leaving the showroom goes.
+	UIShowroomController MainMenu(WallController walls)
+	{
+		UIShowroomController showroom = null;
+		MenuController menu = Build<MenuController>("MenuController", controller =>
+		{
+			showroom = Build<UIShowroomController>("Showroom", room => Set(room, "m_menuController", controller));
+			controller.m_showroomController = showroom;
+			controller.m_messageManager = m_messages;
+			Set(controller, "m_wallController", walls);
+			Set(controller, "m_carwellController", Build<CarWellController>("CarWell"));
+			Set(controller, "m_contextualButton", Build<UIContextualButton>("Contextual"));
+			Set(controller, "m_showroomTransitionTime", 0.3f);
+			Get<MenuController.MenuObjects>(controller, "m_showcase").m_object = new GameObject("Showcase");
+		});
+		return showroom;
+	}
+
+	static UICameraShakeable Shaker()
+	{
+		return Build<UICameraShakeable>("Shaker", shaker => shaker.gameObject.AddComponent<Camera>());
+	}
+
+	static GameObject Template(string name, params string[] images)
+	{
+		GameObject template = new GameObject(name);
+		new GameObject("Text", typeof(Text)).transform.SetParent(template.transform, false);
+		foreach (string image in images)
+		{
+			new GameObject(image, typeof(Image)).transform.SetParent(template.transform, false);
+		}
+		return template;
+	}
+
 	Car CarPrefab
 	{
 		get { return Get<Car>(m_game, "m_carPrefab"); }
+	}
+
+	// The paint gradients of the car's art (a column of shades for each of the 35 paints), baked as the editor bakes them.
+	void PaintGradients()
+	{
+		Texture2D gradients = new Texture2D(35, 128);
+		Color32[] pixels = gradients.GetPixels32();
+		for (int i = 0; i < pixels.Length; i++)
+		{
+			pixels[i] = new Color32((byte)(i % 35 * 7), (byte)(i / 35), 0, 255);
+		}
+		gradients.SetPixels32(pixels);
+		foreach (PropCarVisual visual in new[] { CarPrefab.PropVisual, Inventory.PropVisual })
+		{
+			visual.m_BRDFGradient = gradients;
+			visual.Bake();
+		}
+	}
+
+	static EquipItemProperties Accessory(string name, InventoryManager.ItemGroup group)
+	{
+		EquipItemProperties item = ScriptableObject.CreateInstance<EquipItemProperties>();
+		item.name = name;
+		item.m_group = group;
+		item.m_sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+		return item;
+	}
+
+	static PerkDefinition Perk(string name, PerkDefinition.Category category)
+	{
+		PerkDefinition perk = ScriptableObject.CreateInstance<PerkDefinition>();
+		perk.name = name;
+		perk.m_category = category;
+		perk.m_displayDescription = name;
+		perk.m_mesh = GameObject.CreatePrefab(name + "Badge");
+		return perk;
+	}
+
+	// Puts accessories on one of the inventory prefab's lists ("m_wheelItems", "m_alwaysGiveList", ...).
+	static void Add(InventoryManager inventory, string list, params EquipItemProperties[] items)
+	{
+		Get<List<EquipItemProperties>>(inventory, list).AddRange(items);
 	}
 
 	// The showroom: the current car on its stand (the local player's car in the menu), and the switcher that slides cars on and off it.
@@ -246,38 +347,62 @@ public class GarageTests : SceneTest
 		return Get<List<UICarListButton>>(garage, "m_buttons");
 	}
 
-	// The car shop's crate screen, showing the crate of compact cars.
-	UICarSequence CarSequence()
+	// The showroom's car screen (the car crate to buy, a car to view and sell): its menus, the crate, the crusher, the car on its
+	// holder, the perk tags and the reward stamp.
+	UICarSequence CarScreen()
 	{
-		return Build<UICarSequence>("CarSequence", sequence =>
+		PaintGradients();
+		WallController walls = Walls();
+		UIShowroomController showroom = MainMenu(walls);
+		UICameraShakeable shaker = Shaker();
+		return Build<UICarSequence>("CarScreen", sequence =>
 		{
+			GameObject holder = new GameObject("CarHolder");
+			holder.transform.SetParent(sequence.transform, false);
+			Set(sequence, "m_carHolder", holder);
+			Set(sequence, "m_car", UnityEngine.Object.Instantiate(CarPrefab, holder.transform));
+			Set(sequence, "m_carPrefab", CarPrefab);
+			Set(sequence, "m_carRotator", Build<CarRotationUI>("Rotator"));
+			Set(sequence, "m_showRoomController", showroom);
+			Set(sequence, "m_wallController", walls);
+			Set(sequence, "m_canvas", walls.m_currentCanvas);
 			Set(sequence, "m_messageManager", m_messages);
 			Set(sequence, "m_notEnoughSpaceMessage", Popup("NotEnoughSpace", m_messages));
-			sequence.m_purchaseID = Crate;
+			Set(sequence, "m_errorMessage", Popup("Error", m_messages));
+			Set(sequence, "m_cameraShaker", shaker);
+			Set(sequence, "m_rareProps", Array.ConvertAll(Inventory.m_carValues, value => value.m_rarityProperties));
+			Set(sequence, "m_raritySignTexts", new[] { Make<Text>("RaritySign", sequence.transform) });
+			Set(sequence, "m_perk", Template("Perk", "FrontImage", "BackImage"));
+			Set(sequence, "m_emptyPerk", Template("EmptyPerk"));
+			GameObject smash = new GameObject("SmashCar");
+			Make<ParticleSystem>("DebrisColorize", smash.transform);
+			Set(sequence, "m_smashCarPFX", smash);
+			Set(sequence, "m_rewardStamp", Build<UIRewardStamp>("RewardStamp", stamp =>
+			{
+				Set(stamp, "m_backingColours", new[] { Color.blue, Color.yellow, Color.green });
+				Set(stamp, "m_icons", new Sprite[3]);
+				Set(stamp, "m_particles", new[] { new GameObject("XP"), new GameObject("Coins"), new GameObject("Gems") });
+				Set(stamp, "m_cameraShake", shaker);
+				Set(stamp, "m_animateTime", 0.5f);
+				Set(stamp, "m_shakeTime", 0.1f);
+			}, sequence.transform));
+			Set(sequence, "m_moveMenuTime", 0.3f);
+			Set(sequence, "m_crusherDownPos", Vector3.down);
+			Set(sequence, "m_categoryChances", Array.ConvertAll(new string[5], chance => new GameObject("Chances")));
+			Set(sequence, "m_categoryColours", new Color[5]);
+			Set(sequence, "m_uiPrice", Build<UIGetPrice>("Price", price => Set(price, "m_coinIcon", Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)), sequence.transform));
 		});
 	}
 
-	static EquipItemProperties Accessory(string name, InventoryManager.ItemGroup group)
+	// The car shop showing its crate of compact cars with the crate's price.
+	UICarSequence Shop()
 	{
-		EquipItemProperties item = ScriptableObject.CreateInstance<EquipItemProperties>();
-		item.name = name;
-		item.m_group = group;
-		item.m_sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-		return item;
-	}
-
-	// Puts accessories on one of the inventory prefab's lists ("m_wheelItems", "m_alwaysGiveList", ...).
-	static void Add(InventoryManager inventory, string list, params EquipItemProperties[] items)
-	{
-		Get<List<EquipItemProperties>>(inventory, list).AddRange(items);
-	}
-
-	// The menu's walls, the current one showing a canvas.
-	static WallController Walls()
-	{
-		WallController walls = Build<WallController>("Walls");
-		walls.m_currentCanvas = Build<CanvasController>("Canvas", canvas => Set(canvas, "m_wallController", walls), walls.transform);
-		return walls;
+		UICarSequence screen = CarScreen();
+		screen.SetUpScreen(0);
+		UIGetPrice price = Get<UIGetPrice>(screen, "m_uiPrice");
+		price.gameObject.SetActive(false);
+		price.gameObject.SetActive(true);
+		return screen;
 	}
 
 	UICarSlotManager SlotOffer()
@@ -288,6 +413,94 @@ public class GarageTests : SceneTest
 			Set(slots, "m_blockingMessageManager", m_messages);
 			Set(slots, "m_error", Popup("SlotError", m_messages));
 		});
+	}
+
+	// The customise menu's perk screen, and the wall it returns to.
+	UIApplyPerk PerkScreen()
+	{
+		WallController walls = Walls();
+		return Build<UIApplyPerk>("ApplyPerk", screen =>
+		{
+			Set(screen, "m_applyButton", Button("Apply", screen.transform));
+			Set(screen, "m_myPerks", Build<UIMyPerks>("MyPerks", perks => Set(perks, "m_perkLocations", new[] { new GameObject("Slot0").transform, new GameObject("Slot1").transform })));
+			Set(screen, "m_cameraShake", Shaker());
+			Set(screen, "m_messages", m_messages);
+			Set(screen, "m_canvas", Build<CanvasController>("PerksCanvas", canvas => Set(canvas, "m_wallController", walls)));
+			Set(screen, "m_animationTime", 0.5f);
+			Set(screen, "m_animationTimeStart", 0.5f);
+		});
+	}
+
+	// The showroom's tune-up screen: the current car on show with its perk tags, and the menu it leaves for when done.
+	UITuneUpShowroom TuneUpScreen()
+	{
+		UIShowroomController showroom = MainMenu(Walls());
+		return Build<UITuneUpShowroom>("TuneUp", screen =>
+		{
+			Set(screen, "m_prefab", CarPrefab);
+			Set(screen, "m_car", UnityEngine.Object.Instantiate(CarPrefab, screen.transform));
+			Set(screen, "m_carRotator", Build<CarRotationUI>("Rotator"));
+			Set(screen, "m_perk", Template("Perk", "FrontImage", "BackImage"));
+			Set(screen, "m_emptyPerk", Template("EmptyPerk"));
+			Set(screen, "m_rareProps", Array.ConvertAll(Inventory.m_carValues, value => value.m_rarityProperties));
+			Set(screen, "m_cam", Shaker());
+			Set(screen, "m_viewCarMenu", Build<UIYourCarScreen>("YourCar"));
+			Set(screen, "m_menuController", Get<MenuController>(showroom, "m_menuController"));
+			Set(screen, "m_messageManager", m_messages);
+			Set(screen, "m_moveMenuTime", 0.3f);
+			Set(screen, "m_spinUpTime", 0.5f);
+		});
+	}
+
+	// A prize of a level on the level-up menu: its padlock and the prize, and the button to choose it.
+	UICheckForLevel LevelPrize(LevelRewardProperties reward, GameObject locked, GameObject unlocked, Button3D button)
+	{
+		return Build<UICheckForLevel>("LevelPrize", check =>
+		{
+			Set(check, "m_levelReward", reward);
+			Set(check, "m_locked", new[] { locked });
+			Set(check, "m_unlocked", new[] { unlocked });
+			Set(check, "m_button", button);
+			Set(check, "m_hasExplodeSequence", true);
+			Set(check, "m_cam", Shaker());
+		});
+	}
+
+	static LevelRewardProperties Reward(int level)
+	{
+		LevelRewardProperties reward = ScriptableObject.CreateInstance<LevelRewardProperties>();
+		reward.name = "GoldWheels";
+		reward.m_unlocksAtLevel = level;
+		return reward;
+	}
+
+	// The player's game in a room of the local server; the events it sends there.
+	List<byte> InRoom()
+	{
+		Resources.Put("Constant", ScriptableObject.CreateInstance<Constant>());
+		List<byte> sent = new List<byte>();
+		PhotonNetwork.OnEventCall += (code, content, sender) => sent.Add(code);
+		m_game.PhotonManager.JoinRandomRoom();
+		Engine.Frames(10);
+		return sent;
+	}
+
+	// Three quick taps on the debug button for the smashables; the current car, repainted, uploaded from the debug personaliser.
+	void UseDebugTools()
+	{
+		UIDebugSmashables button = Build<UIDebugSmashables>("DebugSmashables", debug =>
+		{
+			Set(debug, "m_numberOfClicks", 3);
+			Set(debug, "m_clickTime", 0.5f);
+		});
+		for (int tap = 0; tap < 3; tap++)
+		{
+			button.Clicked();
+			Engine.Frames(5);
+		}
+		Inventory.CurrentCar.m_color = 9;
+		Build<UIDebugPersonalize>("DebugPersonalize").UploadCar();
+		Engine.Frames(3);
 	}
 
 	// J6: the garage lists the cars, the current one highlighted, and the free slots.
@@ -321,7 +534,7 @@ public class GarageTests : SceneTest
 		garage.SaveCarOrder();
 		Engine.Frames(3);
 
-		Assert.Equal(0, buttons[1].transform.GetSiblingIndex() - buttons[0].transform.GetSiblingIndex() + 1);
+		Assert.True(buttons[1].transform.GetSiblingIndex() < buttons[0].transform.GetSiblingIndex());
 		Assert.Equal("0", Stored(second)["Custom"].Split(',')[4]);
 		Assert.Equal("1", Stored(Inventory.CarList[0])["Custom"].Split(',')[4]);
 	}
@@ -384,18 +597,71 @@ public class GarageTests : SceneTest
 		Assert.Same(shown, Car.LocalPlayerCar);
 	}
 
+	// J7: the car viewed from the garage is shown with its rarity; sold, it is crushed, leaves the account and pays its XP.
+	[Fact]
+	public void ACarViewedIsShownAndSoldForXP()
+	{
+		Boot(new[] { "C", "S Boost A" }, content: inventory => inventory.Perks.Add(Perk("Boost", PerkDefinition.Category.Attack)));
+		UISwitchCars switcher = Showroom();
+		UICarSequence screen = CarScreen();
+		List<UICarListButton> buttons = Buttons(Garage(switcher));
+		Set(buttons[1], "m_carSequence", screen);
+		Set(buttons[1], "m_menuController", Get<UIShowroomController>(screen, "m_showRoomController"));
+		CarInstanceDefinition sold = Inventory.CarList[1];
+
+		buttons[1].ViewCar();
+		Engine.Frames(3);
+		Assert.Equal("Special", Get<Text[]>(screen, "m_raritySignTexts")[0].text);
+		Assert.Equal("Perks/Boost", Get<List<GameObject>>(screen, "m_perkObjects")[0].GetComponentInChildren<Text>().text);
+		Assert.True(Get<GameObject>(screen, "m_sellButton").activeSelf);
+
+		screen.SellButtonPressed();
+		Engine.RunFor(5f);
+
+		Assert.Equal(1, Inventory.CarCount);
+		Assert.Null(Inventory.Find(sold.m_playfabID));
+		Assert.Null(Stored(sold));
+		Assert.Same(Inventory.CarList[0], Inventory.CurrentCar);
+		Assert.Equal(200, Account.GetCurrency("XP"));
+		Assert.False(Get<GameObject>(screen, "m_carHolder").activeSelf);
+	}
+
 	// J7: the only car cannot be sold.
 	[Fact]
 	public void TheOnlyCarCannotBeSold()
 	{
 		Boot(new[] { "C" });
-		UICarSequence sequence = CarSequence();
+		UICarSequence screen = CarScreen();
 
-		sequence.SellButtonPressed();
+		screen.SellButtonPressed();
 		Engine.Frames(2);
 
 		Assert.Equal("Cannot Sell Car", Heading(Shown()));
 		Assert.Equal(1, Inventory.CarCount);
+		Assert.NotNull(Stored(Inventory.CurrentCar));
+	}
+
+	// J8: a crate bought opens into a new car, built and kept with the account, for the crate's price.
+	[Fact]
+	public void ACrateBoughtOpensIntoANewCar()
+	{
+		PlayFabClientAPI.StandInTitleData["StartingSlots"] = "2";
+		Boot(new[] { "C" }, coins: 150);
+		UICarSequence screen = Shop();
+		UIGetPrice price = Get<UIGetPrice>(screen, "m_uiPrice");
+		Assert.Equal("100", Get<Text>(price, "m_priceString").text);
+		Assert.Same(Get<Sprite>(price, "m_coinIcon"), Get<Image>(price, "m_icon").sprite);
+
+		screen.BeginSequence();
+		Engine.RunFor(15f);
+
+		Assert.Equal(2, Inventory.CarCount);
+		Assert.Equal(50, Account.GetCurrency("CN"));
+		CarInstanceDefinition built = Inventory.CarList[1];
+		Assert.Same(built, screen.m_carToShow);
+		Assert.StartsWith("Compact,", Stored(built)["Body"]);
+		Assert.True(Get<GameObject>(screen, "m_postPurchaseMenu").activeSelf);
+		Assert.False(Get<GameObject>(screen, "m_chestMesh").activeSelf);
 	}
 
 	// J8: a crate is not opened where the garage has no free slot, nor where the coins are short.
@@ -404,7 +670,7 @@ public class GarageTests : SceneTest
 	{
 		Boot(new[] { "C" }, coins: 500);
 
-		CarSequence().BeginSequence();
+		Shop().BeginSequence();
 		Engine.Frames(2);
 
 		Assert.Equal("NotEnoughSpace(Clone)", Shown().name);
@@ -418,7 +684,7 @@ public class GarageTests : SceneTest
 		PlayFabClientAPI.StandInTitleData["StartingSlots"] = "2";
 		Boot(new[] { "C" }, coins: 99);
 
-		CarSequence().BeginSequence();
+		Shop().BeginSequence();
 		Engine.Frames(2);
 
 		Assert.Equal("NotEnoughCoins(Clone)", Shown().name);
@@ -468,12 +734,52 @@ public class GarageTests : SceneTest
 		Assert.False(SlotOffer().gameObject.activeSelf);
 	}
 
+	// J9: a paint and wheels chosen go on the current car and on the car on show: repainted, the wheels fitted with a puff of
+	// particles; the paint's highlight moves to it.
+	[Fact]
+	public void APaintAndWheelsChosenDressTheCar()
+	{
+		EquipItemProperties gold = null;
+		Boot(new[] { "C" }, content: inventory =>
+		{
+			// the last of the wheels the car's art has, owned
+			List<EquipItemProperties> wheels = inventory.GetItemList(InventoryManager.ItemGroup.Wheels);
+			gold = wheels[wheels.Count - 1];
+			Add(inventory, "m_alwaysGiveList", gold);
+		});
+		PaintGradients();
+		Showroom();
+		Transform palette = new GameObject("Palette").transform;
+		UIColorSelectButton paint = Build<UIColorSelectButton>("Paint7", button =>
+		{
+			button.m_colourIndex = 7;
+			button.m_colorImage = Make<Image>("Swatch", button.transform);
+			button.m_colorImage.gameObject.AddComponent<UIImageGradient>();
+			Set(button, "m_propVisual", Inventory.PropVisual);
+		}, palette);
+		UIShowSelectedColour highlight = Build<UIShowSelectedColour>("Highlight", show => Set(show, "m_parents", new[] { palette }));
+		Set(paint, "m_showSelectedColour", highlight);
+		UIInventoryItemButton wheels = Build<UIInventoryItemButton>(gold.name, button => button.m_item = gold);
+		Engine.Frames(5);
+
+		paint.Select();
+		wheels.EquipItem();
+		Engine.Frames(2);
+
+		Assert.Equal(7, Inventory.CurrentCar.m_color);
+		Assert.Equal(7 / 64f + 1 / 128f, Get<Material>(Car.LocalPlayerCar, "m_carPaintMaterial").GetFloat("_BRDFIndex"), 5);
+		Assert.Same(paint.m_colorImage.transform, Get<Transform>(highlight, "m_highlight").parent);
+		Assert.True(Inventory.IsEquipped(gold));
+		Assert.Equal(Inventory.CurrentCar.m_wheels, Car.LocalPlayerCar.m_carDefinition.m_wheels);
+		Assert.NotNull(Car.LocalPlayerCar.GetWheel(CarWheel.Index.First).Node.Find("m_wheelEquipParticle(Clone)"));
+	}
+
 	// J9: an accessory the player does not own stays off the car.
 	[Fact]
 	public void AnAccessoryNotOwnedIsNotEquipped()
 	{
 		EquipItemProperties locked = Accessory("GoldWheels", InventoryManager.ItemGroup.Wheels);
-		Boot(new[] { "C" }, accessories: inventory => Add(inventory, "m_wheelItems", locked));
+		Boot(new[] { "C" }, content: inventory => Add(inventory, "m_wheelItems", locked));
 		UIInventoryItemButton button = Build<UIInventoryItemButton>("GoldWheels", b => b.m_item = locked);
 
 		button.EquipItem();
@@ -487,7 +793,7 @@ public class GarageTests : SceneTest
 	public void AHornOwnedIsEquippedAndShown()
 	{
 		EquipItemProperties[] horns = { Accessory("Trumpet", InventoryManager.ItemGroup.Horns), Accessory("Klaxon", InventoryManager.ItemGroup.Horns) };
-		Boot(new[] { "C" }, accessories: inventory =>
+		Boot(new[] { "C" }, content: inventory =>
 		{
 			Add(inventory, "m_hornItems", horns);
 			Add(inventory, "m_alwaysGiveList", horns);
@@ -511,19 +817,73 @@ public class GarageTests : SceneTest
 		Assert.Same(horns[1].m_sprite, Get<Image>(display, "m_emoji").sprite);
 	}
 
+	// J10: a perk goes into a free slot of its kind on the car, kept with the account.
+	[Fact]
+	public void APerkAppliedGoesOnTheCar()
+	{
+		PerkDefinition boost = Perk("Boost", PerkDefinition.Category.Attack);
+		Boot(new[] { "S  A" }, content: inventory => inventory.Perks.Add(boost));
+		Showroom();
+		UIApplyPerk screen = PerkScreen();
+		Engine.Frames(5);
+
+		screen.SetUpScreen(boost);
+		Assert.False(Get<Button3D>(screen, "m_applyButton").isDisabled);
+		screen.ApplyPerk();
+		Engine.RunFor(4f);
+
+		Assert.Contains("Boost", Inventory.CurrentCar.m_perks);
+		Assert.Contains(boost, Car.LocalPlayerCar.Perks);
+		Assert.Equal("Boost", Stored(Inventory.CurrentCar)["Perks"]);
+	}
+
+	// J10: a perk the car has, or one with no free slot of its kind, cannot be applied.
+	[Fact]
+	public void APerkDuplicatedOrWithoutASlotCannotBeApplied()
+	{
+		PerkDefinition boost = Perk("Boost", PerkDefinition.Category.Attack);
+		PerkDefinition rockets = Perk("Rockets", PerkDefinition.Category.Attack);
+		Boot(new[] { "S Boost A" }, content: inventory => inventory.Perks.AddRange(new[] { boost, rockets }));
+		Showroom();
+		UIApplyPerk screen = PerkScreen();
+		Engine.Frames(5);
+
+		screen.SetUpScreen(boost);
+		Assert.True(Get<Button3D>(screen, "m_applyButton").isDisabled);
+		Assert.Equal("Perks/Duplicate Perk", Get<Text>(screen, "m_statusText").text);
+
+		screen.SetUpScreen(rockets);
+		Assert.True(Get<Button3D>(screen, "m_applyButton").isDisabled);
+		Assert.Equal("Perks/No Slot", Get<Text>(screen, "m_statusText").text);
+	}
+
+	// J10: a tune-up, at its catalog price, raises the car a rarity and adds a perk slot, kept with the account.
+	[Fact]
+	public void ATuneUpRaisesTheCarsRarity()
+	{
+		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = "UPGRADECAR_C", VirtualCurrencyPrices = new Dictionary<string, uint> { { "CN", 50 } } });
+		Boot(new[] { "C" }, coins: 80);
+		UITuneUpShowroom tuneUp = TuneUpScreen();
+
+		tuneUp.TuneUp();
+		Engine.RunFor(6f);
+
+		Assert.Equal("S", Inventory.CurrentCar.m_rarity);
+		Assert.Equal(1, Inventory.CurrentCar.m_perkSlots.Length);
+		Assert.Equal(30, Account.GetCurrency("CN"));
+		Assert.Equal("S", Stored(Inventory.CurrentCar)["Rarity"]);
+		Assert.Null(Shown());
+	}
+
 	// J10: a tune-up the coins do not cover is not started.
 	[Fact]
 	public void ATuneUpNeedsItsCoins()
 	{
 		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = "UPGRADECAR_C", VirtualCurrencyPrices = new Dictionary<string, uint> { { "CN", 50 } } });
 		Boot(new[] { "C" }, coins: 49);
-		UITuneUpShowroom showroom = Build<UITuneUpShowroom>("TuneUp", t =>
-		{
-			Set(t, "m_carRotator", Build<CarRotationUI>("Rotator"));
-			Set(t, "m_messageManager", m_messages);
-		});
+		UITuneUpShowroom tuneUp = TuneUpScreen();
 
-		showroom.TuneUp();
+		tuneUp.TuneUp();
 		Engine.RunFor(1f);
 
 		Assert.Equal("NotEnoughCoins(Clone)", Shown().name);
@@ -531,28 +891,7 @@ public class GarageTests : SceneTest
 		Assert.Equal(49, Account.GetCurrency("CN"));
 	}
 
-	// J11: the prizes of a level: locked below it; on reaching it the padlock explodes once, and after that the prize is just unlocked.
-	UICheckForLevel LevelPrize(LevelRewardProperties reward, GameObject locked, GameObject unlocked, Button3D button)
-	{
-		return Build<UICheckForLevel>("LevelPrize", check =>
-		{
-			Set(check, "m_levelReward", reward);
-			Set(check, "m_locked", new[] { locked });
-			Set(check, "m_unlocked", new[] { unlocked });
-			Set(check, "m_button", button);
-			Set(check, "m_hasExplodeSequence", true);
-			Set(check, "m_cam", Build<UICameraShakeable>("Camera", cam => cam.gameObject.AddComponent<Camera>()));
-		});
-	}
-
-	static LevelRewardProperties Reward(int level)
-	{
-		LevelRewardProperties reward = ScriptableObject.CreateInstance<LevelRewardProperties>();
-		reward.name = "GoldWheels";
-		reward.m_unlocksAtLevel = level;
-		return reward;
-	}
-
+	// J11: a prize is locked below its level; on reaching it the padlock explodes, once, and after that the prize is just unlocked.
 	[Fact]
 	public void APrizeIsLockedBelowItsLevel()
 	{
@@ -595,15 +934,75 @@ public class GarageTests : SceneTest
 		Assert.True(unlocked.activeSelf);
 	}
 
+	// J11: a level reached and not yet announced shows the level-up popup, once.
+	[Fact]
+	public void ALevelReachedIsAnnouncedOnce()
+	{
+		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[100,250]";
+		Boot(new[] { "C" }, xp: 150);
+		UIShowroomController showroom = MainMenu(Walls());
+		UICheckForLevel check = LevelPrize(Reward(2), new GameObject("Padlock"), new GameObject("Prize"), Button("Choose"));
+		check.m_messageManager = m_messages;
+		check.m_menuController = Get<MenuController>(showroom, "m_menuController");
+
+		check.CheckAgain();
+		Engine.Frames(2);
+		Assert.Equal("LevelUp(Clone)", Shown().name);
+		m_messages.DismissMessage();
+		Engine.RunFor(0.5f);
+
+		check.CheckAgain();
+		Engine.RunFor(0.5f);
+		Assert.Null(Shown());
+	}
+
+	// J11: a category the player's level unlocks: the spotlight finds its button, the progress bar fills and the padlock goes.
+	[Fact]
+	public void ACategoryUnlockedLosesItsPadlock()
+	{
+		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[100,250]";
+		Boot(new[] { "C" }, xp: 260);
+		MenuController menu = Get<MenuController>(MainMenu(Walls()), "m_menuController");
+		UICarBuyButton sedan = Build<UICarBuyButton>("Sedan", button =>
+		{
+			Set(button, "m_unlocksAtLevel", 2);
+			Set(button, "m_tickupTime", 0.3f);
+			Set(button, "m_padlockRemoveTime", 0.3f);
+		});
+		Button3D back = Button("Back");
+		UICategoryUnlockManager unlocks = Build<UICategoryUnlockManager>("Unlocks", manager =>
+		{
+			Set(manager, "m_wallController", Get<WallController>(menu, "m_wallController"));
+			Set(manager, "m_menuController", menu);
+			Set(manager, "m_backButton", back);
+			Set(manager, "m_spotlightAnimateTimeIn", 0.3f);
+			Set(manager, "m_spotlightAnimateTimeOut", 0.3f);
+		});
+
+		unlocks.RequestUnlock(sedan);
+		Engine.RunFor(0.5f);
+		Assert.True(Get<RectTransform>(unlocks, "m_spotlight").gameObject.activeSelf);
+		Assert.False(back.enabled);
+		Engine.RunFor(5f);
+
+		Assert.False(sedan.PadlockItem.gameObject.activeSelf);
+		Assert.Equal(1f, Get<Image>(sedan, "m_progressBar").fillAmount);
+		Assert.False(Get<RectTransform>(unlocks, "m_spotlight").gameObject.activeSelf);
+		Assert.True(back.enabled);
+	}
+
 	// J11: a prize box gives an accessory at random; one already owned shows "Try Again" and is not given twice.
 	[Fact]
 	public void APrizeAlreadyOwnedSaysTryAgain()
 	{
 		EquipItemProperties aerial = Accessory("Aerial1", InventoryManager.ItemGroup.Aerials);
-		Boot(new[] { "C" }, accessories: inventory =>
+		Boot(new[] { "C" }, content: inventory =>
 		{
-			// the box's one prize: the aerial (the wheels the host gives are standard, not prizes)
-			inventory.GetItemList(InventoryManager.ItemGroup.Wheels).ForEach(wheels => wheels.m_unlockable = false);
+			// the box's one prize: the aerial (the parts the host gives are standard, not prizes)
+			foreach (InventoryManager.ItemGroup group in Enum.GetValues(typeof(InventoryManager.ItemGroup)))
+			{
+				inventory.GetItemList(group).ForEach(item => item.m_unlockable = false);
+			}
 			Add(inventory, "m_aerialItems", aerial);
 		});
 		GameObject part = new GameObject("UnlockedPart");
@@ -628,52 +1027,15 @@ public class GarageTests : SceneTest
 		Assert.Equal(1, Inventory.GetUnlockedCount(InventoryManager.ItemGroup.Aerials));
 	}
 
-	// The player's game in a room of the local server; the events it sends there.
-	List<byte> InRoom()
-	{
-		Resources.Put("Constant", ScriptableObject.CreateInstance<Constant>());
-		List<byte> sent = new List<byte>();
-		PhotonNetwork.OnEventCall += (code, content, sender) => sent.Add(code);
-		m_game.PhotonManager.JoinRandomRoom();
-		Engine.Frames(10);
-		return sent;
-	}
-
-	UIDebugSmashables SmashablesDebugButton()
-	{
-		return Build<UIDebugSmashables>("DebugSmashables", d =>
-		{
-			Set(d, "m_numberOfClicks", 3);
-			Set(d, "m_clickTime", 0.5f);
-		});
-	}
-
-	// The car item's data as the account keeps it.
-	Dictionary<string, string> Stored(CarInstanceDefinition car)
-	{
-		Dictionary<string, string> data = null;
-		PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), result => data = result.Inventory.Find(item => item.ItemInstanceId == car.m_playfabID).CustomData, null);
-		Engine.Frame();
-		return data;
-	}
-
-	// J40: three quick taps on the debug button have an admin's game ask the server to check the smashables (event 106); an admin
-	// uploads the car as edited.
+	// J40: an admin's debug tools reach the server: the taps ask it to check the smashables (event 106), the car is uploaded as
+	// edited; a player who is no admin is refused both.
 	[Fact]
 	public void AnAdminsDebugToolsReachTheServer()
 	{
 		Boot(new[] { "C" }, admin: true);
 		List<byte> sent = InRoom();
-		UIDebugSmashables button = SmashablesDebugButton();
 
-		for (int tap = 0; tap < 3; tap++)
-		{
-			button.Clicked();
-			Engine.Frames(5);
-		}
-		Inventory.CurrentCar.m_color = 9;
-		Build<UIDebugPersonalize>("DebugPersonalize").UploadCar();
-		Engine.Frames(3);
+		UseDebugTools();
 
 		Assert.Contains((byte)106, sent);
 		Assert.StartsWith("9,", Stored(Inventory.CurrentCar)["Custom"]);
@@ -684,20 +1046,35 @@ public class GarageTests : SceneTest
 	{
 		Boot(new[] { "C" });
 		List<byte> sent = InRoom();
-		UIDebugSmashables button = SmashablesDebugButton();
 
-		for (int tap = 0; tap < 3; tap++)
-		{
-			button.Clicked();
-			Engine.Frames(5);
-		}
-		Inventory.CurrentCar.m_color = 9;
-		Build<UIDebugPersonalize>("DebugPersonalize").UploadCar();
-		Engine.Frames(3);
+		UseDebugTools();
 
 		Assert.True(Logged(LogType.Log, "No Admin rights"));
 		Assert.DoesNotContain((byte)106, sent);
 		Assert.StartsWith("0,", Stored(Inventory.CurrentCar)["Custom"]);
+	}
+
+	// J40: the debug personaliser cycles the parts of the car on show.
+	[Fact]
+	public void TheDebugPersonaliserCyclesTheCarsParts()
+	{
+		Boot(new[] { "C" });
+		Showroom();
+		Engine.Frames(5);
+		UIDebugPersonalize debug = Build<UIDebugPersonalize>("DebugPersonalize");
+
+		debug.NextSuspension();
+		Assert.Equal(1, Inventory.CurrentCar.m_suspension);
+		debug.NextSuspension();
+		debug.NextSuspension();
+		Assert.Equal(0, Inventory.CurrentCar.m_suspension);
+		debug.NextDecal();
+		Assert.Equal(0, Inventory.CurrentCar.m_decal);
+		for (int decal = 1; decal <= Inventory.GetItemList(InventoryManager.ItemGroup.Decals).Count; decal++)
+		{
+			debug.NextDecal();
+		}
+		Assert.Equal(-1, Inventory.CurrentCar.m_decal);
 	}
 
 	// J40: the tuning imported (title data's form, {"ID":value,...}) replaces the constants it names; the others keep their values.

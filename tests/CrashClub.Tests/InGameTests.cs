@@ -1,9 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
-// The in-game jobs: J28 leader bonus, J29 roads, J32 HUD, J34 audio and settings.
+// The in-game jobs, in the game scene (GameScene) where they need the local car: J28 leader crown and bonus, J29 AI cars and roads,
+// J30 shop and cannon, J32 HUD overlays, J33 game camera, J34 audio, music and settings, J35 ROI visualiser, J36 tutorial.
 public class InGameTests : SceneTest
 {
 	static Bootstrap Boot()
@@ -48,7 +52,83 @@ public class InGameTests : SceneTest
 		return g;
 	}
 
+	// The HUD's toasts: the message template (a line, a two-line box, an icon on a backing, a shine) and the icons.
+	static UIMessageManager Toasts(Game game)
+	{
+		GameObject message = GameObject.CreatePrefab("Message");
+		UIMessageTemplate template = Add<UIMessageTemplate>(message, "m_singleLine", Part("Line", message), "m_multiLine", Part("Lines", message), "shine", Part("Shine", message),
+			"m_singleLineText", Part("Line Text", message).AddComponent<Text>(), "m_multiLineTextMajor", Part("Major", message).AddComponent<Text>(),
+			"m_multiLineTextMinor", Part("Minor", message).AddComponent<Text>(), "m_icon", Part("Icon", message).AddComponent<Image>(), "m_backingImage", Part("Backing", message).AddComponent<Image>());
+		Sprite[] icons = new Sprite[System.Enum.GetValues(typeof(UIMessageManager.MessageSprite)).Length];
+		UIMessageManager toasts = Load<UIMessageManager>("Toasts", "m_templateMessage", template, "m_messageTime", 2f, "m_maxScale", 1f, "m_sprites", icons,
+			"m_xScale", Line(1f, 1f), "m_yScale", Line(1f, 1f), "m_shineX", Line(0f, 1f));
+		Set(game, "m_messageManager", toasts);
+		return toasts;
+	}
+
+	static GameObject Part(string name, GameObject parent)
+	{
+		GameObject part = new GameObject(name);
+		part.transform.SetParent(parent.transform, false);
+		return part;
+	}
+
+	static bool Toasted(UIMessageManager toasts, string message)
+	{
+		return System.Array.Exists(toasts.GetComponentsInChildren<Text>(), t => t.text == message);
+	}
+
+	// Another player's car, made as the game makes the tutorial's opponents, at the given place.
+	static Car OtherCar(Vector3 position)
+	{
+		Transform spawner = new GameObject("Spawner").transform;
+		spawner.position = position;
+		Car car = Game.Instance.AIManager.CreateTutorialAI(1, spawner);
+		Engine.Frames(2);
+		return car;
+	}
+
 	// J28
+
+	[Fact]
+	public void TheCarThatTakesTheLeadWearsTheCrownAndIsToldSo()
+	{
+		Game game = GameScene.Build();
+		UIMessageManager toasts = Toasts(game);
+		Car car = Car.LocalPlayerCar;
+
+		car.LeaderboardUpdate(1);
+		Engine.Frames(2);
+
+		Assert.True(car.IsMonster);
+		Assert.True(Get<Transform>(car, "m_crownInstance").gameObject.activeSelf);
+		Assert.True(Toasted(toasts, "You Are In The Lead"));
+		Assert.True(game.AmILeader);
+	}
+
+	[Fact]
+	public void TheCrownArrowPointsAtAnotherLeaderAndHidesWhenILead()
+	{
+		Game game = GameScene.Build();
+		Toasts(game);
+		Car leader = OtherCar(new Vector3(0, 0, 100));
+		RectTransform screen = Make<RectTransform>("Screen");
+		Image arrow = Make<Image>("Arrow");
+		UICrownNavigation navigation = Load<UICrownNavigation>("Crown Navigation", "m_images", new[] { arrow }, "m_border", 50f, "m_smoothing", 1f);
+		navigation.transform.SetParent(screen, false);
+
+		leader.LeaderboardUpdate(1);
+		Engine.Frames(2);
+		// the leader is straight ahead: the arrow is at the top edge of the screen
+		Assert.True(arrow.enabled);
+		Assert.InRange(navigation.transform.localPosition.x, -1f, 1f);
+		Assert.Equal(Screen.height / 2 - 50f, navigation.transform.localPosition.y, 1);
+
+		leader.LeaderboardUpdate(2);
+		Car.LocalPlayerCar.LeaderboardUpdate(1);
+		Engine.Frames(2);
+		Assert.False(arrow.enabled);
+	}
 
 	[Fact]
 	public void TheLeaderBonusTimerFillsThenTheBonusIsGivenAndHidden()
@@ -77,6 +157,32 @@ public class InGameTests : SceneTest
 	}
 
 	// J29
+
+	[Fact]
+	public void AIPlayersAreRequestedFromTheServerAndAWeaponAIIsOfAnotherClub()
+	{
+		Game game = GameScene.Build();
+		List<CarInstanceDefinition> requested = new List<CarInstanceDefinition>();
+		PhotonNetwork.OnEventCall += (code, content, sender) =>
+		{
+			if (code == (byte)PhotonManager.EvtCode.Debug.AI_SPAWN)
+			{
+				requested.Add(new CarInstanceDefinition((string)content));
+			}
+		};
+
+		game.AIManager.CreateAIPlayers(2, Car.AIBehaviour.Normal);
+		Engine.RunFor(1.1f);
+		Assert.Equal(2, requested.Count);
+		Assert.All(requested, d => Assert.Equal("Compact", d.m_carMakeAndModel.name));
+
+		game.AIManager.CreateWeaponAI();
+		Engine.Frames(2);
+		Assert.Equal(3, requested.Count);
+		Assert.NotEqual(Car.LocalPlayerCar.Team, requested[2].m_team);
+		Assert.True(game.AIManager.IsSpawnForTarget);
+		Assert.False(game.AIManager.IsSpawnForTarget);
+	}
 
 	static void Road(Transform roads, string node, Vector3 from, Vector3 to, params string[] ends)
 	{
@@ -110,7 +216,177 @@ public class InGameTests : SceneTest
 		Assert.Equal("", manager.GetRoadName(new Vector3(5, 0, 50), 90f, 1f));
 	}
 
+	// J30
+
+	// A 3D button: its visual, an image with a text.
+	static Button3D Button(string name, Transform parent)
+	{
+		GameObject button = Hidden(name);
+		button.transform.SetParent(parent, false);
+		GameObject visual = Part("Visual", button);
+		visual.AddComponent<Image>();
+		Part("Text", visual).AddComponent<Text>();
+		Button3D button3D = Add<Button3D>(button, "m_buttonVisual", visual);
+		button.SetActive(true);
+		return button3D;
+	}
+
+	// A shop of the town at (100, 0, 0): its entrance, its menu offering three registered weapons, its launch spring, and one cannon
+	// destination (which drops itself to the ground below it: on the stand-in, where nothing is hit, to the origin).
+	static ShopEnterTrigger Shop(Game game)
+	{
+		GameObject shop = new GameObject("Shop");
+		shop.transform.position = new Vector3(100, 0, 0);
+		ShopLaunchSequencer launcher = Load<ShopLaunchSequencer>("Launcher", "m_launchPlatform", Part("Platform", shop), "m_launchSpring", Part("Spring", shop));
+		launcher.transform.SetParent(shop.transform, false);
+		GameObject[] weapons = new GameObject[3];
+		for (int i = 0; i < weapons.Length; i++)
+		{
+			WeaponProperties weapon = ScriptableObject.CreateInstance<WeaponProperties>();
+			weapon.name = "Weapon" + i;
+			game.m_registeredWeapons.Add(weapon);
+			weapons[i] = Part(weapon.name, shop);
+			weapons[i].AddComponent<TempWeaponButtonThing>().m_weapon = weapon;
+		}
+		GameObject clock = Part("Clock", shop);
+		ShopUIController menu = Load<ShopUIController>("Shop Menu", "m_warningCanvas", Part("Warning", shop).AddComponent<CanvasGroup>(), "m_clock", Part("Fill", clock).AddComponent<Image>(),
+			"m_shopVisual", Part("Visual", shop).transform, "m_roofAnimator", Part("Roof", shop).AddComponent<Animator>(), "m_doneButton", Part("Done", shop),
+			"m_launchCamera", Part("Launch Camera", shop), "m_carSpringPlacement", Part("Spring Placement", shop).transform, "m_launchSequencer", launcher,
+			"m_weaponButtons", weapons, "m_upgradeButtons", new GameObject[0], "m_repairButton", Part("Repair", shop));
+		menu.transform.SetParent(shop.transform, false);
+		Load<CannonDestination>("Destination", "m_shop", launcher).transform.position = new Vector3(-50, 0, 30);
+		return Load<ShopEnterTrigger>("Entrance", "m_menuObject", menu, "m_cameraPosition", Part("Shop View", shop).transform, "m_carPlacement", Part("Car Placement", shop).transform);
+	}
+
+	// The price button of one offer, on the shop's menu.
+	static UIButtonCheckForTokens Offer(ShopEnterTrigger shop, int cost)
+	{
+		ShopUIController menu = Get<ShopUIController>(shop, "m_menuObject");
+		Button3D button = Button("Offer", menu.transform);
+		button.gameObject.SetActive(false);
+		UIButtonCheckForTokens offer = Add<UIButtonCheckForTokens>(button.gameObject, "m_tokenCost", cost, "m_shop", menu, "m_priceText", Part("Price", button.gameObject).AddComponent<Text>(),
+			"m_priceObject", Part("Price Tag", button.gameObject), "m_tick", Part("Tick", button.gameObject));
+		button.gameObject.SetActive(true);
+		return offer;
+	}
+
+	// The physics engine reports the local car's body driving into a trigger. (The host's blank Car prefab has no body collider and
+	// no Player tag, which the real prefab has: they are given here.)
+	static void DriveInto(Component trigger)
+	{
+		Car car = Car.LocalPlayerCar;
+		car.tag = Tags.Player;
+		Collider body = car.GetComponent<Collider>() ?? car.gameObject.AddComponent<BoxCollider>();
+		trigger.SendMessage("OnTriggerEnter", body);
+	}
+
+	[Fact]
+	public void TheShopOffersWeaponsForTokensThenFiresTheCarToItsDestination()
+	{
+		Game game = GameScene.Build();
+		ShopEnterTrigger shop = Shop(game);
+		ShopUIController menu = Get<ShopUIController>(shop, "m_menuObject");
+		UIButtonCheckForTokens offer = Offer(shop, 1);
+		Car car = Car.LocalPlayerCar;
+		car.AddTokens(2);
+
+		DriveInto(shop);
+		Engine.RunFor(0.5f);
+		Assert.True(menu.gameObject.activeSelf);
+		Assert.True(car.InShop);
+		GameObject[] weapons = Get<GameObject[]>(menu, "m_weaponButtons");
+		Assert.Contains(weapons, w => w.activeSelf);
+
+		offer.SpendToken();
+		Assert.Equal(1, car.Tokens);
+		Assert.True(Get<GameObject>(menu, "m_doneButton").activeSelf);
+
+		// to the spring (1.5 s), turned to face the destination (1 s), a wait (0.3 s), fired up (0.5 s) and across (1 s)
+		menu.Done();
+		Engine.RunFor(4.5f);
+		Transform destination = Object.FindObjectOfType<CannonDestination>().transform;
+		Assert.False(car.InShop);
+		Assert.Equal(destination.position.x, car.transform.position.x, 0);
+		Assert.Equal(destination.position.z, car.transform.position.z, 0);
+	}
+
+	[Fact]
+	public void WithoutTokensTheCarIsToldAndKeptOutAndOffersBeyondItsTokensAreDisabled()
+	{
+		Game game = GameScene.Build();
+		UIMessageManager toasts = Toasts(game);
+		ShopEnterTrigger shop = Shop(game);
+		ShopUIController menu = Get<ShopUIController>(shop, "m_menuObject");
+		UIButtonCheckForTokens dear = Offer(shop, 2);
+		UIButtonCheckForTokens cheap = Offer(shop, 1);
+		Car car = Car.LocalPlayerCar;
+
+		DriveInto(Load<ShopBlockTrigger>("Shop Block"));
+		DriveInto(shop);
+		Engine.RunFor(0.5f);
+		Assert.True(Toasted(toasts, "Not Enough Tokens"));
+		Assert.False(menu.gameObject.activeSelf);
+		Assert.False(car.InShop);
+
+		car.AddTokens(1);
+		DriveInto(shop);
+		Engine.RunFor(0.5f);
+		Assert.True(dear.GetComponent<Button3D>().isDisabled);
+		Assert.False(cheap.GetComponent<Button3D>().isDisabled);
+	}
+
 	// J32
+
+	// The HUD's car labels as the scene sets them: shown within 60 m, taken off past 80 m, with the clubs' badges.
+	static UICarLabels Labels(Game game)
+	{
+		UICarLabels labels = game.UICarLabels;
+		Set(labels, "m_renderDistance", 60f);
+		UICarLabelTemplate template = Get<UICarLabelTemplate>(labels, "m_labelTemplate");
+		Set(template, "m_teams", Bootstrap.Instance.InventoryManager.m_teams);
+		Set(template, "m_removeDistance", 80f);
+		return labels;
+	}
+
+	static UICarLabelTemplate Label(UICarLabels labels, Car car)
+	{
+		return System.Array.Find(labels.GetComponentsInChildren<UICarLabelTemplate>(), l => l.myCar == car);
+	}
+
+	[Fact]
+	public void ANearbyCarGetsANameLabelAndAMarkerPointingAtIt()
+	{
+		Game game = GameScene.Build();
+		UICarLabels labels = Labels(game);
+
+		Car near = OtherCar(new Vector3(20, 0, 0));
+		Engine.Frames(2);
+
+		Assert.Equal(near.Nickname, Label(labels, near).m_carName.text);
+		UINearbyPlayerItem marker = System.Array.Find(game.UINearbyPlayers.GetComponentsInChildren<UINearbyPlayerItem>(), m => m.name.EndsWith("(Clone)"));
+		// the car is to the right of the camera's view: the marker turns to point right
+		Assert.Equal(270f, marker.transform.localRotation.eulerAngles.z, 0);
+	}
+
+	[Fact]
+	public void FarAndInShopCarsAreNotLabelled()
+	{
+		Game game = GameScene.Build();
+		UICarLabels labels = Labels(game);
+		Car far = OtherCar(new Vector3(0, 0, 100));
+		Car shopping = OtherCar(new Vector3(10, 0, 0));
+		shopping.SetNetworkShopAction(Car.KinematicState.Waiting);
+		Car leaving = OtherCar(new Vector3(0, 0, 30));
+		Engine.Frames(2);
+		Assert.Null(Label(labels, far));
+		Assert.Null(Label(labels, shopping));
+		Assert.NotNull(Label(labels, leaving));
+
+		leaving.transform.position = new Vector3(0, 0, 90);
+		Engine.Frames(2);
+
+		Assert.Null(Label(labels, leaving));
+	}
 
 	[Fact]
 	public void TheCurrencyTextTicksUpToTheNewBalance()
@@ -129,6 +405,185 @@ public class InGameTests : SceneTest
 		Engine.RunFor(1f);
 		Assert.Equal("300", amount.text);
 		Assert.Equal(Vector3.one, coins.transform.localScale);
+	}
+
+	// J33
+
+	// The game scene, with the camera's weapon range bounds on their own holder, which the camera keeps on the car.
+	static Game GameWithCamera()
+	{
+		Game game = GameScene.Build();
+		Transform weaponRange = new GameObject("Weapon Range").transform;
+		foreach (string bounds in new[] { "m_weaponRangeColliderPortrait", "m_weaponRangeColliderLandscape" })
+		{
+			Get<CarWeaponBounds>(game.Camera, bounds).transform.SetParent(weaponRange, false);
+		}
+		return game;
+	}
+
+	[Fact]
+	public void TheCameraFollowsTheCarAndMovesToTheShopView()
+	{
+		Game game = GameWithCamera();
+		Car car = Car.LocalPlayerCar;
+		Transform camera = game.Camera.transform;
+
+		car.transform.position = new Vector3(100, 0, 50);
+		Engine.Frames(2);
+		// the car is airborne on the stand-in, so the camera is between its stopped (26.5) and jumping (30) distance
+		Assert.InRange(Vector3.Distance(camera.position, car.transform.position), 26.5f, 30f);
+		Assert.True(camera.position.z < car.transform.position.z - 15f);
+		Assert.True(Vector3.Distance(camera.forward, (car.transform.position - camera.position).normalized) < 0.01f);
+
+		car.transform.rotation = Quaternion.AngleAxis(90f, Vector3.up);
+		Engine.RunFor(3f);
+		Assert.True(camera.position.x < car.transform.position.x - 15f);
+		Assert.Equal(car.transform.position.z, camera.position.z, 0);
+
+		Transform shopView = new GameObject("Shop View").transform;
+		shopView.position = new Vector3(0, 10, 0);
+		game.Camera.CommonProperties.m_overrideLerpCurve = Line(0f, 1f);
+		game.Camera.SetOverrideTarget(shopView.gameObject);
+		Engine.RunFor(game.Camera.CommonProperties.m_overrideLerpTime + 0.1f);
+		Assert.Equal(shopView.position, camera.position);
+	}
+
+	// A force effect that widens the field of view for a second, and may shake the view too.
+	static ForceEffect Push(int priority, float fieldOfView, bool shake)
+	{
+		ForceEffect effect = ScriptableObject.CreateInstance<ForceEffect>();
+		effect.m_priority = priority;
+		effect.m_hasPushCamera = true;
+		effect.m_hasPushFOV = true;
+		effect.m_pushFOVOffset = fieldOfView;
+		effect.m_pushTime = 1f;
+		effect.m_pushCurve = Line(1f, 1f);
+		effect.m_hasRumbleCamera = shake;
+		effect.m_rumbleTime = 1f;
+		effect.m_intensityCurve = Line(1f, 1f);
+		return effect;
+	}
+
+	[Fact]
+	public void AWeakerForceEffectIsIgnoredWhileAStrongerOneShakesTheCamera()
+	{
+		Camera camera = GameWithCamera().Camera.Camera;
+		GameCamera gameCamera = Game.Instance.Camera;
+		float still = camera.fieldOfView;
+
+		gameCamera.ApplyForceEffect(Push(2, 10f, true), 1f);
+		gameCamera.ApplyForceEffect(Push(1, 30f, false), 1f);
+		Engine.Frames(10);
+		// 10° more across the portrait screen is about 17.7° more from top to bottom
+		Assert.Equal(17.7f, camera.fieldOfView - still, 0);
+		Assert.NotEqual(0f, camera.projectionMatrix.m02);
+
+		Engine.RunFor(1.2f);
+		Assert.Equal(still, camera.fieldOfView, 3);
+		Assert.Equal(Matrix4x4.identity, camera.projectionMatrix);
+		gameCamera.ApplyForceEffect(Push(1, 30f, false), 1f);
+		Engine.Frames(2);
+		Assert.InRange(camera.fieldOfView - still, 40f, 60f);
+	}
+
+	// J34
+
+	[Fact]
+	public void MusicCrossfadesToTheShopAndBack()
+	{
+		MasterPlaylist playlist = Boot().MasterPlaylist;
+		PlaylistController main = playlist.transform.Find("Main").GetComponent<PlaylistController>();
+		PlaylistController sub = playlist.transform.Find("Sub").GetComponent<PlaylistController>();
+
+		playlist.Play("InGame");
+		Engine.RunFor(1.5f);
+		Assert.Equal(PlaylistController.PlaylistStates.Playing, main.PlaylistState);
+		Assert.Equal("InGame", main.PlaylistName);
+		Assert.Equal(0.5f, main.PlaylistVolume);
+
+		playlist.Play("GameShop", false);
+		Engine.RunFor(0.5f);
+		Assert.InRange(main.PlaylistVolume, 0.1f, 0.4f);
+		Assert.Equal("GameShop", sub.PlaylistName);
+		Engine.RunFor(3f);
+		Assert.Equal(PlaylistController.PlaylistStates.Paused, main.PlaylistState);
+		Assert.Equal(PlaylistController.PlaylistStates.Playing, sub.PlaylistState);
+		Assert.Equal(0.5f, sub.PlaylistVolume);
+
+		playlist.Play("InGame");
+		Engine.RunFor(3f);
+		Assert.Equal(PlaylistController.PlaylistStates.Playing, main.PlaylistState);
+		Assert.Equal(0.5f, main.PlaylistVolume);
+		Assert.Equal(PlaylistController.PlaylistStates.Stopped, sub.PlaylistState);
+	}
+
+	[Fact]
+	public void TheEngineLoopsItsIdleSoundAndTheLeadersOwn()
+	{
+		Game game = GameScene.Build();
+		Toasts(game);
+		Car car = Car.LocalPlayerCar;
+		car.m_carDefinition.m_carMakeAndModel.m_audioKey = "compact";
+		MasterAudioCollection idle = Get<PropCarAudio>(car, "m_propAudio").m_engineIdle;
+		idle.m_audioList.Add(new MasterAudioCollection.AudioParamLink { m_param = "compact", m_audioId = "IdleCompact" });
+		idle.m_audioList.Add(new MasterAudioCollection.AudioParamLink { m_param = "firstPlace", m_audioId = "IdleLeader" });
+		MasterAudio.SoundsPlayed.Clear();
+
+		Engine.Frames(30);
+		Assert.Equal(new[] { "IdleCompact" }, MasterAudio.SoundsPlayed.FindAll(s => s.StartsWith("Idle")));
+
+		car.LeaderboardUpdate(1);
+		Engine.Frames(30);
+		Assert.Equal(new[] { "IdleCompact", "IdleLeader" }, MasterAudio.SoundsPlayed.FindAll(s => s.StartsWith("Idle")));
+	}
+
+	readonly Sprite m_on = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+	readonly Sprite m_off = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+
+	UIToggleButton Toggle(UIToggleButton.ToggleType type, string saveID, Image icon, params object[] fields)
+	{
+		object[] all = new object[] { "m_toggleType", type, "m_saveID", saveID, "m_icon", icon, "m_onSprite", m_on, "m_offSprite", m_off };
+		return Load<UIToggleButton>(saveID, all.Concat(fields).ToArray());
+	}
+
+	[Fact]
+	public void SettingTogglesSaveTheirPrefs()
+	{
+		PlayerPrefs.SetInt("AllowHorns", 1);
+		Image hornIcon = Make<Image>("HornIcon");
+		UIToggleButton horns = Toggle(UIToggleButton.ToggleType.PLAYER_PREF, "AllowHorns", hornIcon);
+		Image musicIcon = Make<Image>("MusicIcon");
+		UIToggleButton music = Toggle(UIToggleButton.ToggleType.MUTE_MUSIC, "", musicIcon);
+		Assert.Same(m_on, hornIcon.sprite);
+		Assert.Same(m_on, musicIcon.sprite);
+
+		horns.Toggle();
+		music.Toggle();
+
+		Assert.Equal(0, PlayerPrefs.GetInt("AllowHorns"));
+		Assert.Same(m_off, hornIcon.sprite);
+		Assert.True(PersistentAudioSettings.MusicMuted);
+		Assert.Same(m_off, musicIcon.sprite);
+	}
+
+	[Fact]
+	public void AMissingPrefTakesTheDefault()
+	{
+		Image hornIcon = Make<Image>("HornIcon");
+		Toggle(UIToggleButton.ToggleType.PLAYER_PREF, "AllowHorns", hornIcon, "m_default", 0);
+		Text sensitivityText = Make<Text>("SensitivityText");
+		UIToggleButton sensitivity = Toggle(UIToggleButton.ToggleType.CYCLE_OPTIONS, "InputSensitivity", null, "m_text", sensitivityText, "m_default", 1,
+			"m_optionAmount", new[] { 0.5f, 1f, 2f }, "m_optionText", new[] { "Low", "Normal", "High" });
+
+		Assert.Equal(0, PlayerPrefs.GetInt("AllowHorns", -1));
+		Assert.Same(m_off, hornIcon.sprite);
+		Assert.Equal(1f, PlayerPrefs.GetFloat("InputSensitivity"));
+		Assert.Equal("Normal", sensitivityText.text);
+
+		sensitivity.Toggle();
+		sensitivity.Toggle();
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("InputSensitivity"));
+		Assert.Equal("Low", sensitivityText.text);
 	}
 
 	// J35
@@ -173,6 +628,55 @@ public class InGameTests : SceneTest
 	}
 
 	[Fact]
+	public void TheTutorialAIsSpawnWhenTheCarReachesTheMapAndTrainingEndsWhenBothAreBeaten()
+	{
+		Game game = GameScene.Build();
+		UITrainingComplete complete = TrainingComplete(game, Make<InputField>("Name"), Make<Image>("Backing"));
+		game.m_AISpawnersTutorial = new[] { new GameObject("Spawner 0"), new GameObject("Spawner 1") };
+		game.m_AISpawnersTutorial[0].transform.position = new Vector3(-20, 0, 40);
+		game.m_AISpawnersTutorial[1].transform.position = new Vector3(20, 0, 40);
+
+		DriveInto(Load<ChooseTeamMapObject>("Choose Team"));
+		Engine.Frames(5);
+		Car[] opponents = System.Array.FindAll(Object.FindObjectsOfType<Car>(), c => c.IsAI);
+		Assert.Equal(2, opponents.Length);
+		Assert.All(game.m_AISpawnersTutorial, spawner => Assert.Contains(opponents, c => Vector3.Distance(c.transform.position, spawner.transform.position) < 1f));
+
+		opponents[0].IsDead = true;
+		game.CheckTutorialAIDead();
+		Assert.False(complete.gameObject.activeSelf);
+		opponents[1].IsDead = true;
+		game.CheckTutorialAIDead();
+		Assert.True(complete.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheTutorialHintsFadeInTheBoostHintBringsTheBoostButtonAndTheTapHintGoesAgain()
+	{
+		Game game = GameScene.Build();
+		game.BoostButtonEnabled = false;
+		CanvasGroup boostHint = Make<CanvasGroup>("Boost Hint Group");
+		UITutorialBoost boost = Load<UITutorialBoost>("Boost Hint", "m_fadeUpTime", 0.5f, "m_fadeDownTime", 0.5f, "m_canvasGroup", boostHint);
+		CanvasGroup tapHint = Make<CanvasGroup>("Tap Hint Group");
+		Transform hand = Make<RectTransform>("Hand");
+		UITutorialTap tap = Load<UITutorialTap>("Tap Hint", "m_hand", hand, "m_fadeUpTime", 0.5f, "m_fadeDownTime", 0.5f, "m_canvasGroup", tapHint,
+			"m_handPositions", new[] { Vector2.zero, new Vector2(0, -50) }, "m_handAnimateTime", 1f);
+
+		boost.ShowTutorial();
+		tap.ShowTutorial();
+		Engine.RunFor(0.75f);
+
+		Assert.True(game.BoostButtonEnabled);
+		Assert.Equal(1f, boostHint.alpha);
+		Assert.Equal(1f, tapHint.alpha);
+		Assert.Equal(new Vector3(0, -50, 0), hand.localPosition);
+		// shown for 7 s, then faded out over 0.5 s
+		Engine.RunFor(7.5f);
+		Assert.Equal(0f, tapHint.alpha);
+		Assert.Equal(1f, boostHint.alpha);
+	}
+
+	[Fact]
 	public void TheTraineeWhoBeatTheTutorialAIsNamesThemselvesAndLeavesForTheMainMenu()
 	{
 		Game game = GameScene.Build();
@@ -214,85 +718,5 @@ public class InGameTests : SceneTest
 		Assert.Equal("Try Again", info.text);
 		Assert.True(info.gameObject.activeSelf);
 		Assert.Equal("game", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-	}
-
-	// J34
-
-	[Fact]
-	public void MusicCrossfadesToTheShopAndBack()
-	{
-		MasterPlaylist playlist = Boot().MasterPlaylist;
-		PlaylistController main = playlist.transform.Find("Main").GetComponent<PlaylistController>();
-		PlaylistController sub = playlist.transform.Find("Sub").GetComponent<PlaylistController>();
-
-		playlist.Play("InGame");
-		Engine.RunFor(1.5f);
-		Assert.Equal(PlaylistController.PlaylistStates.Playing, main.PlaylistState);
-		Assert.Equal("InGame", main.PlaylistName);
-		Assert.Equal(0.5f, main.PlaylistVolume);
-
-		playlist.Play("GameShop", false);
-		Engine.RunFor(0.5f);
-		Assert.InRange(main.PlaylistVolume, 0.1f, 0.4f);
-		Assert.Equal("GameShop", sub.PlaylistName);
-		Engine.RunFor(3f);
-		Assert.Equal(PlaylistController.PlaylistStates.Paused, main.PlaylistState);
-		Assert.Equal(PlaylistController.PlaylistStates.Playing, sub.PlaylistState);
-		Assert.Equal(0.5f, sub.PlaylistVolume);
-
-		playlist.Play("InGame");
-		Engine.RunFor(3f);
-		Assert.Equal(PlaylistController.PlaylistStates.Playing, main.PlaylistState);
-		Assert.Equal(0.5f, main.PlaylistVolume);
-		Assert.Equal(PlaylistController.PlaylistStates.Stopped, sub.PlaylistState);
-	}
-
-	readonly Sprite m_on = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-	readonly Sprite m_off = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-
-	UIToggleButton Toggle(UIToggleButton.ToggleType type, string saveID, Image icon, params object[] fields)
-	{
-		object[] all = new object[] { "m_toggleType", type, "m_saveID", saveID, "m_icon", icon, "m_onSprite", m_on, "m_offSprite", m_off };
-		return Load<UIToggleButton>(saveID, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(all, fields)));
-	}
-
-	[Fact]
-	public void SettingTogglesSaveTheirPrefs()
-	{
-		PlayerPrefs.SetInt("AllowHorns", 1);
-		Image hornIcon = Make<Image>("HornIcon");
-		UIToggleButton horns = Toggle(UIToggleButton.ToggleType.PLAYER_PREF, "AllowHorns", hornIcon);
-		Image musicIcon = Make<Image>("MusicIcon");
-		UIToggleButton music = Toggle(UIToggleButton.ToggleType.MUTE_MUSIC, "", musicIcon);
-		Assert.Same(m_on, hornIcon.sprite);
-		Assert.Same(m_on, musicIcon.sprite);
-
-		horns.Toggle();
-		music.Toggle();
-
-		Assert.Equal(0, PlayerPrefs.GetInt("AllowHorns"));
-		Assert.Same(m_off, hornIcon.sprite);
-		Assert.True(PersistentAudioSettings.MusicMuted);
-		Assert.Same(m_off, musicIcon.sprite);
-	}
-
-	[Fact]
-	public void AMissingPrefTakesTheDefault()
-	{
-		Image hornIcon = Make<Image>("HornIcon");
-		Toggle(UIToggleButton.ToggleType.PLAYER_PREF, "AllowHorns", hornIcon, "m_default", 0);
-		Text sensitivityText = Make<Text>("SensitivityText");
-		UIToggleButton sensitivity = Toggle(UIToggleButton.ToggleType.CYCLE_OPTIONS, "InputSensitivity", null, "m_text", sensitivityText, "m_default", 1,
-			"m_optionAmount", new[] { 0.5f, 1f, 2f }, "m_optionText", new[] { "Low", "Normal", "High" });
-
-		Assert.Equal(0, PlayerPrefs.GetInt("AllowHorns", -1));
-		Assert.Same(m_off, hornIcon.sprite);
-		Assert.Equal(1f, PlayerPrefs.GetFloat("InputSensitivity"));
-		Assert.Equal("Normal", sensitivityText.text);
-
-		sensitivity.Toggle();
-		sensitivity.Toggle();
-		Assert.Equal(0.5f, PlayerPrefs.GetFloat("InputSensitivity"));
-		Assert.Equal("Low", sensitivityText.text);
 	}
 }

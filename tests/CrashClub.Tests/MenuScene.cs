@@ -26,13 +26,25 @@ public abstract class MenuScene : SceneTest
 		}
 	}
 
-	// The player's account as stored before this start: the tutorial done, a nickname, coins and gems; then the start and the log-in.
-	protected static Bootstrap Boot(string nickname = "Driver", int coins = 0, int gems = 0, int xp = 0)
+	// The player's account as stored before this start: the tutorial done, the car the tutorial gave (a common compact), a nickname,
+	// coins, gems and XP, and what the server wrote in its read-only data; then the start and the log-in.
+	protected static Bootstrap Boot(string nickname = "Driver", int coins = 0, int gems = 0, int xp = 0, Dictionary<string, string> server = null, bool tutorialDone = true)
 	{
+		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = "CHESTCARCompactV3", ItemClass = "Car" });
+		PlayFabClientAPI.StandInNewPlayerItems.Add("CHESTCARCompactV3");
 		PlayerPrefs.SetString("PlayFabCustomID", PlayerId);
 		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = PlayerId, CreateAccount = true }, login =>
 		{
-			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null);
+			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", tutorialDone ? "true" : "false" } } }, null, null);
+			PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), inventory => PlayFabClientAPI.UpdateUserInventoryItemCustomData(new UpdateUserInventoryItemDataRequest
+			{
+				ItemInstanceId = inventory.Inventory[0].ItemInstanceId,
+				Data = new Dictionary<string, string> { { "Body", "Compact,0,0,C," }, { "Components", "" }, { "Custom", "0,0,-1,-1,0,-1,-1,0,0" }, { "Facade", "0,0,0,1,2" }, { "Rarity", "C" }, { "Perks", "" } }
+			}, null, null), null);
+			if (server != null)
+			{
+				PlayFabClientAPI.StandInUpdateReadOnlyData(login.PlayFabId, server);
+			}
 			if (nickname != null)
 			{
 				PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = nickname }, null, null);
@@ -42,7 +54,7 @@ public abstract class MenuScene : SceneTest
 				PlayFabClientAPI.AddUserVirtualCurrency(new AddUserVirtualCurrencyRequest { VirtualCurrency = currency.Key, Amount = currency.Value }, null, null);
 			}
 		}, null);
-		Engine.Frames(3);
+		Engine.Frames(4);
 
 		Bootstrap bootstrap = LoadingScene.Build();
 		for (int frame = 0; frame < 300 && bootstrap.PhotonManager == null; frame++)
@@ -53,6 +65,7 @@ public abstract class MenuScene : SceneTest
 		return bootstrap;
 	}
 
+	// An item of the title's catalog: its price (none for a real-money pack) and the currency it holds.
 	protected static void Catalog(string itemId, string currency, uint price, string bundledCurrency, uint amount)
 	{
 		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem
@@ -66,6 +79,7 @@ public abstract class MenuScene : SceneTest
 	protected class MainMenu
 	{
 		public GameObject Root;
+		public Camera Camera;
 		public MenuController Controller;
 		public UIBlockingMessageManager Messages;
 		public UIShowroomController Showroom;
@@ -89,7 +103,8 @@ public abstract class MenuScene : SceneTest
 		MainMenu scene = new MainMenu { Root = new GameObject("MainMenu") };
 		scene.Root.SetActive(false);
 		Transform root = scene.Root.transform;
-		Make<Camera>("Main Camera", root).tag = "MainCamera";
+		scene.Camera = Make<Camera>("Main Camera", root);
+		scene.Camera.tag = "MainCamera";
 		scene.Messages = Messages(root);
 
 		scene.Wall = Make<WallController>("Wall", root);
@@ -147,9 +162,12 @@ public abstract class MenuScene : SceneTest
 		return scene;
 	}
 
+	// A menu on a side of the wall: hidden until the wall turns to it.
 	protected static CanvasController Canvas(string name, WallController wall, int side)
 	{
-		CanvasController canvas = Make<CanvasController>(name, wall.transform);
+		GameObject g = Child(name, wall.transform);
+		g.SetActive(false);
+		CanvasController canvas = g.AddComponent<CanvasController>();
 		canvas.m_myWall = side;
 		Set(canvas, "m_wallController", wall);
 		return canvas;

@@ -6,7 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J2-J5: the main menu's popups, news and ticker; navigation, back, quit, rate-me and links; the nickname; popups and toasts.
+// J2-J5, J14, J15: the main menu's popups, news and ticker; navigation, back, quit, rate-me and links; the nickname; popups and
+// toasts; the results of a game and the account rules they rest on; achievements and statistics.
 public class MenuTests : MenuScene
 {
 	// J2
@@ -34,6 +35,20 @@ public class MenuTests : MenuScene
 		Assert.Equal("Double coins this weekend!", copy.GetComponent<Text>().text);
 		Assert.InRange(text.transform.localPosition.x, -110f, -90f);
 		Assert.Equal(text.transform.localPosition.x + text.preferredWidth + 20f, copy.localPosition.x, 3);
+	}
+
+	[Fact]
+	public void TheRewardsOfADroppedGameAreShownOnce()
+	{
+		Bootstrap bootstrap = Boot(server: new Dictionary<string, string> { { "Disconnect", "{\"XP\":20,\"CN\":50}" } });
+		MainMenu scene = Menu().Open();
+		bootstrap.PlayfabManager.RequestUserData();
+		Engine.Frames(4);
+
+		Assert.Equal(new[] { "Found Reward", "New Content" }, Queued(scene.Messages));
+		UIMenuGenericMessagePopUp reward = Front(scene.Messages);
+		Assert.Equal("+50", Get<Text>(reward, "m_buttonText").text);
+		Assert.Equal("+20", Get<Text>(reward, "m_buttonText2").text);
 	}
 
 	[Fact]
@@ -137,6 +152,7 @@ public class MenuTests : MenuScene
 	{
 		Boot();
 		MainMenu scene = Menu().Open();
+		scene.Messages.DismissMessage(true);
 
 		scene.Controller.KickOffRateMe();
 		scene.Controller.RateMeHappy();
@@ -149,7 +165,7 @@ public class MenuTests : MenuScene
 		scene.Controller.RateMeHappy();
 		Assert.Equal(2, Application.OpenedURLs.Count);
 		Assert.StartsWith("mailto:support@helpdesk.example?subject=Driver:%20Feedback", Application.OpenedURLs[1]);
-		Assert.Equal(new[] { "Rate Us Check", "Rate Us Success", "Rate Us Check", "Rate Us Fail" }, Queued(scene.Messages).GetRange(1, 4));
+		Assert.Equal(new[] { "Rate Us Check", "Rate Us Success", "Rate Us Check", "Rate Us Fail" }, Queued(scene.Messages));
 	}
 
 	[Fact]
@@ -203,8 +219,6 @@ public class MenuTests : MenuScene
 		Engine.Frames(3);
 		Bootstrap bootstrap = Boot(nickname: null);
 		MainMenu scene = Menu().Open();
-		scene.Messages.DismissMessage(true);
-		Engine.RunFor(0.5f);
 
 		List<string> refusals = new List<string>();
 		foreach (string name in new[] { "Al", "FourteenLetter", "Taken" })
@@ -290,5 +304,191 @@ public class MenuTests : MenuScene
 		Engine.Frames(2);
 		Assert.Equal(9, toasts.transform.childCount);
 		Assert.Equal("Toast 1", toasts.transform.GetChild(0).GetComponentInChildren<Text>().text);
+	}
+
+	// J14
+	[Fact]
+	public void TheResultsTickUpTheGameAndTheNextButtonBanksTheRewards()
+	{
+		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[100,250]";
+		Bootstrap bootstrap = Boot(coins: 10, xp: 40);
+		RewardManager rewards = bootstrap.RewardManager;
+		rewards.AddCarKilled(new CarInstanceDefinition(bootstrap.CarMakeModelList.Find("Compact")) { m_playerName = "Rival" });
+		rewards.m_rewardsToGive.Add(new RewardInstance { m_reward = rewards.m_pointsReward, m_whatYouDid = 1200 });
+		rewards.m_rewardsToGive.Add(new RewardInstance());
+		rewards.CoinReward = 120;
+		rewards.XPPerKill = 10;
+		rewards.XPReward = 70;
+		bootstrap.m_goToRewardsList = true;
+		MainMenu scene = Menu();
+		ResultsScreen(scene);
+
+		scene.Open();
+		Engine.RunFor(5f);
+		Transform results = scene.Showroom.transform.Find("Results(Clone)");
+		Assert.Equal("1,200", results.Find("Points").GetComponent<Text>().text);
+		Assert.Equal("+120", results.Find("Coins").GetComponent<Text>().text);
+		Assert.Equal("+70", results.Find("XP").GetComponent<Text>().text);
+		Assert.Equal("1", results.Find("CarsWrecked").GetComponent<Text>().text);
+		Assert.Equal("Rival", results.GetComponentInChildren<UICarSubMenu>().GetComponentInChildren<Text>().text);
+		Assert.True(results.Find("NewBest").gameObject.activeSelf);
+		Assert.True(results.Find("Next").gameObject.activeSelf);
+
+		results.GetComponent<UIResultsScreen2>().PressNext();
+		Engine.RunFor(1.5f);
+
+		Assert.Equal(130, bootstrap.PlayfabManager.GetCurrency("CN"));
+		Assert.Equal(110, bootstrap.PlayfabManager.GetCurrency("XP"));
+		Assert.Equal(1200, bootstrap.PlayfabManager.GetMaxStatistic(PlayfabManager.Statistics.Score));
+		Assert.Empty(rewards.m_rewardsToGive);
+		Assert.Equal(new[] { "Level Up" }, Queued(scene.Messages));
+	}
+
+	[Fact]
+	public void KillsInTheTutorialEarnNoRewards()
+	{
+		Bootstrap bootstrap = Boot(tutorialDone: false);
+
+		bootstrap.RewardManager.AddCarKilled(new CarInstanceDefinition(bootstrap.CarMakeModelList.Find("Compact")));
+
+		Assert.Equal("tutorial", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Empty(bootstrap.RewardManager.Killed);
+	}
+
+	// The account rules the results rest on: XP levels, and the best score.
+	[Fact]
+	public void XPOverTwoLevelsShowsTwoLevelUps()
+	{
+		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[100,250,500]";
+		Bootstrap bootstrap = Boot(xp: 90);
+		PlayfabManager account = bootstrap.PlayfabManager;
+		Assert.Equal(0, account.XPLevel);
+		Assert.False(account.NeedLevelUp);
+
+		account.AddXP(160);
+		Engine.Frames(2);
+
+		Assert.Equal(2, account.XPLevel);
+		Assert.True(account.NeedLevelUp);
+		Assert.True(account.NeedLevelUp);
+		Assert.False(account.NeedLevelUp);
+	}
+
+	[Fact]
+	public void ABestScoreIsKeptAndOnlyABetterOneReplacesIt()
+	{
+		Bootstrap bootstrap = Boot();
+		PlayfabManager account = bootstrap.PlayfabManager;
+
+		Assert.True(account.IsBestScore(500));
+		Assert.False(account.IsBestScore(500));
+		Assert.False(account.IsBestScore(400));
+		Assert.Equal(700, account.BestScore(700));
+		Engine.Frames(2);
+		account.UpdateStatistics(null);
+		Engine.Frames(2);
+
+		Assert.Equal(500, account.GetMaxStatistic(PlayfabManager.Statistics.Score));
+	}
+
+	// The results screen in the showroom: the texts the rewards tick up on, the wrecked cars' container, the XP bar, the next button.
+	static void ResultsScreen(MainMenu scene)
+	{
+		Transform t = scene.ResultsMenu.transform;
+		UIResultsScreen2 results = scene.ResultsMenu.AddComponent<UIResultsScreen2>();
+		UIRewardController cars = Make<UIRewardController>("Cars", t);
+		cars.m_carParent = cars.transform;
+		Set(results, "m_rewardController", cars);
+		UIXPField xp = Make<UIXPField>("XPBar", t);
+		Set(xp, "m_bar", Make<Image>("Bar", xp.transform));
+		Set(xp, "m_levelText", Make<Text>("Level", xp.transform));
+		Set(xp, "m_fillCurve", Linear());
+		Set(results, "m_xpField", xp);
+		Set(results, "m_menuController", scene.Controller);
+		foreach (string[] text in new[] { new[] { "m_finalPointsText", "Points" }, new[] { "m_bestPointsText", "Best" }, new[] { "m_carsWreckedText", "CarsWrecked" },
+			new[] { "m_wreckedByText", "WreckedBy" }, new[] { "m_moreText", "More" }, new[] { "m_coinsText", "Coins" }, new[] { "m_XPText", "XP" }, new[] { "m_gemsText", "Gems" } })
+		{
+			Set(results, text[0], Make<Text>(text[1], t));
+		}
+		foreach (string part in new[] { "m_pointsStampPos", "m_youWreckedTextTransform", "m_carsWreckedNumberTransform", "m_moreCarsTransform", "m_button", "m_currencyHolder" })
+		{
+			Set(results, part, Child(part == "m_button" ? "Next" : part, t).transform);
+		}
+		foreach (string part in new[] { "m_newBest", "m_jazz", "m_pfx", "m_confetti", "m_newBestPFX", "m_gemsHolder", "m_gameLogo" })
+		{
+			Set(results, part, Child(part == "m_newBest" ? "NewBest" : part, t));
+		}
+		GameObject container = Child("CarContainer", t);
+		container.SetActive(false);
+		UICarSubMenu carContainer = container.AddComponent<UICarSubMenu>();
+		Set(carContainer, "m_name", Make<Text>("Name", container.transform));
+		carContainer.m_carMesh = Child("Mesh", container.transform).transform;
+		Set(results, "m_carContainer", carContainer);
+		Set(results, "m_carScaleTime", 0.2f);
+		Set(results, "m_carScaleCurve", Linear());
+		Set(results, "m_camShake", ScriptableObject.CreateInstance<ForceEffect>());
+		Set(results, "m_cam", scene.Camera.gameObject.AddComponent<UICameraShakeable>());
+	}
+
+	// J15
+	[Fact]
+	public void TheStatsScreenLoadsThePlayersStatisticsAndCarsFound()
+	{
+		Bootstrap bootstrap = Boot();
+		PlayFabClientAPI.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest { Statistics = new List<StatisticUpdate>
+		{
+			new StatisticUpdate { StatisticName = "ScoreMax", Value = 1200 }, new StatisticUpdate { StatisticName = "ScoreTotal", Value = 15000 },
+			new StatisticUpdate { StatisticName = "KillsMax", Value = 3 }, new StatisticUpdate { StatisticName = "KillsTotal", Value = 12 },
+			new StatisticUpdate { StatisticName = "DistanceTotal", Value = 500 }, new StatisticUpdate { StatisticName = "TokensSpentTotal", Value = 7 }
+		} }, null, null);
+		Engine.Frames(2);
+		MainMenu scene = Menu();
+		GameObject page = Child("StatsPage", scene.Root.transform);
+		page.SetActive(false);
+		UIReloadStatistics reload = page.AddComponent<UIReloadStatistics>();
+		GameObject stats = Child("Stats", page.transform);
+		UIStatsScreen screen = stats.AddComponent<UIStatsScreen>();
+		List<Text> texts = new List<Text>();
+		foreach (string text in new[] { "m_highScore", "m_maxWrecked", "m_maxDistance", "m_totalScore", "m_totalWrecked", "m_totalDistance", "m_tokenCollected", "m_tokenSpent" })
+		{
+			texts.Add(Make<Text>(text, stats.transform));
+			Set(screen, text, texts[texts.Count - 1]);
+		}
+		UICarsUnlocked cars = Make<UICarsUnlocked>("Cars", stats.transform);
+		Set(cars, "m_makeList", bootstrap.CarMakeModelList);
+		GameObject logo = Child("Logo", cars.transform);
+		Make<Image>("Brand", logo.transform);
+		logo.AddComponent<Image>();
+		Set(cars, "m_carLogo", logo);
+		Set(cars, "m_heading", Make<Text>("Heading", cars.transform));
+		GameObject spinner = Child("Spinner", page.transform);
+		Set(reload, "m_readyObjects", new[] { stats });
+		Set(reload, "m_loadingSpinner", spinner);
+		Set(reload, "m_overall", Child("Overall", page.transform));
+		scene.Open();
+
+		page.SetActive(true);
+		Assert.False(stats.activeSelf);
+		Assert.True(spinner.activeSelf);
+		Engine.Frames(2);
+
+		Assert.False(spinner.activeSelf);
+		Assert.Equal(new[] { "1,200", "3", "0.00 mi.", "15,000", "12", "2.50 mi.", "0", "7" }, texts.ConvertAll(t => t.text));
+		Assert.Equal(1f, cars.m_completionRatio);
+	}
+
+	[Fact]
+	public void WithNobodySignedInToTheGameServiceNoAchievementIsReported()
+	{
+		Boot();
+
+		Achievement.Give(Achievement.COMMA_CLUB);
+		Achievement.Score(Achievement.LEADERBOARD_SCORE, 1200);
+		Achievement.Show(true);
+
+		// the failed sign-in at the start is not tried again on the next start
+		Assert.Equal(0, PlayerPrefs.GetInt("AllowAuthenticate", 1));
+		Assert.False(Logged(LogType.Log, "Uploading Score"));
+		Assert.DoesNotContain(new KeyValuePair<LogType, string>(LogType.Log, "Failed"), Debug.Logged);
 	}
 }

@@ -101,7 +101,7 @@ public class StateMachineTests : SceneTest
 		m_controller.SetVariableInt("count", 0);
 
 		Engine.RunFor(0.5f);
-		Assert.Equal(1, Debug.Logged.FindAll(l => l.Value == "Now in state Closed").Count);
+		Assert.Single(Debug.Logged.FindAll(l => l.Value == "Now in state Closed"));
 		Engine.RunFor(1f);
 
 		Assert.Equal(2, Debug.Logged.FindAll(l => l.Value == "Now in state Closed").Count);

@@ -122,6 +122,8 @@ public class Game : MonoBehaviour
 		{
 			Bootstrap.Instance.PhotonManager.AddEventHandler((byte)PhotonManager.EvtCode.Server.SPAWN_PLAYER, OnSpawnPlayer);
 			Bootstrap.Instance.PhotonManager.AddEventHandler((byte)PhotonManager.EvtCode.Server.MIGRATE_REQUEST, OnMigrateRequest);
+			// the server's messages queued while the scene loaded reach their handlers now
+			Bootstrap.Instance.PhotonManager.SetPaused(false);
 		}
 	}
 

@@ -538,7 +538,8 @@ public class UICarSequence : MonoBehaviour
 
     public void ViewCar()
     {
-        m_carToShow = Bootstrap.Instance.InventoryManager.CurrentCar;
+        // the car the garage list asks to see (UICarListButton.ViewCar), else the current car
+        m_carToShow = m_carToShow ?? Bootstrap.Instance.InventoryManager.CurrentCar;
         foreach (var item in m_raritySignBackings)
         {
             item.color = m_carToShow.Value.m_rarityProperties.m_color;

@@ -89,7 +89,7 @@ public partial class Car : MonoBehaviour
         // touchup
         if (TouchInput.TouchUpThisFrame && TouchInput.TouchTime <= m_propWeapons.m_attackTapTime)
         {
-            if (TouchInput.DistanceMoved.magnitude <= m_propWeapons.m_attackTapMaxDistance && NetworkShopState == Car.KinematicState.Waiting && !m_isHighLatency)
+            if (TouchInput.DistanceMoved.magnitude <= m_propWeapons.m_attackTapMaxDistance && NetworkShopState == Car.KinematicState.None && !m_isHighLatency)
             {
                 Plane[] planes = GeometryUtility.CalculateFrustumPlanes(Game.Instance.Camera.Camera);
 
@@ -108,7 +108,7 @@ public partial class Car : MonoBehaviour
                     if (targetCar == this
                         || targetCar.IsDead
                         || targetCar.IsDisabledForROI
-                        || targetCar.NetworkShopState != KinematicState.Waiting
+                        || targetCar.NetworkShopState != KinematicState.None
                         || (m_currentWeapon == null && IsOpponent(targetCar)))
                         continue;
 
