@@ -194,7 +194,7 @@ public class CarTests : SceneTest
 	}
 
 	[Fact]
-	public void BoostSpendsAnAmmoAndSpeedsTheCarUp()
+	public void BoostSpendsAnAmmoAndSpeedsTheCarUpWithTrailsForItsTime()
 	{
 		Car car = Play();
 		Tap();
@@ -206,8 +206,11 @@ public class CarTests : SceneTest
 
 		Assert.Contains((byte)62, m_sent);
 		Assert.Equal(2, car.BoostAmmo);
-		Assert.True(car.IsBoosting);
 		Assert.True(Speed(car) > speed * 1.2f);
+		Assert.Equal(1, car.GetWheel(CarWheel.Index.BackLeft).SkidNode.childCount);
+		Engine.RunFor(1f);
+		Assert.False(car.IsBoosting);
+		Assert.Equal(0, car.GetWheel(CarWheel.Index.BackLeft).SkidNode.childCount);
 	}
 
 	[Fact]
