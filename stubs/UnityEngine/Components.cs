@@ -8,7 +8,17 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		public Material material;
+		// the first of its materials, as in Unity
+		public Material material
+		{
+			get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
+			set
+			{
+				if (sharedMaterials.Length == 0)
+					sharedMaterials = new Material[1];
+				sharedMaterials[0] = value;
+			}
+		}
 		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] sharedMaterials = new Material[0];
 		public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }

@@ -104,6 +104,8 @@ namespace UnityEngine
 			SceneManagement.SceneManager.Reset();
 			Input.Reset();
 			Resources.Clear();
+			Application.OpenedURLs.Clear();
+			Application.QuitCalled = false;
 		}
 
 		static Behaviour[] Live() { return s_behaviours.ToArray(); }

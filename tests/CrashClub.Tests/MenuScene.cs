@@ -14,18 +14,6 @@ public abstract class MenuScene : SceneTest
 {
 	protected const string PlayerId = "returning-player";
 
-	protected MenuScene()
-	{
-		// what the stand-ins keep outside the game's statics: a Facebook user, shares, URLs and the store of an earlier test
-		FB.StandInLogOut();
-		EasyMobile.MobileNativeShare.Shared.Clear();
-		Application.OpenedURLs.Clear();
-		foreach (FieldInfo store in typeof(Purchaser).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-		{
-			store.SetValue(null, null);
-		}
-	}
-
 	// The player's account as stored before this start: the tutorial done, the car the tutorial gave (a common compact), a nickname,
 	// coins, gems and XP, and what the server wrote in its read-only data; then the start and the log-in.
 	protected static Bootstrap Boot(string nickname = "Driver", int coins = 0, int gems = 0, int xp = 0, Dictionary<string, string> server = null, bool tutorialDone = true)
