@@ -129,11 +129,7 @@ public class CarTests : SceneTest
 
 	static Bootstrap Boot()
 	{
-		Bootstrap bootstrap = LoadingScene.Build();
-		for (int frame = 0; frame < 300 && bootstrap.PhotonManager == null; frame++)
-		{
-			Engine.Frame();
-		}
+		Bootstrap bootstrap = Booted(LoadingScene.Build());
 		return bootstrap;
 	}
 

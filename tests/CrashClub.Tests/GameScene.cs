@@ -39,11 +39,7 @@ public static class GameScene
 			login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
 			null);
 		Engine.Frames(3);
-		Bootstrap bootstrap = LoadingScene.Build();
-		for (int frame = 0; frame < 300 && bootstrap.PhotonManager == null; frame++)
-		{
-			Engine.Frame();
-		}
+		Bootstrap bootstrap = SceneTest.Booted(LoadingScene.Build());
 		bool joined = false;
 		GlobalEvents.Subscribe(GlobalEvents.Events.PHOTON_JOINED_ROOM, () => joined = true);
 		bootstrap.PhotonManager.JoinRandomRoom();

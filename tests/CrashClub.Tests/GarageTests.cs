@@ -82,10 +82,7 @@ public class GarageTests : SceneTest
 		{
 			content(prefab);
 		}
-		for (int frame = 0; frame < 300 && m_game.PhotonManager == null; frame++)
-		{
-			Engine.Frame();
-		}
+		Booted(m_game);
 		Engine.Frame();
 		Make<Camera>("Main Camera").tag = "MainCamera";
 		m_messages = Messages();

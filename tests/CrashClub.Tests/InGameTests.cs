@@ -12,11 +12,7 @@ public class InGameTests : SceneTest
 {
 	static Bootstrap Boot()
 	{
-		Bootstrap bootstrap = LoadingScene.Build();
-		for (int frame = 0; frame < 300 && bootstrap.PhotonManager == null; frame++)
-		{
-			Engine.Frame();
-		}
+		Bootstrap bootstrap = Booted(LoadingScene.Build());
 		Engine.Frame();
 		return bootstrap;
 	}

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using Facebook.Unity;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
@@ -44,11 +42,7 @@ public abstract class MenuScene : SceneTest
 		}, null);
 		Engine.Frames(4);
 
-		Bootstrap bootstrap = LoadingScene.Build();
-		for (int frame = 0; frame < 300 && bootstrap.PhotonManager == null; frame++)
-		{
-			Engine.Frame();
-		}
+		Bootstrap bootstrap = Booted(LoadingScene.Build());
 		Engine.Frames(2);
 		return bootstrap;
 	}
