@@ -415,6 +415,10 @@ public class PlayfabManager : MonoBehaviour
 				inventory.AddInventoryCar(item);
 			}
 		}
+		foreach (ItemInstance item in result.Inventory.Where(item => item.ItemClass != CAR_CLASS))
+		{
+			inventory.AddItem(item.ItemId);
+		}
 		if (UserValue("SelectedCar") != null && inventory.Find(UserValue("SelectedCar")) != null)
 		{
 			inventory.SelectCar(UserValue("SelectedCar"));
