@@ -22,6 +22,14 @@ public static class Crc32
 		return table;
 	}
 
+	// The CRC of an asset's name, as the server knows weapons and upgrades by it
+	public static uint ComputeName(string name)
+	{
+		byte[] array = new byte[name.Length * 2];
+		System.Buffer.BlockCopy(name.ToCharArray(), 0, array, 0, array.Length);
+		return Compute(array);
+	}
+
 	public static uint Compute(byte[] buffer)
 	{
 		uint crc = 0xFFFFFFFF;

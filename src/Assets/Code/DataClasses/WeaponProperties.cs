@@ -20,9 +20,7 @@ public class WeaponProperties : ScriptableObject
         {
             if (m_crc == 0)
             {
-                byte[] array = new byte[base.name.Length * 2];
-                System.Buffer.BlockCopy(base.name.ToCharArray(), 0, array, 0, array.Length);
-                m_crc = Crc32.Compute(array);
+                m_crc = Crc32.ComputeName(base.name);
             }
             return m_crc;
         }
