@@ -452,40 +452,35 @@ namespace PlayFab
 
 		public static void AddUserVirtualCurrency(AddUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			ModifyUserVirtualCurrencyResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null)
-				error = request == null ? StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters") : CheckCurrency(request.VirtualCurrency, request.Amount);
-			if (player != null && error == null)
-			{
-				int before = player.Balance(request.VirtualCurrency);
-				int balance = (int)Math.Min((long)before + request.Amount, int.MaxValue);
-				player.Currencies[request.VirtualCurrency] = balance;
-				result = new ModifyUserVirtualCurrencyResult { PlayFabId = player.PlayFabId, VirtualCurrency = request.VirtualCurrency, Balance = balance, BalanceChange = balance - before };
-			}
-			Answer("AddUserVirtualCurrency", request, result, error, resultCallback, errorCallback, customData);
+			ModifyCurrency("AddUserVirtualCurrency", request, request?.VirtualCurrency, request == null ? 0 : request.Amount, false, resultCallback, errorCallback, customData);
 		}
 
 		public static void SubtractUserVirtualCurrency(SubtractUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+		{
+			ModifyCurrency("SubtractUserVirtualCurrency", request, request?.VirtualCurrency, request == null ? 0 : request.Amount, true, resultCallback, errorCallback, customData);
+		}
+
+		// Adds to the balance (capped at the largest int), or takes from it when it holds enough.
+		static void ModifyCurrency(string api, PlayFabRequestCommon request, string currency, int amount, bool subtract, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData)
 		{
 			PlayFabError error;
 			ModifyUserVirtualCurrencyResult result = null;
 			StandIn.Account player = Player(out error);
 			if (player != null)
-				error = request == null ? StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters") : CheckCurrency(request.VirtualCurrency, request.Amount);
+				error = request == null ? StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters") : CheckCurrency(currency, amount);
 			if (player != null && error == null)
 			{
-				int before = player.Balance(request.VirtualCurrency);
-				if (before < request.Amount)
+				int before = player.Balance(currency);
+				if (subtract && before < amount)
 					error = StandIn.Error(PlayFabErrorCode.InsufficientFunds, "Insufficient funds");
 				else
 				{
-					player.Currencies[request.VirtualCurrency] = before - request.Amount;
-					result = new ModifyUserVirtualCurrencyResult { PlayFabId = player.PlayFabId, VirtualCurrency = request.VirtualCurrency, Balance = before - request.Amount, BalanceChange = -request.Amount };
+					int balance = subtract ? before - amount : (int)Math.Min((long)before + amount, int.MaxValue);
+					player.Currencies[currency] = balance;
+					result = new ModifyUserVirtualCurrencyResult { PlayFabId = player.PlayFabId, VirtualCurrency = currency, Balance = balance, BalanceChange = balance - before };
 				}
 			}
-			Answer("SubtractUserVirtualCurrency", request, result, error, resultCallback, errorCallback, customData);
+			Answer(api, request, result, error, resultCallback, errorCallback, customData);
 		}
 
 		public static void GetPlayerStatistics(GetPlayerStatisticsRequest request, Action<GetPlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
