@@ -28,13 +28,7 @@ public class ConditionalHideAttribute : PropertyAttribute
         this.ConditionalSourceField2 = conditionalSourceField2;
         this.HideInInspector = hideInInspector;
     }
-    public ConditionalHideAttribute(string conditionalSourceField, int conditionalSourceField2)
-    {
-        this.ConditionalSourceField = conditionalSourceField;
-        this.ConditionalSourceFieldInt = conditionalSourceField2;
-        this.HideInInspector = false;
-    }
-    public ConditionalHideAttribute(string conditionalSourceField, int conditionalSourceField2, bool hideInInspector)
+    public ConditionalHideAttribute(string conditionalSourceField, int conditionalSourceField2, bool hideInInspector = false)
     {
         this.ConditionalSourceField = conditionalSourceField;
         this.ConditionalSourceFieldInt = conditionalSourceField2;

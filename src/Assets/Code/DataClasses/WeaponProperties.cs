@@ -20,7 +20,9 @@ public class WeaponProperties : ScriptableObject
         {
             if (m_crc == 0)
             {
-                m_crc = Crc32.ComputeName(base.name);
+                byte[] array = new byte[base.name.Length * 2];
+                System.Buffer.BlockCopy(base.name.ToCharArray(), 0, array, 0, array.Length);
+                m_crc = Crc32.Compute(array);
             }
             return m_crc;
         }

@@ -620,7 +620,7 @@ public void StartBoostTest(bool fromNetwork = false)
 #endregion
 
 #region Score
-    public void AddScore(int amount, bool fromSmashable)
+    public void AddScore(int amount, bool fromSmashable = false)
     {
         m_score += amount;
         if (fromSmashable)
@@ -632,11 +632,6 @@ public void StartBoostTest(bool fromNetwork = false)
         {
             Game.Instance.UILeaderboardManager.RebuildScoreList();
         }
-    }
-
-    public void AddScore(int amount)
-    {
-        AddScore(amount, false);
     }
 
     public void SetScoreRemote(int amount)

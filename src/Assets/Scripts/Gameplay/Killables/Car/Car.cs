@@ -588,7 +588,7 @@ public partial class Car : MonoBehaviour
         return false;
     }
 
-    public float GetPerkFloatValue(float val, PerkDefinition.PerkItem.ApplyTo applyTo, string field, string weaponID)
+    public float GetPerkFloatValue(float val, PerkDefinition.PerkItem.ApplyTo applyTo, string field, string weaponID = "")
     {
         foreach (PerkDefinition p in m_perks)
         {
@@ -608,12 +608,7 @@ public partial class Car : MonoBehaviour
         return val;
     }
 
-    public float GetPerkFloatValue(float val, PerkDefinition.PerkItem.ApplyTo applyTo, string field)
-    {
-        return GetPerkFloatValue(val, applyTo, field, string.Empty);
-    }
-
-    public int GetPerkIntValue(int val, PerkDefinition.PerkItem.ApplyTo applyTo, string field, string weaponID)
+    public int GetPerkIntValue(int val, PerkDefinition.PerkItem.ApplyTo applyTo, string field, string weaponID = "")
     {
         foreach (PerkDefinition p in m_perks)
         {
@@ -630,11 +625,6 @@ public partial class Car : MonoBehaviour
             }
         }
         return val;
-    }
-
-    public int GetPerkIntValue(int val, PerkDefinition.PerkItem.ApplyTo applyTo, string field)
-    {
-        return GetPerkIntValue(val, applyTo, field, string.Empty);
     }
 
     public void SetPerkSlots(string perkSlots)
