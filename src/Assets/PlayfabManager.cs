@@ -676,6 +676,12 @@ public class PlayfabManager : MonoBehaviour
 		}
 	}
 
+	// The level table from title data "XPLevels", for the XP bar
+	public int[] XPLevels
+	{
+		get { return m_levels; }
+	}
+
 	// A level reached and not yet shown: each read that finds one counts it as shown (user data "LevelShown"), so a jump of two levels shows two level-ups.
 	public bool NeedLevelUp
 	{

@@ -11,9 +11,6 @@ public class UIXPField : MonoBehaviour
 	private Text m_levelText;
 
 	[SerializeField]
-	private int m_xpPerLevel = 1000;
-
-	[SerializeField]
 	private float m_fillTime = 1.0f;
 
 	[SerializeField]
@@ -23,13 +20,12 @@ public class UIXPField : MonoBehaviour
 	{
 		StopAllCoroutines();
 
-		// the reward is read now: the results screen clears it soon after
-		float start = m_bar.fillAmount;
-		float end = start + (float)Bootstrap.Instance.RewardManager.XPReward / m_xpPerLevel;
-		StartCoroutine(FillBar(start, end));
+		// the balance and the reward are read now: PlayFab's answer to the reward and the results screen's clearing come after
+		int start = Bootstrap.Instance.PlayfabManager.GetCurrency("XP");
+		StartCoroutine(FillBar(start, start + Bootstrap.Instance.RewardManager.XPReward));
 	}
 
-	private IEnumerator FillBar(float start, float end)
+	private IEnumerator FillBar(int start, int end)
 	{
 		float timer = 0.0f;
 		while (timer < m_fillTime)
@@ -43,9 +39,21 @@ public class UIXPField : MonoBehaviour
 		m_levelText.text = (Bootstrap.Instance.PlayfabManager.XPLevel + 1).ToString();
 	}
 
-	// past a full bar the fill starts again from empty, for the next level
-	private void SetFill(float fill)
+	// the XP past the level's threshold, out of the XP from it to the next level's; past the last threshold the bar is full
+	private void SetFill(float xp)
 	{
-		m_bar.fillAmount = fill - Mathf.FloorToInt(fill);
+		int[] levels = Bootstrap.Instance.PlayfabManager.XPLevels;
+		int level = 0;
+		while (level < levels.Length && xp >= levels[level])
+		{
+			level++;
+		}
+		if (level == levels.Length)
+		{
+			m_bar.fillAmount = 1.0f;
+			return;
+		}
+		float floor = level == 0 ? 0 : levels[level - 1];
+		m_bar.fillAmount = (xp - floor) / (levels[level] - floor);
 	}
 }

@@ -334,11 +334,14 @@ public class MenuTests : MenuScene
 		Assert.True(results.Find("NewBest").gameObject.activeSelf);
 		Assert.True(results.Find("Next").gameObject.activeSelf);
 
+		Image bar = results.Find("XPBar/Bar").GetComponent<Image>();
 		results.GetComponent<UIResultsScreen2>().PressNext();
 		Engine.RunFor(1.5f);
 
 		Assert.Equal(130, bootstrap.PlayfabManager.GetCurrency("CN"));
 		Assert.Equal(110, bootstrap.PlayfabManager.GetCurrency("XP"));
+		Assert.Equal(10f / 150f, bar.fillAmount, 3);
+		Assert.Equal("2", bar.transform.parent.Find("Level").GetComponent<Text>().text);
 		Assert.Equal(1200, bootstrap.PlayfabManager.GetMaxStatistic(PlayfabManager.Statistics.Score));
 		Assert.Empty(rewards.m_rewardsToGive);
 		Assert.Equal(new[] { "Level Up" }, Queued(scene.Messages));
@@ -403,6 +406,7 @@ public class MenuTests : MenuScene
 		Set(xp, "m_bar", Make<Image>("Bar", xp.transform));
 		Set(xp, "m_levelText", Make<Text>("Level", xp.transform));
 		Set(xp, "m_fillCurve", Linear());
+		Set(xp, "m_fillTime", 0.25f);
 		Set(results, "m_xpField", xp);
 		Set(results, "m_menuController", scene.Controller);
 		foreach (string[] text in new[] { new[] { "m_finalPointsText", "Points" }, new[] { "m_bestPointsText", "Best" }, new[] { "m_carsWreckedText", "CarsWrecked" },
