@@ -38,42 +38,26 @@ namespace UnityEngine
 
 		public Color Evaluate(float time)
 		{
-			Color c = Color.white;
-			int n = m_colorKeys.Length;
-			if (n > 0)
-			{
-				int i = 0;
-				while (i < n && m_colorKeys[i].time < time)
-					i++;
-				if (i == 0)
-					c = m_colorKeys[0].color;
-				else if (i == n)
-					c = m_colorKeys[n - 1].color;
-				else
-				{
-					GradientColorKey k0 = m_colorKeys[i - 1], k1 = m_colorKeys[i];
-					c = Color.Lerp(k0.color, k1.color, Mathf.InverseLerp(k0.time, k1.time, time));
-				}
-			}
-			float alpha = 1f;
-			n = m_alphaKeys.Length;
-			if (n > 0)
-			{
-				int i = 0;
-				while (i < n && m_alphaKeys[i].time < time)
-					i++;
-				if (i == 0)
-					alpha = m_alphaKeys[0].alpha;
-				else if (i == n)
-					alpha = m_alphaKeys[n - 1].alpha;
-				else
-				{
-					GradientAlphaKey k0 = m_alphaKeys[i - 1], k1 = m_alphaKeys[i];
-					alpha = Mathf.Lerp(k0.alpha, k1.alpha, Mathf.InverseLerp(k0.time, k1.time, time));
-				}
-			}
-			c.a = alpha;
+			Color c = Blend(m_colorKeys, time, k => k.time, k => k.color, Color.Lerp, Color.white);
+			c.a = Blend(m_alphaKeys, time, k => k.time, k => k.alpha, Mathf.Lerp, 1f);
 			return c;
+		}
+
+		// The value at time between the two keys around it; before the first key and after the last, that key's value.
+		static TValue Blend<TKey, TValue>(TKey[] keys, float time, Func<TKey, float> timeOf, Func<TKey, TValue> valueOf, Func<TValue, TValue, float, TValue> lerp, TValue none)
+		{
+			int n = keys.Length;
+			if (n == 0)
+				return none;
+			int i = 0;
+			while (i < n && timeOf(keys[i]) < time)
+				i++;
+			if (i == 0)
+				return valueOf(keys[0]);
+			if (i == n)
+				return valueOf(keys[n - 1]);
+			TKey k0 = keys[i - 1], k1 = keys[i];
+			return lerp(valueOf(k0), valueOf(k1), Mathf.InverseLerp(timeOf(k0), timeOf(k1), time));
 		}
 	}
 }
