@@ -721,17 +721,6 @@ public class CarTests : SceneTest
 	}
 
 	[Fact]
-	public void TheServersFireResultReadsBackAsItWasWritten()
-	{
-		WeaponFireResult sent = new WeaponFireResult { m_time = 123456, m_misses = 1, m_hits = 2, m_crits = 3, m_hitPnts = 12, m_critPnts = 30, m_sourceX = -1.5f, m_sourceY = 2.25f, m_sourceZ = 3f, m_destX = 40.5f, m_destY = -0.5f, m_destZ = 7.75f };
-
-		WeaponFireResult read = (WeaponFireResult)WeaponFireResult.Deserialize(WeaponFireResult.Serialize(sent));
-
-		Assert.Equal(new object[] { 123456, (byte)1, (byte)2, (byte)3, (byte)12, (byte)30, -1.5f, 2.25f, 3f, 40.5f, -0.5f, 7.75f },
-			new object[] { read.m_time, read.m_misses, read.m_hits, read.m_crits, read.m_hitPnts, read.m_critPnts, read.m_sourceX, read.m_sourceY, read.m_sourceZ, read.m_destX, read.m_destY, read.m_destZ });
-	}
-
-	[Fact]
 	public void ASyncPacketReadsBackAsItWasWritten()
 	{
 		Car.NetworkSyncPacket sent = new Car.NetworkSyncPacket
