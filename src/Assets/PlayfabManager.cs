@@ -276,6 +276,10 @@ public class PlayfabManager : MonoBehaviour
 		}
 		Bootstrap.Instance.InventoryManager.SetSlotPrices(TitleInt("SlotPriceMultiplier", 5), TitleInt("SlotPriceAdd", 10), TitleInt("MaxSlots", 5));
 		Bootstrap.Instance.InventoryManager.StartingSlots = TitleInt("StartingSlots", 1);
+		if (TitleValue("Constants") != null)
+		{
+			Constant.Import(TitleValue("Constants"));
+		}
 		if (TitleDataReceivedCallack != null)
 		{
 			TitleDataReceivedCallack();
@@ -793,17 +797,28 @@ public class PlayfabManager : MonoBehaviour
 	// Buys a car crate at its catalog price; the car item bought is built (RollCar) and joins the garage. data: the car's record as InventoryManager.AddInventoryCar reads it.
 	public void PurchaseCarContainer(string itemId, Action<string[], bool> callback)
 	{
+		Purchase(itemId, items => BuildCar(items.Find(item => item.ItemClass == CAR_CLASS), null, callback), () => callback(null, false));
+	}
+
+	// Buys a prize box at its catalog price; the callback gets the ID of the accessory the box granted (the item bundled in it).
+	public void PurchaseItemContainer(string itemId, Action<string, bool> callback)
+	{
+		Purchase(itemId, items => callback(items.Find(item => item.BundleParent != null).ItemId, true), () => callback(null, false));
+	}
+
+	private void Purchase(string itemId, Action<List<ItemInstance>> granted, Action failed)
+	{
 		string currency;
 		uint price;
 		GetPriceForItem(itemId, out currency, out price);
 		PlayFabClientAPI.PurchaseItem(new PurchaseItemRequest { ItemId = itemId, VirtualCurrency = currency, Price = (int)price }, result =>
 		{
 			SetCurrency(currency, GetCurrency(currency) - (int)price);
-			BuildCar(result.Items.Find(item => item.ItemClass == CAR_CLASS), null, callback);
+			granted(result.Items);
 		}, error =>
 		{
 			Failed(error);
-			callback(null, false);
+			failed();
 		});
 	}
 
@@ -825,6 +840,7 @@ public class PlayfabManager : MonoBehaviour
 			if (success)
 			{
 				m_blankCars.Remove(item);
+				Bootstrap.Instance.m_tutorialJoinTeam = -1;
 			}
 			callback(data, success);
 		});

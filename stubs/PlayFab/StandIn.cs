@@ -53,7 +53,7 @@ namespace PlayFab
 				return readOnly ? ++ReadOnlyDataVersion : ++DataVersion;
 			}
 
-			// Grants a catalog item, and for a bundle the catalog items and the currencies it holds; adds the instances made to granted.
+			// Grants a catalog item, and for a bundle the currencies it holds and one of its catalog items; adds the instances made to granted.
 			public void Grant(CatalogItem item, string currency, uint price, string bundleParent, List<ItemInstance> granted)
 			{
 				ItemInstance instance = new ItemInstance
@@ -75,10 +75,13 @@ namespace PlayFab
 				if (item.Bundle.BundledVirtualCurrencies != null)
 					foreach (KeyValuePair<string, uint> bundled in item.Bundle.BundledVirtualCurrencies)
 						Currencies[bundled.Key] = (int)Math.Min((long)Balance(bundled.Key) + bundled.Value, int.MaxValue);
-				if (item.Bundle.BundledItems != null)
-					foreach (string itemId in item.Bundle.BundledItems)
-						if (InCatalog(itemId) != null)
-							Grant(InCatalog(itemId), null, 0, instance.ItemInstanceId, granted);
+				// of the items bundled, one picked at random (the title's prize boxes)
+				if (item.Bundle.BundledItems != null && item.Bundle.BundledItems.Count > 0)
+				{
+					CatalogItem bundled = InCatalog(item.Bundle.BundledItems[s_random.Next(item.Bundle.BundledItems.Count)]);
+					if (bundled != null)
+						Grant(bundled, null, 0, instance.ItemInstanceId, granted);
+				}
 			}
 
 			public void Update(StatisticUpdate update)

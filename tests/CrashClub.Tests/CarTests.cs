@@ -437,12 +437,12 @@ public class CarTests : SceneTest
 
 	// J26
 
-	// The town's smashables, as the scene holds them: each a collider tagged Smashable with a piece that flies off.
+	// The town's smashables, as the scene holds them: each a collider tagged Smashable with a piece that flies off, numbered by the
+	// editor (AssignGuids) when it built the scene, which then loads.
 	static SmashableMaster Smashables(int count)
 	{
-		GameObject town = new GameObject("Smashables");
-		town.SetActive(false);
-		SmashableMaster smashables = town.AddComponent<SmashableMaster>();
+		SmashableMaster smashables = GameObject.CreatePrefab("Smashables", typeof(SmashableMaster)).GetComponent<SmashableMaster>();
+		GameObject town = smashables.gameObject;
 		smashables.m_smashables = new Smashable[count];
 		for (int i = 0; i < count; i++)
 		{
@@ -452,9 +452,8 @@ public class CarTests : SceneTest
 			Make<Rigidbody>("Piece", smashable.transform).isKinematic = true;
 			smashables.m_smashables[i] = smashable.AddComponent<Smashable>();
 		}
-		town.SetActive(true);
 		smashables.AssignGuids();
-		return smashables;
+		return Object.Instantiate(smashables);
 	}
 
 	[Fact]
@@ -475,7 +474,7 @@ public class CarTests : SceneTest
 		Assert.Equal(1, Bootstrap.Instance.PlayfabManager.GetDailyGemsCollected(false));
 		Assert.Equal(1, Bootstrap.Instance.PlayfabManager.GetCurrency("GM"));
 		Assert.Contains((byte)53, m_sent);
-		Assert.Contains((byte)68, m_sent);
+		Assert.Equal(1, Sent<int>(68));
 		Assert.True(hydrant.GetComponentInChildren<Rigidbody>().velocity.y > 0f);
 	}
 

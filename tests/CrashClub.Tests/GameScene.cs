@@ -13,9 +13,9 @@ using static LoadingScene;
 // is there. Shared by the in-game tests.
 public static class GameScene
 {
-	public static Game Build()
+	public static Game Build(Bootstrap started = null)
 	{
-		Bootstrap bootstrap = JoinMatch();
+		Bootstrap bootstrap = JoinMatch(started);
 		SceneManager.LoadScene("game");
 		GameObject scene = new GameObject("Game");
 		scene.SetActive(false);
@@ -31,15 +31,18 @@ public static class GameScene
 		return game;
 	}
 
-	// The start for a returning player, and the room the start game button joins.
-	static Bootstrap JoinMatch()
+	// The start for a returning player (unless the test has started the game), and the room the start game button joins.
+	static Bootstrap JoinMatch(Bootstrap bootstrap)
 	{
-		PlayerPrefs.SetString("PlayFabCustomID", "player");
-		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true },
-			login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
-			null);
-		Engine.Frames(3);
-		Bootstrap bootstrap = SceneTest.Booted(LoadingScene.Build());
+		if (bootstrap == null)
+		{
+			PlayerPrefs.SetString("PlayFabCustomID", "player");
+			PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true },
+				login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
+				null);
+			Engine.Frames(3);
+			bootstrap = SceneTest.Booted(LoadingScene.Build());
+		}
 		bool joined = false;
 		GlobalEvents.Subscribe(GlobalEvents.Events.PHOTON_JOINED_ROOM, () => joined = true);
 		bootstrap.PhotonManager.JoinRandomRoom();

@@ -8,7 +8,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J6 to J11 and J40: the garage, the car shop, customising, perks, level-up prizes and the debug tools, on a game booted to the main menu.
+// J6 to J11, J36 and J40: the garage, the car shop, customising, perks, level-up prizes, the tutorial's free car and the debug tools,
+// on a game booted to the main menu.
 public class GarageTests : SceneTest
 {
 	const string Crate = "CHESTCARCompactV3";
@@ -28,9 +29,8 @@ public class GarageTests : SceneTest
 
 	// A returning player (tutorial done, a nickname) whose garage holds these cars ("rarity perks slots": the rarity letter, the
 	// perk names and the perk slot letters, kept in each car item's data as the game keeps it), with the coins, gems and XP given;
-	// the title sells crates of compact cars (its other title data and catalog are each test's own); the inventory prefab holds the
-	// four car rarities and the accessories and perks given. Booted to the main menu, whose camera and message manager are made.
-	void Boot(string[] cars, int coins = 0, int gems = 0, int xp = 0, bool admin = false, Action<InventoryManager> content = null)
+	// the title sells crates of compact cars (its other title data and catalog are each test's own); then the start (Launch).
+	void Boot(string[] cars, int coins = 0, int gems = 0, int xp = 0, bool admin = false, Action<InventoryManager> content = null, bool tutorialDone = true)
 	{
 		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = Crate, ItemClass = "Car", VirtualCurrencyPrices = new Dictionary<string, uint> { { "CN", 100 } } });
 		PlayFabClientAPI.StandInVirtualCurrencies = new Dictionary<string, int> { { "CN", coins }, { "GM", gems }, { "XP", xp } };
@@ -45,7 +45,7 @@ public class GarageTests : SceneTest
 			{
 				PlayFabClientAPI.StandInUpdateReadOnlyData(login.PlayFabId, new Dictionary<string, string> { { "Admin", "true" } });
 			}
-			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null);
+			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", tutorialDone ? "true" : "false" } } }, null, null);
 			PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = "Driver" }, null, null);
 			PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), inventory =>
 			{
@@ -66,7 +66,13 @@ public class GarageTests : SceneTest
 			}, null);
 		}, null);
 		Engine.Frames(4);
+		Launch(content);
+	}
 
+	// The start: its inventory prefab holds the four car rarities and the accessories and perks given. Booted to the main menu (or
+	// the tutorial), whose camera and message manager are made.
+	void Launch(Action<InventoryManager> content)
+	{
 		m_game = LoadingScene.Build();
 		InventoryManager prefab = Get<InventoryManager>(m_game, "m_inventoryManagerPrefab");
 		string[] rarities = { "Common", "Special", "Rare", "Legendary" };
@@ -732,18 +738,19 @@ public class GarageTests : SceneTest
 	}
 
 	// J9: a paint and wheels chosen go on the current car and on the car on show: repainted, the wheels fitted with a puff of
-	// particles; the paint's highlight moves to it.
+	// particles; the paint's highlight moves to it. The account keeps them for the next start.
 	[Fact]
 	public void APaintAndWheelsChosenDressTheCar()
 	{
 		EquipItemProperties gold = null;
-		Boot(new[] { "C" }, content: inventory =>
+		Action<InventoryManager> content = inventory =>
 		{
 			// the last of the wheels the car's art has, owned
 			List<EquipItemProperties> wheels = inventory.GetItemList(InventoryManager.ItemGroup.Wheels);
 			gold = wheels[wheels.Count - 1];
 			Add(inventory, "m_alwaysGiveList", gold);
-		});
+		};
+		Boot(new[] { "C" }, content: content);
 		PaintGradients();
 		Showroom();
 		Transform palette = new GameObject("Palette").transform;
@@ -760,6 +767,7 @@ public class GarageTests : SceneTest
 		Engine.Frames(5);
 
 		paint.Select();
+		Assert.StartsWith("7,", Stored(Inventory.CurrentCar)["Custom"]);
 		wheels.EquipItem();
 		Engine.Frames(2);
 
@@ -769,6 +777,12 @@ public class GarageTests : SceneTest
 		Assert.True(Inventory.IsEquipped(gold));
 		Assert.Equal(Inventory.CurrentCar.m_wheels, Car.LocalPlayerCar.m_carDefinition.m_wheels);
 		Assert.NotNull(Car.LocalPlayerCar.GetWheel(CarWheel.Index.First).Node.Find("m_wheelEquipParticle(Clone)"));
+
+		int fitted = Inventory.CurrentCar.m_wheels;
+		Relaunch();
+		Launch(content);
+		Assert.Equal(7, Inventory.CurrentCar.m_color);
+		Assert.Equal(fitted, Inventory.CurrentCar.m_wheels);
 	}
 
 	// J9: an accessory the player does not own stays off the car.
@@ -953,19 +967,14 @@ public class GarageTests : SceneTest
 		Assert.Null(Shown());
 	}
 
-	// J11: a category the player's level unlocks: the spotlight finds its button, the progress bar fills and the padlock goes.
+	// J11: a category the player's level has reached asks for its unlock: the spotlight finds its button, the progress bar fills and
+	// the padlock goes, once; shown again, the category stays unlocked.
 	[Fact]
-	public void ACategoryUnlockedLosesItsPadlock()
+	public void ACategoryReachedLosesItsPadlockOnce()
 	{
 		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[100,250]";
 		Boot(new[] { "C" }, xp: 260);
 		MenuController menu = Get<MenuController>(MainMenu(Walls()), "m_menuController");
-		UICarBuyButton sedan = Build<UICarBuyButton>("Sedan", button =>
-		{
-			Set(button, "m_unlocksAtLevel", 2);
-			Set(button, "m_tickupTime", 0.3f);
-			Set(button, "m_padlockRemoveTime", 0.3f);
-		});
 		Button3D back = Button("Back");
 		UICategoryUnlockManager unlocks = Build<UICategoryUnlockManager>("Unlocks", manager =>
 		{
@@ -975,36 +984,53 @@ public class GarageTests : SceneTest
 			Set(manager, "m_spotlightAnimateTimeIn", 0.3f);
 			Set(manager, "m_spotlightAnimateTimeOut", 0.3f);
 		});
+		RectTransform spotlight = Get<RectTransform>(unlocks, "m_spotlight");
+		UICarBuyButton sedan = Build<UICarBuyButton>("Sedan", button =>
+		{
+			Set(button, "m_unlockManager", unlocks);
+			Set(button, "m_unlocksAtLevel", 2);
+			Set(button, "m_tickupTime", 0.3f);
+			Set(button, "m_padlockRemoveTime", 0.3f);
+		});
 
-		unlocks.RequestUnlock(sedan);
 		Engine.RunFor(0.5f);
-		Assert.True(Get<RectTransform>(unlocks, "m_spotlight").gameObject.activeSelf);
+		Assert.True(spotlight.gameObject.activeSelf);
 		Assert.False(back.enabled);
 		Engine.RunFor(5f);
-
 		Assert.False(sedan.PadlockItem.gameObject.activeSelf);
 		Assert.Equal(1f, Get<Image>(sedan, "m_progressBar").fillAmount);
-		Assert.False(Get<RectTransform>(unlocks, "m_spotlight").gameObject.activeSelf);
+		Assert.False(spotlight.gameObject.activeSelf);
 		Assert.True(back.enabled);
+
+		sedan.gameObject.SetActive(false);
+		sedan.gameObject.SetActive(true);
+		Engine.RunFor(0.5f);
+		Assert.False(spotlight.gameObject.activeSelf);
+		Assert.False(sedan.PadlockItem.gameObject.activeSelf);
 	}
 
-	// J11: a prize box gives an accessory at random; one already owned shows "Try Again" and is not given twice.
+	// J11: a prize box bought from the title's catalog shows the accessory it granted, which the account keeps for the next start;
+	// one already owned shows "Try Again".
 	[Fact]
-	public void APrizeAlreadyOwnedSaysTryAgain()
+	public void APrizeBoxBoughtGivesTheAccessoryTheAccountKeeps()
 	{
 		EquipItemProperties aerial = Accessory("Aerial1", InventoryManager.ItemGroup.Aerials);
-		Boot(new[] { "C" }, content: inventory =>
+		Action<InventoryManager> content = inventory => Add(inventory, "m_aerialItems", aerial);
+		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = "Aerial1", ItemClass = "Aerial" });
+		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem
 		{
-			// the box's one prize: the aerial (the parts the host gives are standard, not prizes)
-			foreach (InventoryManager.ItemGroup group in Enum.GetValues(typeof(InventoryManager.ItemGroup)))
-			{
-				inventory.GetItemList(group).ForEach(item => item.m_unlockable = false);
-			}
-			Add(inventory, "m_aerialItems", aerial);
+			ItemId = "AerialsV2",
+			VirtualCurrencyPrices = new Dictionary<string, uint> { { "CN", 50 } },
+			Bundle = new CatalogItemBundleInfo { BundledItems = new List<string> { "Aerial1" } }
 		});
+		Boot(new[] { "C" }, coins: 100, content: content);
 		GameObject part = new GameObject("UnlockedPart");
 		part.SetActive(false);
-		UIPurchaseSequence box = Build<UIPurchaseSequence>("PrizeBox", b => Set(b, "m_unlockedPart", part));
+		UIPurchaseSequence box = Build<UIPurchaseSequence>("PrizeBox", b =>
+		{
+			Set(b, "m_unlockedPart", part);
+			Set(b, "m_purchaseID", UIGetPrice.ItemID.AerialsV2);
+		});
 		UIUnlockedPart unlocked = Build<UIUnlockedPart>("Part", p =>
 		{
 			Set(p, "m_sequence", box);
@@ -1013,15 +1039,73 @@ public class GarageTests : SceneTest
 		}, part.transform);
 		Engine.RunFor(1.5f);
 		Assert.Equal("New Accessory", Get<Text>(unlocked, "m_headingText").text);
-		Assert.True(Inventory.HasItem(aerial));
+		Assert.Equal(50, Account.GetCurrency("CN"));
 
 		box.gameObject.SetActive(false);
 		box.gameObject.SetActive(true);
 		Engine.RunFor(1.5f);
-
 		Assert.Equal("Try Again", Get<Text>(unlocked, "m_headingText").text);
-		Assert.True(Get<GameObject>(unlocked, "m_duplicateInfo").activeSelf);
-		Assert.Equal(1, Inventory.GetUnlockedCount(InventoryManager.ItemGroup.Aerials));
+		Assert.Equal(0, Account.GetCurrency("CN"));
+
+		Relaunch();
+		Launch(content);
+		Assert.True(Inventory.HasItem(aerial));
+	}
+
+	// J36: a new player in the tutorial reaches the map, which opens the club choice; the club joined, the tutorial AIs come and, beaten,
+	// end the training. Left for the main menu, the tutorial's car screen opens the free car: built, kept with the account, the tutorial
+	// stored as done, so that the next start goes to the main menu.
+	[Fact]
+	public void TheTutorialsClubLeadsToTheFreeCarAndTheTutorialIsDone()
+	{
+		PlayFabClientAPI.StandInNewPlayerItems.Add(Crate);
+		Boot(new string[0], tutorialDone: false);
+		Game game = GameScene.Build(m_game);
+		game.m_AISpawnersTutorial = new[] { new GameObject("Spawner 0"), new GameObject("Spawner 1"), new GameObject("Spawner 2") };
+		UIMenuGenericMessagePopUp choice = Popup("ChooseClub", m_messages);
+		Build<UISelectClubBonus>("Clubs", clubs =>
+		{
+			Set(clubs, "m_clubs", Array.ConvertAll(new int[3], i => Build<UIClubSelectButton>("Club", club => club.m_teamProps = ScriptableObject.CreateInstance<TeamProperties>())));
+			Set(clubs, "m_menuPopUp", choice);
+			Set(clubs, "m_button3D", Button("Join"));
+			Set(clubs, "m_isTutorial", true);
+		}, choice.transform);
+		ChooseTeamMapObject map = Build<ChooseTeamMapObject>("ChooseTeam", m =>
+		{
+			Set(m, "m_messageManager", m_messages);
+			Set(m, "m_chooseTeam", choice);
+		});
+
+		map.SendMessage("OnTriggerEnter", Car.LocalPlayerCar.gameObject.AddComponent<BoxCollider>());
+		Engine.Frames(2);
+		UISelectClubBonus shown = Shown().GetComponentInChildren<UISelectClubBonus>();
+		shown.SelectClub(1);
+		shown.JoinClub();
+		Engine.RunFor(1f);
+		Assert.Equal(1, m_game.m_tutorialJoinTeam);
+		Car[] opponents = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Car>(), c => c.IsAI);
+		Assert.Equal(4, opponents.Length);
+		Array.ForEach(opponents, c => c.IsDead = true);
+		game.CheckTutorialAIDead();
+		Assert.True(Get<GameObject>(game, "m_trainingComplete").activeSelf);
+
+		game.LeaveTutorial();
+		Engine.Frames(2);
+		m_messages.m_tutorialComplete = Popup("TutorialComplete", m_messages);
+		UICarSequence screen = CarScreen();
+		Set(Get<UIShowroomController>(screen, "m_showRoomController"), "m_buyCar", screen.gameObject);
+		UIGetTutorialCar buttons = Build<UIGetTutorialCar>("GetCar");
+		Engine.Frames(2);
+		Assert.True(Get<GameObject>(buttons, "m_tutorialButton").activeSelf);
+		screen.BeginSequenceTutorial();
+		Engine.RunFor(15f);
+
+		Assert.Equal(1, Inventory.CarCount);
+		Assert.Same(Inventory.CarList[0], screen.m_carToShow);
+		Assert.StartsWith("Compact,", Stored(Inventory.CarList[0])["Body"]);
+		Relaunch();
+		Booted(LoadingScene.Build());
+		Assert.Equal("mainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 
 	// J40: an admin's debug tools reach the server: the taps ask it to check the smashables (event 106), the car is uploaded as
@@ -1074,13 +1158,14 @@ public class GarageTests : SceneTest
 		Assert.Equal(-1, Inventory.CurrentCar.m_decal);
 	}
 
-	// J40: the tuning imported (title data's form, {"ID":value,...}) replaces the constants it names; the others keep their values.
+	// J40: the tuning in the title data ("Constants", {"ID":value,...}) is imported as it arrives: the constants it names change, the
+	// others keep their values.
 	[Fact]
-	public void ImportedTuningReplacesTheConstantsItNames()
+	public void TuningInTheTitleDataReplacesTheConstantsItNames()
 	{
-		Resources.Put("Constant", ScriptableObject.CreateInstance<Constant>());
+		PlayFabClientAPI.StandInTitleData["Constants"] = "{\"MaxHP\":150,\"BoostMax\":5,\"FstPlcPntMul\":0.3}";
 
-		Constant.Import("{\"MaxHP\":150,\"BoostMax\":5,\"FstPlcPntMul\":0.3}");
+		Boot(new[] { "C" });
 
 		Assert.Equal(150f, Constant.MaxHealth);
 		Assert.Equal(5, Constant.BoostsMax);

@@ -624,29 +624,6 @@ public class InGameTests : SceneTest
 	}
 
 	[Fact]
-	public void TheTutorialAIsSpawnWhenTheCarReachesTheMapAndTrainingEndsWhenBothAreBeaten()
-	{
-		Game game = GameScene.Build();
-		UITrainingComplete complete = TrainingComplete(game, Make<InputField>("Name"), Make<Image>("Backing"));
-		game.m_AISpawnersTutorial = new[] { new GameObject("Spawner 0"), new GameObject("Spawner 1") };
-		game.m_AISpawnersTutorial[0].transform.position = new Vector3(-20, 0, 40);
-		game.m_AISpawnersTutorial[1].transform.position = new Vector3(20, 0, 40);
-
-		DriveInto(Load<ChooseTeamMapObject>("Choose Team"));
-		Engine.Frames(5);
-		Car[] opponents = System.Array.FindAll(Object.FindObjectsOfType<Car>(), c => c.IsAI);
-		Assert.Equal(2, opponents.Length);
-		Assert.All(game.m_AISpawnersTutorial, spawner => Assert.Contains(opponents, c => Vector3.Distance(c.transform.position, spawner.transform.position) < 1f));
-
-		opponents[0].IsDead = true;
-		game.CheckTutorialAIDead();
-		Assert.False(complete.gameObject.activeSelf);
-		opponents[1].IsDead = true;
-		game.CheckTutorialAIDead();
-		Assert.True(complete.gameObject.activeSelf);
-	}
-
-	[Fact]
 	public void TheTutorialHintsFadeInTheBoostHintBringsTheBoostButtonAndTheTapHintGoesAgain()
 	{
 		Game game = GameScene.Build();

@@ -17,6 +17,7 @@ public class ChooseTeamMapObject : MonoBehaviour
             Car c = other.gameObject.GetComponent<Car>();
             if(c == Car.LocalPlayerCar)
             {
+                m_messageManager.CreatePrefilledMessage(m_chooseTeam);
                 for(int i = 0; i < 2; i++)
                 {
                     Game.Instance.AIManager.CreateTutorialAI(i, Game.Instance.m_AISpawnersTutorial[i].transform);

@@ -23,6 +23,7 @@ public class Smashable : MonoBehaviour
 	private GameObject m_gemMarker;
 
 	private States m_state = States.Ready;
+	[SerializeField]
 	private int m_uniqueID = -1;
 	private bool m_isGemSpawner;
 	private Vector3[] m_startPositions;

@@ -33,8 +33,12 @@ public class UICarBuyButton : MonoBehaviour
 	[SerializeField]
 	private AnimationCurve m_padlockScaleCurve;
 
+	[SerializeField]
+	private UICategoryUnlockManager m_unlockManager;
+
 	private bool m_isTickingUp;
 	private bool m_isRemovingPadlock;
+	private bool m_isSetUp;
 
 	public RectTransform SpotlightCenter
 	{
@@ -54,6 +58,35 @@ public class UICarBuyButton : MonoBehaviour
 	public bool IsRemovingPadlock
 	{
 		get { return m_isRemovingPadlock; }
+	}
+
+	private void OnEnable()
+	{
+		m_isSetUp = false;
+	}
+
+	// Below its level the category shows the player's progress to it; the level reached, the padlock is removed once (remembered as
+	// UICheckForLevel remembers its sequence) and stays off.
+	private void Update()
+	{
+		if (Bootstrap.Instance == null || m_isSetUp) return;
+		m_isSetUp = true;
+
+		if (Bootstrap.Instance.PlayfabManager.XPLevel < m_unlocksAtLevel)
+		{
+			m_unlockManager.RequestLevelUpSequence(this);
+		}
+		else if (!PlayerPrefs.HasKey(name + "unlock"))
+		{
+			PlayerPrefs.SetString(name + "unlock", "Seen");
+			PlayerPrefs.Save();
+			m_unlockManager.RequestUnlock(this);
+		}
+		else
+		{
+			m_progressBar.fillAmount = 1.0f;
+			m_padlock.gameObject.SetActive(false);
+		}
 	}
 
 	public void TickupProgressBar()

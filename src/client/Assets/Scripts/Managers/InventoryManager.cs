@@ -766,6 +766,7 @@ public class InventoryManager : MonoBehaviour
 		{
 			Car.LocalPlayerCar.UpdateFromGarageInfo(CurrentCar);
 		}
+		CurrentCar.UploadCustomToPlayfab();
 		return true;
 	}
 

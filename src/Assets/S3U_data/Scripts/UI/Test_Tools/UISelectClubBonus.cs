@@ -90,6 +90,7 @@ public class UISelectClubBonus : MonoBehaviour
 
 		if (m_isTutorial)
 		{
+			Bootstrap.Instance.m_tutorialJoinTeam = teamSelected;
 			Car.LocalPlayerCar.InputEnabled = true;
 			Car.LocalPlayerCar.StartAccelerating();
 			for (int i = 0; i < 3; ++i)

@@ -55,6 +55,7 @@ public class UIColorSelectButton : MonoBehaviour {
     public void Select()
     {
         Bootstrap.Instance.InventoryManager.CurrentCar.m_color = m_colourIndex;
+        Bootstrap.Instance.InventoryManager.CurrentCar.UploadCustomToPlayfab();
 
         m_showSelectedColour.UpdateHighlight();
 
