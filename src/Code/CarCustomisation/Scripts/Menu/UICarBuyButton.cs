@@ -38,7 +38,6 @@ public class UICarBuyButton : MonoBehaviour
 
 	private bool m_isTickingUp;
 	private bool m_isRemovingPadlock;
-	private bool m_isSetUp;
 
 	public RectTransform SpotlightCenter
 	{
@@ -60,17 +59,11 @@ public class UICarBuyButton : MonoBehaviour
 		get { return m_isRemovingPadlock; }
 	}
 
-	private void OnEnable()
-	{
-		m_isSetUp = false;
-	}
-
 	// Below its level the category shows the player's progress to it; the level reached, the padlock is removed once (remembered as
 	// UICheckForLevel remembers its sequence) and stays off.
-	private void Update()
+	private void OnEnable()
 	{
-		if (Bootstrap.Instance == null || m_isSetUp) return;
-		m_isSetUp = true;
+		if (Bootstrap.Instance == null) return;
 
 		if (Bootstrap.Instance.PlayfabManager.XPLevel < m_unlocksAtLevel)
 		{
