@@ -33,6 +33,9 @@ public class UICarBuyButton : MonoBehaviour
 	[SerializeField]
 	private AnimationCurve m_padlockScaleCurve;
 
+	[SerializeField]
+	private UICategoryUnlockManager m_unlockManager;
+
 	private bool m_isTickingUp;
 	private bool m_isRemovingPadlock;
 
@@ -54,6 +57,29 @@ public class UICarBuyButton : MonoBehaviour
 	public bool IsRemovingPadlock
 	{
 		get { return m_isRemovingPadlock; }
+	}
+
+	// Below its level the category shows the player's progress to it; the level reached, the padlock is removed once (remembered as
+	// UICheckForLevel remembers its sequence) and stays off.
+	private void OnEnable()
+	{
+		if (Bootstrap.Instance == null) return;
+
+		if (Bootstrap.Instance.PlayfabManager.XPLevel < m_unlocksAtLevel)
+		{
+			m_unlockManager.RequestLevelUpSequence(this);
+		}
+		else if (!PlayerPrefs.HasKey(name + "unlock"))
+		{
+			PlayerPrefs.SetString(name + "unlock", "Seen");
+			PlayerPrefs.Save();
+			m_unlockManager.RequestUnlock(this);
+		}
+		else
+		{
+			m_progressBar.fillAmount = 1.0f;
+			m_padlock.gameObject.SetActive(false);
+		}
 	}
 
 	public void TickupProgressBar()
