@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's rendering, physics, animation and particle components. Not rebuilt: they keep what they are given,
-// and Physics.Raycast hits nothing.
+// Stand-in for UnityEngine's rendering, physics, animation and particle components. Not rebuilt: they keep what they are given;
+// of physics only the raycast is: rays hit the enabled BoxColliders of active objects on the mask's layers, other shapes miss.
 using System;
 using System.Collections.Generic;
 
@@ -421,10 +421,41 @@ namespace UnityEngine
 		public bool enabled = true;
 		public bool isTrigger;
 		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		// Only a box is hit: the ray is tested in the box's own space (center and size there), where its faces are square to the
+		// axes; a distance along the ray is the same there as in the world. A ray that starts inside misses, as in Unity.
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
 			hitInfo = default(RaycastHit);
-			return false;
+			BoxCollider box = this as BoxCollider;
+			if (box == null || !enabled || !gameObject.activeInHierarchy)
+				return false;
+			Vector3 origin = transform.InverseTransformPoint(ray.origin);
+			Vector3 direction = transform.InverseTransformPoint(ray.origin + ray.direction) - origin;
+			Vector3 min = box.center - box.size * 0.5f, max = box.center + box.size * 0.5f;
+			float enter = float.NegativeInfinity, exit = maxDistance;
+			int face = 0;
+			for (int axis = 0; axis < 3; axis++)
+			{
+				if (direction[axis] == 0f)
+				{
+					if (origin[axis] < min[axis] || origin[axis] > max[axis])
+						return false;
+					continue;
+				}
+				float near = (min[axis] - origin[axis]) / direction[axis], far = (max[axis] - origin[axis]) / direction[axis];
+				if (Mathf.Min(near, far) > enter)
+				{
+					enter = Mathf.Min(near, far);
+					face = axis;
+				}
+				exit = Mathf.Min(exit, Mathf.Max(near, far));
+			}
+			if (enter < 0f || enter > exit)
+				return false;
+			Vector3 normal = Vector3.zero;
+			normal[face] = -Mathf.Sign(direction[face]);
+			hitInfo = new RaycastHit { point = ray.origin + ray.direction * enter, normal = transform.TransformDirection(normal), distance = enter, collider = this };
+			return true;
 		}
 	}
 
@@ -471,24 +502,39 @@ namespace UnityEngine
 		public Transform transform { get { return collider?.transform; } }
 	}
 
-	// No physics scene: rays hit nothing.
+	// The one piece of physics the scripts need: a ray against the colliders (see Collider.Raycast), the nearest hit first.
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = -5;
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			hitInfo = default(RaycastHit);
-			return false;
-		}
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(new Ray(origin, direction), out RaycastHit hit, maxDistance, layerMask); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
-			hitInfo = default(RaycastHit);
-			return false;
+			List<RaycastHit> hits = Hits(ray, maxDistance, layerMask);
+			hitInfo = hits.Count > 0 ? hits[0] : default(RaycastHit);
+			return hits.Count > 0;
 		}
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return false; }
-		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return 0; }
-		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return 0; }
+		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(ray, out RaycastHit hit, maxDistance, layerMask); }
+		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			List<RaycastHit> hits = Hits(ray, maxDistance, layerMask);
+			int count = Math.Min(hits.Count, results.Length);
+			hits.CopyTo(0, results, 0, count);
+			return count;
+		}
+		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return RaycastNonAlloc(new Ray(origin, direction), results, maxDistance, layerMask); }
+
+		static List<RaycastHit> Hits(Ray ray, float maxDistance, int layerMask)
+		{
+			List<RaycastHit> hits = new List<RaycastHit>();
+			foreach (GameObject g in GameObject.All)
+				if ((layerMask & (1 << g.layer)) != 0)
+					foreach (Component c in g.Components)
+						if (c is Collider collider && collider.Raycast(ray, out RaycastHit hit, maxDistance))
+							hits.Add(hit);
+			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			return hits;
+		}
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return new Collider[0]; }
 	}
 

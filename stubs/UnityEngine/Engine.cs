@@ -103,6 +103,7 @@ namespace UnityEngine
 			PlayerPrefs.DeleteAll();
 			SceneManagement.SceneManager.Reset();
 			Input.Reset();
+			Social.Reset();
 			Resources.Clear();
 			Application.OpenedURLs.Clear();
 			Application.QuitCalled = false;

@@ -1,16 +1,44 @@
-// Stand-in for UnityEngine's platform services: Social (no platform account is signed in), the Android Java bridge (no Java VM here),
-// and WWW (no network: a download gets nothing).
+// Stand-in for UnityEngine's platform services: Social (the platform's game services, a sign-in service: nobody is signed in unless
+// a test signs someone in with Social.StandInSignIn), the Android Java bridge (no Java VM here), and WWW (no network: a download gets
+// nothing).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public static class Social
 	{
+		internal static bool s_signedIn, s_authenticated;
+		// what was reported (achievement id to progress, leaderboard to score) and which of the platform's screens were shown
+		public static readonly Dictionary<string, double> Progress = new Dictionary<string, double>();
+		public static readonly Dictionary<string, long> Scores = new Dictionary<string, long>();
+		public static bool AchievementsUIShown, LeaderboardUIShown;
+
 		public static SocialPlatforms.ILocalUser localUser { get; } = new SocialPlatforms.LocalUser();
-		public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { callback?.Invoke(false); }
-		public static void ReportScore(long score, string board, Action<bool> callback) { callback?.Invoke(false); }
-		public static void ShowAchievementsUI() { }
-		public static void ShowLeaderboardUI() { }
+		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
+		{
+			if (s_authenticated)
+				Progress[achievementID] = progress;
+			callback?.Invoke(s_authenticated);
+		}
+		public static void ReportScore(long score, string board, Action<bool> callback)
+		{
+			if (s_authenticated)
+				Scores[board] = score;
+			callback?.Invoke(s_authenticated);
+		}
+		public static void ShowAchievementsUI() { AchievementsUIShown = true; }
+		public static void ShowLeaderboardUI() { LeaderboardUIShown = true; }
+
+		// For tests only: a player is signed in to the platform on this device, so the game's Authenticate succeeds.
+		public static void StandInSignIn() { s_signedIn = true; }
+
+		internal static void Reset()
+		{
+			s_signedIn = s_authenticated = AchievementsUIShown = LeaderboardUIShown = false;
+			Progress.Clear();
+			Scores.Clear();
+		}
 	}
 
 	public class AndroidJavaObject : IDisposable
@@ -47,7 +75,11 @@ namespace UnityEngine.SocialPlatforms
 
 	class LocalUser : ILocalUser
 	{
-		public bool authenticated { get { return false; } }
-		public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
+		public bool authenticated { get { return Social.s_authenticated; } }
+		public void Authenticate(Action<bool> callback)
+		{
+			Social.s_authenticated = Social.s_signedIn;
+			callback?.Invoke(Social.s_authenticated);
+		}
 	}
 }

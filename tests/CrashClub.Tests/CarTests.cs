@@ -66,56 +66,69 @@ public class CarTests : SceneTest
 
 	// J20
 
-	[Fact]
-	public void ATapSetsTheCarGoingASwipeAcrossSteersItAndASwipeDownStopsIt()
+	// The local player's car over a road: its wheels find the road and it lands; the physics engine reports its body on the road.
+	Car OnRoad()
 	{
 		Car car = Play();
+		car.OnCollisionEnter(new Collision { collider = GameScene.Road(car.transform.position) });
+		Engine.Frames(2);
+		Assert.False(car.Jumping);
+		return car;
+	}
 
-		Tap();
-		Engine.RunFor(1f);
-		Assert.True(car.transform.position.z > 3f);
-		Assert.Equal(0f, car.transform.rotation.eulerAngles.y, 1);
-
-		Swipe(0.5f, 0f, 30);
-		Assert.InRange(car.transform.rotation.eulerAngles.y, 2f, 90f);
-
+	[Fact]
+	public void TheCarLandsOnTheRoadASwipeDownStopsItATapDrivesItAtFullSpeedAndASwipeAcrossSteers()
+	{
+		Car car = OnRoad();
 		Swipe(0f, -0.3f, 5);
 		Engine.RunFor(1.5f);
 		AssertStopped(car);
+
+		Tap();
+		Engine.RunFor(2f);
+		Assert.Equal(1f, car.SpeedFactor);
+		Assert.Equal(0f, car.transform.rotation.eulerAngles.y, 1);
+
+		Swipe(0.5f, 0f, 30);
+		Assert.InRange(car.transform.rotation.eulerAngles.y, 15f, 90f);
 		Assert.False(Logged(LogType.Exception, ""));
 	}
 
 	[Fact]
-	public void AWallHitHeadOnKicksTheCarAside()
+	public void AWallHitHeadOnKicksTheCarAsideSkidding()
 	{
-		Car car = Play();
-		Tap();
+		Car car = OnRoad();
 		Engine.RunFor(1f);
+		Assert.False(car.IsSkidding);
 		GameObject wall = new GameObject("Wall", typeof(BoxCollider));
 		wall.tag = "Walls";
 
 		car.OnCollisionEnter(new Collision { collider = wall.GetComponent<Collider>(), contacts = new[] { new ContactPoint { normal = Vector3.back } } });
+		Engine.Frame();
+		Assert.True(car.IsSkidding);
 		Engine.RunFor(1f);
 
 		Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(0f, car.transform.rotation.eulerAngles.y)), 60f, 120f);
 	}
 
 	[Fact]
-	public void WithInputOffATapLeavesTheCarStill()
+	public void WithInputOffATapLeavesTheStoppedCarStill()
 	{
-		Car car = Play();
+		Car car = OnRoad();
+		Swipe(0f, -0.3f, 5);
+		Engine.RunFor(1.5f);
 		car.InputEnabled = false;
 
 		Tap();
 		Engine.RunFor(1f);
 
-		Assert.Equal(Vector3.zero, car.transform.position);
+		AssertStopped(car);
 	}
 
 	[Fact]
 	public void OnAHighPingTheCarBrakesToAStop()
 	{
-		Car car = Play();
+		Car car = OnRoad();
 		Tap();
 		Engine.RunFor(1f);
 

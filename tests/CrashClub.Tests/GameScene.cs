@@ -31,6 +31,17 @@ public static class GameScene
 		return game;
 	}
 
+	// A road of the town under the given place, its top at the place's height: a box on the Ground layer, tagged Ground.
+	public static BoxCollider Road(Vector3 at)
+	{
+		BoxCollider road = Part("Road", null, typeof(BoxCollider)).GetComponent<BoxCollider>();
+		road.gameObject.layer = Layers.Ground;
+		road.tag = Tags.Ground;
+		road.transform.position = at + Vector3.down * 0.5f;
+		road.size = new Vector3(200f, 1f, 200f);
+		return road;
+	}
+
 	// The start for a returning player, and the room the start game button joins.
 	static Bootstrap JoinMatch()
 	{

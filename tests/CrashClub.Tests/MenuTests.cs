@@ -478,6 +478,25 @@ public class MenuTests : MenuScene
 	}
 
 	[Fact]
+	public void SignedInToTheGameServiceAnAchievementIsReportedAndTheAchievementsAreShown()
+	{
+		Social.StandInSignIn();
+		Boot();
+		// the Achievement asset's ids, as the project sets them
+		Achievement asset = Resources.Load<Achievement>("Achievement");
+		object ids = Get<object>(asset, "m_androidAchievement");
+		ids.GetType().GetField("m_commaClub").SetValue(ids, "comma_club");
+		Set(asset, "m_androidAchievement", ids);
+
+		Achievement.Give(Achievement.COMMA_CLUB);
+		new GameObject("Achievements").AddComponent<UISocialButton>().ShowAchievementScreen();
+
+		Assert.Equal(100.0, Social.Progress["comma_club"]);
+		Assert.Contains(new KeyValuePair<LogType, string>(LogType.Log, "Success"), Debug.Logged);
+		Assert.True(Social.AchievementsUIShown);
+	}
+
+	[Fact]
 	public void WithNobodySignedInToTheGameServiceNoAchievementIsReported()
 	{
 		Boot();
@@ -485,6 +504,7 @@ public class MenuTests : MenuScene
 		Achievement.Give(Achievement.COMMA_CLUB);
 		Achievement.Score(Achievement.LEADERBOARD_SCORE, 1200);
 		Achievement.Show(true);
+		Assert.False(Social.AchievementsUIShown);
 
 		// the failed sign-in at the start is not tried again on the next start
 		Assert.Equal(0, PlayerPrefs.GetInt("AllowAuthenticate", 1));
