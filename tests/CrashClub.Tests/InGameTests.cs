@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // The in-game jobs, in the game scene (GameScene) where they need the local car: J28 leader crown and bonus, J29 AI cars and roads,
-// J30 shop and cannon, J32 HUD overlays, J33 game camera, J34 audio, music and settings, J35 ROI visualiser, J36 tutorial.
+// J30 shop and cannon, J32 HUD overlays, J33 game camera, J34 audio, music and settings, J35 ROI analysis, J36 tutorial.
 public class InGameTests : SceneTest
 {
 	static Bootstrap Boot()
@@ -228,7 +228,7 @@ public class InGameTests : SceneTest
 	}
 
 	// A shop of the town at (100, 0, 0): its entrance, its menu offering three registered weapons, its launch spring, and one cannon
-	// destination (which drops itself to the ground below it: on the stand-in, where nothing is hit, to the origin).
+	// destination over a road (the destination drops itself to the ground below it).
 	static ShopEnterTrigger Shop(Game game)
 	{
 		GameObject shop = new GameObject("Shop");
@@ -250,7 +250,8 @@ public class InGameTests : SceneTest
 			"m_launchCamera", Part("Launch Camera", shop), "m_carSpringPlacement", Part("Spring Placement", shop).transform, "m_launchSequencer", launcher,
 			"m_weaponButtons", weapons, "m_upgradeButtons", new GameObject[0], "m_repairButton", Part("Repair", shop));
 		menu.transform.SetParent(shop.transform, false);
-		Load<CannonDestination>("Destination", "m_shop", launcher).transform.position = new Vector3(-50, 0, 30);
+		GameScene.Road(new Vector3(-300, 1, 30));
+		Load<CannonDestination>("Destination", "m_shop", launcher).transform.position = new Vector3(-300, 5, 30);
 		return Load<ShopEnterTrigger>("Entrance", "m_menuObject", menu, "m_cameraPosition", Part("Shop View", shop).transform, "m_carPlacement", Part("Car Placement", shop).transform);
 	}
 
@@ -277,7 +278,7 @@ public class InGameTests : SceneTest
 	}
 
 	[Fact]
-	public void TheShopOffersWeaponsForTokensThenFiresTheCarToItsDestination()
+	public void TheShopOffersWeaponsForTokensThenFiresTheCarToItsDestinationWhereItLands()
 	{
 		Game game = GameScene.Build();
 		ShopEnterTrigger shop = Shop(game);
@@ -296,14 +297,29 @@ public class InGameTests : SceneTest
 		offer.SpendToken();
 		Assert.Equal(1, car.Tokens);
 		Assert.True(Get<GameObject>(menu, "m_doneButton").activeSelf);
+		Upgrade nitro = ScriptableObject.CreateInstance<Upgrade>();
+		nitro.m_time = 1f;
+		game.m_registeredUpgrades.Add(nitro);
+		menu.GiveUpgrade(nitro);
+		menu.BuyShield();
 
 		// to the spring (1.5 s), turned to face the destination (1 s), a wait (0.3 s), fired up (0.5 s) and across (1 s)
 		menu.Done();
 		Engine.RunFor(4.5f);
-		Transform destination = Object.FindObjectOfType<CannonDestination>().transform;
+		Assert.Equal(new Vector3(-300, 1, 30), Object.FindObjectOfType<CannonDestination>().transform.position);
 		Assert.False(car.InShop);
-		Assert.Equal(destination.position.x, car.transform.position.x, 0);
-		Assert.Equal(destination.position.z, car.transform.position.z, 0);
+		Assert.Equal(-300f, car.transform.position.x, 0);
+		Assert.Equal(30f, car.transform.position.z, 0);
+		Assert.False(car.InputEnabled);
+
+		// the physics engine drops the falling car onto the road, where it lands
+		car.transform.position = new Vector3(car.transform.position.x, 1f, car.transform.position.z);
+		Engine.Frames(2);
+		Assert.True(car.InputEnabled);
+		Assert.True(car.HasShield);
+		// the upgrade bought in the shop starts its time on landing
+		Engine.RunFor(1.1f);
+		Assert.False(car.HasUpgrade(nitro));
 	}
 
 	[Fact]
@@ -426,7 +442,7 @@ public class InGameTests : SceneTest
 
 		car.transform.position = new Vector3(100, 0, 50);
 		Engine.Frames(2);
-		// the car is airborne on the stand-in, so the camera is between its stopped (26.5) and jumping (30) distance
+		// with no ground under it the car is airborne, so the camera is between its stopped (26.5) and jumping (30) distance
 		Assert.InRange(Vector3.Distance(camera.position, car.transform.position), 26.5f, 30f);
 		Assert.True(camera.position.z < car.transform.position.z - 15f);
 		Assert.True(Vector3.Distance(camera.forward, (car.transform.position - camera.position).normalized) < 0.01f);
@@ -585,21 +601,25 @@ public class InGameTests : SceneTest
 	// J35
 
 	[Fact]
-	public void TheROIVisualiserDrawsACubeOnEachSquareSeenFromItsOwn()
+	public void TheAnalyserFindsTheSquaresOfGroundTheCameraSeesAndTheVisualiserDrawsThem()
 	{
-		Load<Game>("Game", "m_ROISize", 50f, "m_ROIOffset", new Vector3(-100, 0, -100), "m_ROICount", new Vector2(4, 4));
+		Game game = GameScene.Build();
+		game.m_ROIOffset = new Vector3(-100, 0, -100);
+		game.m_ROICount = new Vector2(4, 4);
+		// the car where the ground of two squares, (1, 2) and (2, 2), meets
+		GameScene.Road(new Vector3(0, 0, 25)).size = new Vector3(100, 1, 50);
+		Car.LocalPlayerCar.transform.position = new Vector3(0, 0, 25);
 		ROIDataSet data = ScriptableObject.CreateInstance<ROIDataSet>();
-		data.m_data.Add(new ROIDataSet.ROIMatch { source = new Vector2(1, 2), match = new Vector2(1, 2) });
-		data.m_data.Add(new ROIDataSet.ROIMatch { source = new Vector2(1, 2), match = new Vector2(3, 0) });
-		data.m_data.Add(new ROIDataSet.ROIMatch { source = new Vector2(0, 0), match = new Vector2(2, 2) });
-		ROIVisualiser visualiser = Load<ROIVisualiser>("ROIVisualiser", "m_dataSet", data, "m_x", 1, "m_z", 2);
-		Gizmos.Cubes.Clear();
+
+		Load<ROIAnalyser>("ROIAnalyser", "m_dataSet", data, "m_gridDivision", 2, "m_cameraChecks", 20);
+		Assert.All(data.m_data, m => Assert.Equal(new Vector2(2, 2), m.source));
+		Assert.Equal(new[] { new Vector2(1, 2), new Vector2(2, 2) }, data.m_data.Select(m => m.match).OrderBy(m => m.x));
 
 		// the editor draws the gizmos of the selected square
+		ROIVisualiser visualiser = Load<ROIVisualiser>("ROIVisualiser", "m_dataSet", data, "m_x", 2, "m_z", 2);
+		Gizmos.Cubes.Clear();
 		typeof(ROIVisualiser).GetMethod("OnDrawGizmos", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(visualiser, null);
-
-		Assert.Equal(new[] { new Vector3(-25, 0, 25), new Vector3(75, 0, -75) }, Gizmos.Cubes.ConvertAll(c => c.center));
-		Assert.All(Gizmos.Cubes, c => Assert.Equal(Vector3.one * 6.5f, c.size));
+		Assert.Equal(new[] { new Vector3(-25, 0, 25), new Vector3(25, 0, 25) }, Gizmos.Cubes.ConvertAll(c => c.center).OrderBy(c => c.x));
 	}
 
 	// J36
