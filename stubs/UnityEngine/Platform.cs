@@ -9,7 +9,8 @@ namespace UnityEngine
 	public static class Social
 	{
 		internal static bool s_signedIn, s_authenticated;
-		// what was reported (achievement id to progress, leaderboard to score) and which of the platform's screens were shown
+		// what was reported (achievement id to progress, leaderboard to score) and which of the platform's screens were shown; an id
+		// the platform does not know (none) is refused
 		public static readonly Dictionary<string, double> Progress = new Dictionary<string, double>();
 		public static readonly Dictionary<string, long> Scores = new Dictionary<string, long>();
 		public static bool AchievementsUIShown, LeaderboardUIShown;
@@ -17,15 +18,17 @@ namespace UnityEngine
 		public static SocialPlatforms.ILocalUser localUser { get; } = new SocialPlatforms.LocalUser();
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
-			if (s_authenticated)
+			bool kept = s_authenticated && achievementID != null;
+			if (kept)
 				Progress[achievementID] = progress;
-			callback?.Invoke(s_authenticated);
+			callback?.Invoke(kept);
 		}
 		public static void ReportScore(long score, string board, Action<bool> callback)
 		{
-			if (s_authenticated)
+			bool kept = s_authenticated && board != null;
+			if (kept)
 				Scores[board] = score;
-			callback?.Invoke(s_authenticated);
+			callback?.Invoke(kept);
 		}
 		public static void ShowAchievementsUI() { AchievementsUIShown = true; }
 		public static void ShowLeaderboardUI() { LeaderboardUIShown = true; }
