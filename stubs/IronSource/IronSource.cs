@@ -18,9 +18,6 @@ public class IronSourceError
 		m_code = errorCode;
 		m_description = errorDescription;
 	}
-
-	public int getCode() { return m_code; }
-	public string getDescription() { return m_description; }
 	public override string ToString() { return m_code + " : " + m_description; }
 }
 

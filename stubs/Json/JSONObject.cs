@@ -21,47 +21,12 @@ public class JSONObject
 	{
 	}
 
-	public JSONObject(Type t)
-	{
-		type = t;
-		if (t == Type.ARRAY || t == Type.OBJECT)
-			list = new List<JSONObject>();
-		if (t == Type.OBJECT)
-			keys = new List<string>();
-	}
-
 	// Text that is empty or not JSON gives a NULL object.
 	public JSONObject(string str)
 	{
 		JsonElement root;
 		if (JsonText.TryParse(str, out root))
 			Read(root);
-	}
-
-	public JSONObject(bool b)
-	{
-		type = Type.BOOL;
-		this.b = b;
-	}
-
-	public JSONObject(long l)
-	{
-		type = Type.NUMBER;
-		useInt = true;
-		i = l;
-		n = l;
-	}
-
-	public JSONObject(double d)
-	{
-		type = Type.NUMBER;
-		n = d;
-		i = (long)d;
-	}
-
-	public static JSONObject StringObject(string val)
-	{
-		return new JSONObject { type = Type.STRING, str = val };
 	}
 
 	public int Count { get { return list == null ? -1 : list.Count; } }
@@ -119,38 +84,6 @@ public class JSONObject
 		int index = keys.IndexOf(name);
 		return index < 0 ? null : list[index];
 	}
-
-	public void Add(JSONObject obj)
-	{
-		if (type == Type.NULL)
-		{
-			type = Type.ARRAY;
-			list = new List<JSONObject>();
-		}
-		list.Add(obj);
-	}
-
-	// A NULL object becomes an OBJECT; an ARRAY becomes an OBJECT keyed by index, as the asset does.
-	public void AddField(string name, JSONObject obj)
-	{
-		if (type != Type.OBJECT)
-		{
-			keys = new List<string>();
-			if (type == Type.ARRAY)
-				for (int k = 0; k < list.Count; k++)
-					keys.Add(k.ToString(CultureInfo.InvariantCulture));
-			else
-				list = new List<JSONObject>();
-			type = Type.OBJECT;
-		}
-		keys.Add(name);
-		list.Add(obj);
-	}
-
-	public void AddField(string name, string val) { AddField(name, StringObject(val)); }
-	public void AddField(string name, bool val) { AddField(name, new JSONObject(val)); }
-	public void AddField(string name, long val) { AddField(name, new JSONObject(val)); }
-	public void AddField(string name, double val) { AddField(name, new JSONObject(val)); }
 
 	public override string ToString()
 	{

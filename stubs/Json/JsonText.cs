@@ -1,4 +1,4 @@
-// Shared by the JSON replacements (MiniJSON, JSONObject, PlayFab.Json): reading and writing handed to System.Text.Json.
+// Shared by the JSON replacements (JSONObject, PlayFab.Json): reading and writing handed to System.Text.Json.
 using System;
 using System.Collections;
 using System.Collections.Generic;

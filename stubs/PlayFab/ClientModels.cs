@@ -33,7 +33,6 @@ namespace PlayFab.ClientModels
 	{
 		public bool? CreateAccount;
 		public string CustomId;
-		public string TitleId;
 	}
 
 	public class LoginResult : PlayFabResultCommon
@@ -151,7 +150,6 @@ namespace PlayFab.ClientModels
 	{
 		public string StatisticName;
 		public int Value;
-		public uint? Version;
 	}
 
 	public class GetPlayerStatisticsRequest : PlayFabRequestCommon
@@ -187,7 +185,6 @@ namespace PlayFab.ClientModels
 	{
 		public string AccessToken;
 		public bool? CreateAccount;
-		public string TitleId;
 	}
 
 	public class LinkFacebookAccountRequest : PlayFabRequestCommon
@@ -282,7 +279,6 @@ namespace PlayFab.ClientModels
 
 	public class GetCatalogItemsRequest : PlayFabRequestCommon
 	{
-		public string CatalogVersion;
 	}
 
 	public class GetCatalogItemsResult : PlayFabResultCommon
@@ -307,7 +303,6 @@ namespace PlayFab.ClientModels
 		public string CurrencyCode;
 		public uint? PurchasePrice;
 		public string ReceiptJson;
-		public string Signature;
 	}
 
 	public class ValidateGooglePlayPurchaseResult : PlayFabResultCommon
@@ -328,7 +323,6 @@ namespace PlayFab.ClientModels
 	// The server API's models (PlayFab.ServerModels) of the item calls that the stand-in lets its client make.
 	public class RevokeInventoryItemRequest : PlayFabRequestCommon
 	{
-		public string CharacterId;
 		public string ItemInstanceId;
 		public string PlayFabId;
 	}
@@ -339,7 +333,6 @@ namespace PlayFab.ClientModels
 
 	public class UpdateUserInventoryItemDataRequest : PlayFabRequestCommon
 	{
-		public string CharacterId;
 		public Dictionary<string, string> Data;
 		public string ItemInstanceId;
 		public List<string> KeysToRemove;

@@ -58,11 +58,6 @@ namespace PlayFab
 			StandIn.Find(playFabId).Write(true, data, null, UserDataPermission.Private);
 		}
 
-		public static bool IsClientLoggedIn()
-		{
-			return s_sessionTicket != null;
-		}
-
 		// The answer comes on the next frame: the result to resultCallback, or the error to errorCallback (logged where there is none).
 		static void Answer<TResult>(string api, PlayFabRequestCommon request, TResult result, PlayFabError error, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, object customData, Action delivered = null) where TResult : PlayFabResultCommon
 		{

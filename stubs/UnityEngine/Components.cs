@@ -21,31 +21,16 @@ namespace UnityEngine
 		}
 		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] sharedMaterials = new Material[0];
-		public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
 		public Rendering.ShadowCastingMode shadowCastingMode;
 		public bool receiveShadows;
 		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-		public bool isVisible { get { return enabled; } }
 	}
 
 	public class MeshRenderer : Renderer { }
 
-	public class SkinnedMeshRenderer : Renderer
-	{
-		public Mesh sharedMesh;
-	}
-
 	public class TrailRenderer : Renderer
 	{
 		public float time;
-		public bool emitting = true;
-		public void Clear() { }
-	}
-
-	public class LineRenderer : Renderer
-	{
-		public int positionCount;
-		public void SetPosition(int index, Vector3 position) { }
 	}
 
 	public class MeshFilter : Component
@@ -79,12 +64,10 @@ namespace UnityEngine
 			m_subMeshes[submesh] = tris;
 		}
 		public void UploadMeshData(bool markNoLongerReadable) { }
-		public void RecalculateBounds() { }
 	}
 
 	public class Shader : Object
 	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
 	}
 
 	public class Material : Object
@@ -105,7 +88,6 @@ namespace UnityEngine
 				m_values[pair.Key] = pair.Value;
 			m_keywords.UnionWith(source.m_keywords);
 		}
-		public Material(Shader shader) { this.shader = shader; }
 		public Material() { }
 
 		public void SetFloat(string property, float value) { m_values[property] = value; }
@@ -143,9 +125,7 @@ namespace UnityEngine
 		public Color32[] GetPixels32() { return (Color32[])m_pixels.Clone(); }
 		public void SetPixels32(Color32[] pixels) { m_pixels = (Color32[])pixels.Clone(); }
 		public void ReadPixels(Rect source, int destX, int destY) { }
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 		public void Apply() { }
-		public byte[] EncodeToPNG() { return new byte[0]; }
 	}
 
 	public class RenderTexture : Texture
@@ -187,9 +167,6 @@ namespace UnityEngine
 		public int cullingMask = -1;
 		public DepthTextureMode depthTextureMode;
 		public RenderTexture targetTexture;
-		public Color backgroundColor;
-		public float orthographicSize = 5f;
-		public bool orthographic;
 		Matrix4x4? m_projection;
 		public Matrix4x4 projectionMatrix
 		{
@@ -199,7 +176,6 @@ namespace UnityEngine
 		public void ResetProjectionMatrix() { m_projection = null; }
 		public void Render() { }
 		public void SetReplacementShader(Shader shader, string replacementTag) { }
-		public void ResetReplacementShader() { }
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
@@ -224,11 +200,6 @@ namespace UnityEngine
 		public Ray ViewportPointToRay(Vector3 v)
 		{
 			Vector3 far = ViewportToWorldPoint(new Vector3(v.x, v.y, 1f));
-			return new Ray(transform.position, far - transform.position);
-		}
-		public Ray ScreenPointToRay(Vector3 p)
-		{
-			Vector3 far = ScreenToWorldPoint(new Vector3(p.x, p.y, 1f));
 			return new Ray(transform.position, far - transform.position);
 		}
 	}
@@ -264,8 +235,6 @@ namespace UnityEngine
 	public class Light : Behaviour
 	{
 		public LightShadows shadows;
-		public Color color = Color.white;
-		public float intensity = 1f;
 	}
 
 	public static class RenderSettings
@@ -277,8 +246,6 @@ namespace UnityEngine
 	{
 		internal int m_hash;
 		internal float m_normalizedTime;
-		public float normalizedTime { get { return m_normalizedTime; } }
-		public float length { get { return 1f; } }
 		public bool IsName(string name) { return m_hash == Animator.StringToHash(name); }
 	}
 
@@ -286,17 +253,10 @@ namespace UnityEngine
 	{
 		public float speed = 1f;
 		public readonly List<string> Triggers = new List<string>();
-		readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
 		string m_state = "";
 
 		public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
 		public void SetTrigger(string name) { Triggers.Add(name); }
-		public void ResetTrigger(string name) { Triggers.Remove(name); }
-		public void SetBool(string name, bool value) { m_parameters[name] = value; }
-		public bool GetBool(string name) { return m_parameters.TryGetValue(name, out object v) && (bool)v; }
-		public void SetFloat(string name, float value) { m_parameters[name] = value; }
-		public void SetInteger(string name, int value) { m_parameters[name] = value; }
-		public void Play(string stateName) { m_state = stateName; }
 		public void Play(string stateName, int layer, float normalizedTime) { m_state = stateName; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { m_hash = StringToHash(m_state), m_normalizedTime = 1f }; }
 	}
@@ -306,22 +266,12 @@ namespace UnityEngine
 		public float length;
 	}
 
-	public class Animation : Behaviour
-	{
-		public AnimationClip clip;
-		public bool isPlaying { get; private set; }
-		public bool Play() { isPlaying = true; return true; }
-		public bool Play(string name) { isPlaying = true; return true; }
-		public void Stop() { isPlaying = false; }
-	}
-
 	public class ParticleSystem : Component
 	{
 		public bool isPlaying { get; private set; }
 		public bool isStopped { get { return !isPlaying; } }
 		public bool isPaused { get; private set; }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
-		public MainModule main { get { return new MainModule(this); } }
 		public Color startColor { get; set; } = Color.white;
 		internal bool m_emissionEnabled = true;
 		internal Burst[] m_bursts = new Burst[0];
@@ -350,15 +300,12 @@ namespace UnityEngine
 			isPlaying = false;
 			isPaused = true;
 		}
-		public void Clear() { }
-		public void Emit(int count) { }
 
 		public struct EmissionModule
 		{
 			readonly ParticleSystem m_system;
 			internal EmissionModule(ParticleSystem system) { m_system = system; }
 			public bool enabled { get { return m_system.m_emissionEnabled; } set { m_system.m_emissionEnabled = value; } }
-			public int burstCount { get { return m_system.m_bursts.Length; } }
 			public void SetBursts(Burst[] bursts) { m_system.m_bursts = (Burst[])bursts.Clone(); }
 			public int GetBursts(Burst[] bursts)
 			{
@@ -367,23 +314,9 @@ namespace UnityEngine
 			}
 		}
 
-		public struct MainModule
-		{
-			readonly ParticleSystem m_system;
-			internal MainModule(ParticleSystem system) { m_system = system; }
-			public Color startColor { get { return m_system.startColor; } set { m_system.startColor = value; } }
-		}
-
 		public struct Burst
 		{
-			public float time;
 			public short minCount, maxCount;
-			public Burst(float time, short minCount, short maxCount)
-			{
-				this.time = time;
-				this.minCount = minCount;
-				this.maxCount = maxCount;
-			}
 		}
 	}
 
@@ -394,10 +327,7 @@ namespace UnityEngine
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
 		public bool isKinematic;
-		public bool useGravity = true;
 		public float mass = 1f;
-		public float drag;
-		public Vector3 centerOfMass;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 		public void MovePosition(Vector3 p) { position = p; }
@@ -419,8 +349,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		// Only a box is hit: the ray is tested in the box's own space (center and size there), where its faces are square to the
 		// axes; a distance along the ray is the same there as in the world. A ray that starts inside misses, as in Unity.
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -467,30 +395,18 @@ namespace UnityEngine
 
 	public class SphereCollider : Collider
 	{
-		public float radius = 0.5f;
-	}
-
-	public class MeshCollider : Collider
-	{
-		public Mesh sharedMesh;
 	}
 
 	public struct ContactPoint
 	{
-		public Vector3 point;
 		public Vector3 normal;
-		public Collider thisCollider;
-		public Collider otherCollider;
 	}
 
 	public class Collision
 	{
 		public Collider collider;
 		public ContactPoint[] contacts = new ContactPoint[0];
-		public Vector3 relativeVelocity;
 		public GameObject gameObject { get { return collider?.gameObject; } }
-		public Transform transform { get { return collider?.transform; } }
-		public Rigidbody rigidbody { get { return collider?.GetComponent<Rigidbody>(); } }
 	}
 
 	public struct RaycastHit
@@ -499,7 +415,6 @@ namespace UnityEngine
 		public Vector3 normal;
 		public float distance;
 		public Collider collider;
-		public Transform transform { get { return collider?.transform; } }
 	}
 
 	// The one piece of physics the scripts need: a ray against the colliders (see Collider.Raycast), the nearest hit first.
@@ -507,7 +422,6 @@ namespace UnityEngine
 	{
 		public const int DefaultRaycastLayers = -5;
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(new Ray(origin, direction), out RaycastHit hit, maxDistance, layerMask); }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
 			List<RaycastHit> hits = Hits(ray, maxDistance, layerMask);
@@ -522,7 +436,6 @@ namespace UnityEngine
 			hits.CopyTo(0, results, 0, count);
 			return count;
 		}
-		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return RaycastNonAlloc(new Ray(origin, direction), results, maxDistance, layerMask); }
 
 		static List<RaycastHit> Hits(Ray ray, float maxDistance, int layerMask)
 		{
@@ -535,16 +448,12 @@ namespace UnityEngine
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 			return hits;
 		}
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return new Collider[0]; }
 	}
 
 	public static class Gizmos
 	{
-		public static Color color;
 		public static readonly List<Bounds> Cubes = new List<Bounds>();
 		public static void DrawCube(Vector3 center, Vector3 size) { Cubes.Add(new Bounds(center, size)); }
-		public static void DrawWireCube(Vector3 center, Vector3 size) { }
-		public static void DrawLine(Vector3 from, Vector3 to) { }
 	}
 
 	public static class GL
@@ -554,8 +463,6 @@ namespace UnityEngine
 		public static void End() { }
 		public static void Color(Color c) { }
 		public static void Vertex(Vector3 v) { }
-		public static void PushMatrix() { }
-		public static void PopMatrix() { }
 	}
 
 	public static class GUI
@@ -566,8 +473,6 @@ namespace UnityEngine
 
 	public class Canvas : Behaviour
 	{
-		public int sortingOrder;
-		public bool overrideSorting;
 		public static void ForceUpdateCanvases() { }
 	}
 
@@ -583,17 +488,8 @@ namespace UnityEngine
 		public string text = "";
 	}
 
-	public class Font : Object { }
-
-	public class AudioClip : Object
-	{
-		public float length;
-	}
-
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
-		public float volume = 1f;
 		public float pitch = 1f;
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = true; }

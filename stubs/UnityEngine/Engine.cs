@@ -326,11 +326,6 @@ namespace UnityEngine
 			s_invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_invokes.Exists(i => ReferenceEquals(i.owner, owner) && i.method == method);
-		}
-
 		static void RunInvokes()
 		{
 			foreach (Invocation i in s_invokes.ToArray())

@@ -14,7 +14,6 @@ namespace UnityEngine
 		string m_name;
 
 		public virtual string name { get { return m_name ?? ""; } set { m_name = value; } }
-		public HideFlags hideFlags { get; set; }
 		public int GetInstanceID() { return m_instanceID; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
@@ -38,7 +37,6 @@ namespace UnityEngine
 				return;
 			Engine.QueueDestroy(obj, t);
 		}
-		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target) { }
 
 		internal virtual void OnDestroyed() { }
@@ -58,7 +56,6 @@ namespace UnityEngine
 			}
 			return clone;
 		}
-		public static Object Instantiate(Object original) { return Engine.Clone(original, null, false); }
 
 		public static T FindObjectOfType<T>() where T : Object
 		{
@@ -82,9 +79,6 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 	}
-
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
@@ -201,7 +195,6 @@ namespace UnityEngine
 		}
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
@@ -209,33 +202,6 @@ namespace UnityEngine
 				if (c is MonoBehaviour mb)
 					Engine.Call(mb, methodName, value);
 		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			SendMessage(methodName, value, options);
-			for (int i = 0; i < transform.childCount; i++)
-				transform.GetChild(i).gameObject.BroadcastMessage(methodName, value, options);
-		}
-
-		public static GameObject Find(string name)
-		{
-			if (name.Contains("/"))
-			{
-				string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-				foreach (GameObject g in All)
-					if (g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy)
-					{
-						Transform t = g.transform.Find(parts[1]);
-						if (t != null && t.gameObject.activeInHierarchy)
-							return t.gameObject;
-					}
-				return null;
-			}
-			foreach (GameObject g in All)
-				if (g.name == name && g.activeInHierarchy)
-					return g;
-			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
 			foreach (GameObject g in All)
@@ -243,7 +209,6 @@ namespace UnityEngine
 					return g;
 			return null;
 		}
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return All.FindAll(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 
 		internal override void OnDestroyed() { All.Remove(this); }
 	}
@@ -266,16 +231,13 @@ namespace UnityEngine
 			}
 		}
 		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-		public bool CompareTag(string t) { return m_gameObject.CompareTag(t); }
 
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
 		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -300,17 +262,12 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)Engine.Call(this, methodName, null)); }
 		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine); }
 		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, routine); }
-		public void StopCoroutine(string methodName) { Engine.StopCoroutine(this, methodName); }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

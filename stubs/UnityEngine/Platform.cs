@@ -63,7 +63,6 @@ namespace UnityEngine
 		public WWW(string url) { this.url = url; }
 		public override bool keepWaiting { get { return false; } }
 		public Texture2D texture { get { return null; } }
-		public string error { get { return "no network"; } }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
 	}
 }

@@ -42,17 +42,11 @@ namespace UnityEngine
 				Console.WriteLine((type == LogType.Log ? "" : type + ": ") + text);
 		}
 		public static void Log(object message) { Write(LogType.Log, message); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message); }
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
-		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 		public static void LogException(Exception e) { Write(LogType.Exception, e); }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
 	}
 
 	public static class PlayerPrefs
@@ -78,7 +72,6 @@ namespace UnityEngine
 		public static string version = "1.0";
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		public static int targetFrameRate { get; set; }
 		public static readonly List<string> OpenedURLs = new List<string>();
 		public static bool QuitCalled;
@@ -102,22 +95,18 @@ namespace UnityEngine
 
 		public static void Put(string path, Object asset) { s_assets[path] = asset; }
 		internal static void Clear() { s_assets.Clear(); }
-
-		public static Object Load(string path) { return Load<Object>(path); }
 		public static T Load<T>(string path) where T : Object
 		{
 			if (!s_assets.TryGetValue(path, out Object asset))
 				return null;
 			return asset as T ?? (asset is GameObject g && typeof(Component).IsAssignableFrom(typeof(T)) ? (T)(Object)g.GetComponent(typeof(T)) : null);
 		}
-		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest { m_asset = Load<Object>(path) }; }
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest { m_asset = Load<T>(path) }; }
 	}
 
 	public class AsyncOperation : YieldInstruction
 	{
 		public virtual bool isDone { get; internal set; } = true;
-		public float progress { get { return isDone ? 1f : 0.9f; } }
 		public bool allowSceneActivation { get { return m_allow; } set { m_allow = value; if (value) OnAllowed?.Invoke(); } }
 		bool m_allow = true;
 		internal Action OnAllowed;
@@ -191,12 +180,9 @@ namespace UnityEngine
 	public class WaitForSecondsRealtime : YieldInstruction
 	{
 		internal readonly float m_seconds;
-		public WaitForSecondsRealtime(float seconds) { m_seconds = seconds; }
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -204,20 +190,6 @@ namespace UnityEngine
 		public object Current { get { return null; } }
 		public bool MoveNext() { return keepWaiting; }
 		public void Reset() { }
-	}
-
-	public class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_predicate;
-		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return !m_predicate(); } }
-	}
-
-	public class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_predicate;
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return m_predicate(); } }
 	}
 
 	public class SerializeField : Attribute { }
@@ -242,32 +214,6 @@ namespace UnityEngine
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
-	public class TooltipAttribute : PropertyAttribute
-	{
-		public TooltipAttribute(string tooltip) { }
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public class SpaceAttribute : PropertyAttribute
-	{
-		public SpaceAttribute() { }
-		public SpaceAttribute(float height) { }
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public class TextAreaAttribute : PropertyAttribute
-	{
-		public TextAreaAttribute() { }
-		public TextAreaAttribute(int minLines, int maxLines) { }
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public class MultilineAttribute : PropertyAttribute
-	{
-		public MultilineAttribute() { }
-	}
-
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
 	public abstract class PropertyAttribute : Attribute { }
 
@@ -275,34 +221,21 @@ namespace UnityEngine
 	public class RequireComponent : Attribute
 	{
 		public RequireComponent(Type type) { }
-		public RequireComponent(Type type, Type type2) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class ExecuteInEditMode : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class)]
-	public class DisallowMultipleComponent : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class)]
 	public class AddComponentMenu : Attribute
 	{
 		public AddComponentMenu(string menuName) { }
-		public AddComponentMenu(string menuName, int order) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class CreateAssetMenuAttribute : Attribute
 	{
-		public string fileName { get; set; }
 		public string menuName { get; set; }
-		public int order { get; set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Method)]
-	public class ContextMenu : Attribute
-	{
-		public ContextMenu(string itemName) { }
 	}
 }
 
@@ -322,7 +255,6 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public bool IsValid() { return name != null; }
 		public GameObject[] GetRootGameObjects()
 		{
 			return GameObject.All.FindAll(g => g.transform.parent == null).ToArray();

@@ -14,9 +14,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> m_listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { m_listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { m_listeners.Remove(call); }
-		public void RemoveAllListeners() { m_listeners.Clear(); }
-		public int GetPersistentEventCount() { return m_listeners.Count; }
 		public void Invoke()
 		{
 			foreach (UnityAction a in m_listeners.ToArray())
@@ -30,7 +27,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { m_listeners.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { m_listeners.Remove(call); }
-		public void RemoveAllListeners() { m_listeners.Clear(); }
 		public void Invoke(T0 arg0)
 		{
 			foreach (UnityAction<T0> a in m_listeners.ToArray())
@@ -45,9 +41,7 @@ namespace UnityEngine.EventSystems
 	{
 		protected virtual void Awake() { }
 		protected virtual void OnEnable() { }
-		protected virtual void Start() { }
 		protected virtual void OnDisable() { }
-		protected virtual void OnDestroy() { }
 		public virtual bool IsActive() { return isActiveAndEnabled; }
 	}
 
@@ -56,14 +50,11 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public Vector2 position;
-		public Vector2 delta;
-		public int pointerId;
 	}
 
 	public interface IEventSystemHandler { }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
@@ -79,11 +70,8 @@ namespace UnityEngine.UI
 		[SerializeField] protected Color m_Color = Color.white;
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public virtual Material material { get; set; }
-		public bool raycastTarget = true;
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public virtual void SetVerticesDirty() { }
-		public virtual void SetAllDirty() { }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { m_Color.a = alpha; }
 	}
 
 	public class MaskableGraphic : Graphic { }
@@ -96,9 +84,6 @@ namespace UnityEngine.UI
 		[SerializeField] protected string m_Text = "";
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 		public int fontSize = 14;
-		public Font font;
-		public TextAnchor alignment;
-		public bool resizeTextForBestFit;
 		public HorizontalWrapMode horizontalOverflow;
 		public VerticalWrapMode verticalOverflow;
 		public float preferredWidth { get { return m_Text.Length * fontSize * 0.5f; } }
@@ -107,15 +92,8 @@ namespace UnityEngine.UI
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 		public Sprite sprite;
-		public Sprite overrideSprite;
-		public Type type;
-		public FillMethod fillMethod;
 		public float fillAmount = 1f;
-		public bool preserveAspect;
-		public void SetNativeSize() { }
 	}
 
 	public class RawImage : MaskableGraphic
@@ -125,67 +103,14 @@ namespace UnityEngine.UI
 
 	public class Selectable : UIBehaviour
 	{
-		public bool interactable = true;
-		public Graphic targetGraphic;
-		public bool IsInteractable() { return interactable && isActiveAndEnabled; }
 		public virtual void Select() { }
-	}
-
-	public class Button : Selectable
-	{
-		[Serializable]
-		public class ButtonClickedEvent : UnityEvent { }
-		public ButtonClickedEvent onClick = new ButtonClickedEvent();
-	}
-
-	public class Toggle : Selectable
-	{
-		[Serializable]
-		public class ToggleEvent : UnityEvent<bool> { }
-		public ToggleEvent onValueChanged = new ToggleEvent();
-		bool m_isOn;
-		public bool isOn
-		{
-			get { return m_isOn; }
-			set
-			{
-				if (m_isOn == value)
-					return;
-				m_isOn = value;
-				onValueChanged.Invoke(value);
-			}
-		}
-	}
-
-	public class Slider : Selectable
-	{
-		[Serializable]
-		public class SliderEvent : UnityEvent<float> { }
-		public SliderEvent onValueChanged = new SliderEvent();
-		public float minValue, maxValue = 1f;
-		float m_value;
-		public float value
-		{
-			get { return m_value; }
-			set
-			{
-				float v = Mathf.Clamp(value, minValue, maxValue);
-				if (m_value == v)
-					return;
-				m_value = v;
-				onValueChanged.Invoke(v);
-			}
-		}
 	}
 
 	public class InputField : Selectable
 	{
 		[Serializable]
 		public class SubmitEvent : UnityEvent<string> { }
-		public SubmitEvent onEndEdit = new SubmitEvent();
 		public SubmitEvent onValueChanged = new SubmitEvent();
-		public int characterLimit;
-		public Text textComponent;
 		string m_text = "";
 		public string text
 		{
@@ -200,16 +125,12 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
-		public RectTransform content;
-		public RectTransform viewport;
 		public Vector2 velocity;
-		public bool horizontal = true, vertical = true;
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		Vector2 m_position = new Vector2(0f, 1f);
 		public float verticalNormalizedPosition { get { return m_position.y; } set { normalizedPosition = new Vector2(m_position.x, value); } }
-		public float horizontalNormalizedPosition { get { return m_position.x; } set { normalizedPosition = new Vector2(value, m_position.y); } }
 		public Vector2 normalizedPosition
 		{
 			get { return m_position; }
@@ -225,16 +146,12 @@ namespace UnityEngine.UI
 		public virtual void OnBeginDrag(PointerEventData eventData) { Dragging = true; }
 		public virtual void OnDrag(PointerEventData eventData) { }
 		public virtual void OnEndDrag(PointerEventData eventData) { Dragging = false; }
-		public virtual void StopMovement() { velocity = Vector2.zero; }
 	}
 
 	public class LayoutElement : UIBehaviour
 	{
 		public float preferredWidth = -1f;
 		public float preferredHeight = -1f;
-		public float minWidth = -1f, minHeight = -1f;
-		public float flexibleWidth = -1f, flexibleHeight = -1f;
-		public bool ignoreLayout;
 	}
 
 	public class ContentSizeFitter : UIBehaviour
@@ -263,7 +180,6 @@ namespace UnityEngine.UI
 				c.SetLayoutVertical();
 			}
 		}
-		public static void ForceRebuildLayoutImmediate(RectTransform rect) { MarkLayoutForRebuild(rect); }
 	}
 
 	public static class LayoutUtility
@@ -322,7 +238,6 @@ namespace UnityEngine.UI
 		}
 
 		public int currentVertCount { get { return m_vertices.Count; } }
-		public int currentIndexCount { get { return m_indices.Count; } }
 		public void AddVert(UIVertex v) { m_vertices.Add(v); }
 		public void AddTriangle(int a, int b, int c) { m_indices.AddRange(new[] { a, b, c }); }
 		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_vertices[i]; }
@@ -349,22 +264,15 @@ namespace UnityEngine.UI
 			mesh.uv = uvs;
 			mesh.triangles = m_indices.ToArray();
 		}
-		public void Clear()
-		{
-			m_vertices.Clear();
-			m_indices.Clear();
-		}
 	}
 }
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
 	public struct UIVertex
 	{
 		public Vector3 position;
-		public Vector3 normal;
 		public Color32 color;
 		public Vector2 uv0;
 		public Vector2 uv1;
@@ -372,10 +280,6 @@ namespace UnityEngine
 
 	public struct DrivenRectTransformTracker
 	{
-		public void Add(Object driver, RectTransform rect, DrivenTransformProperties properties) { }
 		public void Clear() { }
 	}
-
-	[Flags]
-	public enum DrivenTransformProperties { None = 0, All = -1 }
 }
