@@ -2,6 +2,7 @@
 // The title lets its client make two of the server API's item calls (RevokeInventoryItem, UpdateUserInventoryItemCustomData), with its models.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using PlayFab.AdminModels;
 using PlayFab.ClientModels;
 using PlayFab.SharedModels;
@@ -94,16 +95,23 @@ namespace PlayFab
 			});
 		}
 
-		static StandIn.Account Player(out PlayFabError error)
+		// A call of the logged-in player (refused with NotAuthenticated where none is): serve answers with the result, or with the error
+		// that refuses the call.
+		static void Serve<TResult>(PlayFabRequestCommon request, Func<StandIn.Account, object> serve, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, object customData, [CallerMemberName] string api = null) where TResult : PlayFabResultCommon
 		{
-			error = s_player == null ? StandIn.Error(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method") : null;
-			return s_player;
+			object answer = s_player == null ? StandIn.Error(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method") : serve(s_player);
+			Answer(api, request, answer as TResult, answer as PlayFabError, resultCallback, errorCallback, customData);
+		}
+
+		static PlayFabError InvalidParams()
+		{
+			return StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
 		}
 
 		static PlayFabError CheckCurrency(string code, int amount)
 		{
 			if (string.IsNullOrEmpty(code) || amount < 0)
-				return StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+				return InvalidParams();
 			if (StandInVirtualCurrencies.Count > 0 && !StandInVirtualCurrencies.ContainsKey(code))
 				return StandIn.Error(PlayFabErrorCode.InvalidVirtualCurrency, "Invalid virtual currency " + code);
 			return null;
@@ -115,7 +123,7 @@ namespace PlayFab
 			StandIn.Account account = null;
 			bool created = false;
 			if (request == null || string.IsNullOrEmpty(request.CustomId))
-				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+				error = InvalidParams();
 			else if (StandInBannedCustomIds.Contains(request.CustomId))
 				error = StandIn.Error(PlayFabErrorCode.AccountBanned, "The account making this request is currently banned");
 			else
@@ -137,7 +145,7 @@ namespace PlayFab
 			StandIn.Account account = null;
 			bool created = false;
 			if (request == null || string.IsNullOrEmpty(request.AccessToken))
-				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+				error = InvalidParams();
 			else
 			{
 				account = StandIn.WithFacebook(request.AccessToken);
@@ -172,146 +180,124 @@ namespace PlayFab
 		// An account holds one Facebook user; ForceLink takes the user from the account that holds it.
 		public static void LinkFacebookAccount(LinkFacebookAccountRequest request, Action<LinkFacebookAccountResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			LinkFacebookAccountResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null)
+			Serve(request, player =>
 			{
-				StandIn.Account holder = request == null || string.IsNullOrEmpty(request.AccessToken) ? null : StandIn.WithFacebook(request.AccessToken);
 				if (request == null || string.IsNullOrEmpty(request.AccessToken))
-					error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
-				else if (player.FacebookToken != null && player.FacebookToken != request.AccessToken)
-					error = StandIn.Error(PlayFabErrorCode.AccountAlreadyLinked, "The account is already linked to another Facebook user");
-				else if (holder != null && holder != player && request.ForceLink != true)
-					error = StandIn.Error(PlayFabErrorCode.LinkedAccountAlreadyClaimed, "The Facebook user is already linked to another account");
-				else
-				{
-					if (holder != null)
-						holder.FacebookToken = null;
-					player.FacebookToken = request.AccessToken;
-					result = new LinkFacebookAccountResult();
-				}
-			}
-			Answer("LinkFacebookAccount", request, result, error, resultCallback, errorCallback, customData);
+					return InvalidParams();
+				StandIn.Account holder = StandIn.WithFacebook(request.AccessToken);
+				if (player.FacebookToken != null && player.FacebookToken != request.AccessToken)
+					return StandIn.Error(PlayFabErrorCode.AccountAlreadyLinked, "The account is already linked to another Facebook user");
+				if (holder != null && holder != player && request.ForceLink != true)
+					return StandIn.Error(PlayFabErrorCode.LinkedAccountAlreadyClaimed, "The Facebook user is already linked to another account");
+				if (holder != null)
+					holder.FacebookToken = null;
+				player.FacebookToken = request.AccessToken;
+				return new LinkFacebookAccountResult();
+			}, resultCallback, errorCallback, customData);
 		}
 
 		// The fields that the constraints ask for (the player id always); a player's custom id and Facebook user among the linked accounts.
 		public static void GetPlayerProfile(GetPlayerProfileRequest request, Action<GetPlayerProfileResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			GetPlayerProfileResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null)
+			Serve(request, player =>
 			{
-				StandIn.Account owner = request == null || string.IsNullOrEmpty(request.PlayFabId) ? player : StandIn.Find(request.PlayFabId);
+				StandIn.Account owner = Owner(player, request == null ? null : request.PlayFabId);
 				PlayerProfileViewConstraints show = request == null || request.ProfileConstraints == null ? new PlayerProfileViewConstraints() : request.ProfileConstraints;
 				if (owner == null)
-					error = StandIn.Error(PlayFabErrorCode.AccountNotFound, "User not found");
-				else
+					return StandIn.Error(PlayFabErrorCode.AccountNotFound, "User not found");
+				PlayerProfileModel profile = new PlayerProfileModel { PlayerId = owner.PlayFabId };
+				if (show.ShowCreated)
+					profile.Created = owner.Created;
+				if (show.ShowDisplayName)
+					profile.DisplayName = owner.DisplayName;
+				if (show.ShowLinkedAccounts)
 				{
-					PlayerProfileModel profile = new PlayerProfileModel { PlayerId = owner.PlayFabId };
-					if (show.ShowCreated)
-						profile.Created = owner.Created;
-					if (show.ShowDisplayName)
-						profile.DisplayName = owner.DisplayName;
-					if (show.ShowLinkedAccounts)
-					{
-						profile.LinkedAccounts = new List<LinkedPlatformAccountModel>();
-						if (owner.CustomId != null)
-							profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Custom, PlatformUserId = owner.CustomId });
-						if (owner.FacebookToken != null)
-							profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Facebook, PlatformUserId = owner.FacebookToken });
-					}
-					if (show.ShowValuesToDate)
-					{
-						profile.ValuesToDate = new List<ValueToDateModel>();
-						foreach (KeyValuePair<string, uint> value in owner.ValuesToDate)
-							profile.ValuesToDate.Add(new ValueToDateModel { Currency = value.Key, TotalValue = value.Value, TotalValueAsDecimal = (value.Value / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture) });
-					}
-					result = new GetPlayerProfileResult { PlayerProfile = profile };
+					profile.LinkedAccounts = new List<LinkedPlatformAccountModel>();
+					if (owner.CustomId != null)
+						profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Custom, PlatformUserId = owner.CustomId });
+					if (owner.FacebookToken != null)
+						profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Facebook, PlatformUserId = owner.FacebookToken });
 				}
-			}
-			Answer("GetPlayerProfile", request, result, error, resultCallback, errorCallback, customData);
+				if (show.ShowValuesToDate)
+				{
+					profile.ValuesToDate = new List<ValueToDateModel>();
+					foreach (KeyValuePair<string, uint> value in owner.ValuesToDate)
+						profile.ValuesToDate.Add(new ValueToDateModel { Currency = value.Key, TotalValue = value.Value, TotalValueAsDecimal = (value.Value / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture) });
+				}
+				return new GetPlayerProfileResult { PlayerProfile = profile };
+			}, resultCallback, errorCallback, customData);
+		}
+
+		// The player asked for by id, or the one logged in where none is named; null where no account has the id.
+		static StandIn.Account Owner(StandIn.Account player, string playFabId)
+		{
+			return string.IsNullOrEmpty(playFabId) ? player : StandIn.Find(playFabId);
 		}
 
 		// The title's news, newest first, Count of them (10 where none is given).
 		public static void GetTitleNews(GetTitleNewsRequest request, Action<GetTitleNewsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			GetTitleNewsResult result = null;
-			if (Player(out error) != null)
+			Serve(request, player =>
 			{
 				List<TitleNewsItem> news = StandInTitleNews.ConvertAll(item => new TitleNewsItem { Body = item.Body, NewsId = item.NewsId, Timestamp = item.Timestamp, Title = item.Title });
 				news.Sort((a, b) => b.Timestamp.CompareTo(a.Timestamp));
 				int count = request == null || request.Count == null ? 10 : request.Count.Value;
-				result = new GetTitleNewsResult { News = news.GetRange(0, Math.Min(Math.Max(count, 0), news.Count)) };
-			}
-			Answer("GetTitleNews", request, result, error, resultCallback, errorCallback, customData);
+				return new GetTitleNewsResult { News = news.GetRange(0, Math.Min(Math.Max(count, 0), news.Count)) };
+			}, resultCallback, errorCallback, customData);
 		}
 
 		public static void GetCatalogItems(GetCatalogItemsRequest request, Action<GetCatalogItemsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			GetCatalogItemsResult result = null;
-			if (Player(out error) != null)
-				result = new GetCatalogItemsResult { Catalog = StandInCatalog.ConvertAll(StandIn.Copy) };
-			Answer("GetCatalogItems", request, result, error, resultCallback, errorCallback, customData);
+			Serve(request, player => new GetCatalogItemsResult { Catalog = StandInCatalog.ConvertAll(StandIn.Copy) }, resultCallback, errorCallback, customData);
 		}
 
 		// Buys a catalog item at its price in the currency asked for: the price leaves the balance (refused where the balance is short),
 		// and the item is granted, for a bundle with the items and currencies it holds.
 		public static void PurchaseItem(PurchaseItemRequest request, Action<PurchaseItemResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			PurchaseItemResult result = null;
-			StandIn.Account player = Player(out error);
-			CatalogItem item = request == null ? null : StandIn.InCatalog(request.ItemId);
-			uint price = 0;
-			if (player == null)
+			Serve(request, player =>
 			{
-			}
-			else if (request == null || string.IsNullOrEmpty(request.VirtualCurrency))
-				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
-			else if (item == null)
-				error = StandIn.Error(PlayFabErrorCode.ItemNotFound, "Item not found");
-			else if (item.VirtualCurrencyPrices == null || !item.VirtualCurrencyPrices.TryGetValue(request.VirtualCurrency, out price))
-				error = StandIn.Error(PlayFabErrorCode.WrongVirtualCurrency, "The item is not sold for " + request.VirtualCurrency);
-			else if (request.Price != price)
-				error = StandIn.Error(PlayFabErrorCode.WrongPrice, "The item's price is " + price);
-			else if (player.Balance(request.VirtualCurrency) < price)
-				error = StandIn.Error(PlayFabErrorCode.InsufficientFunds, "Insufficient funds");
-			else
-			{
+				CatalogItem item = request == null ? null : StandIn.InCatalog(request.ItemId);
+				uint price = 0;
+				if (request == null || string.IsNullOrEmpty(request.VirtualCurrency))
+					return InvalidParams();
+				if (item == null)
+					return StandIn.Error(PlayFabErrorCode.ItemNotFound, "Item not found");
+				if (item.VirtualCurrencyPrices == null || !item.VirtualCurrencyPrices.TryGetValue(request.VirtualCurrency, out price))
+					return StandIn.Error(PlayFabErrorCode.WrongVirtualCurrency, "The item is not sold for " + request.VirtualCurrency);
+				if (request.Price != price)
+					return StandIn.Error(PlayFabErrorCode.WrongPrice, "The item's price is " + price);
+				if (player.Balance(request.VirtualCurrency) < price)
+					return StandIn.Error(PlayFabErrorCode.InsufficientFunds, "Insufficient funds");
 				player.Currencies[request.VirtualCurrency] -= (int)price;
 				List<ItemInstance> granted = new List<ItemInstance>();
 				player.Grant(item, request.VirtualCurrency, price, null, granted);
-				result = new PurchaseItemResult { Items = granted.ConvertAll(StandIn.Copy) };
-			}
-			Answer("PurchaseItem", request, result, error, resultCallback, errorCallback, customData);
+				return new PurchaseItemResult { Items = granted.ConvertAll(StandIn.Copy) };
+			}, resultCallback, errorCallback, customData);
 		}
 
 		// The server API's call, which this title lets its client make for the player's own items.
 		public static void RevokeInventoryItem(RevokeInventoryItemRequest request, Action<RevokeInventoryResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			RevokeInventoryResult result = null;
-			ItemInstance item = OwnItem(request == null ? null : request.PlayFabId, request == null ? null : request.ItemInstanceId, out error);
-			if (item != null)
+			Serve(request, player =>
 			{
-				s_player.Inventory.Remove(item);
-				result = new RevokeInventoryResult();
-			}
-			Answer("RevokeInventoryItem", request, result, error, resultCallback, errorCallback, customData);
+				object item = OwnItem(player, request == null ? null : request.PlayFabId, request == null ? null : request.ItemInstanceId);
+				if (item is PlayFabError)
+					return item;
+				player.Inventory.Remove((ItemInstance)item);
+				return new RevokeInventoryResult();
+			}, resultCallback, errorCallback, customData);
 		}
 
 		// The server API's call, which this title lets its client make for the player's own items: a key given a null value is removed, as are the keys in KeysToRemove.
 		public static void UpdateUserInventoryItemCustomData(UpdateUserInventoryItemDataRequest request, Action<EmptyResponse> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			EmptyResponse result = null;
-			ItemInstance item = OwnItem(request == null ? null : request.PlayFabId, request == null ? null : request.ItemInstanceId, out error);
-			if (item != null)
+			Serve(request, player =>
 			{
+				object owned = OwnItem(player, request == null ? null : request.PlayFabId, request == null ? null : request.ItemInstanceId);
+				ItemInstance item = owned as ItemInstance;
+				if (item == null)
+					return owned;
 				if (item.CustomData == null)
 					item.CustomData = new Dictionary<string, string>();
 				if (request.Data != null)
@@ -323,46 +309,37 @@ namespace PlayFab
 				if (request.KeysToRemove != null)
 					foreach (string key in request.KeysToRemove)
 						item.CustomData.Remove(key);
-				result = new EmptyResponse();
-			}
-			Answer("UpdateUserInventoryItemCustomData", request, result, error, resultCallback, errorCallback, customData);
+				return new EmptyResponse();
+			}, resultCallback, errorCallback, customData);
 		}
 
-		static ItemInstance OwnItem(string playFabId, string itemInstanceId, out PlayFabError error)
+		// The player's own item of that instance id, or the error that refuses it.
+		static object OwnItem(StandIn.Account player, string playFabId, string itemInstanceId)
 		{
-			StandIn.Account player = Player(out error);
-			if (player == null)
-				return null;
 			ItemInstance item = player.Inventory.Find(i => i.ItemInstanceId == itemInstanceId);
 			if (string.IsNullOrEmpty(itemInstanceId) || (!string.IsNullOrEmpty(playFabId) && playFabId != player.PlayFabId))
-				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
-			else if (item == null)
-				error = StandIn.Error(PlayFabErrorCode.ItemNotOwned, "Item not owned");
-			return error == null ? item : null;
+				return InvalidParams();
+			if (item == null)
+				return StandIn.Error(PlayFabErrorCode.ItemNotOwned, "Item not owned");
+			return item;
 		}
 
 		public static void ValidateGooglePlayPurchase(ValidateGooglePlayPurchaseRequest request, Action<ValidateGooglePlayPurchaseResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error = request == null ? StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters") : Validate(request.ReceiptJson, request.CurrencyCode, request.PurchasePrice ?? 0);
-			Answer("ValidateGooglePlayPurchase", request, error == null ? new ValidateGooglePlayPurchaseResult() : null, error, resultCallback, errorCallback, customData);
+			Serve(request, player => request == null ? InvalidParams() : Validate(player, request.ReceiptJson, request.CurrencyCode, request.PurchasePrice ?? 0) ?? (object)new ValidateGooglePlayPurchaseResult(), resultCallback, errorCallback, customData);
 		}
 
 		public static void ValidateIOSReceipt(ValidateIOSReceiptRequest request, Action<ValidateIOSReceiptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error = request == null ? StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters") : Validate(request.ReceiptData, request.CurrencyCode, (uint)Math.Max(request.PurchasePrice, 0));
-			Answer("ValidateIOSReceipt", request, error == null ? new ValidateIOSReceiptResult() : null, error, resultCallback, errorCallback, customData);
+			Serve(request, player => request == null ? InvalidParams() : Validate(player, request.ReceiptData, request.CurrencyCode, (uint)Math.Max(request.PurchasePrice, 0)) ?? (object)new ValidateIOSReceiptResult(), resultCallback, errorCallback, customData);
 		}
 
 		// A receipt is good only where a test approved it, and only the first time; the price (in hundredths) is added to what the player has spent in that currency.
 		// Nothing is granted: the title's catalog holds no real-money products.
-		static PlayFabError Validate(string receipt, string currency, uint price)
+		static PlayFabError Validate(StandIn.Account player, string receipt, string currency, uint price)
 		{
-			PlayFabError error;
-			StandIn.Account player = Player(out error);
-			if (player == null)
-				return error;
 			if (string.IsNullOrEmpty(receipt) || string.IsNullOrEmpty(currency))
-				return StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+				return InvalidParams();
 			if (s_usedReceipts.Contains(receipt))
 				return StandIn.Error(PlayFabErrorCode.ReceiptAlreadyUsed, "Receipt already used");
 			if (!s_approvedReceipts.Contains(receipt))
@@ -376,163 +353,122 @@ namespace PlayFab
 
 		public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			GetTitleDataResult result = null;
-			if (Player(out error) != null)
+			Serve(request, player =>
 			{
-				result = new GetTitleDataResult { Data = new Dictionary<string, string>() };
+				GetTitleDataResult result = new GetTitleDataResult { Data = new Dictionary<string, string>() };
 				foreach (KeyValuePair<string, string> pair in StandInTitleData)
 					if (request == null || request.Keys == null || request.Keys.Count == 0 || request.Keys.Contains(pair.Key))
 						result.Data[pair.Key] = pair.Value;
-			}
-			Answer("GetTitleData", request, result, error, resultCallback, errorCallback, customData);
+				return result;
+			}, resultCallback, errorCallback, customData);
 		}
 
 		public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			GetData("GetUserData", false, request, resultCallback, errorCallback, customData);
+			GetData(false, request, resultCallback, errorCallback, customData);
 		}
 
 		public static void GetUserReadOnlyData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			GetData("GetUserReadOnlyData", true, request, resultCallback, errorCallback, customData);
+			GetData(true, request, resultCallback, errorCallback, customData);
 		}
 
-		static void GetData(string api, bool readOnly, GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData)
+		static void GetData(bool readOnly, GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData, [CallerMemberName] string api = null)
 		{
-			PlayFabError error;
-			GetUserDataResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null)
+			Serve(request, player =>
 			{
-				StandIn.Account owner = request == null || string.IsNullOrEmpty(request.PlayFabId) ? player : StandIn.Find(request.PlayFabId);
+				StandIn.Account owner = Owner(player, request == null ? null : request.PlayFabId);
 				if (owner == null)
-					error = StandIn.Error(PlayFabErrorCode.AccountNotFound, "User not found");
-				else
-					result = new GetUserDataResult
-					{
-						Data = StandIn.Records(readOnly ? owner.ReadOnlyData : owner.UserData, request == null ? null : request.Keys, owner != player),
-						DataVersion = readOnly ? owner.ReadOnlyDataVersion : owner.DataVersion
-					};
-			}
-			Answer(api, request, result, error, resultCallback, errorCallback, customData);
+					return StandIn.Error(PlayFabErrorCode.AccountNotFound, "User not found");
+				return new GetUserDataResult
+				{
+					Data = StandIn.Records(readOnly ? owner.ReadOnlyData : owner.UserData, request == null ? null : request.Keys, owner != player),
+					DataVersion = readOnly ? owner.ReadOnlyDataVersion : owner.DataVersion
+				};
+			}, resultCallback, errorCallback, customData, api);
 		}
 
 		// A key given a null value is removed, as are the keys in KeysToRemove.
 		public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			UpdateUserDataResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null && request == null)
-				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
-			else if (player != null)
-				result = new UpdateUserDataResult { DataVersion = player.Write(false, request.Data, request.KeysToRemove, request.Permission ?? UserDataPermission.Private) };
-			Answer("UpdateUserData", request, result, error, resultCallback, errorCallback, customData);
+			Serve(request, player => request == null ? InvalidParams() : new UpdateUserDataResult { DataVersion = player.Write(false, request.Data, request.KeysToRemove, request.Permission ?? UserDataPermission.Private) }, resultCallback, errorCallback, customData);
 		}
 
 		public static void GetUserInventory(GetUserInventoryRequest request, Action<GetUserInventoryResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			GetUserInventoryResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null)
+			Serve(request, player =>
 			{
 				foreach (string code in StandInVirtualCurrencies.Keys)
 					player.Balance(code);
-				result = new GetUserInventoryResult { Inventory = player.Inventory.ConvertAll(StandIn.Copy), VirtualCurrency = new Dictionary<string, int>(player.Currencies) };
-			}
-			Answer("GetUserInventory", request, result, error, resultCallback, errorCallback, customData);
+				return new GetUserInventoryResult { Inventory = player.Inventory.ConvertAll(StandIn.Copy), VirtualCurrency = new Dictionary<string, int>(player.Currencies) };
+			}, resultCallback, errorCallback, customData);
 		}
 
 		public static void AddUserVirtualCurrency(AddUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			ModifyCurrency("AddUserVirtualCurrency", request, request?.VirtualCurrency, request == null ? 0 : request.Amount, false, resultCallback, errorCallback, customData);
+			ModifyCurrency(request, request?.VirtualCurrency, request == null ? 0 : request.Amount, false, resultCallback, errorCallback, customData);
 		}
 
 		public static void SubtractUserVirtualCurrency(SubtractUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			ModifyCurrency("SubtractUserVirtualCurrency", request, request?.VirtualCurrency, request == null ? 0 : request.Amount, true, resultCallback, errorCallback, customData);
+			ModifyCurrency(request, request?.VirtualCurrency, request == null ? 0 : request.Amount, true, resultCallback, errorCallback, customData);
 		}
 
 		// Adds to the balance (capped at the largest int), or takes from it when it holds enough.
-		static void ModifyCurrency(string api, PlayFabRequestCommon request, string currency, int amount, bool subtract, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData)
+		static void ModifyCurrency(PlayFabRequestCommon request, string currency, int amount, bool subtract, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData, [CallerMemberName] string api = null)
 		{
-			PlayFabError error;
-			ModifyUserVirtualCurrencyResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null)
-				error = request == null ? StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters") : CheckCurrency(currency, amount);
-			if (player != null && error == null)
+			Serve(request, player =>
 			{
+				PlayFabError error = request == null ? InvalidParams() : CheckCurrency(currency, amount);
+				if (error != null)
+					return error;
 				int before = player.Balance(currency);
 				if (subtract && before < amount)
-					error = StandIn.Error(PlayFabErrorCode.InsufficientFunds, "Insufficient funds");
-				else
-				{
-					int balance = subtract ? before - amount : (int)Math.Min((long)before + amount, int.MaxValue);
-					player.Currencies[currency] = balance;
-					result = new ModifyUserVirtualCurrencyResult { PlayFabId = player.PlayFabId, VirtualCurrency = currency, Balance = balance, BalanceChange = balance - before };
-				}
-			}
-			Answer(api, request, result, error, resultCallback, errorCallback, customData);
+					return StandIn.Error(PlayFabErrorCode.InsufficientFunds, "Insufficient funds");
+				int balance = subtract ? before - amount : (int)Math.Min((long)before + amount, int.MaxValue);
+				player.Currencies[currency] = balance;
+				return new ModifyUserVirtualCurrencyResult { PlayFabId = player.PlayFabId, VirtualCurrency = currency, Balance = balance, BalanceChange = balance - before };
+			}, resultCallback, errorCallback, customData, api);
 		}
 
 		public static void GetPlayerStatistics(GetPlayerStatisticsRequest request, Action<GetPlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			GetPlayerStatisticsResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null)
+			Serve(request, player =>
 			{
-				result = new GetPlayerStatisticsResult { Statistics = new List<StatisticValue>() };
+				GetPlayerStatisticsResult result = new GetPlayerStatisticsResult { Statistics = new List<StatisticValue>() };
 				foreach (StatisticValue stat in player.Statistics.Values)
 					if (request == null || request.StatisticNames == null || request.StatisticNames.Count == 0 || request.StatisticNames.Contains(stat.StatisticName))
 						result.Statistics.Add(new StatisticValue { StatisticName = stat.StatisticName, Value = stat.Value, Version = stat.Version });
-			}
-			Answer("GetPlayerStatistics", request, result, error, resultCallback, errorCallback, customData);
+				return result;
+			}, resultCallback, errorCallback, customData);
 		}
 
 		public static void UpdatePlayerStatistics(UpdatePlayerStatisticsRequest request, Action<UpdatePlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			UpdatePlayerStatisticsResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null && (request == null || request.Statistics == null || request.Statistics.Exists(s => s == null || string.IsNullOrEmpty(s.StatisticName))))
-				error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
-			else if (player != null)
+			Serve(request, player =>
 			{
+				if (request == null || request.Statistics == null || request.Statistics.Exists(s => s == null || string.IsNullOrEmpty(s.StatisticName)))
+					return InvalidParams();
 				foreach (StatisticUpdate update in request.Statistics)
 					player.Update(update);
-				result = new UpdatePlayerStatisticsResult();
-			}
-			Answer("UpdatePlayerStatistics", request, result, error, resultCallback, errorCallback, customData);
+				return new UpdatePlayerStatisticsResult();
+			}, resultCallback, errorCallback, customData);
 		}
 
 		// A display name is 3 to 25 characters and not another player's.
 		public static void UpdateUserTitleDisplayName(UpdateUserTitleDisplayNameRequest request, Action<UpdateUserTitleDisplayNameResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
-			PlayFabError error;
-			UpdateUserTitleDisplayNameResult result = null;
-			StandIn.Account player = Player(out error);
-			if (player != null)
+			Serve(request, player =>
 			{
 				string name = request == null ? null : request.DisplayName;
 				if (name == null || name.Length < 3 || name.Length > 25)
-					error = StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
-				else
-				{
-					foreach (StandIn.Account other in StandIn.Accounts)
-						if (other != player && other.DisplayName == name)
-							error = StandIn.Error(PlayFabErrorCode.NameNotAvailable, "Name not available");
-					if (error == null)
-					{
-						player.DisplayName = name;
-						result = new UpdateUserTitleDisplayNameResult { DisplayName = name };
-					}
-				}
-			}
-			Answer("UpdateUserTitleDisplayName", request, result, error, resultCallback, errorCallback, customData);
+					return InvalidParams();
+				foreach (StandIn.Account other in StandIn.Accounts)
+					if (other != player && other.DisplayName == name)
+						return StandIn.Error(PlayFabErrorCode.NameNotAvailable, "Name not available");
+				player.DisplayName = name;
+				return new UpdateUserTitleDisplayNameResult { DisplayName = name };
+			}, resultCallback, errorCallback, customData);
 		}
 	}
 }
