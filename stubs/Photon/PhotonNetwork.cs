@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN classic (the game's server): one local room on this machine. Connect, lobby and room calls answer on a later
 // frame with PUN's callbacks, sent by name to every live MonoBehaviour as PUN does; RaiseEvent comes back to the local OnEventCall as a
-// remote client would get it (the local server hands every event to the one client there); custom properties are kept.
+// remote client would get it (the local server hands every event to the one client there); custom properties are kept. As the game's
+// server it sends a client that joins a room its SPAWN_PLAYER; a test playing the server raises the others (StandInServerEvent).
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -19,7 +20,7 @@ public static class PhotonNetwork
 		public int playerTtl, emptyRoomTtl;
 		public Hashtable properties;
 		public string[] lobbyProperties;
-		public int players, lastActor;
+		public int players, lastActor, lastViewID;
 		public float emptySince;
 
 		public bool Alive { get { return players > 0 || (Time.realtimeSinceStartup - emptySince) * 1000f < emptyRoomTtl; } }
@@ -211,6 +212,8 @@ public static class PhotonNetwork
 		if (created)
 			Send("OnCreatedRoom", null);
 		Send("OnJoinedRoom", null);
+		// the server spawns the player: view ID, the origin as spawn point (x, y, z), heading, an unread item, score (Game reads it)
+		StandInServerEvent(1, new object[] { ++s_room.lastViewID, 0f, 0f, 0f, 0f, null, 0 });
 	}
 
 	static void ExitRoom()
@@ -266,15 +269,25 @@ public static class PhotonNetwork
 			Debug.LogWarning("RaiseEvent() failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
 			return false;
 		}
+		Deliver(eventCode, eventContent, player.ID);
+		return true;
+	}
+
+	// The server's own event to the client in the room (sender 0), as the game's server raises it; for a test playing the server.
+	public static void StandInServerEvent(byte eventCode, object eventContent)
+	{
+		Deliver(eventCode, eventContent, 0);
+	}
+
+	static void Deliver(byte eventCode, object eventContent, int sender)
+	{
 		Func<object> content = PhotonPeer.Pack(eventContent);
-		int sender = player.ID;
 		int visit = s_visit;
 		Later(() =>
 		{
 			if (s_inRoom && visit == s_visit && OnEventCall != null)
 				OnEventCall(eventCode, content(), sender);
 		});
-		return true;
 	}
 
 	internal static void PlayerPropertiesChanged(PhotonPlayer changedPlayer, Hashtable changed)

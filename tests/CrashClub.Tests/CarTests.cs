@@ -6,8 +6,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The car's jobs: J20 drive, J21 build and dress, J22 boost, J23 horn, J24 weapons and healer, J25 damage and death, J26 smash and
-// score, J27 upgrades and shields, J31 network sync; then the rules they rest on.
+// The car's jobs: J20 drive, J21 build and dress, J22 boost, J23 horn, J24 weapons and healer, J25 damage and death, J18 the server's
+// health and death, J26 smash and score, J27 upgrades and shields, J31 network sync; then the rules they rest on.
 public class CarTests : SceneTest
 {
 	// what the car sends, as the server gets it
@@ -283,14 +283,24 @@ public class CarTests : SceneTest
 
 	// J24
 
-	// Another player's car, as the room brings it: the player's car properties, then the car registered under the player's view.
-	static Car RemotePlayer(int actor, Vector3 position)
+	// Another player's car, as the room brings it: the player's car properties, then the server creates the car under the player's view.
+	static Car RemotePlayer(int actor)
 	{
 		Car.ReceivePropsSync(actor, new ExitGames.Client.Photon.Hashtable { { "MakeModel", "Compact" } });
-		Car car = Object.Instantiate(Game.Instance.CarPrefab, position, Quaternion.identity);
-		car.RegisterAsNetworkCar(actor, actor * 1000 + 1, true, true);
-		Engine.Frames(3);
-		return car;
+		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { actor, actor * 1000 + 1, null, 0 });
+		Engine.Frames(2);
+		return Car.GetByViewID(actor * 1000 + 1);
+	}
+
+	// The server passes on where a car is.
+	static void Move(Car car, Car.NetworkSyncPacket packet)
+	{
+		Server(PhotonManager.EvtCode.Server.MOVEMENT, new object[] { car.NetworkViewID, packet });
+	}
+
+	static Car.NetworkSyncPacket At(Vector3 position)
+	{
+		return new Car.NetworkSyncPacket { m_position = position, m_rotation = Quaternion.identity, m_visualTime = Time.realtimeSinceStartup };
 	}
 
 	// A rocket launcher of the scene's list: its gun with a muzzle, and rockets that always hit.
@@ -318,7 +328,8 @@ public class CarTests : SceneTest
 	Car Armed(int ammo, out Car other)
 	{
 		Car car = Play();
-		other = RemotePlayer(2, new Vector3(0f, 0f, 8f));
+		other = RemotePlayer(2);
+		Move(other, At(new Vector3(0f, 0f, 8f)));
 		car.GiveWeapon(Rockets(ammo).name);
 		Engine.Frames(2);
 		return car;
@@ -336,22 +347,26 @@ public class CarTests : SceneTest
 		Assert.Equal(Game.Instance.GetWeapon("Rockets").CRC, request.m_weaponID);
 		Assert.False(car.Weapon.HasFullAmmo);
 
-		car.Weapon.FireNetworkRemote(other.NetworkViewID, new WeaponFireResult { m_time = request.m_time, m_hits = 1, m_hitPnts = 12 });
+		Server(PhotonManager.EvtCode.Server.FIRE_WEAPON, new object[] { car.NetworkViewID, other.NetworkViewID, new WeaponFireResult { m_time = request.m_time, m_hits = 1, m_hitPnts = 12 } });
 		Engine.RunFor(1f);
 		Assert.Equal(12, car.Score);
 		Assert.Equal("12", Game.Instance.UIHitDamageHandler.GetComponentInChildren<UIHitNumber>().m_damage.text);
 	}
 
 	[Fact]
-	public void AHealForAnotherPlayerGoesToTheServer()
+	public void AHealForAnotherPlayerGoesToTheServerAndItsAnswerSendsTheHealerRockets()
 	{
 		Car car = Play();
-		Car other = RemotePlayer(2, new Vector3(0f, 0f, 8f));
+		Car other = RemotePlayer(2);
 
 		car.m_currentHealer.SendHealthTo(other);
 		Engine.Frame();
+		int[] request = Sent<int[]>(55);
+		Assert.Equal(new[] { car.NetworkViewID, other.NetworkViewID }, request.Take(2));
 
-		Assert.Equal(new[] { car.NetworkViewID, other.NetworkViewID }, Sent<int[]>(55).Take(2));
+		Server(PhotonManager.EvtCode.Server.SEND_HEAL, new object[] { car.NetworkViewID, other.NetworkViewID, request[2], 1, 2, 1 });
+		Engine.Frames(2);
+		Assert.Equal(3, Object.FindObjectsOfType<HealerRocket>().Length);
 	}
 
 	[Fact]
@@ -379,7 +394,7 @@ public class CarTests : SceneTest
 		Car car = Armed(1, out Car other);
 		car.Weapon.FireAt(other);
 		Engine.Frame();
-		car.Weapon.FireNetworkRemote(other.NetworkViewID, new WeaponFireResult { m_time = Sent<WeaponFireRequest>(49).m_time, m_misses = 1 });
+		Server(PhotonManager.EvtCode.Server.FIRE_WEAPON, new object[] { car.NetworkViewID, other.NetworkViewID, new WeaponFireResult { m_time = Sent<WeaponFireRequest>(49).m_time, m_misses = 1 } });
 		Engine.RunFor(1.6f);
 
 		car.Weapon.FireAt(other);
@@ -435,6 +450,31 @@ public class CarTests : SceneTest
 		Assert.DoesNotContain((byte)60, m_sent);
 	}
 
+	// J18, J13
+
+	[Fact]
+	public void TheServerWearsTheCarDownAndWrecksItAndTheGameIsCountedAsLeftCleanly()
+	{
+		Car car = Play();
+		Car other = RemotePlayer(2);
+		// a sync packet carries no health: the car looks wrecked until the server says how much it has
+		Move(other, At(new Vector3(0f, 0f, 8f)));
+		Assert.Equal(0, other.Health);
+
+		Server(PhotonManager.EvtCode.Server.UPDATE_HEALTH, new object[] { other.NetworkViewID, (byte)2 });
+		Assert.Equal(2, other.Health);
+		Server(PhotonManager.EvtCode.Server.PLAYER_DEATH, new object[] { car.NetworkViewID, new[] { other.NetworkViewID }, 50, 1 });
+		Engine.RunFor(4.1f);
+		Assert.True(car.IsDead);
+		Assert.NotNull(other.m_carDefinition);
+		Assert.Same(other.m_carDefinition, Bootstrap.Instance.m_killerDefinition);
+		Engine.RunFor(4.5f);
+
+		Assert.Equal("mainMenu", SceneManager.GetActiveScene().name);
+		Assert.Equal(1, Get<int>(Bootstrap.Instance.AdManager, "m_gamesSinceIntersitial"));
+		Assert.True(Get<bool>(Bootstrap.Instance.AdManager, "m_disconnectedCleanly"));
+	}
+
 	// J26
 
 	// The town's smashables, as the scene holds them: each a collider tagged Smashable with a piece that flies off.
@@ -462,7 +502,7 @@ public class CarTests : SceneTest
 	{
 		Car car = Play();
 		SmashableMaster smashables = Smashables(2);
-		smashables.MarkGemSpawner(1);
+		Server(PhotonManager.EvtCode.Server.DAILY_GEMS, new short[] { 1 });
 		car.NextTokenReady = true;
 		Collider hydrant = smashables.m_smashables[1].GetComponent<Collider>();
 
@@ -477,6 +517,9 @@ public class CarTests : SceneTest
 		Assert.Contains((byte)53, m_sent);
 		Assert.Contains((byte)68, m_sent);
 		Assert.True(hydrant.GetComponentInChildren<Rigidbody>().velocity.y > 0f);
+		// the server puts the town back
+		Server(PhotonManager.EvtCode.Server.RESPAWN_SMASHABLE, -1);
+		Assert.Equal(Vector3.zero, hydrant.GetComponentInChildren<Rigidbody>().velocity);
 	}
 
 	[Fact]
@@ -485,7 +528,7 @@ public class CarTests : SceneTest
 		Play();
 		SmashableMaster smashables = Smashables(2);
 
-		smashables.MarkGemSpawner(5);
+		Server(PhotonManager.EvtCode.Server.DAILY_GEMS, new short[] { 5 });
 
 		Assert.True(Logged(LogType.Log, "Trying to respawn smashable 5, but list is 2 items long"));
 		Assert.Equal(float.MaxValue, smashables.ClosestGemDistance());
@@ -567,7 +610,7 @@ public class CarTests : SceneTest
 		car.DeployShield(1f);
 		Engine.Frame();
 
-		Assert.Equal(new[] { car.NetworkViewID, (int)engine.CRC }, Sent<int[]>(52));
+		Assert.Equal(new[] { 1, (int)engine.CRC }, Sent<int[]>(52));
 		Assert.Equal(speed * 1.5f, car.MaxVelocity);
 		Assert.NotNull(car.Body.GetComponentInChildren<ParticleSystem>());
 		Assert.True(car.HasShield);
@@ -576,21 +619,23 @@ public class CarTests : SceneTest
 	}
 
 	[Fact]
-	public void ATimedUpgradeRunsOutAndAPermanentOneStays()
+	public void TheServersTimedUpgradeRunsOutAndAPermanentOneStaysUntilTheServerRemovesIt()
 	{
 		Car car = Play();
 		Upgrade engine = SpeedUp("Engine");
 		Upgrade nitro = SpeedUp("Nitro", 2f);
 		float speed = car.MaxVelocity;
 
-		car.AddNetworkUpgrade(engine.CRC);
-		car.AddNetworkUpgrade(nitro.CRC);
+		Server(PhotonManager.EvtCode.Server.APPLY_UPGRADE, new object[] { car.NetworkViewID, (int)engine.CRC });
+		Server(PhotonManager.EvtCode.Server.APPLY_UPGRADE, new object[] { car.NetworkViewID, (int)nitro.CRC });
 		Engine.RunFor(1f);
 		Assert.Equal(speed * 1.5f * 1.5f, car.MaxVelocity);
 		Engine.RunFor(1.1f);
 
 		Assert.False(car.HasUpgrade(nitro));
 		Assert.Equal(speed * 1.5f, car.MaxVelocity);
+		Server(PhotonManager.EvtCode.Server.REMOVE_UPGRADE, new object[] { car.NetworkViewID, (int)engine.CRC });
+		Assert.Equal(speed, car.MaxVelocity);
 	}
 
 	[Fact]
@@ -614,17 +659,11 @@ public class CarTests : SceneTest
 
 	// J31
 
-	// The car's sync packets as the server gets them: the car is registered under the player's view, and sends as it drives.
-	List<Car.NetworkSyncPacket> Drive(Car car, float seconds)
+	// The car's sync packets as the server gets them, sent as it drives.
+	List<Car.NetworkSyncPacket> Drive(float seconds)
 	{
-		car.RegisterAsNetworkCar(PhotonNetwork.player.ID, 1, false, true);
 		Tap();
-		for (float end = Time.time + seconds; Time.time < end;)
-		{
-			car.TrySendNetwork();
-			Engine.Frame();
-		}
-		Engine.Frame();
+		Engine.RunFor(seconds);
 		return m_content.OfType<Car.NetworkSyncPacket>().ToList();
 	}
 
@@ -632,37 +671,40 @@ public class CarTests : SceneTest
 	public void TheCarSendsWhereItIsAndARemoteCarMovesToThePlacesItGets()
 	{
 		Car car = Play();
-		List<Car.NetworkSyncPacket> packets = Drive(car, 1f);
-		Assert.InRange(m_sent.Count(code => code == 48), 9, 11);
-		Assert.Equal(car.transform.position.z, packets[packets.Count - 1].m_position.z, 0);
+		List<Car.NetworkSyncPacket> packets = Drive(1f);
+		Assert.InRange(m_sent.Count(code => code == 48), 9, 12);
+		Assert.Contains((byte)67, m_sent);
+		Assert.InRange(packets[packets.Count - 1].m_position.z, car.transform.position.z - 1.5f, car.transform.position.z);
 
-		Car other = RemotePlayer(2, Vector3.zero);
-		other.ReceiveTransform(packets[2]);
-		other.ReceiveTransform(packets[3]);
+		Car other = RemotePlayer(2);
+		Move(other, packets[2]);
+		Move(other, packets[3]);
 		Assert.Equal(packets[2].m_position, other.transform.position);
 		Engine.RunFor(0.05f);
 		Assert.InRange(other.transform.position.z, packets[2].m_position.z + 0.01f, packets[3].m_position.z - 0.01f);
 	}
 
 	[Fact]
-	public void AnOldPacketIsDroppedAndAFarOneTeleports()
+	public void AnOldPacketIsDroppedAFarOneTeleportsAndACarOutOfSightIsHidden()
 	{
-		List<Car.NetworkSyncPacket> packets = Drive(Play(), 1f);
-		Car other = RemotePlayer(2, Vector3.zero);
-		packets[0].m_lbPosition = 1;
-		Car.NetworkSyncPacket old = (Car.NetworkSyncPacket)Car.NetworkSyncPacket.Deserialize(Car.NetworkSyncPacket.Serialize(packets[0]));
+		Play();
+		List<Car.NetworkSyncPacket> packets = Drive(1f);
+		Car other = RemotePlayer(2);
 		for (int packet = 0; packet < 3; packet++)
 		{
-			other.ReceiveTransform(packets[packet]);
+			Move(other, packets[packet]);
 		}
 
-		other.ReceiveTransform(old);
+		packets[0].m_lbPosition = 1;
+		Move(other, packets[0]);
 		Assert.Equal(0, other.LeaderboardPosition);
 
 		Car.NetworkSyncPacket far = packets[packets.Count - 1];
 		far.m_position += new Vector3(50f, 0f, 0f);
-		other.ReceiveTransform(far);
+		Move(other, far);
 		Assert.Equal(far.m_position, other.transform.position);
+		Server(PhotonManager.EvtCode.Server.UNREGISTER_ROI, new object[] { other.NetworkViewID, -1f });
+		Assert.True(other.IsDisabledForROI);
 	}
 
 	// The rules: damage and death, score, network packets

@@ -8,31 +8,34 @@ using UnityEngine.UI;
 using static LoadingScene;
 
 // The scene "game" as Unity loads it when a match is joined: a player who has done the tutorial, booted through LoadingScene and in
-// the server's room; then the Game object with its serialized parts set as the scene file sets them (the camera, the Car prefab, the
-// HUD; the parts no car job reads get blank placeholders), and Game.Start makes the local player's car. The HUD shows once the car
-// is there. Shared by the in-game tests.
+// the server's room, whose spawn message lets the scene load; then the Game object with its serialized parts set as the scene file
+// sets them (the camera, the Car prefab, the HUD; the parts no car job reads get blank placeholders), and Game.Start makes the local
+// player's car, which the server's spawn message places. Shared by the in-game tests.
 public static class GameScene
 {
-	public static Game Build()
+	// The scene's other parts, as a test's own scene holds them, are set by parts before the scene wakes.
+	public static Game Build(System.Action<Game> parts = null)
 	{
 		Bootstrap bootstrap = JoinMatch();
-		SceneManager.LoadScene("game");
 		GameObject scene = new GameObject("Game");
 		scene.SetActive(false);
 		Game game = scene.AddComponent<Game>();
 		Set(game, "m_camera", Camera(scene.transform));
 		Set(game, "m_carPrefab", typeof(Bootstrap).GetField("m_carPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bootstrap));
-		GameObject hud = Hud(game, scene.transform);
+		Hud(game, scene.transform);
+		// the club choice popup, hidden
+		GameObject clubs = Part("Clubs", scene.transform);
+		clubs.SetActive(false);
+		Set(game, "m_clubSelect", clubs.AddComponent<UISelectClubBonus>());
+		parts?.Invoke(game);
 		Placeholders.Fill(game, 3);
 		scene.SetActive(true);
-		Engine.Frame();
-		hud.SetActive(true);
-		Engine.Frame();
+		Engine.Frames(2);
 		return game;
 	}
 
-	// The start for a returning player, and the room the start game button joins.
-	static Bootstrap JoinMatch()
+	// The start for a returning player, and the room the start game button joins, until the game scene is loaded.
+	public static Bootstrap JoinMatch()
 	{
 		PlayerPrefs.SetString("PlayFabCustomID", "player");
 		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true },
@@ -40,10 +43,8 @@ public static class GameScene
 			null);
 		Engine.Frames(3);
 		Bootstrap bootstrap = SceneTest.Booted(LoadingScene.Build());
-		bool joined = false;
-		GlobalEvents.Subscribe(GlobalEvents.Events.PHOTON_JOINED_ROOM, () => joined = true);
 		bootstrap.PhotonManager.JoinRandomRoom();
-		for (int frame = 0; frame < 300 && !joined; frame++)
+		for (int frame = 0; frame < 300 && SceneManager.GetActiveScene().name != "game"; frame++)
 		{
 			Engine.Frame();
 		}
@@ -63,7 +64,7 @@ public static class GameScene
 		return Placeholders.Fill(camera, 0);
 	}
 
-	static GameObject Hud(Game game, Transform scene)
+	static void Hud(Game game, Transform scene)
 	{
 		GameObject hud = Part("HUD", scene, typeof(RectTransform), typeof(CanvasGroup));
 		hud.SetActive(false);
@@ -112,7 +113,6 @@ public static class GameScene
 		}
 		game.m_miniMap = Placeholders.Fill(Ui<UIMiniMap>("MiniMap", hud.transform));
 		game.m_emojiPopups = Placeholders.Fill(Ui<UIEmojiPopUps>("Emoji", hud.transform));
-		return hud;
 	}
 
 	static GameObject Part(string name, Transform parent, params System.Type[] components)

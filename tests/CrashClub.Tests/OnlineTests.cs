@@ -114,14 +114,11 @@ public class OnlineTests : MenuScene
 		scene.Messages.DismissMessage(true);
 
 		play.Check();
-		Engine.Frames(6);
-		Assert.True(PhotonNetwork.player.ID > 0);
-		Assert.Equal("mainMenu", SceneManager.GetActiveScene().name);
 		Assert.Equal(new[] { "Finding a game" }, Queued(scene.Messages));
+		Engine.Frames(8);
 
-		// the server spawns the player in the room
-		PhotonNetwork.RaiseEvent((byte)PhotonManager.EvtCode.Server.SPAWN_PLAYER, new object[0], true, RaiseEventOptions.Default);
-		Engine.Frames(2);
+		// the server spawns the player in the room joined
+		Assert.True(PhotonNetwork.player.ID > 0);
 		Assert.Equal("game", SceneManager.GetActiveScene().name);
 	}
 
@@ -194,9 +191,7 @@ public class OnlineTests : MenuScene
 	{
 		Bootstrap bootstrap = Boot();
 		bootstrap.PhotonManager.JoinRandomRoom();
-		Engine.Frames(6);
-		PhotonNetwork.RaiseEvent((byte)PhotonManager.EvtCode.Server.SPAWN_PLAYER, new object[0], true, RaiseEventOptions.Default);
-		Engine.Frames(2);
+		Engine.Frames(8);
 		Assert.Equal("game", SceneManager.GetActiveScene().name);
 
 		PhotonNetwork.Disconnect();
@@ -250,8 +245,7 @@ public class OnlineTests : MenuScene
 	{
 		Bootstrap bootstrap = Boot();
 		bootstrap.PhotonManager.JoinRandomRoom();
-		Engine.Frames(6);
-		SceneManager.LoadScene("game");
+		Engine.Frames(8);
 		// the last picture of the game, which the menu slides away
 		Texture2D lastFrame = new Texture2D(4, 4);
 		bootstrap.m_switchRTT.m_texture = lastFrame;
@@ -263,9 +257,7 @@ public class OnlineTests : MenuScene
 		int gameLoads = SceneManager.Loaded.FindAll(loaded => loaded == "game").Count;
 
 		migrate.SetActive(true);
-		Engine.Frames(10);
-		PhotonNetwork.RaiseEvent((byte)PhotonManager.EvtCode.Server.SPAWN_PLAYER, new object[0], true, RaiseEventOptions.Default);
-		Engine.Frames(2);
+		Engine.Frames(30);
 
 		Assert.True(bootstrap.m_migrating);
 		Assert.Same(lastFrame, picture.texture);

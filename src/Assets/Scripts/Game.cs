@@ -53,6 +53,10 @@ public class Game : MonoBehaviour
 	private GameObject m_migrateSpinner;
 	[SerializeField]
 	private GameObject m_trainingComplete;
+	[SerializeField]
+	private UISelectClubBonus m_clubSelect;
+	[SerializeField]
+	private LeaderBonusManager m_leaderBonusManager;
 
 	[Header("Regions of interest")]
 	public float m_ROISize = 50f;
@@ -81,6 +85,7 @@ public class Game : MonoBehaviour
 	public int m_bonusTeam = -1;
 
 	Dictionary<GameObject, Stack<GameObject>> m_pools = new Dictionary<GameObject, Stack<GameObject>>();
+	Dictionary<int, PhotonManager.PhotonEvent> m_serverEvents = new Dictionary<int, PhotonManager.PhotonEvent>();
 	bool m_gotSpawnMessage;
 	bool m_migrateQueued;
 	bool m_leavingForMenu;
@@ -118,12 +123,26 @@ public class Game : MonoBehaviour
 		car.UpdateFromGarageInfo(Bootstrap.Instance.InventoryManager.CurrentCar);
 		car.SetLocalPlayer();
 		m_camera.SetTarget(car);
+		// the HUD reads the local player's car as it comes on
+		m_hud.gameObject.SetActive(true);
 		if (Bootstrap.Instance.PhotonManager != null)
 		{
-			Bootstrap.Instance.PhotonManager.AddEventHandler((byte)PhotonManager.EvtCode.Server.SPAWN_PLAYER, OnSpawnPlayer);
-			Bootstrap.Instance.PhotonManager.AddEventHandler((byte)PhotonManager.EvtCode.Server.MIGRATE_REQUEST, OnMigrateRequest);
+			m_serverEvents = ServerEvents();
+			foreach (KeyValuePair<int, PhotonManager.PhotonEvent> serverEvent in m_serverEvents)
+			{
+				Bootstrap.Instance.PhotonManager.AddEventHandler((byte)serverEvent.Key, serverEvent.Value);
+			}
 			// the server's messages queued while the scene loaded reach their handlers now
 			Bootstrap.Instance.PhotonManager.SetPaused(false);
+		}
+	}
+
+	void Update()
+	{
+		// the cars this client drives, the player's and its AIs, send their state to the server
+		foreach (Car car in Car.LocalCars)
+		{
+			car.TrySendNetwork();
 		}
 	}
 
@@ -131,8 +150,10 @@ public class Game : MonoBehaviour
 	{
 		if (Bootstrap.Exists && Bootstrap.Instance.PhotonManager != null)
 		{
-			Bootstrap.Instance.PhotonManager.RemoveEventHandler((byte)PhotonManager.EvtCode.Server.SPAWN_PLAYER, OnSpawnPlayer);
-			Bootstrap.Instance.PhotonManager.RemoveEventHandler((byte)PhotonManager.EvtCode.Server.MIGRATE_REQUEST, OnMigrateRequest);
+			foreach (KeyValuePair<int, PhotonManager.PhotonEvent> serverEvent in m_serverEvents)
+			{
+				Bootstrap.Instance.PhotonManager.RemoveEventHandler((byte)serverEvent.Key, serverEvent.Value);
+			}
 		}
 		if (m_instance == this)
 		{
@@ -140,15 +161,172 @@ public class Game : MonoBehaviour
 		}
 	}
 
+	// The game server's events (PhotonManager.EvtCode.Server) that the game receives, each with the layout of its data.
+	Dictionary<int, PhotonManager.PhotonEvent> ServerEvents()
+	{
+		return new Dictionary<int, PhotonManager.PhotonEvent>
+		{
+			// [actor, view ID, the AI's car (CarInstanceDefinition.Serialize; null for a player's car), upgrades (QueueUpgrades' bits)]
+			{ PhotonManager.EvtCode.Server.CREATE_PLAYER, OnCreatePlayer },
+			// [view ID, spawn point x, y, z, heading (floats), unread, score]
+			{ PhotonManager.EvtCode.Server.SPAWN_PLAYER, OnSpawnPlayer },
+			// [view ID, the killers' view IDs (int[]), score, leaderboard position]
+			{ PhotonManager.EvtCode.Server.PLAYER_DEATH, (sender, data) => CarOf(data).KillWhenHit((int[])Args(data)[1], (int)Args(data)[2], (int)Args(data)[3]) },
+			// [view ID]
+			{ PhotonManager.EvtCode.Server.RESPAWN_PLAYER, (sender, data) => CarOf(data).ResetHealth() },
+			// [view ID, server time of the last sync to show (float; -1: now)]
+			{ PhotonManager.EvtCode.Server.UNREGISTER_ROI, (sender, data) => CarOf(data).DeregisterForROI((float)Args(data)[1]) },
+			// [view ID, upgrade CRC]
+			{ PhotonManager.EvtCode.Server.REMOVE_UPGRADE, (sender, data) => CarOf(data).RemoveUpgrade(GetUpgrade((uint)(int)Args(data)[1])) },
+			// [players in the game, coins, XP, XP per kill, reward lists' server IDs (int[]), what was done for each (int[])]
+			{ PhotonManager.EvtCode.Server.PLAYER_REWARDS, OnPlayerRewards },
+			// smashable index (int; -1: all)
+			{ PhotonManager.EvtCode.Server.RESPAWN_SMASHABLE, OnRespawnSmashable },
+			// [view ID, health (byte, quarters left: 0-3)]
+			{ PhotonManager.EvtCode.Server.UPDATE_HEALTH, (sender, data) => CarOf(data).SetDesiredHealth((byte)Args(data)[1]) },
+			// none
+			{ PhotonManager.EvtCode.Server.MIGRATE_REQUEST, (sender, data) => m_migrateQueued = true },
+			// [wrecked car's view ID, view ID of the car that helped]
+			{ PhotonManager.EvtCode.Server.ASSIST_KILL, (sender, data) => CarOf(data).SetAssistKill((int)Args(data)[1]) },
+			// the indices of the smashables holding today's gems (short[])
+			{ PhotonManager.EvtCode.Server.DAILY_GEMS, OnDailyGems },
+			// the cars in leaderboard order (LeaderboardEntry[])
+			{ PhotonManager.EvtCode.Server.LEADERBOARD, OnLeaderboard },
+			// [leader bonus time in full (float), server time it is given (ms), reward, reward count]
+			{ PhotonManager.EvtCode.Server.LEADER_POSITION, (sender, data) => m_leaderBonusManager.RegisterReward((float)Args(data)[0], (int)Args(data)[1], (string)Args(data)[2], (int)Args(data)[3]) },
+			// [view ID, sync packet (Car.NetworkSyncPacket)]
+			{ PhotonManager.EvtCode.Server.MOVEMENT, (sender, data) => CarOf(data).ReceiveTransform((Car.NetworkSyncPacket)Args(data)[1]) },
+			// [shooter's view ID, target's view ID, WeaponFireResult]
+			{ PhotonManager.EvtCode.Server.FIRE_WEAPON, (sender, data) => CarOf(data).Weapon.FireNetworkRemote((int)Args(data)[1], (WeaponFireResult)Args(data)[2]) },
+			// [view ID, weapon CRC]
+			{ PhotonManager.EvtCode.Server.EQUIP_WEAPON, OnEquipWeapon },
+			// [view ID]
+			{ PhotonManager.EvtCode.Server.REMOVE_WEAPON, (sender, data) => CarOf(data).RemoveWeaponNetwork() },
+			// [view ID, upgrade CRC]
+			{ PhotonManager.EvtCode.Server.APPLY_UPGRADE, (sender, data) => CarOf(data).AddNetworkUpgrade((uint)(int)Args(data)[1]) },
+			// [healer's view ID, target's view ID, server time (ms), health, points, units per heal]
+			{ PhotonManager.EvtCode.Server.SEND_HEAL, (sender, data) => CarOf(data).m_currentHealer.HealNetworkRemote((int)Args(data)[1], (int)Args(data)[2], (int)Args(data)[3], (int)Args(data)[4], (int)Args(data)[5]) },
+			// [full club (-1: none), bonus club, tokens, weapon CRC, upgrade CRC] (0: none given)
+			{ PhotonManager.EvtCode.Server.SEND_TEAM_INFO, (sender, data) => m_clubSelect.SetUpScreen((int)Args(data)[0], (int)Args(data)[1], (int)Args(data)[2], (uint)(int)Args(data)[3], (uint)(int)Args(data)[4]) },
+			// [view ID]
+			{ PhotonManager.EvtCode.Server.STOP_BOOST, (sender, data) => CarOf(data).StopBoosting() },
+		};
+	}
+
+	static object[] Args(object data)
+	{
+		return (object[])data;
+	}
+
+	// The car of the view ID that the event's data starts with.
+	static Car CarOf(object data)
+	{
+		return Car.GetByViewID((int)Args(data)[0]);
+	}
+
+	void OnCreatePlayer(int sender, object data)
+	{
+		object[] args = Args(data);
+		Car car = Instantiate<Car>(m_carPrefab);
+		if (args[2] == null)
+		{
+			car.RegisterAsNetworkCar((int)args[0], (int)args[1], true, true);
+		}
+		else
+		{
+			// an AI car: driven here if this client asked for it, else moved by the server's syncs
+			bool local = (int)args[0] == PhotonNetwork.player.ID;
+			car.RegisterAsNetworkCar((int)args[0], (int)args[1], !local, false);
+			CarInstanceDefinition definition = new CarInstanceDefinition((string)args[2]);
+			if (local)
+			{
+				car.SetAI(definition);
+			}
+			else
+			{
+				car.SetAIRemote(definition);
+			}
+			car.UpdateFromGarageInfo(definition);
+		}
+		car.QueueUpgrades((int)args[3]);
+	}
+
 	void OnSpawnPlayer(int sender, object data)
 	{
 		m_gotSpawnMessage = true;
-		Car.LocalPlayerCar.FinishedSpawn((object[])data);
+		Car car = Car.LocalPlayerCar;
+		if (!car.IsNetworked)
+		{
+			car.RegisterAsNetworkCar(PhotonNetwork.player.ID, (int)Args(data)[0], false, true);
+			Bootstrap.Instance.AdManager.PlayGameForInterstitial();
+		}
+		car.FinishedSpawn(Args(data));
 	}
 
-	void OnMigrateRequest(int sender, object data)
+	void OnPlayerRewards(int sender, object data)
 	{
-		m_migrateQueued = true;
+		object[] args = Args(data);
+		RewardManager rewards = Bootstrap.Instance.RewardManager;
+		int[] lists = (int[])args[4];
+		int[] done = (int[])args[5];
+		for (int i = 0; i < lists.Length; i++)
+		{
+			RewardList list = System.Array.Find(rewards.m_rewardListList, l => l.m_serverID == lists[i]);
+			rewards.m_rewardsToGive.Add(new RewardInstance { m_reward = list.FindWithValue(done[i]), m_whatYouDid = done[i], m_playersInGame = (int)args[0] });
+		}
+		rewards.CoinReward = (int)args[1];
+		rewards.XPReward = (int)args[2];
+		rewards.XPPerKill = (int)args[3];
+	}
+
+	void OnRespawnSmashable(int sender, object data)
+	{
+		if ((int)data == -1)
+		{
+			SmashableMaster.Instance.RespawnAll();
+		}
+		else
+		{
+			SmashableMaster.Instance.Respawn((int)data);
+		}
+	}
+
+	void OnDailyGems(int sender, object data)
+	{
+		foreach (short index in (short[])data)
+		{
+			SmashableMaster.Instance.MarkGemSpawner(index);
+		}
+	}
+
+	void OnLeaderboard(int sender, object data)
+	{
+		LeaderboardEntry[] entries = (LeaderboardEntry[])data;
+		for (int i = 0; i < entries.Length; i++)
+		{
+			Car car = Car.GetByViewID(entries[i].m_viewID);
+			if (car != null)
+			{
+				car.SetScoreRemote(entries[i].m_score);
+				car.LeaderboardUpdate((byte)(i + 1));
+			}
+		}
+		m_leaderboardManager.UpdatePlayerCarPosition(Car.LocalPlayerCar.LeaderboardPosition);
+		m_leaderboardManager.RebuildScoreList();
+	}
+
+	void OnEquipWeapon(int sender, object data)
+	{
+		Car car = CarOf(data);
+		WeaponProperties weapon = GetWeapon((uint)(int)Args(data)[1]);
+		if (car.Weapon != null && car.Weapon.Definition == weapon)
+		{
+			car.RefreshWeapon();
+		}
+		else
+		{
+			car.GiveWeapon(weapon, true);
+		}
 	}
 
 	public void HideMigrateSpinner()
@@ -337,6 +515,7 @@ public class Game : MonoBehaviour
 	{
 		yield return new WaitForSeconds(delay);
 		Bootstrap.Instance.m_supressDisconnectMainMenuLoad = true;
+		Bootstrap.Instance.AdManager.DisconnectedCleanly = true;
 		Bootstrap.Instance.PhotonManager.Disconnect();
 		UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("mainMenu");
 	}

@@ -527,7 +527,6 @@ public class PhotonManager : Photon.PunBehaviour
 
         Debug.Log("Joined a room!");
         m_tryingRoom = RoomType.JUVENILE;
-        Bootstrap.Instance.PhotonJoinedRoom();
         GlobalEvents.Invoke(GlobalEvents.Events.PHOTON_JOINED_ROOM);
     }
 
