@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J1: Bootstrap starts the managers, logs in, and goes on to the tutorial or the main menu.
+// J1: Bootstrap starts the managers, logs in, and goes on to the tutorial or the main menu, and to the game once a room is joined.
 public class BootTests : SceneTest
 {
 	static Bootstrap Boot()
@@ -43,6 +43,19 @@ public class BootTests : SceneTest
 
 		Assert.Equal("mainMenu", SceneManager.GetActiveScene().name);
 		Assert.DoesNotContain("tutorial", SceneManager.Loaded);
+	}
+
+	[Fact]
+	public void AReturningPlayerWhoJoinsARoomReachesTheGameWithTheCarSpawnedAndTheHudOn()
+	{
+		Game game = GameScene.Build();
+
+		Assert.Equal("game", SceneManager.GetActiveScene().name);
+		Assert.True(game.GotSpawnMessage);
+		Assert.Same(Car.LocalPlayerCar, Car.GetByViewID(1));
+		Assert.Equal(PhotonNetwork.player.ID, Car.LocalPlayerCar.NetworkActorID);
+		Assert.True(game.Camera.enabled);
+		Assert.True(Get<CanvasGroup>(game, "m_hud").gameObject.activeSelf);
 	}
 
 	[Fact]

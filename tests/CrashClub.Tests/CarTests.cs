@@ -389,7 +389,7 @@ public class CarTests : SceneTest
 	}
 
 	[Fact]
-	public void AWeaponOutOfAmmoFiresNoMoreAndIsDropped()
+	public void AWeaponOutOfAmmoFiresNoMoreAndIsDroppedUntilTheServerEquipsItAgain()
 	{
 		Car car = Armed(1, out Car other);
 		car.Weapon.FireAt(other);
@@ -403,6 +403,9 @@ public class CarTests : SceneTest
 		Assert.Equal(1, m_sent.Count(code => code == 49));
 		Assert.Contains((byte)51, m_sent);
 		Assert.False(car.HasWeapon);
+		// the server hands the weapon back
+		Server(PhotonManager.EvtCode.Server.EQUIP_WEAPON, new object[] { car.NetworkViewID, (int)Game.Instance.GetWeapon("Rockets").CRC });
+		Assert.True(car.Weapon.HasFullAmmo);
 	}
 
 	// J25

@@ -6,7 +6,8 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The in-game jobs, in the game scene (GameScene) where they need the local car: J28 leader crown and bonus, J29 AI cars and roads,
+// The in-game jobs, in the game scene (GameScene) where they need the local car: J14 the server's rewards, J28 leader crown and bonus,
+// J29 AI cars and roads,
 // J30 shop and cannon, J32 HUD overlays, J33 game camera, J34 audio, music and settings, J35 ROI visualiser, J36 tutorial.
 public class InGameTests : SceneTest
 {
@@ -84,6 +85,35 @@ public class InGameTests : SceneTest
 		return car;
 	}
 
+	// J14
+
+	static RewardList Rewards(int serverID, RewardDefinition reward)
+	{
+		RewardList list = ScriptableObject.CreateInstance<RewardList>();
+		list.m_serverID = serverID;
+		list.m_rewards = new[] { reward };
+		return list;
+	}
+
+	[Fact]
+	public void TheServersRewardsAreKeptForTheResults()
+	{
+		GameScene.Build();
+		RewardManager rewards = Bootstrap.Instance.RewardManager;
+		RewardDefinition rank = ScriptableObject.CreateInstance<RewardDefinition>();
+		rank.m_function = RewardDefinition.Function.AtLeast;
+		rank.m_value = 5;
+		rewards.m_pointsReward.m_function = RewardDefinition.Function.AtLeast;
+		rewards.m_rewardListList = new[] { Rewards(1, rewards.m_pointsReward), Rewards(2, rank) };
+
+		Server(PhotonManager.EvtCode.Server.PLAYER_REWARDS, new object[] { 8, 120, 70, 10, new[] { 1, 2 }, new[] { 1200, 6 } });
+
+		Assert.Equal(new[] { rewards.m_pointsReward, rank }, rewards.m_rewardsToGive.Select(r => r.m_reward));
+		Assert.Equal(new[] { 1200, 6 }, rewards.m_rewardsToGive.Select(r => r.m_whatYouDid));
+		Assert.All(rewards.m_rewardsToGive, r => Assert.Equal(8, r.m_playersInGame));
+		Assert.Equal(new[] { 120, 70, 10 }, new[] { rewards.CoinReward, rewards.XPReward, rewards.XPPerKill });
+	}
+
 	// J28
 
 	[Fact]
@@ -93,9 +123,10 @@ public class InGameTests : SceneTest
 		UIMessageManager toasts = Toasts(game);
 		Car car = Car.LocalPlayerCar;
 
-		car.LeaderboardUpdate(1);
+		Server(PhotonManager.EvtCode.Server.LEADERBOARD, new[] { new LeaderboardEntry { m_viewID = car.NetworkViewID, m_score = 120 } });
 		Engine.Frames(2);
 
+		Assert.Equal("Positions/1", Get<Text>(game.UILeaderboardManager, "m_playerPositionText").text);
 		Assert.True(car.IsMonster);
 		Assert.True(Get<Transform>(car, "m_crownInstance").gameObject.activeSelf);
 		Assert.True(Toasted(toasts, "You Are In The Lead"));
@@ -129,14 +160,15 @@ public class InGameTests : SceneTest
 	[Fact]
 	public void TheLeaderBonusTimerFillsThenTheBonusIsGivenAndHidden()
 	{
+		Game game = GameScene.Build();
 		GameObject panel = Hidden("Panel");
 		GameObject given = Hidden("Given");
 		Image fill = Make<Image>("Fill");
 		Text reward = Make<Text>("Reward");
 		UILeaderBonus ui = Load<UILeaderBonus>("UILeaderBonus", "m_panel", panel, "m_timerFill", fill, "m_rewardText", reward, "m_givenMessage", given, "m_hideAfterGiven", 2f);
-		LeaderBonusManager manager = Load<LeaderBonusManager>("LeaderBonusManager", "m_UIElement", ui);
+		Set(game, "m_leaderBonusManager", Load<LeaderBonusManager>("LeaderBonusManager", "m_UIElement", ui));
 
-		manager.RegisterReward(10f, PhotonNetwork.ServerTimestamp + 4000, "Coins", 50);
+		Server(PhotonManager.EvtCode.Server.LEADER_POSITION, new object[] { 10f, PhotonNetwork.ServerTimestamp + 4000, "Coins", 50 });
 		Assert.True(panel.activeSelf);
 		Assert.Equal("+50 Coins", reward.text);
 
@@ -155,7 +187,7 @@ public class InGameTests : SceneTest
 	// J29
 
 	[Fact]
-	public void AIPlayersAreRequestedFromTheServerAndAWeaponAIIsOfAnotherClub()
+	public void AIPlayersAreRequestedFromTheServerWhichMakesThemAndAWeaponAIIsOfAnotherClub()
 	{
 		Game game = GameScene.Build();
 		List<CarInstanceDefinition> requested = new List<CarInstanceDefinition>();
@@ -178,6 +210,15 @@ public class InGameTests : SceneTest
 		Assert.NotEqual(Car.LocalPlayerCar.Team, requested[2].m_team);
 		Assert.True(game.AIManager.IsSpawnForTarget);
 		Assert.False(game.AIManager.IsSpawnForTarget);
+
+		// the server makes this client's AI, driven here, and another client's, moved by the server
+		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { PhotonNetwork.player.ID, 5001, requested[0].Serialize(), 0 });
+		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { 7, 7001, requested[1].Serialize(), 0 });
+		Car mine = Car.GetByViewID(5001);
+		Car theirs = Car.GetByViewID(7001);
+		Assert.True(mine.IsAI && mine.IsLocal);
+		Assert.Contains(mine, Car.LocalCars);
+		Assert.True(theirs.IsAI && !theirs.IsLocal);
 	}
 
 	static void Road(Transform roads, string node, Vector3 from, Vector3 to, params string[] ends)

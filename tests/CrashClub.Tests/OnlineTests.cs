@@ -283,7 +283,8 @@ public class OnlineTests : MenuScene
 			}
 		};
 
-		clubs.SetUpScreen(2, 1, 0, 0, 0);
+		// the server tells of the full club and the club with the bonus
+		Server(PhotonManager.EvtCode.Server.SEND_TEAM_INFO, new object[] { 2, 1, 0, 0, 0 });
 		clubs.SelectClub(1);
 		Assert.True(Get<GameObject>(clubs, "m_bonus").activeSelf);
 		clubs.JoinClub();
@@ -301,7 +302,8 @@ public class OnlineTests : MenuScene
 		Bootstrap bootstrap = Boot();
 		UISelectClubBonus clubs = ClubChoice(bootstrap);
 
-		clubs.SetUpScreen(2, 1, 0, 0, 0);
+		// the server tells of the full club and the club with the bonus
+		Server(PhotonManager.EvtCode.Server.SEND_TEAM_INFO, new object[] { 2, 1, 0, 0, 0 });
 		UIClubSelectButton full = clubs.transform.Find("Club2").GetComponent<UIClubSelectButton>();
 		Assert.True(full.m_button.isDisabled);
 		Assert.True(full.m_fullTag.activeSelf);
@@ -318,8 +320,7 @@ public class OnlineTests : MenuScene
 	UISelectClubBonus ClubChoice(Bootstrap bootstrap)
 	{
 		bootstrap.PhotonManager.JoinRandomRoom();
-		Engine.Frames(6);
-		SceneManager.LoadScene("game");
+		Engine.Frames(8);
 		GameObject scene = new GameObject("Game");
 		scene.SetActive(false);
 		Game game = scene.AddComponent<Game>();
@@ -330,7 +331,6 @@ public class OnlineTests : MenuScene
 		Set(game, "m_camera", camera);
 		Set(game, "m_carPrefab", Get<Car>(bootstrap, "m_carPrefab"));
 		Set(game, "m_boostButton", Button("Boost", scene.transform));
-		Placeholders.Fill(game, 3);
 		UIBlockingMessageManager messages = Messages(scene.transform);
 		UIMenuGenericMessagePopUp popup = Popup(messages, "Choose a Club");
 		popup.gameObject.SetActive(true);
@@ -356,6 +356,8 @@ public class OnlineTests : MenuScene
 		Set(clubs, "m_button", Child("Join", popup.transform));
 		Set(clubs, "m_button3D", Button("JoinButton", popup.transform));
 		Set(clubs, "m_bonus", Child("Bonus", popup.transform));
+		Set(game, "m_clubSelect", clubs);
+		Placeholders.Fill(game, 3);
 		scene.SetActive(true);
 		Engine.Frames(2);
 		return clubs;
