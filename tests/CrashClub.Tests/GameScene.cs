@@ -13,8 +13,7 @@ using static LoadingScene;
 // player's car, which the server's spawn message places. Shared by the in-game tests.
 public static class GameScene
 {
-	// The scene's other parts, as a test's own scene holds them, are set by parts before the scene wakes.
-	public static Game Build(System.Action<Game> parts = null)
+	public static Game Build()
 	{
 		Bootstrap bootstrap = JoinMatch();
 		GameObject scene = new GameObject("Game");
@@ -27,7 +26,6 @@ public static class GameScene
 		GameObject clubs = Part("Clubs", scene.transform);
 		clubs.SetActive(false);
 		Set(game, "m_clubSelect", clubs.AddComponent<UISelectClubBonus>());
-		parts?.Invoke(game);
 		Placeholders.Fill(game, 3);
 		scene.SetActive(true);
 		Engine.Frames(2);
@@ -35,7 +33,7 @@ public static class GameScene
 	}
 
 	// The start for a returning player, and the room the start game button joins, until the game scene is loaded.
-	public static Bootstrap JoinMatch()
+	static Bootstrap JoinMatch()
 	{
 		PlayerPrefs.SetString("PlayFabCustomID", "player");
 		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true },
