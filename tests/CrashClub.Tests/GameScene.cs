@@ -13,9 +13,10 @@ using static LoadingScene;
 // player's car, which the server's spawn message places. Shared by the in-game tests.
 public static class GameScene
 {
+	// started: a game the test has started itself, in the scene Bootstrap went to (the tutorial for a new player)
 	public static Game Build(Bootstrap started = null)
 	{
-		Bootstrap bootstrap = JoinMatch(started);
+		Bootstrap bootstrap = started ?? JoinMatch();
 		GameObject scene = new GameObject("Game");
 		scene.SetActive(false);
 		Game game = scene.AddComponent<Game>();
@@ -43,18 +44,15 @@ public static class GameScene
 		return road;
 	}
 
-	// The start for a returning player (unless the test has started the game), and the room the start game button joins, until the game scene is loaded.
-	static Bootstrap JoinMatch(Bootstrap bootstrap)
+	// The start for a returning player, and the room the start game button joins, until the game scene is loaded.
+	static Bootstrap JoinMatch()
 	{
-		if (bootstrap == null)
-		{
-			PlayerPrefs.SetString("PlayFabCustomID", "player");
-			PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true },
-				login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
-				null);
-			Engine.Frames(3);
-			bootstrap = SceneTest.Booted(LoadingScene.Build());
-		}
+		PlayerPrefs.SetString("PlayFabCustomID", "player");
+		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true },
+			login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
+			null);
+		Engine.Frames(3);
+		Bootstrap bootstrap = SceneTest.Booted(LoadingScene.Build());
 		bootstrap.PhotonManager.JoinRandomRoom();
 		for (int frame = 0; frame < 300 && SceneManager.GetActiveScene().name != "game"; frame++)
 		{
