@@ -290,11 +290,6 @@ public static class PhotonNetwork
 		});
 	}
 
-	internal static void PlayerPropertiesChanged(PhotonPlayer changedPlayer, Hashtable changed)
-	{
-		Later(() => Send("OnPhotonPlayerPropertiesChanged", new object[] { changedPlayer, changed }));
-	}
-
 	// Custom properties have string keys only; PUN drops the others.
 	internal static Hashtable StringKeys(Hashtable table)
 	{
@@ -354,18 +349,4 @@ public class PhotonPlayer
 	public int ID { get; internal set; } = -1;
 	public string name { get; set; } = "";
 	public Hashtable customProperties { get; internal set; } = new Hashtable();
-
-	// Merges the given properties into the kept ones (a null value deletes its key) and sends OnPhotonPlayerPropertiesChanged.
-	public void SetCustomProperties(Hashtable propertiesToSet)
-	{
-		if (propertiesToSet == null)
-			return;
-		Hashtable changed = PhotonNetwork.StringKeys(propertiesToSet);
-		foreach (KeyValuePair<object, object> e in changed)
-			if (e.Value == null)
-				customProperties.Remove(e.Key);
-			else
-				customProperties[e.Key] = e.Value;
-		PhotonNetwork.PlayerPropertiesChanged(this, changed);
-	}
 }
