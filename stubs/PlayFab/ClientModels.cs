@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab SDK's request and result models (PlayFab.SharedModels, PlayFab.ClientModels, PlayFab.AdminModels; the server calls' models that the stand-in's client may make), in the SDK's own shapes, for the calls the stand-in answers.
+// Stand-in for the PlayFab SDK's request and result models (PlayFab.SharedModels, PlayFab.ClientModels; the server calls' models that the stand-in's client may make), in the SDK's own shapes, for the calls the stand-in answers.
 using System;
 using System.Collections.Generic;
 using PlayFab.SharedModels;
@@ -13,17 +13,6 @@ namespace PlayFab.SharedModels
 	{
 		public PlayFabRequestCommon Request;
 		public object CustomData;
-	}
-}
-
-namespace PlayFab.AdminModels
-{
-	public enum StatisticAggregationMethod
-	{
-		Last,
-		Min,
-		Max,
-		Sum
 	}
 }
 

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using PlayFab.AdminModels;
 using PlayFab.ClientModels;
 using PlayFab.SharedModels;
 using UnityEngine;
@@ -13,10 +12,9 @@ namespace PlayFab
 	public static class PlayFabClientAPI
 	{
 		// What the title has been given, set by the host or a test: its title data, its virtual currencies with each one's initial deposit
-		// (while none is given, any currency code is taken), and how each statistic keeps its updates (Last where none is given).
+		// (while none is given, any currency code is taken).
 		public static Dictionary<string, string> StandInTitleData = new Dictionary<string, string>();
 		public static Dictionary<string, int> StandInVirtualCurrencies = new Dictionary<string, int>();
-		public static Dictionary<string, StatisticAggregationMethod> StandInStatisticAggregation = new Dictionary<string, StatisticAggregationMethod>();
 		// Custom ids whose accounts the title has banned: their log-in is refused with AccountBanned.
 		public static HashSet<string> StandInBannedCustomIds = new HashSet<string>();
 		// The title's catalog, the catalog items it gives every new player, and its news.
@@ -38,7 +36,6 @@ namespace PlayFab
 			s_sessionTicket = null;
 			StandInTitleData = new Dictionary<string, string>();
 			StandInVirtualCurrencies = new Dictionary<string, int>();
-			StandInStatisticAggregation = new Dictionary<string, StatisticAggregationMethod>();
 			StandInBannedCustomIds = new HashSet<string>();
 			StandInCatalog = new List<CatalogItem>();
 			StandInNewPlayerItems = new List<string>();

@@ -1,7 +1,6 @@
 // Stand-in for PlayFab's back end: the title's player accounts kept in memory (sign-in by custom id or Facebook, virtual currencies, inventory, statistics, user and read-only data, money spent).
 using System;
 using System.Collections.Generic;
-using PlayFab.AdminModels;
 using PlayFab.ClientModels;
 
 namespace PlayFab
@@ -84,31 +83,10 @@ namespace PlayFab
 				}
 			}
 
+			// A statistic keeps its last update.
 			public void Update(StatisticUpdate update)
 			{
-				StatisticValue stat;
-				if (!Statistics.TryGetValue(update.StatisticName, out stat))
-				{
-					Statistics[update.StatisticName] = new StatisticValue { StatisticName = update.StatisticName, Value = update.Value };
-					return;
-				}
-				StatisticAggregationMethod method;
-				PlayFabClientAPI.StandInStatisticAggregation.TryGetValue(update.StatisticName, out method);
-				switch (method)
-				{
-					case StatisticAggregationMethod.Min:
-						stat.Value = Math.Min(stat.Value, update.Value);
-						break;
-					case StatisticAggregationMethod.Max:
-						stat.Value = Math.Max(stat.Value, update.Value);
-						break;
-					case StatisticAggregationMethod.Sum:
-						stat.Value = (int)Math.Clamp((long)stat.Value + update.Value, int.MinValue, int.MaxValue);
-						break;
-					default:
-						stat.Value = update.Value;
-						break;
-				}
+				Statistics[update.StatisticName] = new StatisticValue { StatisticName = update.StatisticName, Value = update.Value };
 			}
 		}
 

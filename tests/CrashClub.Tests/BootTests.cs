@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using PlayFab;
-using PlayFab.ClientModels;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -33,11 +30,7 @@ public class BootTests : SceneTest
 	[Fact]
 	public void APlayerWhoHasDoneTheTutorialGoesToTheMainMenu()
 	{
-		PlayerPrefs.SetString("PlayFabCustomID", "returning-player");
-		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "returning-player", CreateAccount = true },
-			login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
-			null);
-		Engine.Frames(3);
+		GameScene.ReturningPlayer("returning-player");
 
 		Boot();
 

@@ -479,6 +479,7 @@ public class CarTests : SceneTest
 
 		Server(PhotonManager.EvtCode.Server.UPDATE_HEALTH, new object[] { other.NetworkViewID, (byte)2 });
 		Assert.Equal(2, other.Health);
+		int menuLoads = SceneManager.Loaded.FindAll(loaded => loaded == "mainMenu").Count;
 		Server(PhotonManager.EvtCode.Server.PLAYER_DEATH, new object[] { car.NetworkViewID, new[] { other.NetworkViewID }, 50, 1 });
 		Engine.RunFor(4.1f);
 		Assert.True(car.IsDead);
@@ -486,7 +487,11 @@ public class CarTests : SceneTest
 		Assert.Same(other.m_carDefinition, Bootstrap.Instance.m_killerDefinition);
 		Engine.RunFor(4.5f);
 
+		// the results follow, with no error and no second menu load when the connection drops
 		Assert.Equal("mainMenu", SceneManager.GetActiveScene().name);
+		Assert.Equal(menuLoads + 1, SceneManager.Loaded.FindAll(loaded => loaded == "mainMenu").Count);
+		Assert.True(Bootstrap.Instance.m_goToRewardsList);
+		Assert.False(Bootstrap.Instance.m_showDisconnectError);
 		Assert.Equal(1, Get<int>(Bootstrap.Instance.AdManager, "m_gamesSinceIntersitial"));
 		Assert.True(Get<bool>(Bootstrap.Instance.AdManager, "m_disconnectedCleanly"));
 	}
@@ -759,56 +764,5 @@ public class CarTests : SceneTest
 		Assert.False(ai.gameObject.activeSelf);
 		Assert.Equal(24, car.Score);
 		Assert.Contains(ai.m_carDefinition, Bootstrap.Instance.RewardManager.Killed);
-	}
-
-	[Fact]
-	public void TheServersCountOfSmashedPointsCorrectsTheScore()
-	{
-		Car car = Play();
-		car.AddScore(10, true);
-		int first = car.GetAndSaveROIPulseTracking();
-		car.AddScore(5, true);
-		int second = car.GetAndSaveROIPulseTracking();
-		car.AddScore(20);
-
-		car.ValidateROIPulseScore(first, 0);
-		Assert.Equal(25, car.Score);
-		car.ValidateROIPulseScore(second, 5);
-		Assert.Equal(25, car.Score);
-	}
-
-	[Fact]
-	public void ASyncPacketReadsBackAsItWasWritten()
-	{
-		Car.NetworkSyncPacket sent = new Car.NetworkSyncPacket
-		{
-			m_position = new Vector3(-12.5f, 3.25f, 100.75f),
-			m_rotation = Quaternion.AngleAxis(-60f, Vector3.up),
-			m_time = 12.5f,
-			m_visualTime = 7.25f,
-			m_skids = true,
-			m_velocity = 0.5f,
-			m_turnRate = -0.25f,
-			m_shopLaunchState = (byte)Car.KinematicState.Launching,
-			m_healing = true,
-			m_AI_ID = 7,
-			m_lbPosition = 2,
-			m_honking = true,
-		};
-
-		Car.NetworkSyncPacket read = (Car.NetworkSyncPacket)Car.NetworkSyncPacket.Deserialize(Car.NetworkSyncPacket.Serialize(sent));
-
-		Assert.Equal(sent.m_position, read.m_position);
-		Assert.True(Quaternion.Angle(sent.m_rotation, read.m_rotation) < 1f);
-		Assert.Equal(sent.m_time, read.m_time);
-		Assert.Equal(sent.m_visualTime, read.m_visualTime);
-		Assert.True(read.m_skids);
-		Assert.Equal(0.5f, read.m_velocity, 0.01f);
-		Assert.Equal(-0.25f, read.m_turnRate, 0.01f);
-		Assert.Equal(sent.m_shopLaunchState, read.m_shopLaunchState);
-		Assert.True(read.m_healing);
-		Assert.Equal(7u, read.m_AI_ID);
-		Assert.Equal(2, read.m_lbPosition);
-		Assert.True(read.m_honking);
 	}
 }

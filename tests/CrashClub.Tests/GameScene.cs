@@ -33,6 +33,16 @@ public static class GameScene
 		return game;
 	}
 
+	// A player of this device whose account has done the tutorial.
+	public static void ReturningPlayer(string id)
+	{
+		PlayerPrefs.SetString("PlayFabCustomID", id);
+		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = id, CreateAccount = true },
+			login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
+			null);
+		Engine.Frames(3);
+	}
+
 	// A road of the town under the given place, its top at the place's height: a box on the Ground layer, tagged Ground.
 	public static BoxCollider Road(Vector3 at)
 	{
@@ -47,11 +57,7 @@ public static class GameScene
 	// The start for a returning player, and the room the start game button joins, until the game scene is loaded.
 	static Bootstrap JoinMatch()
 	{
-		PlayerPrefs.SetString("PlayFabCustomID", "player");
-		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "player", CreateAccount = true },
-			login => PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", "true" } } }, null, null),
-			null);
-		Engine.Frames(3);
+		ReturningPlayer("player");
 		Bootstrap bootstrap = SceneTest.Booted(LoadingScene.Build());
 		bootstrap.PhotonManager.JoinRandomRoom();
 		for (int frame = 0; frame < 300 && SceneManager.GetActiveScene().name != "game"; frame++)

@@ -202,26 +202,6 @@ public class OnlineTests : MenuScene
 	}
 
 	[Fact]
-	public void LeavingAfterDeathGoesToTheResultsWithoutAnErrorOrASecondMenuLoad()
-	{
-		Bootstrap bootstrap = Boot();
-		bootstrap.PhotonManager.JoinRandomRoom();
-		Engine.Frames(6);
-		SceneManager.LoadScene("game");
-		int menuLoads = SceneManager.Loaded.FindAll(loaded => loaded == "mainMenu").Count;
-
-		// as Game does when the player's car is wrecked, and the connection drops before the menu has loaded
-		bootstrap.m_goToRewardsList = true;
-		bootstrap.m_supressDisconnectMainMenuLoad = true;
-		PhotonNetwork.Disconnect();
-		Engine.Frames(4);
-
-		Assert.Equal(menuLoads, SceneManager.Loaded.FindAll(loaded => loaded == "mainMenu").Count);
-		Assert.False(bootstrap.m_showDisconnectError);
-		Assert.False(bootstrap.m_supressDisconnectMainMenuLoad);
-	}
-
-	[Fact]
 	public void ASlowLineShowsThePoorConnectionWarning()
 	{
 		Bootstrap bootstrap = Boot();
@@ -321,20 +301,12 @@ public class OnlineTests : MenuScene
 	{
 		bootstrap.PhotonManager.JoinRandomRoom();
 		Engine.Frames(8);
-		GameObject scene = new GameObject("Game");
-		scene.SetActive(false);
-		Game game = scene.AddComponent<Game>();
-		GameCamera camera = Make<GameCamera>("Camera", scene.transform);
-		camera.gameObject.AddComponent<Camera>();
-		camera.tag = "MainCamera";
-		Placeholders.Fill(camera, 0);
-		Set(game, "m_camera", camera);
-		Set(game, "m_carPrefab", Get<Car>(bootstrap, "m_carPrefab"));
-		Set(game, "m_boostButton", Button("Boost", scene.transform));
-		UIBlockingMessageManager messages = Messages(scene.transform);
+		Game game = GameScene.Build(bootstrap);
+		UIBlockingMessageManager messages = Messages(game.transform);
 		UIMenuGenericMessagePopUp popup = Popup(messages, "Choose a Club");
 		popup.gameObject.SetActive(true);
-		UISelectClubBonus clubs = Make<UISelectClubBonus>("Clubs", popup.transform);
+		UISelectClubBonus clubs = Get<UISelectClubBonus>(game, "m_clubSelect");
+		clubs.transform.SetParent(popup.transform, false);
 		UIClubSelectButton[] buttons = new UIClubSelectButton[3];
 		for (int i = 0; i < buttons.Length; i++)
 		{
@@ -356,9 +328,7 @@ public class OnlineTests : MenuScene
 		Set(clubs, "m_button", Child("Join", popup.transform));
 		Set(clubs, "m_button3D", Button("JoinButton", popup.transform));
 		Set(clubs, "m_bonus", Child("Bonus", popup.transform));
-		Set(game, "m_clubSelect", clubs);
-		Placeholders.Fill(game, 3);
-		scene.SetActive(true);
+		clubs.gameObject.SetActive(true);
 		Engine.Frames(2);
 		return clubs;
 	}
