@@ -669,21 +669,24 @@ public class PlayfabManager : MonoBehaviour
 
 	public int XPLevel
 	{
-		get
-		{
-			int level = 0;
-			while (level < m_levels.Length && GetCurrency("XP") >= m_levels[level])
-			{
-				level++;
-			}
-			return level;
-		}
+		get { return LevelAt(GetCurrency("XP")); }
 	}
 
 	// The level table from title data "XPLevels", for the XP bar
 	public int[] XPLevels
 	{
 		get { return m_levels; }
+	}
+
+	// The level that an amount of XP reaches: the number of the table's thresholds at or below it
+	public int LevelAt(float xp)
+	{
+		int level = 0;
+		while (level < m_levels.Length && xp >= m_levels[level])
+		{
+			level++;
+		}
+		return level;
 	}
 
 	// A level reached and not yet shown: each read that finds one counts it as shown (user data "LevelShown"), so a jump of two levels shows two level-ups.

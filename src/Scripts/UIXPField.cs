@@ -43,11 +43,7 @@ public class UIXPField : MonoBehaviour
     private void SetFill(float xp)
     {
         int[] levels = Bootstrap.Instance.PlayfabManager.XPLevels;
-        int level = 0;
-        while (level < levels.Length && xp >= levels[level])
-        {
-            level++;
-        }
+        int level = Bootstrap.Instance.PlayfabManager.LevelAt(xp);
         if (level == levels.Length)
         {
             m_bar.fillAmount = 1.0f;

@@ -34,25 +34,26 @@ namespace JsonStandIn
 			}
 		}
 
-		// Objects and arrays from the given factories, strings, bools, null; integers as long (as ulong where unsigned is asked and the number is not negative), other numbers as double.
-		internal static object ToObject(JsonElement e, Func<IDictionary<string, object>> newObject, Func<IList<object>> newArray, bool unsigned)
+		// PlayFab.Json's tree: objects as JsonObject, arrays as JsonArray, strings, bools, null; integers as ulong (long where negative),
+		// other numbers as double.
+		internal static object ToObject(JsonElement e)
 		{
 			switch (e.ValueKind)
 			{
 				case JsonValueKind.Object:
-					IDictionary<string, object> obj = newObject();
+					PlayFab.Json.JsonObject obj = new PlayFab.Json.JsonObject();
 					foreach (JsonProperty p in e.EnumerateObject())
-						obj[p.Name] = ToObject(p.Value, newObject, newArray, unsigned);
+						obj[p.Name] = ToObject(p.Value);
 					return obj;
 				case JsonValueKind.Array:
-					IList<object> list = newArray();
+					PlayFab.Json.JsonArray list = new PlayFab.Json.JsonArray();
 					foreach (JsonElement item in e.EnumerateArray())
-						list.Add(ToObject(item, newObject, newArray, unsigned));
+						list.Add(ToObject(item));
 					return list;
 				case JsonValueKind.String:
 					return e.GetString();
 				case JsonValueKind.Number:
-					return Number(e.GetRawText(), unsigned);
+					return Number(e.GetRawText(), true);
 				case JsonValueKind.True:
 					return true;
 				case JsonValueKind.False:

@@ -14,7 +14,7 @@ namespace PlayFab.Json
 			JsonElement root;
 			if (!JsonText.TryParse(json, out root))
 				return false;
-			obj = JsonText.ToObject(root, () => new JsonObject(), () => new JsonArray(), true);
+			obj = JsonText.ToObject(root);
 			return true;
 		}
 
