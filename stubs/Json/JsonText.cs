@@ -34,8 +34,7 @@ namespace JsonStandIn
 			}
 		}
 
-		// PlayFab.Json's tree: objects as JsonObject, arrays as JsonArray, strings, bools, null; integers as ulong (long where negative),
-		// other numbers as double.
+		// PlayFab.Json's tree: JsonObject, JsonArray, strings, bools, null; integers as ulong (long where negative), others as double.
 		internal static object ToObject(JsonElement e)
 		{
 			switch (e.ValueKind)

@@ -193,34 +193,21 @@ namespace PlayFab
 			}, resultCallback, errorCallback, customData);
 		}
 
-		// The fields that the constraints ask for (the player id always); a player's custom id and Facebook user among the linked accounts.
+		// All the fields the title's client asks for; a player's custom id and Facebook user among the linked accounts.
 		public static void GetPlayerProfile(GetPlayerProfileRequest request, Action<GetPlayerProfileResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
 		{
 			Serve(request, player =>
 			{
 				StandIn.Account owner = Owner(player, request == null ? null : request.PlayFabId);
-				PlayerProfileViewConstraints show = request == null || request.ProfileConstraints == null ? new PlayerProfileViewConstraints() : request.ProfileConstraints;
 				if (owner == null)
 					return StandIn.Error(PlayFabErrorCode.AccountNotFound, "User not found");
-				PlayerProfileModel profile = new PlayerProfileModel { PlayerId = owner.PlayFabId };
-				if (show.ShowCreated)
-					profile.Created = owner.Created;
-				if (show.ShowDisplayName)
-					profile.DisplayName = owner.DisplayName;
-				if (show.ShowLinkedAccounts)
-				{
-					profile.LinkedAccounts = new List<LinkedPlatformAccountModel>();
-					if (owner.CustomId != null)
-						profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Custom, PlatformUserId = owner.CustomId });
-					if (owner.FacebookToken != null)
-						profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Facebook, PlatformUserId = owner.FacebookToken });
-				}
-				if (show.ShowValuesToDate)
-				{
-					profile.ValuesToDate = new List<ValueToDateModel>();
-					foreach (KeyValuePair<string, uint> value in owner.ValuesToDate)
-						profile.ValuesToDate.Add(new ValueToDateModel { Currency = value.Key, TotalValue = value.Value, TotalValueAsDecimal = (value.Value / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture) });
-				}
+				PlayerProfileModel profile = new PlayerProfileModel { PlayerId = owner.PlayFabId, Created = owner.Created, DisplayName = owner.DisplayName, LinkedAccounts = new List<LinkedPlatformAccountModel>(), ValuesToDate = new List<ValueToDateModel>() };
+				if (owner.CustomId != null)
+					profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Custom, PlatformUserId = owner.CustomId });
+				if (owner.FacebookToken != null)
+					profile.LinkedAccounts.Add(new LinkedPlatformAccountModel { Platform = LoginIdentityProvider.Facebook, PlatformUserId = owner.FacebookToken });
+				foreach (KeyValuePair<string, uint> value in owner.ValuesToDate)
+					profile.ValuesToDate.Add(new ValueToDateModel { Currency = value.Key, TotalValue = value.Value, TotalValueAsDecimal = (value.Value / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture) });
 				return new GetPlayerProfileResult { PlayerProfile = profile };
 			}, resultCallback, errorCallback, customData);
 		}

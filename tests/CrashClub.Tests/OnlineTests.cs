@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ExitGames.Client.Photon;
 using Facebook.Unity;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -173,9 +172,9 @@ public class OnlineTests : MenuScene
 		photon.AddEventHandler((byte)PhotonManager.EvtCode.Server.TOKEN_AMOUNT, (sender, data) => received.Add(data));
 
 		// the server's version comes at once; the game's events wait while the game scene loads
-		PhotonNetwork.RaiseEvent((byte)PhotonManager.EvtCode.Debug.VERSION, new object[] { 3, 14, "ABCDEF" }, true, RaiseEventOptions.Default);
-		PhotonNetwork.RaiseEvent((byte)PhotonManager.EvtCode.Server.LEADERBOARD, 1, true, RaiseEventOptions.Default);
-		PhotonNetwork.RaiseEvent((byte)PhotonManager.EvtCode.Server.TOKEN_AMOUNT, 5, true, RaiseEventOptions.Default);
+		PhotonNetwork.StandInServerEvent((byte)PhotonManager.EvtCode.Debug.VERSION, new object[] { 3, 14, "ABCDEF" });
+		PhotonNetwork.StandInServerEvent((byte)PhotonManager.EvtCode.Server.LEADERBOARD, 1);
+		PhotonNetwork.StandInServerEvent((byte)PhotonManager.EvtCode.Server.TOKEN_AMOUNT, 5);
 		Engine.Frames(2);
 		Assert.Equal("3:14", photon.ServerVersion);
 		Assert.Equal("", photon.ServerLoadError);

@@ -63,8 +63,6 @@ public class UICarBuyButton : MonoBehaviour
 	// UICheckForLevel remembers its sequence) and stays off.
 	private void OnEnable()
 	{
-		if (Bootstrap.Instance == null) return;
-
 		if (Bootstrap.Instance.PlayfabManager.XPLevel < m_unlocksAtLevel)
 		{
 			m_unlockManager.RequestLevelUpSequence(this);
