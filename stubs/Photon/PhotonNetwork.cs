@@ -1,6 +1,6 @@
 // Stand-in for Photon PUN classic (the game's server): one local room on this machine. Connect, lobby and room calls answer on a later
 // frame with PUN's callbacks, sent by name to every live MonoBehaviour as PUN does; RaiseEvent comes back to the local OnEventCall as a
-// remote client would get it (the local server hands every event to the one client there); custom properties are kept. As the game's
+// remote client would get it (the local server hands every event to the one client there); room properties are kept. As the game's
 // server it sends a client that joins a room its SPAWN_PLAYER; a test playing the server raises the others (StandInServerEvent).
 using System;
 using System.Collections.Generic;
