@@ -1117,6 +1117,17 @@ public class PlayfabManager : MonoBehaviour
 		}
 	}
 
+	// The head starts chosen go to the server once the room is joined, one "pregame purchase" each, and are spent.
+	public void SendHeadStarts()
+	{
+		foreach (KeyValuePair<HeadStartRewards, string> headStart in m_headStarts)
+		{
+			// PURCHASE_PREGAME: [the head start (HeadStartRewards as an int), its weapon ID (string)]
+			PhotonNetwork.RaiseEvent((byte)PhotonManager.EvtCode.Player.PURCHASE_PREGAME, new object[] { (int)headStart.Key, headStart.Value }, true, RaiseEventOptions.Default);
+		}
+		m_headStarts.Clear();
+	}
+
 	public int HeadStartsRequested
 	{
 		get { return m_headStarts.Count; }

@@ -12,7 +12,9 @@ namespace UnityEngine
 		Transform m_parent;
 		internal readonly List<Transform> m_children = new List<Transform>();
 		public Vector3 localPosition = Vector3.zero;
-		public Quaternion localRotation = Quaternion.identity;
+		Quaternion m_localRotation = Quaternion.identity;
+		// kept a unit quaternion, as Unity keeps it
+		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = Quaternion.Normalize(value); } }
 		public Vector3 localScale = Vector3.one;
 
 		public Transform transform { get { return this; } }

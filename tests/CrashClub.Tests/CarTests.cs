@@ -66,10 +66,20 @@ public class CarTests : SceneTest
 
 	// J20
 
-	// The local player's car over a road: its wheels find the road and it lands; the physics engine reports its body on the road.
+	// The local player's car over a road: its wheels find the road and it lands; the physics engine reports its body on the road. The
+	// scene's road map has the road's centre line under the car, heading along z.
 	Car OnRoad()
 	{
 		Car car = Play();
+		Transform roads = new GameObject("Roads").transform;
+		Transform road = new GameObject("Road_Main").transform;
+		road.SetParent(roads, false);
+		road.position = car.transform.position + Vector3.back * 100f;
+		new GameObject("Main Street").transform.SetParent(road, false);
+		road.GetChild(0).position = car.transform.position + Vector3.forward * 100f;
+		RoadManager roadMap = new GameObject("RoadManager").AddComponent<RoadManager>();
+		Set(roadMap, "m_roadInfo", roads);
+		Set(Game.Instance, "m_roadManager", roadMap);
 		car.OnCollisionEnter(new Collision { collider = GameScene.Road(car.transform.position) });
 		Engine.Frames(2);
 		Assert.False(car.Jumping);
@@ -84,10 +94,15 @@ public class CarTests : SceneTest
 		Engine.RunFor(1.5f);
 		AssertStopped(car);
 
+		// a few degrees off the road's heading, the car turns to it as it drives, and keeps its full speed
+		car.transform.rotation = Quaternion.AngleAxis(3f, Vector3.up);
 		Tap();
-		Engine.RunFor(2f);
+		Engine.RunFor(3.5f);
+		Vector3 at = car.transform.position;
+		Engine.RunFor(1f);
 		Assert.Equal(1f, car.SpeedFactor);
-		Assert.Equal(0f, car.transform.rotation.eulerAngles.y, 1);
+		Assert.Equal(0f, Mathf.DeltaAngle(0f, car.transform.rotation.eulerAngles.y), 1);
+		Assert.Equal(car.Velocity, (car.transform.position - at).magnitude, 0);
 
 		Swipe(0.5f, 0f, 30);
 		Assert.InRange(car.transform.rotation.eulerAngles.y, 15f, 90f);
@@ -471,7 +486,13 @@ public class CarTests : SceneTest
 	[Fact]
 	public void TheServerWearsTheCarDownAndWrecksItAndTheGameIsCountedAsLeftCleanly()
 	{
+		// the ad SDK answers each interstitial asked for (no fill, here)
+		int interstitialsAsked = 0;
+		System.Action<IronSourceError> answered = error => interstitialsAsked++;
+		IronSourceEvents.onInterstitialAdLoadFailedEvent += answered;
 		Car car = Play();
+		IronSourceEvents.onInterstitialAdLoadFailedEvent -= answered;
+		Assert.Equal(1, interstitialsAsked);
 		Car other = RemotePlayer(2);
 		// a sync packet carries no health: the car looks wrecked until the server says how much it has
 		Move(other, At(new Vector3(0f, 0f, 8f)));
@@ -484,10 +505,10 @@ public class CarTests : SceneTest
 		Engine.RunFor(4.1f);
 		Assert.True(car.IsDead);
 		Assert.NotNull(other.m_carDefinition);
-		Assert.Same(other.m_carDefinition, Bootstrap.Instance.m_killerDefinition);
 		Engine.RunFor(4.5f);
 
-		// the results follow, with no error and no second menu load when the connection drops
+		// the results follow, with the car that wrecked the player, no error and no second menu load when the connection drops
+		Assert.Same(other.m_carDefinition, Bootstrap.Instance.RewardManager.Killer);
 		Assert.Equal("mainMenu", SceneManager.GetActiveScene().name);
 		Assert.Equal(menuLoads + 1, SceneManager.Loaded.FindAll(loaded => loaded == "mainMenu").Count);
 		Assert.True(Bootstrap.Instance.m_goToRewardsList);

@@ -738,17 +738,21 @@ public class GarageTests : SceneTest
 	}
 
 	// J9: a paint and wheels chosen go on the current car and on the car on show: repainted, the wheels fitted with a puff of
-	// particles; the paint's highlight moves to it. The account keeps them for the next start.
+	// particles; the paint's highlight moves to it. An aerial put on and taken off again is off. The account keeps them for the next
+	// start.
 	[Fact]
 	public void APaintAndWheelsChosenDressTheCar()
 	{
 		EquipItemProperties gold = null;
+		EquipItemProperties aerial = Accessory("Aerial1", InventoryManager.ItemGroup.Aerials);
+		EquipItemProperties noAerial = Accessory("NoAerial", InventoryManager.ItemGroup.Aerials);
 		Action<InventoryManager> content = inventory =>
 		{
-			// the last of the wheels the car's art has, owned
+			// the last of the wheels the car's art has, owned; an aerial owned
 			List<EquipItemProperties> wheels = inventory.GetItemList(InventoryManager.ItemGroup.Wheels);
 			gold = wheels[wheels.Count - 1];
-			Add(inventory, "m_alwaysGiveList", gold);
+			Add(inventory, "m_alwaysGiveList", gold, aerial);
+			Add(inventory, "m_aerialItems", aerial);
 		};
 		Boot(new[] { "C" }, content: content);
 		PaintGradients();
@@ -764,6 +768,12 @@ public class GarageTests : SceneTest
 		UIShowSelectedColour highlight = Build<UIShowSelectedColour>("Highlight", show => Set(show, "m_parents", new[] { palette }));
 		Set(paint, "m_showSelectedColour", highlight);
 		UIInventoryItemButton wheels = Build<UIInventoryItemButton>(gold.name, button => button.m_item = gold);
+		UIInventoryItemButton aerialOn = Build<UIInventoryItemButton>(aerial.name, button => button.m_item = aerial);
+		UIInventoryItemButton aerialOff = Build<UIInventoryItemButton>(noAerial.name, button =>
+		{
+			button.m_item = noAerial;
+			Set(button, "m_unequipItem", noAerial);
+		});
 		Engine.Frames(5);
 
 		paint.Select();
@@ -778,11 +788,17 @@ public class GarageTests : SceneTest
 		Assert.Equal(Inventory.CurrentCar.m_wheels, Car.LocalPlayerCar.m_carDefinition.m_wheels);
 		Assert.NotNull(Car.LocalPlayerCar.GetWheel(CarWheel.Index.First).Node.Find("m_wheelEquipParticle(Clone)"));
 
+		aerialOn.EquipItem();
+		Assert.True(Inventory.IsEquipped(aerial));
+		aerialOff.EquipItem();
+		Engine.Frames(2);
+
 		int fitted = Inventory.CurrentCar.m_wheels;
 		Relaunch();
 		Launch(content);
 		Assert.Equal(7, Inventory.CurrentCar.m_color);
 		Assert.Equal(fitted, Inventory.CurrentCar.m_wheels);
+		Assert.Equal(-1, Inventory.CurrentCar.m_aerial);
 	}
 
 	// J9: an accessory the player does not own stays off the car.

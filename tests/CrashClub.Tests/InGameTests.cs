@@ -211,14 +211,23 @@ public class InGameTests : SceneTest
 		Assert.True(game.AIManager.IsSpawnForTarget);
 		Assert.False(game.AIManager.IsSpawnForTarget);
 
-		// the server makes this client's AI, driven here, and another client's, moved by the server
-		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { PhotonNetwork.player.ID, 5001, requested[0].Serialize(), 0 });
-		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { 7, 7001, requested[1].Serialize(), 0 });
+		// the server makes this client's AI, driven here, and another client's, moved by the server, each at the spawn point it adds
+		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { PhotonNetwork.player.ID, 5001, SpawnAt(requested[0], new Vector3(10, 0, -20)), 0 });
+		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { 7, 7001, SpawnAt(requested[1], new Vector3(-30, 0, 40)), 0 });
 		Car mine = Car.GetByViewID(5001);
 		Car theirs = Car.GetByViewID(7001);
 		Assert.True(mine.IsAI && mine.IsLocal);
 		Assert.Contains(mine, Car.LocalCars);
 		Assert.True(theirs.IsAI && !theirs.IsLocal);
+		// the AI driven here has set off from its spawn point
+		Assert.InRange(Vector3.Distance(new Vector3(10, 0, -20), mine.transform.position), 0f, 1f);
+		Assert.Equal(new Vector3(-30, 0, 40), theirs.transform.position);
+	}
+
+	// The AI's car as the server sends it back: what was asked for, with the spawn point the server picked.
+	static string SpawnAt(CarInstanceDefinition requested, Vector3 at)
+	{
+		return requested.Serialize().TrimEnd('}') + ",\"AI_X\":" + at.x + ",\"AI_Y\":" + at.y + ",\"AI_Z\":" + at.z + "}";
 	}
 
 	static void Road(Transform roads, string node, Vector3 from, Vector3 to, params string[] ends)
@@ -647,20 +656,21 @@ public class InGameTests : SceneTest
 		Game game = GameScene.Build();
 		game.m_ROIOffset = new Vector3(-100, 0, -100);
 		game.m_ROICount = new Vector2(4, 4);
-		// the car where the ground of two squares, (1, 2) and (2, 2), meets
-		GameScene.Road(new Vector3(0, 0, 25)).size = new Vector3(100, 1, 50);
-		Car.LocalPlayerCar.transform.position = new Vector3(0, 0, 25);
+		// the ground of four squares, (1, 1) to (2, 2), meeting at the corner of square (2, 2); the car high over that square, where its
+		// camera sees no ground: the analyser stands it on each point of the square's grid, which see the ground around them
+		GameScene.Road(Vector3.zero).size = new Vector3(100, 1, 100);
+		Car.LocalPlayerCar.transform.position = new Vector3(25, 1000, 25);
 		ROIDataSet data = ScriptableObject.CreateInstance<ROIDataSet>();
 
 		Load<ROIAnalyser>("ROIAnalyser", "m_dataSet", data, "m_gridDivision", 2, "m_cameraChecks", 20);
 		Assert.All(data.m_data, m => Assert.Equal(new Vector2(2, 2), m.source));
-		Assert.Equal(new[] { new Vector2(1, 2), new Vector2(2, 2) }, data.m_data.Select(m => m.match).OrderBy(m => m.x));
+		Assert.Equal(new[] { new Vector2(1, 1), new Vector2(1, 2), new Vector2(2, 1), new Vector2(2, 2) }, data.m_data.Select(m => m.match).OrderBy(m => m.x).ThenBy(m => m.y));
 
 		// the editor draws the gizmos of the selected square
 		ROIVisualiser visualiser = Load<ROIVisualiser>("ROIVisualiser", "m_dataSet", data, "m_x", 2, "m_z", 2);
 		Gizmos.Cubes.Clear();
 		typeof(ROIVisualiser).GetMethod("OnDrawGizmos", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(visualiser, null);
-		Assert.Equal(new[] { new Vector3(-25, 0, 25), new Vector3(25, 0, 25) }, Gizmos.Cubes.ConvertAll(c => c.center).OrderBy(c => c.x));
+		Assert.Equal(new[] { new Vector3(-25, 0, -25), new Vector3(-25, 0, 25), new Vector3(25, 0, -25), new Vector3(25, 0, 25) }, Gizmos.Cubes.ConvertAll(c => c.center).OrderBy(c => c.x).ThenBy(c => c.z));
 	}
 
 	// J36

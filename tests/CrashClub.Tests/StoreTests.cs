@@ -228,25 +228,42 @@ public class StoreTests : MenuScene
 		Assert.Equal(10, account.Gems);
 	}
 
-	// J13
+	// J13: head starts bought with coins reach the server as its pregame purchases when the room is joined, and are spent.
 	[Fact]
 	public void AHeadStartIsBoughtWithCoins()
 	{
 		PlayFabClientAPI.StandInTitleData["HeadStartShield"] = "100";
+		PlayFabClientAPI.StandInTitleData["HeadStartWeapon"] = "50";
 		Bootstrap bootstrap = Boot(coins: 300);
 		MainMenu scene = Menu();
 		UIHeadStartButton shield = HeadStart(scene, PlayfabManager.HeadStartRewards.Shield);
+		UIHeadStartButton weapon = HeadStart(scene, PlayfabManager.HeadStartRewards.Weapon);
 		scene.Open();
 		Assert.Equal("100", Get<Text>(shield, "m_priceText").text);
 		Assert.False(Get<Button3D>(shield, "m_button").isDisabled);
 
 		shield.Select();
+		weapon.Select();
 		Engine.Frames(2);
 
-		Assert.Equal(200, bootstrap.PlayfabManager.GetCurrency("CN"));
+		Assert.Equal(150, bootstrap.PlayfabManager.GetCurrency("CN"));
 		Assert.True(bootstrap.PlayfabManager.HeadStartHaveShield);
 		Assert.True(Get<GameObject>(shield, "m_tick").activeSelf);
 		Assert.True(Get<Button3D>(shield, "m_button").isDisabled);
+
+		List<string> pregame = new List<string>();
+		PhotonNetwork.OnEventCall += (code, content, sender) =>
+		{
+			if (code == PhotonManager.EvtCode.Player.PURCHASE_PREGAME)
+			{
+				object[] purchase = (object[])content;
+				pregame.Add(purchase[0] + " " + purchase[1]);
+			}
+		};
+		bootstrap.PhotonManager.JoinRandomRoom();
+		Engine.Frames(8);
+		Assert.Equal(new[] { "0 0", "1 " + Get<uint>(weapon, "m_weaponID") }, pregame);
+		Assert.Equal(0, bootstrap.PlayfabManager.HeadStartsRequested);
 	}
 
 	[Fact]

@@ -238,6 +238,7 @@ public class Game : MonoBehaviour
 			bool local = (int)args[0] == PhotonNetwork.player.ID;
 			car.RegisterAsNetworkCar((int)args[0], (int)args[1], !local, false);
 			CarInstanceDefinition definition = new CarInstanceDefinition((string)args[2]);
+			car.transform.position = definition.m_AI_SpawnPos;
 			if (local)
 			{
 				car.SetAI(definition);
@@ -259,6 +260,7 @@ public class Game : MonoBehaviour
 		{
 			car.RegisterAsNetworkCar(PhotonNetwork.player.ID, (int)Args(data)[0], false, true);
 			Bootstrap.Instance.AdManager.PlayGameForInterstitial();
+			Bootstrap.Instance.AdManager.LoadIntersitial();
 		}
 		car.FinishedSpawn(Args(data));
 	}
@@ -496,8 +498,7 @@ public class Game : MonoBehaviour
 
 	public void GoToDeathCam()
 	{
-		CarInstanceDefinition killer = Bootstrap.Instance.m_killerDefinition;
-		m_camera.SetKillerCar(killer == null ? null : Car.m_allCarsList.Find(c => c != null && c.m_carDefinition == killer));
+		m_camera.SetKillerCar(Car.LocalPlayerCar.GetKillerCar());
 	}
 
 	public void GoToMenuAfterDeath()

@@ -527,6 +527,7 @@ public class PhotonManager : Photon.PunBehaviour
 
         Debug.Log("Joined a room!");
         m_tryingRoom = RoomType.JUVENILE;
+        Bootstrap.Instance.PlayfabManager.SendHeadStarts();
         GlobalEvents.Invoke(GlobalEvents.Events.PHOTON_JOINED_ROOM);
     }
 

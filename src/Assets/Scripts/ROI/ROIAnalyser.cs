@@ -33,6 +33,7 @@ public class ROIAnalyser : MonoBehaviour
 				// Raycast down
 				if (!Physics.Raycast(pointCast + new Vector3(0f, 20f, 0f), Vector3.down, float.MaxValue, 1 << 11 ) )
 				{
+					Car.LocalPlayerCar.transform.position = pointCast;
 					// turn to face 360 degrees
 					for (int angle = 0; angle < 360; angle += m_cameraSwing)
 					{

@@ -826,6 +826,7 @@ public class InventoryManager : MonoBehaviour
 		{
 			Car.LocalPlayerCar.UpdateFromGarageInfo(CurrentCar);
 		}
+		CurrentCar.UploadCustomToPlayfab();
 	}
 
 	public bool HasItem(EquipItemProperties item)
