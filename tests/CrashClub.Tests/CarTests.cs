@@ -72,11 +72,7 @@ public class CarTests : SceneTest
 	{
 		Car car = Play();
 		Transform roads = new GameObject("Roads").transform;
-		Transform road = new GameObject("Road_Main").transform;
-		road.SetParent(roads, false);
-		road.position = car.transform.position + Vector3.back * 100f;
-		new GameObject("Main Street").transform.SetParent(road, false);
-		road.GetChild(0).position = car.transform.position + Vector3.forward * 100f;
+		GameScene.Road(roads, "Road_Main", car.transform.position + Vector3.back * 100f, car.transform.position + Vector3.forward * 100f, "Main Street");
 		RoadManager roadMap = new GameObject("RoadManager").AddComponent<RoadManager>();
 		Set(roadMap, "m_roadInfo", roads);
 		Set(Game.Instance, "m_roadManager", roadMap);

@@ -54,6 +54,20 @@ public static class GameScene
 		return road;
 	}
 
+	// A node of the town's road map (RoadManager's m_roadInfo): placed at the road's start, with a marker at its end for each name given.
+	public static void Road(Transform roads, string node, Vector3 from, Vector3 to, params string[] ends)
+	{
+		Transform road = new GameObject(node).transform;
+		road.SetParent(roads, false);
+		road.position = from;
+		foreach (string end in ends)
+		{
+			Transform marker = new GameObject(end).transform;
+			marker.SetParent(road, false);
+			marker.position = to;
+		}
+	}
+
 	// The start for a returning player, and the room the start game button joins, until the game scene is loaded.
 	static Bootstrap JoinMatch()
 	{

@@ -230,26 +230,13 @@ public class InGameTests : SceneTest
 		return requested.Serialize().TrimEnd('}') + ",\"AI_X\":" + at.x + ",\"AI_Y\":" + at.y + ",\"AI_Z\":" + at.z + "}";
 	}
 
-	static void Road(Transform roads, string node, Vector3 from, Vector3 to, params string[] ends)
-	{
-		Transform road = new GameObject(node).transform;
-		road.SetParent(roads, false);
-		road.position = from;
-		foreach (string end in ends)
-		{
-			Transform marker = new GameObject(end).transform;
-			marker.SetParent(road, false);
-			marker.position = to;
-		}
-	}
-
 	[Fact]
 	public void RoadsAreReadFromTheirNodesAndABadNodeIsLoggedAndSkipped()
 	{
 		Transform roads = new GameObject("Roads").transform;
-		Road(roads, "Road_High", Vector3.zero, new Vector3(0, 0, 100), "High Street");
-		Road(roads, "Road_Broken", new Vector3(50, 0, 0), new Vector3(150, 0, 0), "Market Street", "Mill Lane");
-		Road(roads, "Lamp", new Vector3(0, 0, 50), new Vector3(10, 0, 50), "Bulb");
+		GameScene.Road(roads, "Road_High", Vector3.zero, new Vector3(0, 0, 100), "High Street");
+		GameScene.Road(roads, "Road_Broken", new Vector3(50, 0, 0), new Vector3(150, 0, 0), "Market Street", "Mill Lane");
+		GameScene.Road(roads, "Lamp", new Vector3(0, 0, 50), new Vector3(10, 0, 50), "Bulb");
 		RoadManager manager = Load<RoadManager>("RoadManager", "m_roadInfo", roads);
 
 		Engine.Frame();
