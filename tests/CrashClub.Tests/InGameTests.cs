@@ -224,6 +224,31 @@ public class InGameTests : SceneTest
 		Assert.Equal(new Vector3(-30, 0, 40), theirs.transform.position);
 	}
 
+	[Fact]
+	public void AnAIDrivenHereTurnsAwayFromTheWallItSees()
+	{
+		GameScene.Build();
+		string requested = null;
+		PhotonNetwork.OnEventCall += (code, content, sender) => requested = code == (byte)PhotonManager.EvtCode.Debug.AI_SPAWN ? (string)content : requested;
+		Game.Instance.AIManager.CreateAIPlayers(1, Car.AIBehaviour.Normal);
+		Engine.RunFor(1.1f);
+
+		// one AI with a wall ahead and to its left, another with a wall ahead and to its right, both heading along z
+		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { PhotonNetwork.player.ID, 5001, SpawnAt(new CarInstanceDefinition(requested), Vector3.zero), 0 });
+		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { PhotonNetwork.player.ID, 5002, SpawnAt(new CarInstanceDefinition(requested), new Vector3(100, 0, 0)), 0 });
+		foreach (float x in new[] { -3.25f, 103.25f })
+		{
+			GameObject wall = new GameObject("Wall", typeof(BoxCollider));
+			wall.layer = Layers.Walls;
+			wall.transform.position = new Vector3(x, 1, 6);
+			wall.GetComponent<BoxCollider>().size = new Vector3(7.5f, 4, 1);
+		}
+		Engine.RunFor(0.3f);
+
+		Assert.InRange(Mathf.DeltaAngle(0f, Car.GetByViewID(5001).transform.rotation.eulerAngles.y), 20f, 90f);
+		Assert.InRange(Mathf.DeltaAngle(0f, Car.GetByViewID(5002).transform.rotation.eulerAngles.y), -90f, -20f);
+	}
+
 	// The AI's car as the server sends it back: what was asked for, with the spawn point the server picked.
 	static string SpawnAt(CarInstanceDefinition requested, Vector3 at)
 	{

@@ -609,15 +609,15 @@ public partial class Car : MonoBehaviour
                 // Wall is on right. Turn left!
                 if (distanceFromWallRight < m_propAI.m_emergencyDistance)
                 {
-                    m_currentTurnRate = m_propAI.m_emergencyTurn;
+                    m_currentTurnRate = -m_propAI.m_emergencyTurn;
                 }
                 else if (distanceFromWallRight < m_propAI.m_fastDistance)
                 {
-                    m_currentTurnRate = m_propAI.m_fastTurn;
+                    m_currentTurnRate = -m_propAI.m_fastTurn;
                 }
                 else
                 {
-                    m_currentTurnRate = m_propAI.m_slowTurn;
+                    m_currentTurnRate = -m_propAI.m_slowTurn;
                 }
 
                 m_steerTime = 1.0f;
@@ -627,15 +627,15 @@ public partial class Car : MonoBehaviour
                 // Wall is on left. Turn right!
                 if (distanceFromWallLeft < m_propAI.m_emergencyDistance)
                 {
-                    m_currentTurnRate = -m_propAI.m_emergencyTurn;
+                    m_currentTurnRate = m_propAI.m_emergencyTurn;
                 }
                 else if (distanceFromWallLeft < m_propAI.m_fastDistance)
                 {
-                    m_currentTurnRate = -m_propAI.m_fastTurn;
+                    m_currentTurnRate = m_propAI.m_fastTurn;
                 }
                 else
                 {
-                    m_currentTurnRate = -m_propAI.m_slowTurn;
+                    m_currentTurnRate = m_propAI.m_slowTurn;
                 }
 
                 m_steerTime = 1.0f;
