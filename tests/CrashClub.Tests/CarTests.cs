@@ -73,7 +73,7 @@ public class CarTests : SceneTest
 		Car car = Play();
 		Transform roads = new GameObject("Roads").transform;
 		GameScene.Road(roads, "Road_Main", car.transform.position + Vector3.back * 100f, car.transform.position + Vector3.forward * 100f, "Main Street");
-		RoadManager roadMap = new GameObject("RoadManager").AddComponent<RoadManager>();
+		RoadManager roadMap = Make<RoadManager>();
 		Set(roadMap, "m_roadInfo", roads);
 		Set(Game.Instance, "m_roadManager", roadMap);
 		car.OnCollisionEnter(new Collision { collider = GameScene.Road(car.transform.position) });

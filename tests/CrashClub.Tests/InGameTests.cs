@@ -229,7 +229,13 @@ public class InGameTests : SceneTest
 	{
 		GameScene.Build();
 		string requested = null;
-		PhotonNetwork.OnEventCall += (code, content, sender) => requested = code == (byte)PhotonManager.EvtCode.Debug.AI_SPAWN ? (string)content : requested;
+		PhotonNetwork.OnEventCall += (code, content, sender) =>
+		{
+			if (code == (byte)PhotonManager.EvtCode.Debug.AI_SPAWN)
+			{
+				requested = (string)content;
+			}
+		};
 		Game.Instance.AIManager.CreateAIPlayers(1, Car.AIBehaviour.Normal);
 		Engine.RunFor(1.1f);
 
