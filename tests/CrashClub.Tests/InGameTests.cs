@@ -255,6 +255,21 @@ public class InGameTests : SceneTest
 		Assert.InRange(Mathf.DeltaAngle(0f, Car.GetByViewID(5002).transform.rotation.eulerAngles.y), -90f, -20f);
 	}
 
+	[Fact]
+	public void EachSpawnerOfTheTownIsRegistered()
+	{
+		// two spawners of the town, one of them 500 m along z
+		PlayerSpawner near = Make<PlayerSpawner>("Spawner");
+		near.transform.position = new Vector3(12.5f, 0, 0);
+		Make<PlayerSpawner>("Spawner").transform.position = new Vector3(12, 0, 500);
+		Engine.Frame();
+		Assert.False(Logged(LogType.Exception, ""));
+
+		Object.Destroy(near.gameObject);
+		Engine.Frame();
+		Assert.Equal(new Vector3(12, 0, 500), PlayerSpawner.GetRandomSpawner().position);
+	}
+
 	// The AI's car as the server sends it back: what was asked for, with the spawn point the server picked.
 	static string SpawnAt(CarInstanceDefinition requested, Vector3 at)
 	{

@@ -9,7 +9,7 @@ public class PlayerSpawner : MonoBehaviour
 
     public int GetUniqueID()
     {
-        return ((int)(transform.position.x * 10)) * 1000 + (int)(transform.position.z * 10);
+        return ((int)(transform.position.x * 10)) * 100000 + (int)(transform.position.z * 10);
     }
 
     void Start()
