@@ -18,9 +18,8 @@ public class CannonDestination : MonoBehaviour
     {
         RaycastHit hit;
         Ray ray = new Ray(transform.position + new Vector3(0.0f, 10.0f, 0.0f), Vector3.down);
-        Physics.Raycast(ray, out hit, float.MaxValue, (1 << 8) | (1 << 9));
-
-        transform.position = hit.point;
+        if (Physics.Raycast(ray, out hit, float.MaxValue, (1 << 8) | (1 << 9)))
+            transform.position = hit.point;
 
         if (m_shop != null)
             m_shop.RegisterDestination(this);

@@ -240,7 +240,7 @@ public class ShopLaunchSequencer : MonoBehaviour
 		{
             if (position.y > m_launchPlatform.transform.position.y)
             {
-                float yDelta = Mathf.Min(m_maxSpringHeight, position.y - m_launchPlatform.transform.position.y);
+                float yDelta = Mathf.Min(m_maxSpringHeight, position.y - m_originalPos.y);
                 m_launchPlatform.transform.position = new Vector3(m_originalPos.x, m_originalPos.y + yDelta, m_originalPos.z);
                 m_launchSpring.transform.localScale = new Vector3(1f, yDelta * 23.65f, 1f);
                 m_networkWaitReturn = 1f;

@@ -369,7 +369,7 @@ public class WeaponInstance : MonoBehaviour
 	{
 		get
 		{
-			return (m_ammo == m_definition.m_startingAmmo);
+			return (m_ammo == m_car.GetPerkIntValue(m_definition.m_startingAmmo, PerkDefinition.PerkItem.ApplyTo.Weapon, "m_startingAmmo", Definition.name));
 		}
 	}
 	

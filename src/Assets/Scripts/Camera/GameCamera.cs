@@ -180,11 +180,12 @@ public class GameCamera : MonoBehaviour
 		
 		m_currentForceRumbleTime = 0.0f;
 		m_currentForcePushTime = 0.0f;
+		m_extraForceTime = 0.0f;
 	}
 
 	public void AddForceEffectTime(float time)
 	{
-		m_extraForceTime = time;
+		m_extraForceTime += time;
 	}
 
 	public void SetOverrideY(float val)
@@ -269,7 +270,7 @@ public class GameCamera : MonoBehaviour
 		
 		m_desiredRotation = m_currentRotation = Quaternion.AngleAxis(m_target.transform.rotation.eulerAngles.y, Vector3.up);
 		transform.position = m_target.transform.position + m_currentRotation * (delta - CameraProperties.m_offset);
-		transform.LookAt(m_target.transform.position + m_currentRotation * CameraProperties.m_offset, Vector3.up);
+		transform.LookAt(m_target.transform.position - m_currentRotation * CameraProperties.m_offset, Vector3.up);
 	}
 
 	private void UpdateFOV()

@@ -63,6 +63,7 @@ public class HealerInstance : MonoBehaviour
 		if ( target == null )
 		{
 			Debug.LogError( "Target is null, wtf..." );
+			return;
 		}
 		
 		target.FlashWhite( m_car.PropVisual.m_whiteFlashTime );

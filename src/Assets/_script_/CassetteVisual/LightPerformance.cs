@@ -16,7 +16,7 @@ public class LightPerformance : MonoBehaviour
 	void Start ()
 	{
 		m_shadowsEnabled = m_light.shadows != LightShadows.None;
-		m_retryEnabled = true;
+		m_retryEnabled = m_shadowsEnabled;
 	}
 	
 	// Update is called once per frame
