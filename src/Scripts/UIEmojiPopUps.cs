@@ -41,6 +41,10 @@ public class UIEmojiPopUps : MonoBehaviour
     private void OnEnable()
     {
         m_template.gameObject.SetActive(false);
+        foreach (UIEmojiBubble bubble in m_emojiTracker)
+        {
+            Destroy(bubble.gameObject);
+        }
         m_emojiTracker.Clear();
     }
 
@@ -60,10 +64,10 @@ public class UIEmojiPopUps : MonoBehaviour
         if(bubble == null)
         {
             bubble = Instantiate(m_template, transform, true);
-            bubble.SetSprite(emoji);
             bubble.m_transformPos = t;
             m_emojiTracker.Add(bubble);
         }
+        bubble.SetSprite(emoji);
         bubble.Show();
     }
 

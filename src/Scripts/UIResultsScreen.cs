@@ -110,8 +110,8 @@ public class UIResultsScreen : MonoBehaviour
 
     IEnumerator Part1()
     {
-        RewardInstance rewardPoints = null;
-        RewardInstance rewardRank = null;
+        RewardInstance rewardPoints = Bootstrap.Instance.RewardManager.m_rewardsToGive[0];
+        RewardInstance rewardRank = Bootstrap.Instance.RewardManager.m_rewardsToGive[1];
         //Set Points and Rank Text
         m_finalPointsText.text = rewardPoints.m_whatYouDid.ToString();
         string rankText = ScriptLocalization.Get("Positions/Results Position");

@@ -1124,6 +1124,30 @@ public class GarageTests : SceneTest
 		Assert.Equal("mainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 
+	// J36: another car that reaches the map first leaves the club choice and the tutorial AIs for the player's own car.
+	[Fact]
+	public void AnotherCarOnTheMapLeavesTheClubChoiceForThePlayersCar()
+	{
+		Boot(new string[0], tutorialDone: false);
+		Game game = GameScene.Build(m_game);
+		game.m_AISpawnersTutorial = new[] { new GameObject("Spawner 0"), new GameObject("Spawner 1") };
+		UIMenuGenericMessagePopUp choice = Popup("ChooseClub", m_messages);
+		ChooseTeamMapObject map = Build<ChooseTeamMapObject>("ChooseTeam", m =>
+		{
+			Set(m, "m_messageManager", m_messages);
+			Set(m, "m_chooseTeam", choice);
+		});
+		Car other = game.AIManager.CreateTutorialAI(0, game.m_AISpawnersTutorial[0].transform);
+		Engine.Frames(2);
+
+		map.SendMessage("OnTriggerEnter", other.gameObject.AddComponent<BoxCollider>());
+		map.SendMessage("OnTriggerEnter", Car.LocalPlayerCar.gameObject.AddComponent<BoxCollider>());
+		Engine.Frames(2);
+
+		Assert.Equal("ChooseClub(Clone)", Shown().name);
+		Assert.Equal(3, Array.FindAll(UnityEngine.Object.FindObjectsOfType<Car>(), c => c.IsAI).Length);
+	}
+
 	// J40: an admin's debug tools reach the server: the taps ask it to check the smashables (event 106), the car is uploaded as
 	// edited; a player who is no admin is refused both.
 	[Fact]

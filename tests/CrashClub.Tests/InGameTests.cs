@@ -487,6 +487,41 @@ public class InGameTests : SceneTest
 		Assert.Equal(Vector3.one, coins.transform.localScale);
 	}
 
+	[Fact]
+	public void ACurrencyChangeDuringATickUpEndsAtTheTextsOwnSize()
+	{
+		Bootstrap bootstrap = Boot();
+		Text amount = Make<Text>("Amount");
+		UICurrencyText coins = Load<UICurrencyText>("Coins", "m_currencyID", "CN", "m_text", amount);
+		Engine.Frame();
+
+		bootstrap.PlayfabManager.AddCurrency("CN", 300);
+		Engine.RunFor(0.15f);
+		bootstrap.PlayfabManager.AddCurrency("CN", 200);
+		Engine.RunFor(1f);
+
+		Assert.Equal("500", amount.text);
+		Assert.Equal(Vector3.one, coins.transform.localScale);
+	}
+
+	[Fact]
+	public void ThePlayersFlairsShowOnceTheServerGivesOne()
+	{
+		Bootstrap bootstrap = Boot();
+		GameObject holder = Hidden("Flairs");
+		Image flair = Make<Image>("Flair", holder.transform);
+		Add<UIFlairHolder>(holder, "m_autoFillLocal", true, "m_flairs", new[] { flair });
+		holder.SetActive(true);
+		Engine.Frame();
+		Assert.False(flair.gameObject.activeInHierarchy);
+
+		PlayFab.PlayFabClientAPI.StandInUpdateReadOnlyData(bootstrap.PlayfabManager.PlayFabID, new Dictionary<string, string> { { "Flair", "1" } });
+		bootstrap.PlayfabManager.RequestUserData();
+		Engine.Frames(4);
+
+		Assert.True(flair.gameObject.activeInHierarchy);
+	}
+
 	// J33
 
 	// The game scene, with the camera's weapon range bounds on their own holder, which the camera keeps on the car.

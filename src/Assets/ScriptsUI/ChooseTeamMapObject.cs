@@ -13,10 +13,10 @@ public class ChooseTeamMapObject : MonoBehaviour
     {
         if (!m_triggered && other.gameObject.GetComponent<Car>() != null)
         {
-            m_triggered = true;
             Car c = other.gameObject.GetComponent<Car>();
             if(c == Car.LocalPlayerCar)
             {
+                m_triggered = true;
                 m_messageManager.CreatePrefilledMessage(m_chooseTeam);
                 for(int i = 0; i < 2; i++)
                 {

@@ -76,10 +76,13 @@ public class UICurrencyText : MonoBehaviour
             m_currentValue = Bootstrap.Instance.PlayfabManager.GetCurrency(m_currencyID);
             if(!m_disableTickUp && !m_globalDisableTickUp)
             {
-                    m_origScale = transform.localScale;
                     if (m_tickRoutine != null)
                     {
                         StopCoroutine(m_tickRoutine);
+                    }
+                    else
+                    {
+                        m_origScale = transform.localScale;
                     }
                     m_tickRoutine = StartCoroutine(TickUpCurrency(old, m_currentValue));
             }
@@ -137,6 +140,7 @@ public class UICurrencyText : MonoBehaviour
         {
             textScal.enabled = true;
         }
+        m_tickRoutine = null;
     }
 
 }

@@ -20,7 +20,7 @@ public class UIFlairHolder : MonoBehaviour
             m_flairs[i].color = c;
         }
 
-        gameObject.SetActive(val != 0);
+        gameObject.SetActive(val != 0 || m_autoFillLocal);
     }
 
     public void Update()

@@ -165,7 +165,7 @@ public class UIResultsScreen2 : MonoBehaviour
 			yield return (null);
 		}
 
-		m_coinReward = finalScore;
+		m_coinReward = Bootstrap.Instance.RewardManager.CoinReward;
 		m_finalPointsText.text = string.Format("{0:n0}", finalScore);
 		m_coinsText.text = "+" + Bootstrap.Instance.RewardManager.CoinReward;
 		m_XPText.text = "+" + (Bootstrap.Instance.RewardManager.XPReward-Bootstrap.Instance.RewardManager.XPPerKill*Bootstrap.Instance.RewardManager.Killed.Count).ToString();

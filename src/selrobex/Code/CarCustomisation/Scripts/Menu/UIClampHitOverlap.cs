@@ -38,7 +38,7 @@ public class UIClampHitOverlap : MonoBehaviour {
 
         h.m_offset += h.m_UIPushVel;
 
-        h.m_UIPushVel *= m_dampen * Time.deltaTime * 60.0f;
+        h.m_UIPushVel *= Mathf.Pow(m_dampen, Time.deltaTime * 60.0f);
 
         h.m_finalPosition = h.MyDesiredClampedPosition();
     }
