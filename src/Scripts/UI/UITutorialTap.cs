@@ -25,6 +25,7 @@ public class UITutorialTap : MonoBehaviour
 	}
 
 	private bool hasShown;
+	private Coroutine m_handRoutine;
 
 	public void ShowTutorial()
 	{
@@ -40,7 +41,7 @@ public class UITutorialTap : MonoBehaviour
 	IEnumerator FadeUp()
 	{
 		float timer = 0;
-		StartCoroutine(AnimateHand());
+		m_handRoutine = StartCoroutine(AnimateHand());
 
 		while (timer < m_fadeUpTime)
 		{
@@ -68,7 +69,7 @@ public class UITutorialTap : MonoBehaviour
 
 		m_canvasGroup.alpha = 0;
 
-		StopCoroutine(AnimateHand());
+		StopCoroutine(m_handRoutine);
 	}
 
 	IEnumerator AnimateHand()
@@ -90,6 +91,6 @@ public class UITutorialTap : MonoBehaviour
 			yield return null;
 		}
 		
-		StartCoroutine(AnimateHand());
+		m_handRoutine = StartCoroutine(AnimateHand());
 	}
 }

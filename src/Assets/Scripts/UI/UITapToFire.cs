@@ -59,7 +59,7 @@ public class UITapToFire : MonoBehaviour
 
         float cycleTimer = 0;
         while (cycleTimer < m_cycleTime) {
-            m_text.color = new Color(m_text.color.r,m_text.color.g,m_text.color.b, m_cycleAlpha.Evaluate(cycleTimer/m_cycleTime) * m_backingMaxAlpha);
+            m_text.color = new Color(m_text.color.r,m_text.color.g,m_text.color.b, m_cycleAlpha.Evaluate(cycleTimer/m_cycleTime) * m_textMaxAlpha);
             m_backingImage.color = new Color(m_backingImage.color.r,m_backingImage.color.g,m_backingImage.color.b, m_cycleAlpha.Evaluate(cycleTimer/m_cycleTime) * m_backingMaxAlpha);
     
             cycleTimer += Time.deltaTime;

@@ -29,7 +29,7 @@ public class UIHitNumber : MonoBehaviour
 	{
 		float x = Mathf.Clamp(MyPosition().x,50f,m_canvas.rect.width-50f);
 		float y = Mathf.Clamp(MyPosition().y,50f,m_canvas.rect.height-50f);
-		return m_lastPos;
+		return new Vector2(x, y);
 	}
 
 	void LateUpdate()

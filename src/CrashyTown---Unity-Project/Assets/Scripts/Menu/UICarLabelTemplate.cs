@@ -74,7 +74,7 @@ public class UICarLabelTemplate : MonoBehaviour {
             m_positionText.text = "-";
         }
         m_label.SetActive(true);
-        transform.localPosition = new Vector2(Game.Instance.Camera.Camera.ScreenToViewportPoint(myCar.transform.position).x * m_canvas.rect.width, Game.Instance.Camera.Camera.ScreenToViewportPoint(myCar.transform.position).y * m_canvas.rect.height);
+        transform.localPosition = new Vector2(Game.Instance.Camera.Camera.WorldToViewportPoint(myCar.transform.position).x * m_canvas.rect.width, Game.Instance.Camera.Camera.WorldToViewportPoint(myCar.transform.position).y * m_canvas.rect.height);
 
         m_teamBadge.sprite = m_teams[0].m_teamBadge;
         m_teamBadge.color = myCar.GetBottomBRDFColor();

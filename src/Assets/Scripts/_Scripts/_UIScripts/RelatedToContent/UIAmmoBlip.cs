@@ -47,6 +47,7 @@ public class UIAmmoBlip : MonoBehaviour {
 
     public void ResetAmmo()
     {
+        StopAllCoroutines();
         foreach (var i in m_images)
         {
             i.color = m_originalColour;

@@ -26,7 +26,7 @@ public class UICrownNavigation : MonoBehaviour {
 
             float desiredAngle = MathExtensions.AngleSigned((Game.Instance.LeaderPosition - Car.LocalPlayerCar.transform.position).normalized, Camera.main.transform.forward, Vector3.up);
 
-            m_desiredAngle = Mathf.Lerp(m_desiredAngle, desiredAngle, m_smoothing);
+            m_desiredAngle = Mathf.Lerp(m_desiredAngle, m_desiredAngle + Mathf.DeltaAngle(m_desiredAngle, desiredAngle), m_smoothing);
 
             Vector2 dir = new Vector2(Mathf.Sin(m_desiredAngle * Mathf.Deg2Rad) * -1, Mathf.Cos(m_desiredAngle * Mathf.Deg2Rad));
 
