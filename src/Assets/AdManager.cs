@@ -63,10 +63,6 @@ public class AdManager : MonoBehaviour
 	//Your activity will now regain its focus.
 	void RewardedVideoAdClosedEvent()
 	{
-		if(m_rewardedCallback != null)
-		{
-			m_rewardedCallback(true);
-		}
 	}
 
 	//Invoked when there is a change in the ad availability status.
@@ -90,7 +86,10 @@ public class AdManager : MonoBehaviour
 	//Invoked when the user completely watched the video.	
 	void RewardedVideoAdRewardedEvent(IronSourcePlacement placement)
 	{
-
+		if(m_rewardedCallback != null)
+		{
+			m_rewardedCallback(true);
+		}
 	}
 
 	//Invoked when the RewardedVideo ad view failed to show.
@@ -290,6 +289,7 @@ public class AdManager : MonoBehaviour
 				Bootstrap.Instance.PlayfabManager.XPLevel < m_minLevelInterstitials - 1 ||
 				Bootstrap.Instance.PlayfabManager.HasVTD ||
 				m_gamesSinceIntersitial < GamesBetweenInterstitial ||
+				(m_lastInterstitialTime > 0.0f && Time.realtimeSinceStartup - m_lastInterstitialTime < m_timeBetweenInterstitials) ||
 				m_adPlayedSinceLastGame)
 			{
 				return false;

@@ -252,8 +252,8 @@ public class Bootstrap : MonoBehaviour
 		}
 		else
 		{
+			m_mainMenuLoadAsync.allowSceneActivation = true;
 			m_mainMenuLoadAsync = null;
-			SceneManager.LoadSceneAsync("mainMenu");
 		}
 	}
 

@@ -28,6 +28,20 @@ public class BootTests : SceneTest
 	}
 
 	[Fact]
+	public void ANewPlayerLeavingTheTutorialGoesOnWithTheMainMenuLoadStartedAtTheStart()
+	{
+		Bootstrap bootstrap = Boot();
+		AsyncOperation mainMenu = Get<AsyncOperation>(bootstrap, "m_mainMenuLoadAsync");
+
+		bootstrap.FinishTutorial();
+		Engine.Frame();
+
+		// a load held back keeps every later load waiting behind it
+		Assert.True(mainMenu.isDone);
+		Assert.Equal("mainMenu", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
 	public void APlayerWhoHasDoneTheTutorialGoesToTheMainMenu()
 	{
 		GameScene.ReturningPlayer("returning-player");

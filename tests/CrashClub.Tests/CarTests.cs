@@ -608,6 +608,20 @@ public class CarTests : SceneTest
 	}
 
 	[Fact]
+	public void CombosSharingAMessageAreListedOnceAsMadeWhenOneIs()
+	{
+		Play();
+		Combo("kill", 5f, 2, "DoubleKill");
+		Combo("closeCall", 5f, 2, "DoubleKill");
+		ComboManager combos = Bootstrap.Instance.ComboManager;
+
+		combos.AddCombo("kill", 1);
+		combos.AddCombo("kill", 2);
+
+		Assert.Equal(new Dictionary<string, bool> { { "DoubleKill", true } }, combos.GetComboProgess());
+	}
+
+	[Fact]
 	public void ASlowSecondKillStartsTheComboOver()
 	{
 		Play();

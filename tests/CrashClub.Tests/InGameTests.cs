@@ -598,6 +598,19 @@ public class InGameTests : SceneTest
 	}
 
 	[Fact]
+	public void TheShopsMusicPlaysWhenNoMainPlaylistWasAskedForBefore()
+	{
+		MasterPlaylist playlist = Boot().MasterPlaylist;
+		PlaylistController sub = playlist.transform.Find("Sub").GetComponent<PlaylistController>();
+
+		playlist.Play("GameShop", false);
+		Engine.RunFor(1.5f);
+
+		Assert.Equal(PlaylistController.PlaylistStates.Playing, sub.PlaylistState);
+		Assert.Equal("GameShop", sub.PlaylistName);
+	}
+
+	[Fact]
 	public void TheEngineLoopsItsIdleSoundAndTheLeadersOwn()
 	{
 		Game game = GameScene.Build();

@@ -121,6 +121,26 @@ public class OnlineTests : MenuScene
 		Assert.Equal("game", SceneManager.GetActiveScene().name);
 	}
 
+	// A handler of the joined lobby hides a panel whose own handler of it then unsubscribes: the room is joined all the same.
+	[Fact]
+	public void AJoinedLobbyHandlerThatHidesAnotherStillLetsTheRoomBeJoined()
+	{
+		Bootstrap bootstrap = Boot();
+		GameObject root = new GameObject("Menu");
+		root.SetActive(false);
+		GlobalEventHandler hide = Make<GlobalEventHandler>("HideOnLobby", root.transform);
+		GlobalEventHandler panel = Make<GlobalEventHandler>("Panel", root.transform);
+		hide.m_eventType = panel.m_eventType = GlobalEvents.Events.PHOTON_JOINED_LOBBY;
+		hide.m_event.AddListener(() => panel.gameObject.SetActive(false));
+		root.SetActive(true);
+
+		bootstrap.PhotonManager.JoinRandomRoom();
+		Engine.Frames(8);
+
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.True(PhotonNetwork.player.ID > 0);
+	}
+
 	[Fact]
 	public void APlayerWithGemsIsFirstToldAboutThemAndAFailedConnectionIsReported()
 	{
@@ -244,6 +264,22 @@ public class OnlineTests : MenuScene
 		Assert.Equal(gameLoads + 1, SceneManager.Loaded.FindAll(loaded => loaded == "game").Count);
 		UnityEngine.Object.Destroy(migrate);
 		Engine.Frame();
+		Assert.Same(lastFrame, bootstrap.m_switchRTT.m_texture);
+	}
+
+	[Fact]
+	public void AMigrationWithoutAPictureLeavesTheMenuPictureAsItWas()
+	{
+		Bootstrap bootstrap = Boot();
+		Texture2D lastFrame = new Texture2D(4, 4);
+		bootstrap.m_switchRTT.m_texture = lastFrame;
+		GameObject migrate = new GameObject("Migrate");
+		migrate.AddComponent<MigrateScene>();
+		Engine.Frame();
+
+		UnityEngine.Object.Destroy(migrate);
+		Engine.Frame();
+
 		Assert.Same(lastFrame, bootstrap.m_switchRTT.m_texture);
 	}
 

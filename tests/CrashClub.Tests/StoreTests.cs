@@ -288,6 +288,40 @@ public class StoreTests : MenuScene
 	}
 
 	[Fact]
+	public void ARewardedVideoClosedBeforeItsEndGivesNoHeadStartAndOneWatchedToTheEndDoes()
+	{
+		Bootstrap bootstrap = Boot(coins: 300);
+		MainMenu scene = Menu();
+		UIHeadStartButton weapon = HeadStart(scene, PlayfabManager.HeadStartRewards.Weapon);
+		scene.Open();
+
+		weapon.Select();
+		IronSourceRaises(bootstrap.AdManager, "onRewardedVideoAdOpenedEvent");
+		IronSourceRaises(bootstrap.AdManager, "onRewardedVideoAdClosedEvent");
+		Engine.Frames(3);
+		Assert.Equal(0, bootstrap.PlayfabManager.HeadStartsRequested);
+
+		weapon.Select();
+		IronSourceRaises(bootstrap.AdManager, "onRewardedVideoAdOpenedEvent");
+		IronSourceRaises(bootstrap.AdManager, "onRewardedVideoAdRewardedEvent", new IronSourcePlacement());
+		IronSourceRaises(bootstrap.AdManager, "onRewardedVideoAdClosedEvent");
+		Engine.Frames(3);
+		Assert.Equal(1, bootstrap.PlayfabManager.HeadStartsRequested);
+		Assert.True(Get<GameObject>(weapon, "m_tick").activeSelf);
+	}
+
+	// IronSource playing the video it was asked to show: it raises its callback to the ad manager that registered for it.
+	static void IronSourceRaises(AdManager ads, string callback, params object[] args)
+	{
+		Delegate handlers = (Delegate)typeof(IronSourceEvents).GetField(callback, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+		foreach (Delegate handler in handlers.GetInvocationList())
+		{
+			if (handler.Target == (object)ads)
+				handler.DynamicInvoke(args);
+		}
+	}
+
+	[Fact]
 	public void AnInterstitialIsWantedAfterEnoughGamesButNeverByAVip()
 	{
 		PlayFabClientAPI.StandInTitleData["XPLevels"] = "[10,20,30,40,50,60]";

@@ -146,7 +146,7 @@ public class ComboManager : MonoBehaviour
         {
             for (int j = 0; j < m_styleList[i].m_comboList.Length; ++j)
             {
-                m_styleList[i].m_comboList[j].m_triggered = progressString.Contains(m_styleList[i].m_comboList[j].m_progressId);
+                m_styleList[i].m_comboList[j].m_triggered = Array.IndexOf(progressString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), m_styleList[i].m_comboList[j].m_progressId) >= 0;
                 m_styleList[i].m_tracker.Reset();//make sure it's clear in case we're at debug/editor time
             }
         }
@@ -229,7 +229,8 @@ public class ComboManager : MonoBehaviour
         {
             for (int j = 0; j < m_styleList[i].m_comboList.Length; ++j)
             {
-                ret.Add(m_styleList[i].m_comboList[j].m_message, m_styleList[i].m_comboList[j].m_triggered);
+                if (!ret.ContainsKey(m_styleList[i].m_comboList[j].m_message) || m_styleList[i].m_comboList[j].m_triggered)
+                    ret[m_styleList[i].m_comboList[j].m_message] = m_styleList[i].m_comboList[j].m_triggered;
             }
         }
 

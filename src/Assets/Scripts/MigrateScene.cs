@@ -22,7 +22,10 @@ public class MigrateScene : MonoBehaviour
 
     void OnDestroy()
     {
-        Bootstrap.Instance.m_switchRTT.m_texture = m_rtt;
-        Bootstrap.Instance.m_switchRTT.Enable();
+        if (m_rtt != null)
+        {
+            Bootstrap.Instance.m_switchRTT.m_texture = m_rtt;
+            Bootstrap.Instance.m_switchRTT.Enable();
+        }
     }
 }

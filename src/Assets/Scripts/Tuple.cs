@@ -24,8 +24,8 @@ public class Tuple<T1, T2>
 	public override int GetHashCode()
 	{
 		int hash = 17;
-		hash = hash * 23 + first.GetHashCode();
-		hash = hash * 23 + second.GetHashCode();
+		hash = hash * 23 + Item1Comparer.GetHashCode(first);
+		hash = hash * 23 + Item2Comparer.GetHashCode(second);
 		return hash;
 	}
 
@@ -58,7 +58,7 @@ public class Tuple<T1, T2>
 		{
 			return true;
 		}
-		return a.first.Equals(b.first) && a.second.Equals(b.second);
+		return Item1Comparer.Equals(a.first, b.first) && Item2Comparer.Equals(a.second, b.second);
 	}
 
 	public static bool operator !=(Tuple<T1, T2> a, Tuple<T1, T2> b)

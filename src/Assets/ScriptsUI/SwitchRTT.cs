@@ -6,6 +6,7 @@ public class SwitchRTT : MonoBehaviour
     public AnimationCurve m_backToMenuCurve;
     private bool m_animated;
     private float m_currentBackToMenuTime;
+    private int m_lastAnimatedFrame = -1;
     public float m_backToMenuTime = 1.0f;
 
     void OnGUI()
@@ -19,8 +20,9 @@ public class SwitchRTT : MonoBehaviour
             GUI.depth = -1000;
             GUI.DrawTexture(new Rect(offsetX, 0, m_texture.width, m_texture.height), m_texture);
 
-            if (m_animated)
+            if (m_animated && m_lastAnimatedFrame != Time.frameCount)
             {
+                m_lastAnimatedFrame = Time.frameCount;
                 m_currentBackToMenuTime += Time.deltaTime;
                 if (m_currentBackToMenuTime >= m_backToMenuTime)
                     Disable();

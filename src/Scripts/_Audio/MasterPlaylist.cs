@@ -49,7 +49,7 @@ public class MasterPlaylist : MonoBehaviour
 
   public void Update()
   {
-    if (string.IsNullOrEmpty(m_mainDesiredId))
+    if (string.IsNullOrEmpty(m_primaryIsMain ? m_mainDesiredId : m_subDesiredId))
       return;
 
     switch (m_main.PlaylistState) {

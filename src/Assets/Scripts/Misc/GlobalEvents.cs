@@ -42,7 +42,7 @@ public static class GlobalEvents
 			return;
 		}
 
-		foreach (EventHandler handler in m_events[eventType])
+		foreach (EventHandler handler in m_events[eventType].ToArray())
 		{
 			handler();
 		}
