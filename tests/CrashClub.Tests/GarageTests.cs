@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using Facebook.Unity;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
@@ -584,6 +585,35 @@ public class GarageTests : SceneTest
 		Assert.Same(second, Inventory.CurrentCar);
 	}
 
+	// J6 with J16: a player on the second of two cars who switches to the profile of a Facebook user, which has one car, drives that car.
+	[Fact]
+	public void SwitchingToAFacebookProfileWithFewerCarsDrivesItsCar()
+	{
+		string theirs = null;
+		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = Crate, ItemClass = "Car" });
+		PlayFabClientAPI.StandInNewPlayerItems.Add(Crate);
+		PlayFabClientAPI.LoginWithFacebook(new LoginWithFacebookRequest { AccessToken = "fb-token", CreateAccount = true }, login => PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), inventory =>
+		{
+			theirs = inventory.Inventory[0].ItemInstanceId;
+			PlayFabClientAPI.UpdateUserInventoryItemCustomData(new UpdateUserInventoryItemDataRequest { ItemInstanceId = theirs, Data = new Dictionary<string, string> { { "Body", "Compact,0,0,C," }, { "Custom", "0,0,-1,-1,0,-1,-1,0,0" }, { "Facade", "0,0,0,1,2" } } }, null, null);
+		}, null), null);
+		Engine.Frames(4);
+		PlayFabClientAPI.StandInCatalog.Clear();
+		PlayFabClientAPI.StandInNewPlayerItems.Clear();
+		Boot(new[] { "C", "C" });
+		UISwitchCars switcher = Showroom();
+		Buttons(Garage(switcher))[1].SwitchCar();
+		Engine.RunFor(1.5f);
+		MenuController menu = Get<MenuController>(MainMenu(Walls()), "m_menuController");
+		FB.StandInLogIn("fb-user", "fb-token");
+
+		menu.ForceSwitchCurrentProfile();
+		Engine.RunFor(1f);
+
+		Assert.Equal(1, Inventory.CarCount);
+		Assert.Equal(theirs, Inventory.CurrentCar.m_playfabID);
+	}
+
 	// J6: choosing the current car again changes nothing.
 	[Fact]
 	public void ChoosingTheCurrentCarDoesNothing()
@@ -813,6 +843,32 @@ public class GarageTests : SceneTest
 
 		Assert.Equal(0, Inventory.CurrentCar.m_wheels);
 		Assert.False(Inventory.IsEquipped(locked));
+	}
+
+	// J9: with no car on show, a decal owned still goes on the current car and comes off it again, kept with the account.
+	[Fact]
+	public void ADecalIsPutOnAndTakenOffWithNoCarOnShow()
+	{
+		EquipItemProperties decal = Accessory("Flames", InventoryManager.ItemGroup.Decals);
+		EquipItemProperties noDecal = Accessory("NoDecal", InventoryManager.ItemGroup.Decals);
+		Boot(new[] { "C" }, content: inventory =>
+		{
+			Add(inventory, "m_decalItems", decal);
+			Add(inventory, "m_alwaysGiveList", decal);
+		});
+		UIInventoryItemButton on = Build<UIInventoryItemButton>(decal.name, button => button.m_item = decal);
+		UIInventoryItemButton off = Build<UIInventoryItemButton>(noDecal.name, button =>
+		{
+			button.m_item = noDecal;
+			Set(button, "m_unequipItem", noDecal);
+		});
+
+		on.EquipItem();
+		Assert.True(Inventory.IsEquipped(decal));
+		off.EquipItem();
+
+		Assert.Equal(-1, Inventory.CurrentCar.m_decal);
+		Assert.Equal("-1", Stored(Inventory.CurrentCar)["Custom"].Split(',')[3]);
 	}
 
 	// J9: a horn owned goes on the car; its tick moves to it and the horn's emoji is shown.

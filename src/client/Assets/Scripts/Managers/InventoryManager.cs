@@ -70,6 +70,7 @@ public class InventoryManager : MonoBehaviour
 	public void Reset()
 	{
 		m_cars.Clear();
+		m_selectedCar = 0;
 		CreateTempCar();
 
 		m_ownedItems = new Dictionary<InventoryManager.ItemGroup, HashSet<string>>();
@@ -744,18 +745,27 @@ public class InventoryManager : MonoBehaviour
 		case InventoryManager.ItemGroup.Wheels:
 			CurrentCar.m_wheels = index;
 			See(itemGroup,ID);
-			Car.LocalPlayerCar.PlayEquipParticles(m_wheelEquipParticle,ItemGroup.Wheels);
+			if ( Car.LocalPlayerCar != null )
+			{
+				Car.LocalPlayerCar.PlayEquipParticles(m_wheelEquipParticle,ItemGroup.Wheels);
+			}
 			break;
 		case InventoryManager.ItemGroup.Aerials:
 			CurrentCar.m_aerial = index;
 			See(itemGroup,ID);
-			Car.LocalPlayerCar.PlayEquipParticles(m_aerialEquipParticle,ItemGroup.Aerials);
+			if ( Car.LocalPlayerCar != null )
+			{
+				Car.LocalPlayerCar.PlayEquipParticles(m_aerialEquipParticle,ItemGroup.Aerials);
+			}
 			break;
 		case InventoryManager.ItemGroup.Decals:
 			CurrentCar.m_decal = index;
 			See(itemGroup,ID);
-			Car.LocalPlayerCar.SetDecal(CurrentCar.m_decal);
-			Car.LocalPlayerCar.PlayEquipParticles(m_decalEquipParticle,ItemGroup.Decals);
+			if ( Car.LocalPlayerCar != null )
+			{
+				Car.LocalPlayerCar.SetDecal(CurrentCar.m_decal);
+				Car.LocalPlayerCar.PlayEquipParticles(m_decalEquipParticle,ItemGroup.Decals);
+			}
 			break;
 		case InventoryManager.ItemGroup.Horns:
 			CurrentCar.m_horn = index;
@@ -818,7 +828,10 @@ public class InventoryManager : MonoBehaviour
 			case InventoryManager.ItemGroup.Decals:
 				CurrentCar.m_decal = -1;
 				PlayerPrefs.SetInt ("EquippedDecal", -1);
-				Car.LocalPlayerCar.SetDecal(CurrentCar.m_decal);
+				if (Car.LocalPlayerCar != null)
+				{
+					Car.LocalPlayerCar.SetDecal(CurrentCar.m_decal);
+				}
 				break;
 		}
 
