@@ -255,6 +255,33 @@ public class InGameTests : SceneTest
 		Assert.InRange(Mathf.DeltaAngle(0f, Car.GetByViewID(5002).transform.rotation.eulerAngles.y), -90f, -20f);
 	}
 
+	// J29: an AI car that has no paint nor club (-1), and a part more than this client's model of it has, is made as it comes.
+	[Fact]
+	public void AnAIWithoutPaintOrClubAndWithAPartUnknownHereIsMade()
+	{
+		Game game = GameScene.Build();
+		CarInstanceDefinition requested = null;
+		PhotonNetwork.OnEventCall += (code, content, sender) =>
+		{
+			if (code == (byte)PhotonManager.EvtCode.Debug.AI_SPAWN)
+			{
+				requested = new CarInstanceDefinition((string)content);
+			}
+		};
+		game.AIManager.CreateAIPlayers(1, Car.AIBehaviour.Normal);
+		Engine.RunFor(1.1f);
+		requested.m_color = -1;
+		requested.m_team = -1;
+		requested.m_components = requested.m_components.Concat(new[] { 0 }).ToArray();
+
+		Server(PhotonManager.EvtCode.Server.CREATE_PLAYER, new object[] { PhotonNetwork.player.ID, 5001, SpawnAt(requested, Vector3.zero), 0 });
+
+		Car car = Car.GetByViewID(5001);
+		Assert.Equal(-1, car.m_carDefinition.m_color);
+		Assert.Equal(-1, car.m_carDefinition.m_team);
+		Assert.Equal(requested.m_components.Length - 1, car.m_carDefinition.m_components.Length);
+	}
+
 	// The AI's car as the server sends it back: what was asked for, with the spawn point the server picked.
 	static string SpawnAt(CarInstanceDefinition requested, Vector3 at)
 	{

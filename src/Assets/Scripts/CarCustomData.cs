@@ -169,13 +169,13 @@ public class CarInstanceDefinition
 		
 		object outVal;
 		if( jsonObj.TryGetValue( "Team", out outVal ) )
-		{ m_team = (int)((ulong)outVal); }
+		{ m_team = outVal is ulong ? (int)((ulong)outVal) : (int)((long)outVal); }
 		
 		if( jsonObj.TryGetValue( "Body", out outVal ) )
 		{ m_body = (int)((ulong)outVal); }
 
 		if( jsonObj.TryGetValue( "Color", out outVal ) )
-		{ m_color = (int)((ulong)outVal); }
+		{ m_color = outVal is ulong ? (int)((ulong)outVal) : (int)((long)outVal); }
 
 		if( jsonObj.TryGetValue( "Decal", out outVal ) )
 		{
@@ -220,7 +220,7 @@ public class CarInstanceDefinition
 		if( jsonObj.TryGetValue( "Components", out outVal ) )
 		{
 			PlayFab.Json.JsonArray components = outVal as PlayFab.Json.JsonArray;
-			for( int i = 0; i < components.Count; ++i )
+			for( int i = 0; i < components.Count && i < m_components.Length; ++i )
 			{
 				if( components[i] is ulong )
 					m_components[i] = (int)((ulong)components[i]);
@@ -269,7 +269,7 @@ public class CarInstanceDefinition
 
 	public Color GetTopLBColor()
 	{
-		if( Bootstrap.Instance.InventoryManager.PropVisual.m_paintInfo[ m_color ].m_useGradient )
+		if( m_color != -1 && Bootstrap.Instance.InventoryManager.PropVisual.m_paintInfo[ m_color ].m_useGradient )
 			return Bootstrap.Instance.InventoryManager.PropVisual.m_paintInfo[ m_color ].m_backingColor2;
 
 		return GetBottomBRDFColor();
