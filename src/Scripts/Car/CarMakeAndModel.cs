@@ -210,19 +210,19 @@ public class CarMakeAndModel : ScriptableObject
 
         if (m_allowCommon)
         {
-            rarityPermissions = "C";
+            rarityPermissions += "C";
         }
-        else if (m_allowRare)
+        if (m_allowRare)
         {
-            rarityPermissions = "R";
+            rarityPermissions += "R";
         }
-        else if (m_allowSpecial)
+        if (m_allowSpecial)
         {
-            rarityPermissions = "S";
+            rarityPermissions += "S";
         }
-        else if (m_allowLegendary)
+        if (m_allowLegendary)
         {
-            rarityPermissions = "L";
+            rarityPermissions += "L";
         }
 
         string fullData = "{\"Body\":\"" + bodyIndex + "\", " + componentIndex + ", \"BodyIndex\":" + numBodies.ToString() + ", \"ComponentIndex\":" + compIndexStr +
@@ -256,7 +256,6 @@ public class CarMakeAndModel : ScriptableObject
         sr.WriteJSONNull("VirtualCurrencyPrices");
         sr.WriteJSONNull("RealCurrencyPrices");
         sr.WriteJSONNull("Tags");
-        sr.WriteJSONNull("CustomData");
         sr.WriteJSONNull("Consumable");
         sr.WriteJSONNull("Container");
         sr.WriteJSONNull("Bundle");
