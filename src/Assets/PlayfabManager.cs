@@ -992,6 +992,10 @@ public class PlayfabManager : MonoBehaviour
 					car.m_rarity = newRarity;
 					car.m_perkSlots = slots;
 				}
+				else
+				{
+					AddCurrency(currency, (int)price);
+				}
 				callback(stored, itemInstanceId, car.m_rarity, car.m_perkSlots);
 			});
 		});
