@@ -35,8 +35,8 @@ public class UIRandomLogoName : MonoBehaviour {
     }
     IEnumerator ScrollReverse(Transform t) {
         while (true) {
-            while (t.localPosition.y < -m_horizontalSpacing * 2) {
-                t.localPosition = t.localPosition + Vector3.up * m_scrollSpeed * Time.deltaTime * 60f;
+            while (t.localPosition.y < m_horizontalSpacing * 2) {
+                t.localPosition = t.localPosition + Vector3.up * -m_scrollSpeed * Time.deltaTime * 60f;
                 yield return null;
             }
             t.gameObject.SetActive(false);

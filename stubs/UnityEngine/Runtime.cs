@@ -125,6 +125,7 @@ namespace UnityEngine
 		public static Vector3 mousePosition;
 		public static readonly HashSet<int> MouseButtonsDown = new HashSet<int>();
 		public static readonly HashSet<KeyCode> KeysHeld = new HashSet<KeyCode>();
+		public static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
 		public static readonly HashSet<KeyCode> KeysUp = new HashSet<KeyCode>();
 
 		public static readonly HashSet<int> MouseButtonsHeld = new HashSet<int>();
@@ -132,6 +133,7 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return MouseButtonsDown.Contains(button); }
 		public static bool GetMouseButton(int button) { return MouseButtonsHeld.Contains(button); }
 		public static bool GetKey(KeyCode key) { return KeysHeld.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return KeysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return KeysUp.Contains(key); }
 
 		internal static void Reset()
@@ -140,6 +142,7 @@ namespace UnityEngine
 			MouseButtonsDown.Clear();
 			MouseButtonsHeld.Clear();
 			KeysHeld.Clear();
+			KeysDown.Clear();
 			KeysUp.Clear();
 		}
 	}

@@ -1025,13 +1025,18 @@ public class GarageTests : SceneTest
 		Assert.False(sedan.PadlockItem.gameObject.activeSelf);
 	}
 
-	// J11: a prize box bought from the title's catalog shows the accessory it granted, which the account keeps for the next start;
-	// one already owned shows "Try Again".
+	// J11: a prize box bought from the title's catalog shows the accessory it granted, which the account keeps for the next start and
+	// the accessories page counts when it opens again; one already owned shows "Try Again".
 	[Fact]
 	public void APrizeBoxBoughtGivesTheAccessoryTheAccountKeeps()
 	{
 		EquipItemProperties aerial = Accessory("Aerial1", InventoryManager.ItemGroup.Aerials);
-		Action<InventoryManager> content = inventory => Add(inventory, "m_aerialItems", aerial);
+		Action<InventoryManager> content = inventory =>
+		{
+			Add(inventory, "m_aerialItems", aerial);
+			// every player has the plain aerial and no decal
+			Add(inventory, "m_alwaysGiveList", inventory.GetItemList(InventoryManager.ItemGroup.Aerials)[0], inventory.GetItemList(InventoryManager.ItemGroup.Decals)[0]);
+		};
 		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem { ItemId = "Aerial1", ItemClass = "Aerial" });
 		PlayFabClientAPI.StandInCatalog.Add(new CatalogItem
 		{
@@ -1053,9 +1058,13 @@ public class GarageTests : SceneTest
 			Set(p, "m_rarity", new[] { ScriptableObject.CreateInstance<RarityProperties>() });
 			Set(p, "m_particleEffects", new[] { new GameObject("Sparkle") });
 		}, part.transform);
+		UIAccessoriesUnlocked accessories = Build<UIAccessoriesUnlocked>("Accessories");
 		Engine.RunFor(1.5f);
 		Assert.Equal("New Accessory", Get<Text>(unlocked, "m_headingText").text);
 		Assert.Equal(50, Account.GetCurrency("CN"));
+		accessories.gameObject.SetActive(false);
+		accessories.gameObject.SetActive(true);
+		Assert.Equal(1f / 7f, accessories.m_completionRatio);
 
 		box.gameObject.SetActive(false);
 		box.gameObject.SetActive(true);
@@ -1172,6 +1181,20 @@ public class GarageTests : SceneTest
 			debug.NextDecal();
 		}
 		Assert.Equal(-1, Inventory.CurrentCar.m_decal);
+	}
+
+	// J40: the debug reroll puts a new car on the stand, turned as the stand turns its car.
+	[Fact]
+	public void TheDebugRerollTurnsTheNewCarAsTheStandDoes()
+	{
+		Boot(new[] { "C" });
+		UICarController stand = Get<UICarController>(Showroom(), "m_carController");
+		Engine.Frames(2);
+
+		stand.Reload();
+
+		Quaternion turned = Get<Transform>(stand, "m_parent").rotation * Quaternion.AngleAxis(135f, Vector3.up);
+		Assert.True(Quaternion.Angle(turned, Get<Car>(stand, "m_car").transform.rotation) < 1f);
 	}
 
 	// J40: the tuning in the title data ("Constants", {"ID":value,...}) is imported as it arrives: the constants it names change, the

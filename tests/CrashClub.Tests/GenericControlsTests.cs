@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -22,6 +24,55 @@ public class GenericControlsTests : SceneTest
 
 		Assert.Equal(Color.blue, (Color)mesh.colors32[0]);
 		Assert.Equal(Color.red, (Color)mesh.colors32[1]);
+	}
+
+	// A 3D button as a menu holds it, not awake yet: its visual, and it stays shown wherever it is.
+	static Button3D Button(string name)
+	{
+		GameObject g = new GameObject(name);
+		g.SetActive(false);
+		Button3D button = g.AddComponent<Button3D>();
+		Set(button, "m_buttonVisual", Make<Image>("Visual", g.transform).gameObject);
+		Set(button, "m_ignoreSmartDisable", true);
+		return button;
+	}
+
+	[Fact]
+	public void TheEscapeKeyHeldDownClicksTheBackButtonOnce()
+	{
+		Button3D back = Button("Back");
+		Set(back, "m_isBackButton", true);
+		int clicks = 0;
+		Get<UnityEvent>(back, "m_clickEvent").AddListener(() => clicks++);
+		back.gameObject.SetActive(true);
+
+		Input.KeysDown.Add(KeyCode.Escape);
+		Input.KeysHeld.Add(KeyCode.Escape);
+		Engine.Frame();
+		Input.KeysDown.Clear();
+		Engine.RunFor(0.5f);
+
+		Assert.Equal(1, clicks);
+	}
+
+	[Fact]
+	public void AButtonPressedAndSwipedAwayIsMovedOffOnceAndNotClicked()
+	{
+		Button3D button = Button("Play");
+		int clicks = 0, movedOff = 0;
+		Get<UnityEvent>(button, "m_clickEvent").AddListener(() => clicks++);
+		Get<UnityEvent>(button, "m_movedOffEvent").AddListener(() => movedOff++);
+		button.gameObject.SetActive(true);
+
+		button.OnPointerDown(new PointerEventData { position = new Vector2(100, 100) });
+		for (int x = 130; x <= 250; x += 40)
+		{
+			button.OnDrag(new PointerEventData { position = new Vector2(x, 100) });
+		}
+		button.OnPointerUp(new PointerEventData { position = new Vector2(250, 100) });
+
+		Assert.Equal(1, movedOff);
+		Assert.Equal(0, clicks);
 	}
 
 	[Fact]
@@ -97,5 +148,31 @@ public class GenericControlsTests : SceneTest
 
 		// dragged to the right, the car turns the other way round
 		Assert.True(Mathf.DeltaAngle(0f, car.localRotation.eulerAngles.y) < -1f);
+	}
+
+	[Fact]
+	public void CarNamesScrollingUpwardsComeRoundFromTheBottom()
+	{
+		GameObject g = new GameObject("Names");
+		g.SetActive(false);
+		UIRandomLogoName scroller = g.AddComponent<UIRandomLogoName>();
+		CarMakeAndModel car = ScriptableObject.CreateInstance<CarMakeAndModel>();
+		UICarNameAndLogo[] names = new UICarNameAndLogo[3];
+		for (int i = 0; i < names.Length; i++)
+		{
+			names[i] = Make<UICarNameAndLogo>("Name" + i, g.transform);
+			Set(names[i], "m_cars", new[] { car });
+			Set(names[i], "m_logo", Make<Image>("Logo", names[i].transform));
+			Set(names[i], "m_name", Make<Text>("Text", names[i].transform));
+		}
+		Set(scroller, "m_names", names);
+		Set(scroller, "m_horizontalSpacing", 100f);
+		Set(scroller, "m_scrollSpeed", -1f);
+		g.SetActive(true);
+
+		Engine.RunFor(5f);
+
+		// a name leaves at the top and comes in again at the bottom
+		Assert.All(names, n => Assert.InRange(n.transform.localPosition.y, -300f, 200f));
 	}
 }

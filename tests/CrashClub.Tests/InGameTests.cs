@@ -647,6 +647,22 @@ public class InGameTests : SceneTest
 	}
 
 	[Fact]
+	public void AMuteSwitchSetOffMutesItsOwnSoundAlone()
+	{
+		Image musicIcon = Make<Image>("MusicIcon");
+		UIToggleButton music = Toggle(UIToggleButton.ToggleType.MUTE_MUSIC, "", musicIcon);
+
+		music.ToggleValue(false);
+		Assert.True(PersistentAudioSettings.MusicMuted);
+		Assert.Null(PersistentAudioSettings.MixerMuted);
+		Assert.Same(m_off, musicIcon.sprite);
+
+		music.ToggleValue(true);
+		Assert.False(PersistentAudioSettings.MusicMuted);
+		Assert.Same(m_on, musicIcon.sprite);
+	}
+
+	[Fact]
 	public void AMissingPrefTakesTheDefault()
 	{
 		Image hornIcon = Make<Image>("HornIcon");

@@ -144,8 +144,10 @@ public class UIToggleButton : MonoBehaviour
 
 	private void ToggleMuteAudio(bool val)
 	{
-		PersistentAudioSettings.MixerMuted = val;
-		PersistentAudioSettings.MusicMuted = val;
+		if (m_toggleType == ToggleType.MUTE_MUSIC)
+			PersistentAudioSettings.MusicMuted = !val;
+		else
+			PersistentAudioSettings.MixerMuted = !val;
 		SetIcon (val);
 	}
 

@@ -92,6 +92,7 @@ public class Button3D :MonoBehaviour, IPointerDownHandler, IPointerUpHandler, ID
     {
         var vh = new VertexHelper(mesh);
         ModifyMesh(vh);
+        vh.FillMesh(mesh);
     }
 
     public void ModifyMesh(VertexHelper helper)
@@ -132,7 +133,7 @@ public class Button3D :MonoBehaviour, IPointerDownHandler, IPointerUpHandler, ID
 
 	public void Update()
 	{
-		if(m_isBackButton && Input.GetKey(KeyCode.Escape) && m_backButtonStack[m_backButtonStack.Count - 1] == this)
+		if(m_isBackButton && Input.GetKeyDown(KeyCode.Escape) && m_backButtonStack[m_backButtonStack.Count - 1] == this)
 		{
 			OnPointerDown(null);
 			Invoke("TriggerPointerUpBackButton", 0.1f);
@@ -179,9 +180,8 @@ public class Button3D :MonoBehaviour, IPointerDownHandler, IPointerUpHandler, ID
 
 	public void OnDrag(PointerEventData data)
 	{
-		if((data.position - originalInputPos).magnitude > SWIPE_RANGE)
+		if(canClick && (data.position - originalInputPos).magnitude > SWIPE_RANGE)
 		{
-			canClick = false;
 			OnPointerUp(data);
 		}
 		if(sr != null)
@@ -270,7 +270,7 @@ public class Button3D :MonoBehaviour, IPointerDownHandler, IPointerUpHandler, ID
 		}
 		else
 		{
-			if(v.magnitude >= SWIPE_RANGE)
+			if(canClick && v.magnitude >= SWIPE_RANGE)
             {
                 // The user initiated the click, but then swiped it away.
                 m_movedOffEvent.Invoke();

@@ -35,6 +35,9 @@ public class UIAccessoriesUnlocked : MonoBehaviour
 
     private void OnEnable()
     {
+        m_allUnlocked = 0;
+        m_allCount = 0;
+
         SetUp(InventoryManager.ItemGroup.Wheels, m_wheelsText, m_wheelsBackingImage, "Change Wheels");
 
         SetUp(InventoryManager.ItemGroup.Aerials, m_aerialsText, m_aerialsBackingImage, "Change Aerials");

@@ -56,7 +56,7 @@ public class UICarController : MonoBehaviour {
     {
         Bootstrap.Instance.InventoryManager.RollRandomCar();
         Destroy(m_car.gameObject);
-        if (m_ignoreRotation)
+        if (!m_ignoreRotation)
         {
            
             m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), m_parent.rotation * Quaternion.AngleAxis(135f, Vector3.up), transform) as Car;
