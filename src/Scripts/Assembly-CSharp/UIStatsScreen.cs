@@ -24,10 +24,10 @@ public class UIStatsScreen : MonoBehaviour
 	{
 		m_highScore.text = string.Format ("{0:n0}", Bootstrap.Instance.PlayfabManager.GetMaxStatistic (PlayfabManager.Statistics.Score)); 
 		m_maxWrecked.text = string.Format ("{0:n0}", Bootstrap.Instance.PlayfabManager.GetMaxStatistic (PlayfabManager.Statistics.Kills));
-		m_maxDistance.text = (string.Format ("{0:n0}", (Bootstrap.Instance.PlayfabManager.GetMaxStatistic (PlayfabManager.Statistics.Distance) / 200f).ToString ("F2")) + " mi.");
+		m_maxDistance.text = (string.Format ("{0:n2}", Bootstrap.Instance.PlayfabManager.GetMaxStatistic (PlayfabManager.Statistics.Distance) / 200f) + " mi.");
 		m_totalScore.text = string.Format ("{0:n0}", Bootstrap.Instance.PlayfabManager.GetTotalStatistic (PlayfabManager.Statistics.Score));
 		m_totalWrecked.text = string.Format ("{0:n0}", Bootstrap.Instance.PlayfabManager.GetTotalStatistic (PlayfabManager.Statistics.Kills));
-		m_totalDistance.text = (string.Format ("{0:n0}", (Bootstrap.Instance.PlayfabManager.GetTotalStatistic (PlayfabManager.Statistics.Distance) / 200f).ToString ("F2")) + " mi.");
+		m_totalDistance.text = (string.Format ("{0:n2}", Bootstrap.Instance.PlayfabManager.GetTotalStatistic (PlayfabManager.Statistics.Distance) / 200f) + " mi.");
 		m_tokenCollected.text = string.Format ("{0:n0}", Bootstrap.Instance.PlayfabManager.GetTotalStatistic (PlayfabManager.Statistics.TokensCollected));
 		m_tokenSpent.text = string.Format ("{0:n0}", Bootstrap.Instance.PlayfabManager.GetTotalStatistic (PlayfabManager.Statistics.TokensSpent));
 	}

@@ -32,6 +32,7 @@ public class UISwitchCars : MonoBehaviour
 			return;
 		Bootstrap.Instance.PlayfabManager.SelectCar (cid.m_playfabID);
 		Bootstrap.Instance.InventoryManager.SelectCar (cid.m_playfabID);
+		StopAllCoroutines ();
 		StartCoroutine (MoveCar (cid));
 	}
 

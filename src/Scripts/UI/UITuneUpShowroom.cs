@@ -174,6 +174,7 @@ public class UITuneUpShowroom : MonoBehaviour
             return;
         }
 
+        m_gotServerResult = false;
         Bootstrap.Instance.PlayfabManager.UpgradeCar(currentCar.m_playfabID, PurchaseResult);
         StartCoroutine(TuneUpSequence());
     }

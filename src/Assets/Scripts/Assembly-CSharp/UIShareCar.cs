@@ -60,7 +60,7 @@ public class UIShareCar : MonoBehaviour
 				namePostSplit[c.m_namePart2 % namePostSplit.Length];
 			m_name.text = name;
 			m_mileageStat.text = string.Format (ScriptLocalization.Get ("Share Stat 1"),
-				(string.Format ("{0:n0}", (c.GetStatistic (PlayfabManager.Statistics.Distance) / 200f).ToString ("F2")) + " mi.")
+				(string.Format ("{0:n2}", c.GetStatistic (PlayfabManager.Statistics.Distance) / 200f) + " mi.")
 			);
 			m_wreckedStat.text = string.Format (ScriptLocalization.Get ("Share Stat 2"), c.GetStatistic (PlayfabManager.Statistics.Kills));
 		}

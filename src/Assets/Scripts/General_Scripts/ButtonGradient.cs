@@ -13,6 +13,7 @@ public class ButtonGradient : MonoBehaviour, IMeshModifier
 	{
 		var vh = new VertexHelper(mesh);
 		ModifyMesh(vh);
+		vh.FillMesh(mesh);
 	}
 
 	public void ModifyMesh(VertexHelper helper)

@@ -253,8 +253,6 @@ public class UICategoryUnlockManager : MonoBehaviour {
 
             scrollTimer += Time.deltaTime;
 
-            yield return null;
-
             spotlightTimer += Time.deltaTime;
 
             yield return null;
@@ -283,7 +281,7 @@ public class UICategoryUnlockManager : MonoBehaviour {
             while (spotlightTimer < m_spotlightPadlockTime)
             {
                 m_spotlightCenter.GetComponent<RectTransform>().localPosition = Vector2.LerpUnclamped(startSpotlight, endSpotlight, m_spotlightToPadlockCurve.Evaluate(spotlightTimer / m_spotlightPadlockTime));
-                m_spotlightCenter.localScale = Vector3.one * Mathf.Lerp(m_spotlightEndScale, m_spotlightEndScale * 1.2f, spotlightTimer / m_spotlightAnimateTimeIn);
+                m_spotlightCenter.localScale = Vector3.one * Mathf.Lerp(m_spotlightEndScale, m_spotlightEndScale * 1.2f, spotlightTimer / m_spotlightPadlockTime);
 
                 spotlightTimer += Time.deltaTime;
 

@@ -58,7 +58,7 @@ public class UIBlockingMessageManager : MonoBehaviour {
                 m_messages.Dequeue();
                 while (m_messages.Count > 0)
                 {
-                    Destroy(m_messages.Dequeue() as Object);
+                    Destroy((m_messages.Dequeue() as UIMenuGenericMessagePopUp).gameObject);
                 }
             }
         }

@@ -6,9 +6,11 @@ public class UIAndroidQuit : MonoBehaviour {
     {
         if (UnityEngine.Application.platform == RuntimePlatform.Android)
         {
-            AndroidJavaClass unityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject activity = unityClass.GetStatic<AndroidJavaObject>("currentActivity");
-            activity.Call<bool>("moveTaskToBack", true);
+            using (AndroidJavaClass unityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (AndroidJavaObject activity = unityClass.GetStatic<AndroidJavaObject>("currentActivity"))
+            {
+                activity.Call<bool>("moveTaskToBack", true);
+            }
         }
         else
         {

@@ -110,7 +110,7 @@ public class CarRotationUI : MonoBehaviour
             rotationSpeed = Mathf.Lerp(rotationSpeed, desiredSpeed, m_smoothing * Time.deltaTime * 60f);
             rotationSpeed = Mathf.Clamp(rotationSpeed, -m_maxSpeed, m_maxSpeed);
 
-            if (m_isForShare)
+            if (m_isForShare && Car.LocalPlayerCar != null)
             {
                 var diff = originalInputYPos - m_lastMousePos;
                 Car.LocalPlayerCar.UIRoll = (Mathf.Sign(diff) * m_suspensionCurve.Evaluate(Mathf.Abs(diff) * m_dragSuspensionSensitivity)) * Car.LocalPlayerCar.transform.forward.x;
