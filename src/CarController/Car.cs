@@ -664,7 +664,7 @@ public partial class Car : MonoBehaviour
                 carsToDestroy.Add(car.Value);
             }
 
-            if (m_carViewToActorMapping.ContainsKey(car.Value.NetworkViewID))
+            if (car.Value.NetworkActorID == actorNr && m_carViewToActorMapping.ContainsKey(car.Value.NetworkViewID))
             {
                 m_carViewToActorMapping.Remove(car.Value.NetworkViewID);
             }

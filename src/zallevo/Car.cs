@@ -360,10 +360,10 @@ public partial class Car : MonoBehaviour  {
         if(m_velocity > 0.0f)
         {
             m_isBraking = true;
-            m_startBrakingSpeedFactor = m_velocity / MaxVelocity;
+            m_startBrakingSpeedFactor = m_velocity / (MaxVelocity * m_velocityOverrideFactor);
 
             if(!m_propBraking.m_crunched)
-                m_brakeProgress = MathExtensions.AnimCurveBinSearch(m_propBraking.m_brakeCurve, true, m_velocity / MaxVelocity, 0.05f);
+                m_brakeProgress = MathExtensions.AnimCurveBinSearch(m_propBraking.m_brakeCurve, true, m_velocity / (MaxVelocity * m_velocityOverrideFactor), 0.05f);
             else
                 m_brakeProgress = 0.0f;
 
@@ -383,7 +383,7 @@ public partial class Car : MonoBehaviour  {
     private void StopBraking()
     {
         if(m_isBraking) {
-            RemoveSkidReason(Car.SkidReason.Braking, CarWheel.IndexFlags.Back);
+            RemoveSkidReason(Car.SkidReason.Braking, CarWheel.IndexFlags.All);
             m_resetVirtualTouch = true;
         }
         m_isBraking = false;
@@ -404,7 +404,7 @@ public partial class Car : MonoBehaviour  {
             return;
 
         m_isAccelerating = true;
-        m_accelerationProgress = MathExtensions.AnimCurveBinSearch(PropSpeed.m_speedCurve, false, m_velocity / MaxVelocity, 0.05f);
+        m_accelerationProgress = MathExtensions.AnimCurveBinSearch(PropSpeed.m_speedCurve, false, m_velocity / (MaxVelocity * m_velocityOverrideFactor), 0.05f);
     }
 
     private int WheelsOnGround {

@@ -123,6 +123,44 @@ public class CarTests : SceneTest
 	}
 
 	[Fact]
+	public void AnotherCarHitAgainLaterKicksTheCarAsideAgain()
+	{
+		Car car = OnRoad();
+		Car other = RemotePlayer(2);
+		Move(other, At(car.transform.position + Vector3.forward * 3f));
+		// the physics engine reports the bull bar touching the other car's body (the host's blank prefab has no body collider and no
+		// Player tag, which the real one has)
+		other.tag = Tags.Player;
+		Collider body = other.gameObject.AddComponent<BoxCollider>();
+
+		for (int hit = 0; hit < 2; hit++)
+		{
+			car.m_bullbar.SendMessage("OnTriggerEnter", body);
+			Engine.Frame();
+			Assert.True(car.IsSkidding);
+			Engine.RunFor(2f);
+			Assert.False(car.IsSkidding);
+		}
+	}
+
+	[Fact]
+	public void BrakingSkidsUnderAllFourWheelsAreLeftBehindWhenItEnds()
+	{
+		Car car = OnRoad();
+		// the prefab's setting for skids under the front wheels too
+		Set(car, "m_useFrontSkids", true);
+		Tap();
+		Engine.RunFor(1f);
+
+		Swipe(0f, -0.3f, 5);
+		Assert.Equal(1, car.GetWheel(CarWheel.Index.FrontLeft).SkidNode.childCount);
+		Engine.RunFor(1.5f);
+
+		Assert.Equal(0, car.GetWheel(CarWheel.Index.FrontLeft).SkidNode.childCount);
+		Assert.Equal(0, car.GetWheel(CarWheel.Index.BackLeft).SkidNode.childCount);
+	}
+
+	[Fact]
 	public void WithInputOffATapLeavesTheStoppedCarStill()
 	{
 		Car car = OnRoad();
@@ -147,6 +185,26 @@ public class CarTests : SceneTest
 		Engine.RunFor(1.5f);
 
 		AssertStopped(car);
+	}
+
+	[Fact]
+	public void ACarSlowedByItsWeaponBrakesAndDrivesOnFromTheSpeedItHas()
+	{
+		Car car = OnRoad();
+		WeaponProperties heavy = Rockets(3);
+		heavy.m_carSpeedWhenCarrying = 0.5f;
+		car.GiveWeapon(heavy.name);
+		Tap();
+		Engine.RunFor(3f);
+		float carrying = car.Velocity;
+
+		Swipe(0f, -0.3f, 5);
+		Assert.InRange(car.Velocity, carrying * 0.8f, carrying);
+		Engine.RunFor(0.5f);
+		float braked = car.Velocity;
+		Tap();
+
+		Assert.InRange(car.Velocity, braked * 0.8f, carrying);
 	}
 
 	// J21
@@ -180,6 +238,22 @@ public class CarTests : SceneTest
 		car.UpdateFromGarageInfo(definition);
 		Assert.Equal(5 / 64f + 1 / 128f, paint.GetFloat("_BRDFIndex"));
 		Assert.False(paint.IsKeywordEnabled("DECALS"));
+	}
+
+	[Fact]
+	public void AGarageCarWithAnAerialTheListNoLongerHasIsStillDressed()
+	{
+		Bootstrap bootstrap = Boot();
+		CarInstanceDefinition definition = bootstrap.InventoryManager.CurrentCar;
+		// saved with an aerial past the end of the game's list
+		definition.m_aerial = bootstrap.InventoryManager.GetItemList(InventoryManager.ItemGroup.Aerials).Count;
+		Car car = bootstrap.CreateCarForUI(definition, null);
+		Engine.Frames(2);
+
+		definition.m_color = 5;
+		car.UpdateFromGarageInfo(definition);
+
+		Assert.Equal(5 / 64f + 1 / 128f, car.GetMaterial("CarPaint").GetFloat("_BRDFIndex"));
 	}
 
 	[Fact]
@@ -490,7 +564,7 @@ public class CarTests : SceneTest
 		IronSourceEvents.onInterstitialAdLoadFailedEvent -= answered;
 		Assert.Equal(1, interstitialsAsked);
 		Car other = RemotePlayer(2);
-		// a sync packet carries no health: the car looks wrecked until the server says how much it has
+		// a sync packet with no health: the car looks wrecked until the server says how much it has
 		Move(other, At(new Vector3(0f, 0f, 8f)));
 		Assert.Equal(0, other.Health);
 
@@ -742,6 +816,26 @@ public class CarTests : SceneTest
 		Assert.Equal(far.m_position, other.transform.position);
 		Server(PhotonManager.EvtCode.Server.UNREGISTER_ROI, new object[] { other.NetworkViewID, -1f });
 		Assert.True(other.IsDisabledForROI);
+	}
+
+	[Fact]
+	public void ARemoteCarShowsTheHealthBoostAndShieldItsSyncPacketsCarry()
+	{
+		Play();
+		Car other = RemotePlayer(2);
+		for (int packet = 0; packet < 2; packet++)
+		{
+			Car.NetworkSyncPacket state = At(new Vector3(0f, 0f, 8f + packet));
+			state.m_health = 2;
+			state.m_boosting = true;
+			state.m_shield = true;
+			Move(other, state);
+		}
+		Engine.Frame();
+
+		Assert.Equal(2, other.Health);
+		Assert.True(other.IsBoosting);
+		Assert.NotNull(Get<Transform>(other, "m_shieldInstance"));
 	}
 
 	// The rules: damage and death, score, network packets

@@ -255,6 +255,22 @@ public class InGameTests : SceneTest
 		Assert.InRange(Mathf.DeltaAngle(0f, Car.GetByViewID(5002).transform.rotation.eulerAngles.y), -90f, -20f);
 	}
 
+	[Fact]
+	public void AnAIAtAJunctionWhoseRoadsAllLieBehindItDrivesOn()
+	{
+		GameScene.Build();
+		Car ai = OtherCar(Vector3.zero);
+		Engine.RunFor(5.1f);
+		// the physics engine reports the AI entering a junction's helper, whose one road leads back the way it came
+		AIRoadHelper junction = new GameObject("Junction", typeof(BoxCollider)).AddComponent<AIRoadHelper>();
+		junction.m_possibleDirections = new[] { ai.transform.rotation.eulerAngles.y + 180f };
+
+		ai.SendMessage("OnTriggerEnter", junction.GetComponent<Collider>());
+		Engine.Frame();
+
+		Assert.False(Logged(LogType.Exception, ""));
+	}
+
 	// The AI's car as the server sends it back: what was asked for, with the spawn point the server picked.
 	static string SpawnAt(CarInstanceDefinition requested, Vector3 at)
 	{

@@ -321,7 +321,8 @@ public partial class Car : MonoBehaviour
                 m_aerialBase.SetActive(false);
             } else {
                 m_aerialBase.SetActive(true);
-                m_aerialTopper.sharedMesh = Bootstrap.Instance.InventoryManager.GetItemList(InventoryManager.ItemGroup.Aerials)[definition.m_aerial].m_mesh;
+                if (Bootstrap.Instance != null && definition.m_aerial < Bootstrap.Instance.InventoryManager.GetItemList(InventoryManager.ItemGroup.Aerials).Count)
+                    m_aerialTopper.sharedMesh = Bootstrap.Instance.InventoryManager.GetItemList(InventoryManager.ItemGroup.Aerials)[definition.m_aerial].m_mesh;
                 if(ForMaskedUIList){
                     m_aerialBase.GetComponent<aerialBase>().m_segments[0].transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial = m_carTexturesMaskedMaterial;
                     m_aerialBase.GetComponent<aerialBase>().m_segments[1].transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial = m_carTexturesMaskedMaterial;

@@ -720,6 +720,7 @@ public partial class Car : MonoBehaviour
 
 					if( p.m_skids )
 						flags |= 1;
+					flags |= (byte) ( p.m_health << 1 );
 
 
 					MathExtensions.WriteCompressedRotation( bw, p.m_rotation, flags );
@@ -749,6 +750,10 @@ public partial class Car : MonoBehaviour
 						b |= 16;
 					if( p.m_AI_ID != 0 )
 						b |= 32;
+					if( p.m_boosting )
+						b |= 64;
+					if( p.m_shield )
+						b |= 128;
 
 					bw.Write( b );
 

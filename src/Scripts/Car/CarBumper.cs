@@ -41,10 +41,10 @@ public class CarBullbar : MonoBehaviour {
                         m_otherColliderParticleTime = 1.5f;
 
                         Tuple<GameObject, GameObject> carToCarCollision = new Tuple<GameObject, GameObject>( m_car.gameObject, collision.gameObject );
-                        if( !m_collisionTimeout.ContainsKey( carToCarCollision ) ) {
+                        if( !m_collisionTimeout.ContainsKey( carToCarCollision ) || m_collisionTimeout[carToCarCollision] <= Time.time ) {
                             float angleSigned = Mathf.Sign( MathExtensions.AngleSigned( m_car.transform.forward, ( collision.transform.position - m_car.transform.position ).normalized, Vector3.up ) );
                             m_car.CollidedOtherCar( other, -45.0f * angleSigned );
-                            m_collisionTimeout.Add( carToCarCollision, 1.5f );
+                            m_collisionTimeout[carToCarCollision] = Time.time + 1.5f;
                         }
                     }
                 }

@@ -52,7 +52,7 @@ public partial class Car : MonoBehaviour
 
                 float gearShiftTime = m_propAudio.m_timeInFirstGear * Mathf.Pow(m_propAudio.m_gearTimeAmplifier, m_currentGear);
 
-                if (m_gearSwitchTimer >= gearShiftTime && !IsSkidding && m_currentGear <= m_propAudio.m_maxGears)
+                if (m_gearSwitchTimer >= gearShiftTime && !IsSkidding && m_currentGear < m_propAudio.m_maxGears)
                 {
                     m_currentGear++;
                     m_gearSwitchTimer = 0;

@@ -176,6 +176,7 @@ public partial class Car : MonoBehaviour
 		if (m_shieldInstance != null)
 		{
 			Destroy(m_shieldInstance.gameObject);
+			Game.Instance.Camera.RemoveDepthTextureUser();
 		}
 
 		Game.Instance.Camera.AddDepthTextureUser();

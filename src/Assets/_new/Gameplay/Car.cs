@@ -224,7 +224,11 @@ public partial class Car : MonoBehaviour
                 bool hide = true;
                 if (m_allCarsList[i].IsDisabledForROI == false && !m_allCarsList[i].IsDead && m_allCarsList[i].NetworkShopState == KinematicState.Running && m_allCarsList[i].gameObject.activeSelf)
                 {
-                    if (m_allCarsList[i].m_bodyRenderer == null || !GeometryUtility.TestPlanesAABB(cameraPlanes, m_allCarsList[i].m_bodyRenderer.bounds)) continue;
+                    if (m_allCarsList[i].m_bodyRenderer == null || !GeometryUtility.TestPlanesAABB(cameraPlanes, m_allCarsList[i].m_bodyRenderer.bounds))
+                    {
+                        m_allCarsList[i].TargetRing.Hide();
+                        continue;
+                    }
 
                     if (IsOpponent(m_allCarsList[i]))
                     {

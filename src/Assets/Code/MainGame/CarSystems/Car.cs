@@ -796,6 +796,10 @@ public partial class Car : MonoBehaviour
                 possibleDirections.Add(direction);
             }
         }
+        if (possibleDirections.Count == 0)
+        {
+            return;
+        }
 
         int chosenIndex = UnityEngine.Random.Range(0, possibleDirections.Count);
         m_roadCorrection = possibleDirections[chosenIndex];

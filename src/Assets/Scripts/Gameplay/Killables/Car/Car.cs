@@ -759,7 +759,7 @@ public partial class Car : MonoBehaviour
         {
             if (deltaRot[i] > 180)
             {
-                deltaRot[i] = 360 - deltaRot[i];
+                deltaRot[i] = deltaRot[i] - 360;
             }
             else if (deltaRot[i] < -180)
             {
