@@ -543,22 +543,13 @@ public class InGameTests : SceneTest
 		Engine.RunFor(1f);
 		Assert.Equal("300", amount.text);
 		Assert.Equal(Vector3.one, coins.transform.localScale);
-	}
 
-	[Fact]
-	public void ACurrencyChangeDuringATickUpEndsAtTheTextsOwnSize()
-	{
-		Bootstrap bootstrap = Boot();
-		Text amount = Make<Text>("Amount");
-		UICurrencyText coins = Load<UICurrencyText>("Coins", "m_currencyID", "CN", "m_text", amount);
-		Engine.Frame();
-
+		// changed again while it ticks up, enlarged: it ends at its own size
 		bootstrap.PlayfabManager.AddCurrency("CN", 300);
 		Engine.RunFor(0.15f);
 		bootstrap.PlayfabManager.AddCurrency("CN", 200);
 		Engine.RunFor(1f);
-
-		Assert.Equal("500", amount.text);
+		Assert.Equal("800", amount.text);
 		Assert.Equal(Vector3.one, coins.transform.localScale);
 	}
 
