@@ -141,12 +141,13 @@ public class ComboManager : MonoBehaviour
     public void Start()
     {
         string progressString = PlayerPrefs.GetString(COMBO_SAVE_KEY, string.Empty);
+        string[] progressIds = progressString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
         for (int i = 0; i < m_styleList.Count; ++i)
         {
             for (int j = 0; j < m_styleList[i].m_comboList.Length; ++j)
             {
-                m_styleList[i].m_comboList[j].m_triggered = Array.IndexOf(progressString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), m_styleList[i].m_comboList[j].m_progressId) >= 0;
+                m_styleList[i].m_comboList[j].m_triggered = Array.IndexOf(progressIds, m_styleList[i].m_comboList[j].m_progressId) >= 0;
                 m_styleList[i].m_tracker.Reset();//make sure it's clear in case we're at debug/editor time
             }
         }
