@@ -57,12 +57,13 @@ namespace UnityEngine
 		public AndroidJavaClass(string className) : base(className) { }
 	}
 
-	public class WWW : CustomYieldInstruction
+	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		public readonly string url;
 		public WWW(string url) { this.url = url; }
 		public override bool keepWaiting { get { return false; } }
 		public Texture2D texture { get { return null; } }
+		public void Dispose() { }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
 	}
 }

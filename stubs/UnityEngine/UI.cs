@@ -219,7 +219,7 @@ namespace UnityEngine.UI
 		public abstract void ModifyMesh(VertexHelper vh);
 	}
 
-	public class VertexHelper
+	public class VertexHelper : System.IDisposable
 	{
 		readonly List<UIVertex> m_vertices = new List<UIVertex>();
 		readonly List<int> m_indices = new List<int>();
@@ -264,6 +264,7 @@ namespace UnityEngine.UI
 			mesh.uv = uvs;
 			mesh.triangles = m_indices.ToArray();
 		}
+		public void Dispose() { m_vertices.Clear(); m_indices.Clear(); }
 	}
 }
 

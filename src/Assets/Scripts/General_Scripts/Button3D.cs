@@ -93,6 +93,7 @@ public class Button3D :MonoBehaviour, IPointerDownHandler, IPointerUpHandler, ID
         var vh = new VertexHelper(mesh);
         ModifyMesh(vh);
         vh.FillMesh(mesh);
+        vh.Dispose();
     }
 
     public void ModifyMesh(VertexHelper helper)

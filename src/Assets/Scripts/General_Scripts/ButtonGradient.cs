@@ -14,6 +14,7 @@ public class ButtonGradient : MonoBehaviour, IMeshModifier
 		var vh = new VertexHelper(mesh);
 		ModifyMesh(vh);
 		vh.FillMesh(mesh);
+		vh.Dispose();
 	}
 
 	public void ModifyMesh(VertexHelper helper)

@@ -33,6 +33,7 @@ public class UILineDrawing : MaskableGraphic
 			m_mesh = new Mesh();
 		}
 		vh.FillMesh(m_mesh);
+		vh.Dispose();
 
 		SetVerticesDirty();
 	}

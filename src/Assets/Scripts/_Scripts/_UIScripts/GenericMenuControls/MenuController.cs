@@ -601,6 +601,7 @@ public class MenuController : MonoBehaviour {
             Debug.Log("Downloading " + news.m_image);
             yield return www;
             t = www.texture;
+            www.Dispose();
             Debug.Log("Got image");
         }
 
