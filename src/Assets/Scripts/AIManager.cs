@@ -157,6 +157,6 @@ public class AIManager : MonoBehaviour
         {
             definition.m_team = (Car.LocalPlayerCar.Team + 1) % 3;
         }
-        PhotonNetwork.RaiseEvent(98, definition.Serialize(), true, RaiseEventOptions.Default);
+        PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Debug.AI_SPAWN, definition.Serialize(), true, RaiseEventOptions.Default);
     }
 }

@@ -31,7 +31,7 @@ public class ROIAnalyser : MonoBehaviour
 				Vector3 pointCast = initialPosition + new Vector3(i * gridSize, 0f, j * gridSize);
 
 				// Raycast down
-				if (!Physics.Raycast(pointCast + new Vector3(0f, 20f, 0f), Vector3.down, float.MaxValue, 1 << 11 ) )
+				if (!Physics.Raycast(pointCast + new Vector3(0f, 20f, 0f), Vector3.down, float.MaxValue, 1 << Layers.Walls ) )
 				{
 					Car.LocalPlayerCar.transform.position = pointCast;
 					// turn to face 360 degrees

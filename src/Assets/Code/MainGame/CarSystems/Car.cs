@@ -672,7 +672,7 @@ public partial class Car : MonoBehaviour
 	            if (IsLocal)
 	            {
                     JustExplodeLocal(true);
-	                PhotonNetwork.RaiseEvent((byte)PhotonGameEvent.Kill, m_networkViewID, true, RaiseEventOptions.Default);
+	                PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Debug.AI_REMOVE, m_networkViewID, true, RaiseEventOptions.Default);
 	            }
 	        }
 	    }
