@@ -203,8 +203,7 @@ public class Bootstrap : MonoBehaviour
 		{
 			return null;
 		}
-		Object carObj = Object.Instantiate(m_carPrefab, parent);
-		Car car = carObj as Car;
+		Car car = Object.Instantiate(m_carPrefab, parent);
 		car.InputEnabled = false;
 		car.UpdateFromGarageInfo(def);
 		car.ForUI = true;

@@ -899,14 +899,14 @@ public class PlayfabManager : MonoBehaviour
 		{
 			car.m_components[i] = UnityEngine.Random.Range(model.m_components[i].m_required ? 0 : -1, model.m_components[i].m_components.Count);
 		}
-		List<int> suspensions = new List<int> { 0 };
+		List<int> suspensions = new List<int> { (int)PropCarSuspension.SuspensionHeight.Normal };
 		if (model.m_allowLowered)
 		{
-			suspensions.Add(1);
+			suspensions.Add((int)PropCarSuspension.SuspensionHeight.Lowered);
 		}
 		if (model.m_allowRaised)
 		{
-			suspensions.Add(2);
+			suspensions.Add((int)PropCarSuspension.SuspensionHeight.Raised);
 		}
 		car.m_suspension = suspensions[UnityEngine.Random.Range(0, suspensions.Count)];
 		car.m_windshield = UnityEngine.Random.Range(0, inventory.m_windshieldColors.Count);

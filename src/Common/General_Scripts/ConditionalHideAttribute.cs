@@ -28,10 +28,10 @@ public class ConditionalHideAttribute : PropertyAttribute
         this.ConditionalSourceField2 = conditionalSourceField2;
         this.HideInInspector = hideInInspector;
     }
-    public ConditionalHideAttribute(string conditionalSourceField, int conditionalSourceField2, bool hideInInspector = false)
+    public ConditionalHideAttribute(string conditionalSourceField, int conditionalSourceFieldInt, bool hideInInspector = false)
     {
         this.ConditionalSourceField = conditionalSourceField;
-        this.ConditionalSourceFieldInt = conditionalSourceField2;
+        this.ConditionalSourceFieldInt = conditionalSourceFieldInt;
         this.HideInInspector = hideInInspector;
     }
 }

@@ -11,7 +11,7 @@ public static class MathExtensions
 	// Signed angle in degrees from 'from' to 'to', seen around the axis 'normal'
 	public static float AngleSigned(Vector3 from, Vector3 to, Vector3 normal)
 	{
-		return Mathf.Atan2(Dot(normal, Vector3.Cross(from, to)), Dot(from, to)) * Mathf.Rad2Deg;
+		return Mathf.Atan2(Vector3.Dot(normal, Vector3.Cross(from, to)), Vector3.Dot(from, to)) * Mathf.Rad2Deg;
 	}
 
 	public static float SmoothDamp(float current, float target, ref float currentVelocity, SmoothDampProps props)
@@ -192,10 +192,5 @@ public static class MathExtensions
 		float along = Mathf.Clamp(ap.x * baNorm.x + ap.y * baNorm.y, 0.0f, distance);
 
 		return a + baNorm * along;
-	}
-
-	static float Dot(Vector3 a, Vector3 b)
-	{
-		return a.x * b.x + a.y * b.y + a.z * b.z;
 	}
 }

@@ -42,8 +42,7 @@ public class StateMachine : ScriptableObject
 
 	public StateMachineState Process(StateMachineController controller, StateMachineState state)
 	{
-		var currentState = state.Process(controller);
-		return currentState;
+		return state.Process(controller);
 	}
 
 	public string GetVariableType(string variableName)
