@@ -1038,7 +1038,7 @@ public class PlayfabManager : MonoBehaviour
 
 	public void RemoveInventoryItem(string itemInstanceId, Action<bool> callback)
 	{
-		PlayFabClientAPI.RevokeInventoryItem(new RevokeInventoryItemRequest { PlayFabId = m_playFabId, ItemInstanceId = itemInstanceId }, result => Done(callback, true), error => Failed(error, callback));
+		PlayFabServerAPI.RevokeInventoryItem(new PlayFab.ServerModels.RevokeInventoryItemRequest { PlayFabId = m_playFabId, ItemInstanceId = itemInstanceId }, result => Done(callback, true), error => Failed(error, callback));
 	}
 
 	// A garage slot costs InventoryManager.NextSlotPrice gems; the slots bought are kept in user data "Slots".
@@ -1098,7 +1098,7 @@ public class PlayfabManager : MonoBehaviour
 
 	private void UpdateItemData(string itemInstanceId, Dictionary<string, string> data, Action<bool> done)
 	{
-		PlayFabClientAPI.UpdateUserInventoryItemCustomData(new UpdateUserInventoryItemDataRequest { PlayFabId = m_playFabId, ItemInstanceId = itemInstanceId, Data = data }, result => Done(done, true), error => Failed(error, done));
+		PlayFabServerAPI.UpdateUserInventoryItemCustomData(new PlayFab.ServerModels.UpdateUserInventoryItemDataRequest { PlayFabId = m_playFabId, ItemInstanceId = itemInstanceId, Data = data }, result => Done(done, true), error => Failed(error, done));
 	}
 
 	#endregion

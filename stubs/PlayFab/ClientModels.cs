@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab SDK's request and result models (PlayFab.SharedModels, PlayFab.ClientModels; the server calls' models that the stand-in's client may make), in the SDK's own shapes, for the calls the stand-in answers.
+// Stand-in for the PlayFab SDK's request and result models (PlayFab.SharedModels, PlayFab.ClientModels), in the SDK's own shapes, for the calls the stand-in answers.
 using System;
 using System.Collections.Generic;
 using PlayFab.SharedModels;
@@ -306,29 +306,6 @@ namespace PlayFab.ClientModels
 	}
 
 	public class ValidateIOSReceiptResult : PlayFabResultCommon
-	{
-	}
-
-	// The server API's models (PlayFab.ServerModels) of the item calls that the stand-in lets its client make.
-	public class RevokeInventoryItemRequest : PlayFabRequestCommon
-	{
-		public string ItemInstanceId;
-		public string PlayFabId;
-	}
-
-	public class RevokeInventoryResult : PlayFabResultCommon
-	{
-	}
-
-	public class UpdateUserInventoryItemDataRequest : PlayFabRequestCommon
-	{
-		public Dictionary<string, string> Data;
-		public string ItemInstanceId;
-		public List<string> KeysToRemove;
-		public string PlayFabId;
-	}
-
-	public class EmptyResponse : PlayFabResultCommon
 	{
 	}
 }

@@ -1,5 +1,4 @@
 // Stand-in for the PlayFab client SDK's PlayFabClientAPI: each call is served at once by the accounts that StandIn keeps in memory and answers through its callbacks on the next frame, as the SDK's web requests do.
-// The title lets its client make two of the server API's item calls (RevokeInventoryItem, UpdateUserInventoryItemCustomData), with its models.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -61,7 +60,7 @@ namespace PlayFab
 		{
 			if (error != null)
 			{
-				error.ApiEndpoint = "/Client/" + api;
+				error.ApiEndpoint = api.StartsWith("/") ? api : "/Client/" + api;
 				error.CustomData = customData;
 			}
 			else
@@ -94,13 +93,13 @@ namespace PlayFab
 
 		// A call of the logged-in player (refused with NotAuthenticated where none is): serve answers with the result, or with the error
 		// that refuses the call.
-		static void Serve<TResult>(PlayFabRequestCommon request, Func<StandIn.Account, object> serve, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, object customData, [CallerMemberName] string api = null) where TResult : PlayFabResultCommon
+		internal static void Serve<TResult>(PlayFabRequestCommon request, Func<StandIn.Account, object> serve, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, object customData, [CallerMemberName] string api = null) where TResult : PlayFabResultCommon
 		{
 			object answer = s_player == null ? StandIn.Error(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method") : serve(s_player);
 			Answer(api, request, answer as TResult, answer as PlayFabError, resultCallback, errorCallback, customData);
 		}
 
-		static PlayFabError InvalidParams()
+		internal static PlayFabError InvalidParams()
 		{
 			return StandIn.Error(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
 		}
@@ -260,45 +259,8 @@ namespace PlayFab
 			}, resultCallback, errorCallback, customData);
 		}
 
-		// The server API's call, which this title lets its client make for the player's own items.
-		public static void RevokeInventoryItem(RevokeInventoryItemRequest request, Action<RevokeInventoryResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
-		{
-			Serve(request, player =>
-			{
-				object item = OwnItem(player, request == null ? null : request.PlayFabId, request == null ? null : request.ItemInstanceId);
-				if (item is PlayFabError)
-					return item;
-				player.Inventory.Remove((ItemInstance)item);
-				return new RevokeInventoryResult();
-			}, resultCallback, errorCallback, customData);
-		}
-
-		// The server API's call, which this title lets its client make for the player's own items: a key given a null value is removed, as are the keys in KeysToRemove.
-		public static void UpdateUserInventoryItemCustomData(UpdateUserInventoryItemDataRequest request, Action<EmptyResponse> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
-		{
-			Serve(request, player =>
-			{
-				object owned = OwnItem(player, request == null ? null : request.PlayFabId, request == null ? null : request.ItemInstanceId);
-				ItemInstance item = owned as ItemInstance;
-				if (item == null)
-					return owned;
-				if (item.CustomData == null)
-					item.CustomData = new Dictionary<string, string>();
-				if (request.Data != null)
-					foreach (KeyValuePair<string, string> pair in request.Data)
-						if (pair.Value == null)
-							item.CustomData.Remove(pair.Key);
-						else
-							item.CustomData[pair.Key] = pair.Value;
-				if (request.KeysToRemove != null)
-					foreach (string key in request.KeysToRemove)
-						item.CustomData.Remove(key);
-				return new EmptyResponse();
-			}, resultCallback, errorCallback, customData);
-		}
-
 		// The player's own item of that instance id, or the error that refuses it.
-		static object OwnItem(StandIn.Account player, string playFabId, string itemInstanceId)
+		internal static object OwnItem(StandIn.Account player, string playFabId, string itemInstanceId)
 		{
 			ItemInstance item = player.Inventory.Find(i => i.ItemInstanceId == itemInstanceId);
 			if (string.IsNullOrEmpty(itemInstanceId) || (!string.IsNullOrEmpty(playFabId) && playFabId != player.PlayFabId))

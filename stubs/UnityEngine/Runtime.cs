@@ -9,8 +9,8 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		public static float deltaTime { get; internal set; } = 1f / 60f;
-		public static float unscaledDeltaTime { get; internal set; } = 1f / 60f;
+		public static float deltaTime { get; internal set; } = Engine.FrameTime;
+		public static float unscaledDeltaTime { get; internal set; } = Engine.FrameTime;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float time { get; internal set; }
 		public static float unscaledTime { get; internal set; }

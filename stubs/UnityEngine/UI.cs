@@ -109,8 +109,8 @@ namespace UnityEngine.UI
 	public class InputField : Selectable
 	{
 		[Serializable]
-		public class SubmitEvent : UnityEvent<string> { }
-		public SubmitEvent onValueChanged = new SubmitEvent();
+		public class OnChangeEvent : UnityEvent<string> { }
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
 		string m_text = "";
 		public string text
 		{

@@ -62,7 +62,7 @@ public class GarageTests : SceneTest
 						{ "Rarity", car[0] },
 						{ "Perks", car.Length > 1 ? car[1] : "" }
 					};
-					PlayFabClientAPI.UpdateUserInventoryItemCustomData(new UpdateUserInventoryItemDataRequest { ItemInstanceId = inventory.Inventory[i].ItemInstanceId, Data = data }, null, null);
+					PlayFabServerAPI.UpdateUserInventoryItemCustomData(new PlayFab.ServerModels.UpdateUserInventoryItemDataRequest { ItemInstanceId = inventory.Inventory[i].ItemInstanceId, Data = data }, null, null);
 				}
 			}, null);
 		}, null);
@@ -595,7 +595,7 @@ public class GarageTests : SceneTest
 		PlayFabClientAPI.LoginWithFacebook(new LoginWithFacebookRequest { AccessToken = "fb-token", CreateAccount = true }, login => PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), inventory =>
 		{
 			theirs = inventory.Inventory[0].ItemInstanceId;
-			PlayFabClientAPI.UpdateUserInventoryItemCustomData(new UpdateUserInventoryItemDataRequest { ItemInstanceId = theirs, Data = new Dictionary<string, string> { { "Body", "Compact,0,0,C," }, { "Custom", "0,0,-1,-1,0,-1,-1,0,0" }, { "Facade", "0,0,0,1,2" } } }, null, null);
+			PlayFabServerAPI.UpdateUserInventoryItemCustomData(new PlayFab.ServerModels.UpdateUserInventoryItemDataRequest { ItemInstanceId = theirs, Data = new Dictionary<string, string> { { "Body", "Compact,0,0,C," }, { "Custom", "0,0,-1,-1,0,-1,-1,0,0" }, { "Facade", "0,0,0,1,2" } } }, null, null);
 		}, null), null);
 		Engine.Frames(4);
 		PlayFabClientAPI.StandInCatalog.Clear();

@@ -22,7 +22,7 @@ public abstract class MenuScene : SceneTest
 		PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = PlayerId, CreateAccount = true }, login =>
 		{
 			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "DoneTutorial", tutorialDone ? "true" : "false" } } }, null, null);
-			PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), inventory => PlayFabClientAPI.UpdateUserInventoryItemCustomData(new UpdateUserInventoryItemDataRequest
+			PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), inventory => PlayFabServerAPI.UpdateUserInventoryItemCustomData(new PlayFab.ServerModels.UpdateUserInventoryItemDataRequest
 			{
 				ItemInstanceId = inventory.Inventory[0].ItemInstanceId,
 				Data = new Dictionary<string, string> { { "Body", "Compact,0,0,C," }, { "Components", "" }, { "Custom", "0,0,-1,-1,0,-1,-1,0,0" }, { "Facade", "0,0,0,1,2" }, { "Rarity", "C" }, { "Perks", "" } }
