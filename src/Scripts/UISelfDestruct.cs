@@ -11,7 +11,7 @@ public class UISelfDestruct : MonoBehaviour {
     public void Selfdestruct() {
         if (!Car.LocalPlayerCar.m_hasSunk) {
             Car.LocalPlayerCar.JustExplodeLocal(true);
-            PhotonNetwork.RaiseEvent((byte)Car.RaiseEvent.RequestSelfDestruct, null, true, RaiseEventOptions.Default);
+            PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.SELF_DESTRUCT, null, true, RaiseEventOptions.Default);
         }
 	}
 

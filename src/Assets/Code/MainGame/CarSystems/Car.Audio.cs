@@ -86,7 +86,7 @@ public partial class Car : MonoBehaviour
             m_audioPlaying = true;
 
             string groundtype = GetWheel(CarWheel.Index.BackRight).OnGroundType;
-            if (groundtype != GetWheel(CarWheel.Index.BackLeft).OnGroundType && GetWheel(CarWheel.Index.BackLeft).OnGroundType != "Ground")
+            if (groundtype != GetWheel(CarWheel.Index.BackLeft).OnGroundType && GetWheel(CarWheel.Index.BackLeft).OnGroundType != Tags.Ground)
             {
                 groundtype = GetWheel(CarWheel.Index.BackLeft).OnGroundType;
             }
@@ -229,7 +229,7 @@ public void StartBoostTest(bool fromNetwork = false)
             StartBoostActual(0);
             if (this == LocalPlayerCar)
             {
-                PhotonNetwork.RaiseEvent(62, null, true, new RaiseEventOptions());
+                PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.START_BOOST, null, true, new RaiseEventOptions());
             }
             m_boostAmmo--;
             Game.Instance.BoostButton.transform.parent.GetComponent<UIBoost>().TakeBoostAmmoVisual();
@@ -341,7 +341,7 @@ public void StartBoostTest(bool fromNetwork = false)
     {
         if (network)
         {
-            PhotonNetwork.RaiseEvent(63, null, true, new RaiseEventOptions());
+            PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.REFILL_BOOST, null, true, new RaiseEventOptions());
         }
         m_boostAmmo = LocalPlayerCar.GetPerkIntValue((int)PerkDefinition.PerkItem.PerkType.Ammo, PerkDefinition.PerkItem.ApplyTo.BoostAmmo, "m_startingAmmo", string.Empty);
 
@@ -400,7 +400,7 @@ public void StartBoostTest(bool fromNetwork = false)
         if (!m_isLocal)
             return;
 
-        if (collision.gameObject.tag.StartsWith("Ground"))
+        if (collision.gameObject.tag.StartsWith(Tags.Ground))
         {
             m_groundCollisions--;
         }
@@ -500,7 +500,7 @@ public void StartBoostTest(bool fromNetwork = false)
         if (!m_isLocal)
             return;
 
-        if (collision.gameObject.tag.StartsWith("Ground"))
+        if (collision.gameObject.tag.StartsWith(Tags.Ground))
         {
             m_groundCollisions++;
         }
@@ -651,7 +651,7 @@ public void StartBoostTest(bool fromNetwork = false)
     {
         if (!isRemote && !(SceneManagerHelper.ActiveSceneName == "tutorial"))
         {
-            PhotonNetwork.RaiseEvent(53, m_networkViewID, true, RaiseEventOptions.Default);
+            PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.TOKEN_COLLECT, m_networkViewID, true, RaiseEventOptions.Default);
         }
 
         m_tokens += amount;
@@ -689,7 +689,7 @@ public void StartBoostTest(bool fromNetwork = false)
     public void TriggerGemCollect(int index)
     {
         Bootstrap.Instance.PlayfabManager.AddDailyGemCollected();
-        PhotonNetwork.RaiseEvent(68, index, true, RaiseEventOptions.Default);
+        PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.GEM_COLLECT, index, true, RaiseEventOptions.Default);
     }
 
     public void DebugNextHeadlight()

@@ -336,7 +336,7 @@ public partial class Car : MonoBehaviour
 
                 if (Game.Instance.MigrateQueued)
                 {
-                    PhotonNetwork.RaiseEvent(61, null, true, RaiseEventOptions.Default);
+                    PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.MIGRATE_RESPONSE, null, true, RaiseEventOptions.Default);
                 }
                 else
                 {
@@ -408,7 +408,7 @@ public partial class Car : MonoBehaviour
         StartCoroutine(LockToShop(0.4f, position, rotation));
         if (SceneManagerHelper.ActiveSceneName != "tutorial")
         {
-            PhotonNetwork.RaiseEvent(66, true, true, RaiseEventOptions.Default);
+            PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.USE_SHOP, true, true, RaiseEventOptions.Default);
         }
     }
 
@@ -434,7 +434,7 @@ public partial class Car : MonoBehaviour
         m_isInShop = false;
         if (SceneManagerHelper.ActiveSceneName != "tutorial")
         {
-            PhotonNetwork.RaiseEvent(66, false, true, RaiseEventOptions.Default);
+            PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.USE_SHOP, false, true, RaiseEventOptions.Default);
         }
     }
 

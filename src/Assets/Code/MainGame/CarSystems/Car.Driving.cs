@@ -565,7 +565,7 @@ public partial class Car : MonoBehaviour  {
     public void AddUpgrade(Upgrade upgrade, bool forNetwork = false, bool force = false) {
         if(IsLocal && forNetwork) {
             int[] data = new int[] { NetworkViewID, (int)upgrade.CRC };
-            PhotonNetwork.RaiseEvent(52, data, true, RaiseEventOptions.Default); 
+            PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.BUY_UPGRADE, data, true, RaiseEventOptions.Default); 
         }
 
         if(!forNetwork && !IsUpgradeAvailable(upgrade) && !force) {

@@ -27,7 +27,7 @@ public partial class Car : MonoBehaviour
             if( m_timeTillROIPoll <= 0 )
             {
                 m_timeTillROIPoll = 1.5f;
-                PhotonNetwork.RaiseEvent( 58, m_networkViewID, true, RaiseEventOptions.Default );
+                PhotonNetwork.RaiseEvent( PhotonManager.EvtCode.Player.POLL_ROI, m_networkViewID, true, RaiseEventOptions.Default );
             }
         }
 
@@ -323,7 +323,7 @@ public partial class Car : MonoBehaviour
                 packet.m_AI_ID = (uint)m_networkViewID;
             }
 
-            PhotonNetwork.RaiseEvent( 48, packet, false /*use no reliance mode*/, options );
+            PhotonNetwork.RaiseEvent( PhotonManager.EvtCode.Player.MOVEMENT, packet, false /*use no reliance mode*/, options );
 
             if( m_debugNetworkInfo)
             {
@@ -485,7 +485,7 @@ public partial class Car : MonoBehaviour
             // did we move PVS regions?
             if( roi != m_lastSentROI || MathExtensions.TimerTowardsZeroLazyRepeat( ref m_nextROIPulseSend ) )
             {
-                PhotonNetwork.RaiseEvent( 67, new object[] { m_networkViewID, roi, m_smashablesSmashed.ToArray(), GetAndSaveROIPulseTracking() }, true, RaiseEventOptions.Default );
+                PhotonNetwork.RaiseEvent( PhotonManager.EvtCode.Player.ROI_PULSE, new object[] { m_networkViewID, roi, m_smashablesSmashed.ToArray(), GetAndSaveROIPulseTracking() }, true, RaiseEventOptions.Default );
 
                 m_lastSentROI = roi;
                 m_smashablesSmashed.Clear();

@@ -607,12 +607,6 @@ public partial class Car : MonoBehaviour
 		public const KinematicState InWorld = KinematicState.None;
 	}
 
-	// the events a car sends about itself, with PhotonManager's player codes
-	public enum RaiseEvent : byte
-	{
-		RequestSelfDestruct = 60,
-	}
-
 	public struct UpgradeSlotComparer : IEqualityComparer<Upgrade.UpgradeFunction.Slot>
 	{
 		#region Implementation of IEqualityComparer<in Slot>

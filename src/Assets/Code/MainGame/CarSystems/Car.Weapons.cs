@@ -397,7 +397,7 @@ public partial class Car : MonoBehaviour
         if (Bootstrap.Instance != null && this == m_localPlayerCar && !isRemote && SceneManagerHelper.ActiveSceneName != "tutorial")
         {
             int[]	content = { NetworkViewID, (int)definition.CRC };
-            PhotonNetwork.RaiseEvent(50, content, true, RaiseEventOptions.Default);
+            PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.EQUIP_WEAPON, content, true, RaiseEventOptions.Default);
         }
     }
 
