@@ -266,9 +266,9 @@ public void StartBoostTest(bool fromNetwork = false)
     {
         if (PropWeapons.m_boostParticles != null)
         {
-            m_leftBoostParticles = Instantiate(PropWeapons.m_boostParticles, GetWheel(CarWheel.Index.BackLeft).SkidNode.position + PropWeapons.m_boostParticles.transform.position, PropWeapons.m_boostParticles.transform.rotation * GetWheel(CarWheel.Index.BackLeft).SkidNode.rotation, GetWheel(CarWheel.Index.BackLeft).SkidNode) as Transform;
+            m_leftBoostParticles = Instantiate(PropWeapons.m_boostParticles, GetWheel(CarWheel.Index.BackLeft).SkidNode.position + PropWeapons.m_boostParticles.transform.position, PropWeapons.m_boostParticles.transform.rotation * GetWheel(CarWheel.Index.BackLeft).SkidNode.rotation, GetWheel(CarWheel.Index.BackLeft).SkidNode);
             SetTrailColor(m_leftBoostParticles);
-            m_rightBoostParticles = Instantiate(PropWeapons.m_boostParticles, GetWheel(CarWheel.Index.BackRight).SkidNode.position + PropWeapons.m_boostParticles.transform.position, PropWeapons.m_boostParticles.transform.rotation * GetWheel(CarWheel.Index.BackRight).SkidNode.rotation, GetWheel(CarWheel.Index.BackRight).SkidNode) as Transform;
+            m_rightBoostParticles = Instantiate(PropWeapons.m_boostParticles, GetWheel(CarWheel.Index.BackRight).SkidNode.position + PropWeapons.m_boostParticles.transform.position, PropWeapons.m_boostParticles.transform.rotation * GetWheel(CarWheel.Index.BackRight).SkidNode.rotation, GetWheel(CarWheel.Index.BackRight).SkidNode);
             SetTrailColor(m_rightBoostParticles);
         }
         m_propAudio.m_boostLoop.PlayLoop(transform, ref m_boostAudioLoopLink);
@@ -821,7 +821,7 @@ public void StartBoostTest(bool fromNetwork = false)
     {
     }
 
-    public void DebugRandomMuscat()
+    public void DebugRandomCar()
     {
         if (m_bodyLoaded)
         {

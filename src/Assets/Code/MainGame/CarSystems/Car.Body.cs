@@ -52,7 +52,7 @@ public partial class Car : MonoBehaviour
                 // Set up new car body.
                 m_bodyLoaded = true;
                 Transform resource = m_bodyLoadRequest.asset as Transform;
-                m_bodyNode = Instantiate(resource, m_chassisNode, false) as Transform;
+                m_bodyNode = Instantiate(resource, m_chassisNode, false);
                 m_bodyNode.gameObject.layer = Layers.Car;
                 
                 m_meshBodyColliderHome = m_bodyNode;
@@ -107,8 +107,7 @@ public partial class Car : MonoBehaviour
                 GetBodyMeshMeshObject().GetComponent<MeshRenderer>().sharedMaterials = materials;
 
                 
-                Transform bodyNodeInBody = FindNodeInChassis("Body");
-                Vector3 prevBodyNodeOffset = bodyNodeInBody.localPosition;
+                Vector3 prevBodyNodeOffset = FindNodeInChassis("Body").localPosition;
                 m_initialBodyOffset = m_bodyNode.transform.localPosition;
 
                 m_brakeLightNodeL.SetParent(m_bodyNode, true);
@@ -178,7 +177,7 @@ public partial class Car : MonoBehaviour
 
                 // Create a Ghost!
                 if(!m_forUI){
-                    m_ghostObject = Instantiate(GetBodyMeshMeshObject().gameObject, GetBodyMeshMeshObject(), false) as GameObject;
+                    m_ghostObject = Instantiate(GetBodyMeshMeshObject().gameObject, GetBodyMeshMeshObject(), false);
                     m_ghostObject.name = "Ghost";
                     m_ghostObject.transform.localPosition = Vector3.zero;
                     m_ghostObject.transform.localScale = Vector3.one;
@@ -476,8 +475,8 @@ public partial class Car : MonoBehaviour
                                 meshMapping.Add(new Tuple<int, int>(materialIndex, jj));
                             }
 
-                            MergeIntoB(GetBodyMeshMeshObject().GetComponent<MeshFilter>().mesh, meshFilter.sharedMesh, meshMapping);
-                            MergeIntoA(m_ghostMesh, meshFilter.sharedMesh);
+                            MergeIntoBodyMesh(GetBodyMeshMeshObject().GetComponent<MeshFilter>().mesh, meshFilter.sharedMesh, meshMapping);
+                            MergeIntoGhostMesh(m_ghostMesh, meshFilter.sharedMesh);
                             doBodyReupload = true;
                             doReupload = true;
                         }
@@ -486,7 +485,7 @@ public partial class Car : MonoBehaviour
                     if (forceComposite)
                     {
                         // To ensure that the position is edited just the values inside the asset reference, not the asset itself (which will not save those values while in the Editor), we instantiate it and parent it without changing its local transformation matrix.
-                        item.m_node = Instantiate(item.m_resource, m_bodyNode, false) as Transform;
+                        item.m_node = Instantiate(item.m_resource, m_bodyNode, false);
 
                         item.m_node.localPosition -= FindNodeInChassis("Body").localPosition;
                         if (item.m_node.transform.childCount == 0 && item.m_node.transform.GetComponent<MeshRenderer>() != null)
@@ -539,7 +538,7 @@ public partial class Car : MonoBehaviour
 
         if (m_ghostObject != null)
         {
-            MergeIntoA(m_ghostMesh, renderer.gameObject.GetComponent<MeshFilter>().sharedMesh);
+            MergeIntoGhostMesh(m_ghostMesh, renderer.gameObject.GetComponent<MeshFilter>().sharedMesh);
         }
     }
     #endregion
@@ -548,7 +547,7 @@ public partial class Car : MonoBehaviour
     #endregion
 
     #region Mesh Transform
-    void MergeIntoA(Mesh destination, Mesh source)
+    void MergeIntoGhostMesh(Mesh destination, Mesh source)
     {
         Vector3[] vertices = destination.vertices;
         Vector3[] sourceVertices = source.vertices;
@@ -606,7 +605,7 @@ public partial class Car : MonoBehaviour
         destination.UploadMeshData (false);
     }
 
-    Mesh MergeIntoB(Mesh destination, Mesh source, List<Tuple<int, int>> m_meshMapping)
+    Mesh MergeIntoBodyMesh(Mesh destination, Mesh source, List<Tuple<int, int>> meshMapping)
     {
         Vector3[] vertices = destination.vertices;
         Vector3[] sourceVertices = source.vertices;
@@ -635,10 +634,10 @@ public partial class Car : MonoBehaviour
         destination.uv = newUV;
         destination.normals = newNormals;
 
-        for (int ii = 0; ii < m_meshMapping.Count; ii++)
+        for (int ii = 0; ii < meshMapping.Count; ii++)
         {
-            int[] sourceIndices = source.GetTriangles(m_meshMapping[ii].second);
-            int[] indices = destination.GetTriangles(m_meshMapping[ii].first);
+            int[] sourceIndices = source.GetTriangles(meshMapping[ii].second);
+            int[] indices = destination.GetTriangles(meshMapping[ii].first);
 
             int[] newIndices = new int[sourceIndices.Length + indices.Length];
 
@@ -651,7 +650,7 @@ public partial class Car : MonoBehaviour
 
             System.Array.Copy(sourceIndices, 0, newIndices, indices.Length, sourceIndices.Length);      // Indices for component
 
-            destination.SetTriangles(newIndices, m_meshMapping[ii].first);
+            destination.SetTriangles(newIndices, meshMapping[ii].first);
         }
 
         return destination;
@@ -685,7 +684,7 @@ public partial class Car : MonoBehaviour
                 Instantiate(prefab, m_bodyNode.transform.position, prefab.rotation, m_bodyNode.transform);
                 break;
             case InventoryManager.ItemGroup.Wheels:
-                Instantiate(prefab, GetWheel(CarWheel.Index.First).Node.position, prefab.rotation, GetWheel(CarWheel.Index.First).Node);
+                Instantiate(prefab, GetWheel(CarWheel.Index.FrontLeft).Node.position, prefab.rotation, GetWheel(CarWheel.Index.FrontLeft).Node);
                 Instantiate(prefab, GetWheel(CarWheel.Index.FrontRight).Node.position, prefab.rotation, GetWheel(CarWheel.Index.FrontRight).Node);
                 Instantiate(prefab, GetWheel(CarWheel.Index.BackLeft).Node.position, prefab.rotation, GetWheel(CarWheel.Index.BackLeft).Node);
                 Instantiate(prefab, GetWheel(CarWheel.Index.BackRight).Node.position, prefab.rotation, GetWheel(CarWheel.Index.BackRight).Node);

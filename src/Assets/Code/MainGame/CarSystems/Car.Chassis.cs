@@ -181,7 +181,7 @@ public partial class Car : MonoBehaviour
 
 		Game.Instance.Camera.AddDepthTextureUser();
 
-		m_shieldInstance = Instantiate(m_shieldPrefab) as Transform;
+		m_shieldInstance = Instantiate(m_shieldPrefab);
 		m_shieldInstance.GetComponent<Animator>().SetTrigger("WarmUp");
 
 		if (m_weaponNode != null)
@@ -263,26 +263,26 @@ public partial class Car : MonoBehaviour
 				GetWheel(CarWheel.Index.BackLeft).NodePosition, 
 				GetWheel(CarWheel.Index.BackRight).NodePosition, out pos, out ori);
 
-			m_axles[0] = GameObject.Instantiate(m_carStandardPartsAxle, pos, ori, m_chassisNode) as Transform;
+			m_axles[0] = GameObject.Instantiate(m_carStandardPartsAxle, pos, ori, m_chassisNode);
 			m_axles[0].name = "Axle (back)";
 
 			SetShadowMode(m_axles[0].GetComponent<MeshRenderer>());
 
-			GameObject g = GameObject.Instantiate(m_axles[0].gameObject, m_axles[0], true) as GameObject;
+			GameObject g = GameObject.Instantiate(m_axles[0].gameObject, m_axles[0], true);
 			g.name = "Ghost";
 
 			if (ForMaskedUIList)
 				g.SetActive(false);
 
 			MathExtensions.GetOrientationBetweenTwoPoints(
-				GetWheel(CarWheel.Index.First).NodePosition, 
+				GetWheel(CarWheel.Index.FrontLeft).NodePosition, 
 				GetWheel(CarWheel.Index.FrontRight).NodePosition,  out pos, out ori);
 
-			m_axles[1] = GameObject.Instantiate(m_carStandardPartsAxle, pos, ori, m_chassisNode) as Transform;
+			m_axles[1] = GameObject.Instantiate(m_carStandardPartsAxle, pos, ori, m_chassisNode);
 			m_axles[1].name = "Axle (front)";
 			SetShadowMode(m_axles[1].GetComponent<MeshRenderer>());
 
-			g = GameObject.Instantiate(m_axles[1].gameObject, m_axles[1], true) as GameObject;
+			g = GameObject.Instantiate(m_axles[1].gameObject, m_axles[1], true);
 			g.name = "Ghost";
 			
 			if(ForMaskedUIList)
@@ -300,7 +300,7 @@ public partial class Car : MonoBehaviour
 
 			m_suspension = new Transform[4];
 
-			for (CarWheel.Index i = CarWheel.Index.First; (int)i < 4; i++)
+			for (CarWheel.Index i = CarWheel.Index.First; i < CarWheel.Index.Max; i++)
 			{
 				Vector3 pos;
 				Quaternion ori;
@@ -309,7 +309,7 @@ public partial class Car : MonoBehaviour
 
 				MathExtensions.GetOrientationBetweenTwoPoints(end, m_suspensionVisual[(int)i].position, out pos, out ori);
 
-				m_suspension[(int)i] = GameObject.Instantiate(m_carStandardPartsSuspension, pos, ori, m_chassisNode) as Transform;
+				m_suspension[(int)i] = GameObject.Instantiate(m_carStandardPartsSuspension, pos, ori, m_chassisNode);
 
 				m_suspension[(int)i].name = "Suspension (" + i.ToString() + ")";
 
@@ -350,8 +350,7 @@ public partial class Car : MonoBehaviour
 		if (m_carStandardPartsRequest.isDone && m_wheelPartsRequest.isDone && m_monsterWheelPartsRequest.isDone)
 		{
 			// node
-			var o =  m_carStandardPartsRequest.asset as Transform;
-			m_carStandardParts = o;
+			m_carStandardParts = m_carStandardPartsRequest.asset as Transform;
 
 			m_carStandardPartsAxle = m_carStandardParts.FindChild("Axle");
 			m_carStandardPartsSuspension = m_carStandardParts.FindChild("Suspension");
@@ -413,7 +412,7 @@ public partial class Car : MonoBehaviour
 			m_damageVisualEffects[0].transform.parent.SetParent(m_damageNode, true);
 			m_damageVisualEffects[0].transform.parent.localPosition = Vector3.zero;
 
-			GetWheel(CarWheel.Index.First).SetNodes(FindNodeInChassis("WheelFrontL"), FindNodeInChassis("WheelFrontSkidL"), FindNodeInChassis("Shadow_WheelFrontL"));
+			GetWheel(CarWheel.Index.FrontLeft).SetNodes(FindNodeInChassis("WheelFrontL"), FindNodeInChassis("WheelFrontSkidL"), FindNodeInChassis("Shadow_WheelFrontL"));
 			GetWheel(CarWheel.Index.FrontRight).SetNodes(FindNodeInChassis("WheelFrontR"), FindNodeInChassis("WheelFrontSkidR"), FindNodeInChassis("Shadow_WheelFrontR"));
 			GetWheel(CarWheel.Index.BackLeft).SetNodes(FindNodeInChassis("WheelBackL"), FindNodeInChassis("WheelBackSkidL"), FindNodeInChassis("Shadow_WheelBackL"));
 			GetWheel(CarWheel.Index.BackRight).SetNodes(FindNodeInChassis("WheelBackR"), FindNodeInChassis("WheelBackSkidR"), FindNodeInChassis("Shadow_WheelBackR"));
@@ -548,12 +547,12 @@ public partial class Car : MonoBehaviour
 		return m_suspension[index];
 	}
 
-	public Transform FrontAxle()
+	public Transform BackAxle()
 	{
 		return m_axles[0];
 	}
 
-	public Transform BackAxle()
+	public Transform FrontAxle()
 	{
 		return m_axles[1];
 	}
@@ -594,7 +593,7 @@ public partial class Car : MonoBehaviour
 
 			if (m_networkDesiredHealth == 0 && GetWheel(GetCurrentWheelSparksNode()) != null && GetWheel(GetCurrentWheelSparksNode()).Node != null)
 			{
-				m_wheelSparks = Instantiate(m_propVisual.m_wheelDamageEffect, GetWheel(GetCurrentWheelSparksNode()).Node) as Transform;
+				m_wheelSparks = Instantiate(m_propVisual.m_wheelDamageEffect, GetWheel(GetCurrentWheelSparksNode()).Node);
 				m_wheelSparks.localPosition = Vector3.zero;
 				m_wheelSparks.localRotation = Quaternion.identity;
 			}

@@ -426,13 +426,13 @@ public partial class Car : MonoBehaviour  {
     }
 
     private void UpdateSkids() {
-        if(GetWheel(CarWheel.Index.First).IsSkidding && !RearWheelsOnGround && IsLocal) {
+        if(GetWheel(CarWheel.Index.FrontLeft).IsSkidding && !RearWheelsOnGround && IsLocal) {
             DisconnectFrontSkids();
         }
         if(GetWheel(CarWheel.Index.BackLeft).IsSkidding && !RearWheelsOnGround && IsLocal) {
             DisconnectRearSkids();
         }
-        if(GetWheel(CarWheel.Index.First).IsSkidding && RearWheelsOnGround && m_currentBackReasons != SkidReason.None) {
+        if(GetWheel(CarWheel.Index.FrontLeft).IsSkidding && RearWheelsOnGround && m_currentBackReasons != SkidReason.None) {
             AddFrontSkids();
         }
         if (GetWheel(CarWheel.Index.BackLeft).IsSkidding && RearWheelsOnGround && m_currentBackReasons != SkidReason.None) {
@@ -482,7 +482,7 @@ public partial class Car : MonoBehaviour  {
 
     private void AddFrontSkids() {
         if (m_useFrontSkids && RearWheelsOnGround) {
-            GetWheel(CarWheel.Index.First).EnsureSkid(m_propEffects.m_skidEffect);
+            GetWheel(CarWheel.Index.FrontLeft).EnsureSkid(m_propEffects.m_skidEffect);
             GetWheel(CarWheel.Index.FrontRight).EnsureSkid(m_propEffects.m_skidEffect);
         }
     }
@@ -509,11 +509,11 @@ public partial class Car : MonoBehaviour  {
     }
 
     private void DisconnectFrontSkids() {
-        if (GetWheel(CarWheel.Index.First).IsSkidding) {
+        if (GetWheel(CarWheel.Index.FrontLeft).IsSkidding) {
             // Skid has a self destroy anim to it, if it is parented to a freed component it looks like a stretching car
             GameObject skidHolder = CreateSkidHolder();
             skidHolder.name = "Front skids";
-            GetWheel(CarWheel.Index.First).ReparentSkid(skidHolder.transform);
+            GetWheel(CarWheel.Index.FrontLeft).ReparentSkid(skidHolder.transform);
             GetWheel(CarWheel.Index.FrontRight).ReparentSkid(skidHolder.transform);
         }
     }
@@ -603,29 +603,29 @@ public partial class Car : MonoBehaviour  {
         if(upgrade.m_particles != null) {
             switch(upgrade.m_attachPoint) {
                 case Upgrade.ParticleAttachPoint.Body: {
-                        Transform upgradeObj = Instantiate(upgrade.m_particles, m_bodyNode.position + m_bodyNode.transform.rotation * upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_bodyNode.transform.rotation, m_bodyNode.transform) as Transform;
+                        Transform upgradeObj = Instantiate(upgrade.m_particles, m_bodyNode.position + m_bodyNode.transform.rotation * upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_bodyNode.transform.rotation, m_bodyNode.transform);
                         m_upgradeParticles[upgrade].Add(upgradeObj);
                         SetTrailColor(upgradeObj);
                         AddParticleLookupUpgrade(upgrade, upgradeObj);
                         break;
                     }
                 case Upgrade.ParticleAttachPoint.Brakelights: {
-                        Transform upgradeObj = Instantiate(upgrade.m_particles, m_brakeLightNodeL.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_brakeLightNodeL.rotation, m_bodyNode.transform) as Transform;
+                        Transform upgradeObj = Instantiate(upgrade.m_particles, m_brakeLightNodeL.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_brakeLightNodeL.rotation, m_bodyNode.transform);
                         m_upgradeParticles[upgrade].Add(upgradeObj);
                         AddParticleLookupUpgrade(upgrade, upgradeObj);
                         SetTrailColor(upgradeObj);
-                        upgradeObj = Instantiate(upgrade.m_particles, m_brakeLightNodeR.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_brakeLightNodeR.rotation, m_bodyNode.transform) as Transform;
+                        upgradeObj = Instantiate(upgrade.m_particles, m_brakeLightNodeR.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * m_brakeLightNodeR.rotation, m_bodyNode.transform);
                         m_upgradeParticles[upgrade].Add(upgradeObj);
                         AddParticleLookupUpgrade(upgrade, upgradeObj);
                         SetTrailColor(upgradeObj);
                         break;
                     }
                 case Upgrade.ParticleAttachPoint.Wheels: {
-                        Transform upgradeObj = Instantiate(upgrade.m_particles, GetWheel(CarWheel.Index.BackLeft).SkidNode.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * GetWheel(CarWheel.Index.BackLeft).SkidNode.rotation, GetWheel(CarWheel.Index.BackLeft).SkidNode) as Transform;
+                        Transform upgradeObj = Instantiate(upgrade.m_particles, GetWheel(CarWheel.Index.BackLeft).SkidNode.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * GetWheel(CarWheel.Index.BackLeft).SkidNode.rotation, GetWheel(CarWheel.Index.BackLeft).SkidNode);
                         m_upgradeParticles[upgrade].Add(upgradeObj);
                         AddParticleLookupUpgrade(upgrade, upgradeObj);
                         SetTrailColor(upgradeObj);
-                        upgradeObj = Instantiate(upgrade.m_particles, GetWheel(CarWheel.Index.BackRight).SkidNode.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * GetWheel(CarWheel.Index.BackRight).SkidNode.rotation, GetWheel(CarWheel.Index.BackRight).SkidNode) as Transform;
+                        upgradeObj = Instantiate(upgrade.m_particles, GetWheel(CarWheel.Index.BackRight).SkidNode.position + upgrade.m_particles.transform.position, upgrade.m_particles.transform.rotation * GetWheel(CarWheel.Index.BackRight).SkidNode.rotation, GetWheel(CarWheel.Index.BackRight).SkidNode);
                         m_upgradeParticles[upgrade].Add(upgradeObj);
                         AddParticleLookupUpgrade(upgrade, upgradeObj);
                         SetTrailColor(upgradeObj);

@@ -142,7 +142,7 @@ public partial class Car : MonoBehaviour
 		m_wobbleRollSign = Mathf.Sign(UnityEngine.Random.Range(-1.0f, 1.0f));
 		m_wobblePitchSign = Mathf.Sign(UnityEngine.Random.Range(-1.0f, 1.0f));
 
-		for (CarWheel.Index index = CarWheel.Index.First; (int)index < 4; ++index)
+		for (CarWheel.Index index = CarWheel.Index.First; index < CarWheel.Index.Max; ++index)
 		{
 			m_wheels[(int)index] = new CarWheel(index, this);
 		}
@@ -463,7 +463,7 @@ public partial class Car : MonoBehaviour
 		{
 			if (m_crownInstance == null)
 			{
-				m_crownInstance = Instantiate (m_crown, m_weaponNode, false) as Transform;
+				m_crownInstance = Instantiate (m_crown, m_weaponNode, false);
 			}
 			m_crownInstance.gameObject.SetActive (LeaderboardPosition == 1);
 
@@ -733,7 +733,7 @@ public partial class Car : MonoBehaviour
 
 		if( withExplosion )
 		{
-			Transform explosion = Instantiate (m_propVisual.m_carExplosion, transform.position, transform.rotation, null) as Transform;
+			Transform explosion = Instantiate (m_propVisual.m_carExplosion, transform.position, transform.rotation, null);
 			explosion.GetComponent<CarExplosion>().Explode(VelocityVector, (int)m_propWeapons.m_deathCollectibleLimit.Clamp(m_propWeapons.m_scoreToCollectibleDeath*0), null, this);
 		}
 
@@ -752,7 +752,7 @@ public partial class Car : MonoBehaviour
 		Instantiate(m_propVisual.m_carSplash,
 			newPos, m_propVisual.m_carSplash.rotation, null);
 
-		Transform sink = Instantiate (m_propVisual.m_carSink, transform.position, transform.rotation, null) as Transform;
+		Transform sink = Instantiate (m_propVisual.m_carSink, transform.position, transform.rotation, null);
 		sink.GetComponent<MeshFilter>().sharedMesh = m_ghostMesh;
 		m_propAudio.m_splashDeath.Play(transform, false);
 	}
@@ -772,7 +772,7 @@ public partial class Car : MonoBehaviour
 			Game.Instance.m_miniMap.FireExplosion(this);
 		}
 
-		Transform explosion = Instantiate (m_propVisual.m_carExplosion, transform.position, transform.rotation, null) as Transform;
+		Transform explosion = Instantiate (m_propVisual.m_carExplosion, transform.position, transform.rotation, null);
         explosion.GetComponent<CarExplosion>().Explode(VelocityVector, (int)m_propWeapons.m_deathCollectibleLimit.Clamp(m_propWeapons.m_scoreToCollectibleDeath * score), source, this);
 
 		if (m_currentWeapon != null)

@@ -627,11 +627,11 @@ public partial class Car : MonoBehaviour
         return m_networkActorCars[actorNr];
     }
 
-    public static Car GetByViewID(int actorNr)
+    public static Car GetByViewID(int viewID)
     {
         Car car = null;
 
-        if (!m_networkViewCars.TryGetValue(actorNr, out car))
+        if (!m_networkViewCars.TryGetValue(viewID, out car))
         {
             return null;
         }
@@ -874,7 +874,7 @@ public partial class Car : MonoBehaviour
 	{
 		Color32[] colors = new Color32[mesh.vertexCount];
 
-		Color32 backingColor = (Color32)this.GetBottomBRDFColor();
+		Color32 backingColor = this.GetBottomBRDFColor();
 
 		for( int i = 0; i < mesh.vertexCount; ++i )
 		{

@@ -219,7 +219,7 @@ public partial class Car : MonoBehaviour
 		{
 			m_gutterBob = 0;
 
-			if( GetWheel( CarWheel.Index.First ).IsUpOnGutter )
+			if( GetWheel( CarWheel.Index.FrontLeft ).IsUpOnGutter )
 			{
 				m_gutterPitch += SuspensionSettings.m_gutterPitch * factor;
 				m_gutterRoll += SuspensionSettings.m_gutterRoll * factor;
@@ -249,7 +249,7 @@ public partial class Car : MonoBehaviour
 			// so we divide to get to 1.0
 			m_gutterBob = SuspensionSettings.m_gutterBobAmount / SuspensionSettings.m_bobAmount;
 
-			if( GetWheel( CarWheel.Index.First ).IsUpOnGutter == false )
+			if( GetWheel( CarWheel.Index.FrontLeft ).IsUpOnGutter == false )
 			{
 				m_gutterPitch -= SuspensionSettings.m_gutterPitch * factor;
 				m_gutterRoll -= SuspensionSettings.m_gutterRoll * factor;
@@ -413,7 +413,7 @@ public partial class Car : MonoBehaviour
 		else if( m_wobbleRollSign == 1 && m_wobblePitchSign == -1 )
 			return CarWheel.Index.BackLeft;
 		else
-			return CarWheel.Index.First;
+			return CarWheel.Index.FrontLeft;
 	}
 	private void AddWheelMesh( Transform baseNode, Transform visual )
 	{
@@ -483,11 +483,11 @@ public partial class Car : MonoBehaviour
 		m_axles[0].localScale = new Vector3( 1, 1, Vector3.Distance( GetWheel( CarWheel.Index.BackLeft ).NodePosition, GetWheel( CarWheel.Index.BackRight ).NodePosition ) / scaleFactor );
 
 
-		MathExtensions.GetOrientationBetweenTwoPoints( GetWheel( CarWheel.Index.First ).NodePosition, GetWheel( CarWheel.Index.FrontRight ).NodePosition, out position, out rotation );
+		MathExtensions.GetOrientationBetweenTwoPoints( GetWheel( CarWheel.Index.FrontLeft ).NodePosition, GetWheel( CarWheel.Index.FrontRight ).NodePosition, out position, out rotation );
 
 		m_axles[1].position = position;
 		m_axles[1].rotation = rotation;
-		m_axles[1].localScale = new Vector3( 1, 1, Vector3.Distance( GetWheel( CarWheel.Index.First ).NodePosition, GetWheel( CarWheel.Index.FrontRight ).NodePosition ) / scaleFactor );
+		m_axles[1].localScale = new Vector3( 1, 1, Vector3.Distance( GetWheel( CarWheel.Index.FrontLeft ).NodePosition, GetWheel( CarWheel.Index.FrontRight ).NodePosition ) / scaleFactor );
 
 		// suspension
 		for( CarWheel.Index wi = CarWheel.Index.First ; wi < CarWheel.Index.Max ; wi++ )
@@ -519,7 +519,7 @@ public partial class Car : MonoBehaviour
 		rot = Quaternion.AngleAxis( m_steerOverride + PropSteering.m_wheelSteerTurn * ( m_currentTurnRate / PropSteering.m_turnRate ) + 180, Vector3.up );
 		rotX = Quaternion.AngleAxis( -m_wheelRotationFront, Vector3.right );
 		rot *= rotX;
-		GetWheel( CarWheel.Index.First ).SetRotation( rot );
+		GetWheel( CarWheel.Index.FrontLeft ).SetRotation( rot );
 
 		rot = Quaternion.AngleAxis( m_steerOverride + PropSteering.m_wheelSteerTurn * ( m_currentTurnRate / PropSteering.m_turnRate ), Vector3.up);
 		rotX = Quaternion.AngleAxis( m_wheelRotationFront, Vector3.right );

@@ -600,9 +600,7 @@ public partial class Car : MonoBehaviour
             if (distanceFromWallRight != float.MaxValue && distanceFromWallLeft != float.MaxValue && distanceFromWallLeft < m_propAI.m_emergencyDistance && distanceFromWallRight < m_propAI.m_emergencyDistance && distanceFromWallForward != float.MaxValue)
             {
                 // Emergency
-                float target = m_propAI.m_recoveryTurn;
-
-                m_currentTurnRate = target;
+                m_currentTurnRate = m_propAI.m_recoveryTurn;
             }
             else if (distanceFromWallRight != float.MaxValue && distanceFromWallRight < distanceFromWallLeft)
             {

@@ -797,8 +797,8 @@ public class UICarSequence : MonoBehaviour
         StartCoroutine(MovePart(m_car.SuspensionSpring(2), m_car.SuspensionSpring(2).localPosition + (Vector3.up * 16f), 1.4f, 20, "spring"));
         StartCoroutine(MovePart(m_car.SuspensionSpring(3), m_car.SuspensionSpring(3).localPosition + (Vector3.up * 16f), 1.6f, 20, "spring"));
 
-        StartCoroutine(MovePart(m_car.FrontAxle(), m_car.FrontAxle().localPosition + (Vector3.back * 16f), 0.1f, 45, "axle"));
-        StartCoroutine(MovePart(m_car.BackAxle(), m_car.BackAxle().localPosition + (Vector3.forward * 16f), 0.5f, 45, "axle"));
+        StartCoroutine(MovePart(m_car.BackAxle(), m_car.BackAxle().localPosition + (Vector3.back * 16f), 0.1f, 45, "axle"));
+        StartCoroutine(MovePart(m_car.FrontAxle(), m_car.FrontAxle().localPosition + (Vector3.forward * 16f), 0.5f, 45, "axle"));
 
         StartCoroutine(MovePart(m_car.GetWheel(CarWheel.Index.BackLeft).Node, m_car.GetWheel(CarWheel.Index.BackLeft).Node.localPosition + (Vector3.left * 16f), 2.2f, 45, "wheel"));
         StartCoroutine(MovePart(m_car.GetWheel(CarWheel.Index.FrontRight).Node, m_car.GetWheel(CarWheel.Index.FrontRight).Node.localPosition + (Vector3.right * 16f), 2.4f, 45, "wheel"));

@@ -65,7 +65,7 @@ public class UIDebugPersonalize : MonoBehaviour
     public void RollRandomCar()
     {
         Bootstrap.Instance.InventoryManager.AddIfCurrentStoredForUpload();
-        Car.LocalPlayerCar.DebugRandomMuscat();
+        Car.LocalPlayerCar.DebugRandomCar();
     }
 
     public void RandomParts()
