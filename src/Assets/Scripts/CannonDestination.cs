@@ -18,7 +18,7 @@ public class CannonDestination : MonoBehaviour
     {
         RaycastHit hit;
         Ray ray = new Ray(transform.position + new Vector3(0.0f, 10.0f, 0.0f), Vector3.down);
-        if (Physics.Raycast(ray, out hit, float.MaxValue, (1 << 8) | (1 << 9)))
+        if (Physics.Raycast(ray, out hit, float.MaxValue, (1 << Layers.Ground) | (1 << Layers.HigherGround)))
             transform.position = hit.point;
 
         if (m_shop != null)

@@ -105,7 +105,7 @@ public class WeaponInstance : MonoBehaviour
 				CloneMaterials(m_weaponVisual,ref m_localMaterialCopy);
 			}
 
-			MoveToLayer(m_weaponVisual.transform, 10);
+			MoveToLayer(m_weaponVisual.transform, Layers.Car);
 			if(m_weaponVisual.GetComponent<WeaponVisual>() != null)
 			{
 				m_weaponVisualDef = m_weaponVisual.GetComponent<WeaponVisual>();
@@ -335,7 +335,7 @@ public class WeaponInstance : MonoBehaviour
 	{
 		if(Bootstrap.Instance != null && m_car == Car.LocalPlayerCar) // borrow this
 		{
-			PhotonNetwork.RaiseEvent(51, m_car.NetworkViewID, true, RaiseEventOptions.Default);
+			PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.REMOVE_WEAPON, m_car.NetworkViewID, true, RaiseEventOptions.Default);
 		}
 	}
 	
@@ -495,7 +495,7 @@ public class WeaponInstance : MonoBehaviour
 				wfr.m_maxAngle = maxAngle;
 			}
 
-			PhotonNetwork.RaiseEvent(49,wfr, true, new RaiseEventOptions());
+			PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.FIRE_WEAPON,wfr, true, new RaiseEventOptions());
 		}
 		else // local
 		{
@@ -885,7 +885,7 @@ public class WeaponInstance : MonoBehaviour
 			else
 			{
 				ray.direction = Quaternion.AngleAxis(attackAngle, Vector3.up) * Quaternion.AngleAxis(m_definition.m_totalMissAngles.Random(), Vector3.right) * (aimPoint - ray.origin).normalized;
-				if (Physics.Raycast(ray, out hit, float.MaxValue, 2816))
+				if (Physics.Raycast(ray, out hit, float.MaxValue, (1 << Layers.Ground) | (1 << Layers.HigherGround) | (1 << Layers.Walls)))
 				{
 					hitLocation = ray.origin + ray.direction*hit.distance;
 				}
@@ -898,7 +898,7 @@ public class WeaponInstance : MonoBehaviour
 			Vector3 deviceMoveVector = Quaternion.AngleAxis(attackAngle, Vector3.up) * Quaternion.AngleAxis(m_definition.m_totalMissAngles.Random(), Vector3.right) * (nullTargetPosition - ray.origin).normalized;
 			ray.direction = deviceMoveVector;
 			RaycastHit hit;
-			if (Physics.Raycast(ray, out hit, float.MaxValue, 2816))
+			if (Physics.Raycast(ray, out hit, float.MaxValue, (1 << Layers.Ground) | (1 << Layers.HigherGround) | (1 << Layers.Walls)))
 			{
 				hitLocation = ray.origin + ray.direction*hit.distance;
 			}

@@ -149,12 +149,12 @@ public class HealerRocket : MonoBehaviour
         {
             RaycastHit hit;
             Ray ray = new Ray(m_source.BodyMeshColliderHome.transform.position, (m_target.transform.position - transform.position).normalized);
-            if (Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), (1 << 11)))
+            if (Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), (1 << Layers.Walls)))
             {
                 for (int i = 0; i < 5; i++)
                 {
                     ray.direction = Quaternion.AngleAxis((i) * 10f, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
-                    if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), (1 << 11)))
+                    if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), (1 << Layers.Walls)))
                     {
                         ray.direction = Quaternion.AngleAxis((i + 1) * 10f, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
                         Vector3 result = ray.origin + Vector3.Distance(m_target.transform.position, transform.position) * 0.5f * ray.direction;
@@ -164,7 +164,7 @@ public class HealerRocket : MonoBehaviour
                     else
                     {
                         ray.direction = Quaternion.AngleAxis((i + 1) * -10f, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
-                        if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), (1 << 11)))
+                        if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), (1 << Layers.Walls)))
                         {
                             Vector3 result = ray.origin + Vector3.Distance(m_target.transform.position, transform.position) * 0.5f * ray.direction;
                             SetIntermediatePosition(new Vector3(result.x, ray.origin.y, result.z));

@@ -112,12 +112,12 @@ public class WeaponRocket : MonoBehaviour
         {
             RaycastHit hit;
             Ray ray = new Ray(m_source.BodyMeshColliderHome.transform.position, (m_target.transform.position - transform.position).normalized);
-            if (Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 2048))
+            if (Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 1 << Layers.Walls))
             {
                 for (int j = 0; j < 5; j++)
                 {
                     ray.direction = Quaternion.AngleAxis(j * 10, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
-                    if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 2048))
+                    if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 1 << Layers.Walls))
                     {
                         ray.direction = Quaternion.AngleAxis((j + 1) * 10, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
 
@@ -126,7 +126,7 @@ public class WeaponRocket : MonoBehaviour
                         break;
                     }
                     ray.direction = Quaternion.AngleAxis((j + 1) * -10, Vector3.up) * (m_target.BodyMeshColliderHome.position - ray.origin).normalized;
-                    if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 2048))
+                    if (!Physics.Raycast(ray, out hit, Vector3.Distance(m_target.transform.position, transform.position), 1 << Layers.Walls))
                     {
                         Vector3 point = ray.origin + (Vector3.Distance(m_target.transform.position, transform.position) * 0.5f) * ray.direction;
                         SetIntermediatePosition(new Vector3(point.x, ray.origin.y, point.z));

@@ -41,7 +41,7 @@ public class CarWheel
 
 	Transform m_currentSkidEffect;
 
-	string m_groundType = "Ground";
+	string m_groundType = Tags.Ground;
 
 	Transform m_specialParticleNode;
 
@@ -101,7 +101,7 @@ public class CarWheel
 	public void UpdateCollision( float gutterHeight )
 	{
 		Ray ray = new Ray( SkidNodePosition + new Vector3( 0f, m_parent.SuspensionSettings.m_gutterHeight ), Vector3.down );
-		m_isOnGround = Physics.Raycast( ray, m_parent.SuspensionSettings.m_gutterHeight * 2f, 768 );
+		m_isOnGround = Physics.Raycast( ray, m_parent.SuspensionSettings.m_gutterHeight * 2f, 1 << Layers.Ground | 1 << Layers.HigherGround );
 	}
 
 	public void SetSpecialParticle( Transform particle )

@@ -106,7 +106,7 @@ public class HealerInstance : MonoBehaviour
 				PhotonNetwork.ServerTimestamp + (int)( m_definition.m_warmUpTime * 1000f )
 			};
 
-			PhotonNetwork.RaiseEvent( 55, data, true, RaiseEventOptions.Default );
+			PhotonNetwork.RaiseEvent( PhotonManager.EvtCode.Player.SEND_HEAL, data, true, RaiseEventOptions.Default );
 		}
 		else
 		{
