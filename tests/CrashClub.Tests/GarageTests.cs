@@ -816,7 +816,7 @@ public class GarageTests : SceneTest
 		Assert.Same(paint.m_colorImage.transform, Get<Transform>(highlight, "m_highlight").parent);
 		Assert.True(Inventory.IsEquipped(gold));
 		Assert.Equal(Inventory.CurrentCar.m_wheels, Car.LocalPlayerCar.m_carDefinition.m_wheels);
-		Assert.NotNull(Car.LocalPlayerCar.GetWheel(CarWheel.Index.First).Node.Find("m_wheelEquipParticle(Clone)"));
+		Assert.NotNull(Car.LocalPlayerCar.GetWheel(CarWheel.Index.FrontLeft).Node.Find("m_wheelEquipParticle(Clone)"));
 
 		aerialOn.EquipItem();
 		Assert.True(Inventory.IsEquipped(aerial));

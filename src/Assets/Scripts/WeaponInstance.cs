@@ -96,7 +96,7 @@ public class WeaponInstance : MonoBehaviour
 
 		if(m_definition.m_visualGun != null)
 		{
-			m_weaponVisual = Instantiate(m_definition.m_visualGun, Vector3.zero,Quaternion.identity) as Transform;
+			m_weaponVisual = Instantiate(m_definition.m_visualGun, Vector3.zero,Quaternion.identity);
 			m_weaponVisual.SetParent(transform,false);
 
 			// dirty hax for not adding to shared material :/
@@ -113,7 +113,7 @@ public class WeaponInstance : MonoBehaviour
 				{
 					if (m_weaponVisualDef.m_instaniateTapParent != null)
 					{
-						m_weaponAiming = Instantiate(m_definition.m_aimingObject, m_weaponVisualDef.m_instaniateTapParent, false) as WeaponTargettingLaser;
+						m_weaponAiming = Instantiate(m_definition.m_aimingObject, m_weaponVisualDef.m_instaniateTapParent, false);
 						m_weaponAiming.transform.localScale = new Vector3(1, 1, 0);
 					}
 				}
@@ -423,7 +423,7 @@ public class WeaponInstance : MonoBehaviour
 			return;
 		}
 
-		m_target = target as Car;
+		m_target = target;
 		m_gotLock = true;
 		Fire();
 		if (target == null) Debug.LogError("Target is null, wtf...");
@@ -805,7 +805,7 @@ public class WeaponInstance : MonoBehaviour
 
 	void FireShotgunVisual(Car target, Car source, HitType hitType, int points, int index, Vector3 nullTargetPosition)
 	{
-		Vector3 vector;
+		Vector3 targetPosition;
 		if (m_car == Car.LocalPlayerCar && m_target != null)
 		{
 			m_target.TargetRing.GetComponent<TargetRingNewAnimations>().AddArrowObject();
@@ -815,12 +815,12 @@ public class WeaponInstance : MonoBehaviour
 		float maxAngle = float.MinValue ;
 		if (target == null)
 		{
-			vector = nullTargetPosition;
+			targetPosition = nullTargetPosition;
 			minAngle = maxAngle = 0;
 		}
 		else
 		{
-			vector = target.transform.position;
+			targetPosition = target.transform.position;
 			Vector3[] vertices = target.transform.GetComponent<BoxCollider>().GetVertsFromBoxCollider();
 			
 			for (int i = 0; i < 8; i++)
@@ -895,8 +895,7 @@ public class WeaponInstance : MonoBehaviour
 		{
 			Ray ray = new Ray();
 			ray.origin = m_weaponVisualDef.m_spawnTransforms[0].position;
-			Vector3 deviceMoveVector = Quaternion.AngleAxis(attackAngle, Vector3.up) * Quaternion.AngleAxis(m_definition.m_totalMissAngles.Random(), Vector3.right) * (nullTargetPosition - ray.origin).normalized;
-			ray.direction = deviceMoveVector;
+			ray.direction = Quaternion.AngleAxis(attackAngle, Vector3.up) * Quaternion.AngleAxis(m_definition.m_totalMissAngles.Random(), Vector3.right) * (nullTargetPosition - ray.origin).normalized;
 			RaycastHit hit;
 			if (Physics.Raycast(ray, out hit, float.MaxValue, (1 << Layers.Ground) | (1 << Layers.HigherGround) | (1 << Layers.Walls)))
 			{
@@ -925,7 +924,7 @@ public class WeaponInstance : MonoBehaviour
 				
 				wt.m_index = index % m_weaponVisualDef.m_spawnTransforms.Length;
 				
-				wt.m_offset = hitLocation - vector;
+				wt.m_offset = hitLocation - targetPosition;
 				
 				if(m_definition.m_playShootEffectEveryTracer)
 				{

@@ -161,16 +161,16 @@ public class WeaponRocket : MonoBehaviour
                 if (explosion != null)
                 {
                     RaycastHit hitInfo;
-                    Vector3 vector = Vector3.forward;
+                    Vector3 normal = Vector3.forward;
                     Vector3 position = transform.position;
                     int layerMask = (1 << Layers.Ground) | (1 << Layers.HigherGround) | (1 << Layers.Walls);
                     Ray ray = new Ray(transform.position - transform.forward, transform.forward);
                     if (Physics.Raycast(ray, out hitInfo, 10f, layerMask))
                     {
-                        vector = hitInfo.normal;
+                        normal = hitInfo.normal;
                         position = hitInfo.point;
                     }
-                    Game.Instance.TryPooledInstantiateSelfReturn(explosion, null, position - transform.forward * 0.1f, Quaternion.FromToRotation(Vector3.up, vector) * Quaternion.Euler(270f, 0f, 0f));
+                    Game.Instance.TryPooledInstantiateSelfReturn(explosion, null, position - transform.forward * 0.1f, Quaternion.FromToRotation(Vector3.up, normal) * Quaternion.Euler(270f, 0f, 0f));
                 }
                 PlayGlobalMissEffect();
                 m_definition.m_hitTargetAudioLink.Play(transform, false);

@@ -19,40 +19,39 @@ public class WeaponTargettingLaser : MonoBehaviour
     public void UpdateLength(Car source, Car target, bool canFire)
     {
         // Use the curve to determine target distance from m_maxDistance
-        float x = this.transform.localScale.z; // Distance from target is scaled on Z axis
-        float num2 = 0f;
+        float currentLength = this.transform.localScale.z; // Distance from target is scaled on Z axis
+        float targetDistance = 0f;
         if (target != null && canFire)
         {
-            num2 = Mathf.Min(this.m_maxDistance, Vector3.Distance(source.transform.position, target.transform.position));
+            targetDistance = Mathf.Min(this.m_maxDistance, Vector3.Distance(source.transform.position, target.transform.position));
         }
-        if (num2 == 0f)
+        if (targetDistance == 0f)
         {
             this.m_xTimer = 0f;
         }
-        else if ((num2 > 0f) && (this.m_xTimer < this.m_extendTime))
+        else if ((targetDistance > 0f) && (this.m_xTimer < this.m_extendTime))
         {
             this.m_xTimer += Time.deltaTime;
             this.m_xTimer = Mathf.Min(this.m_xTimer, this.m_extendTime);
         }
-        if (x < num2)
+        if (currentLength < targetDistance)
         {
-            float y = MathExtensions.AnimCurveBinSearch(this.m_extendCurve, false, (x / this.m_maxDistance), 0.05f);
-            float time = y * this.m_extendTime;
+            float time = MathExtensions.AnimCurveBinSearch(this.m_extendCurve, false, (currentLength / this.m_maxDistance), 0.05f) * this.m_extendTime;
             time += Time.deltaTime;
             time /= this.m_extendTime;
             time = Mathf.Min(time, 1f);
-            float num5 = this.m_extendCurve.Evaluate(time) * this.m_maxDistance;
-            if (num5 > num2)
+            float length = this.m_extendCurve.Evaluate(time) * this.m_maxDistance;
+            if (length > targetDistance)
             {
-                num5 = num2;
+                length = targetDistance;
             }
 
             this.gameObject.transform.localScale = new Vector3(this.m_xCurve.Evaluate(this.m_xTimer / this.m_extendTime) * this.m_maxX,
-               1f, num5);
+               1f, length);
             return;
         }
 
         this.gameObject.transform.localScale = new Vector3(this.m_xCurve.Evaluate(this.m_xTimer / this.m_extendTime) * this.m_maxX,
-              1f, num2);
+              1f, targetDistance);
     }
 }

@@ -103,46 +103,46 @@ public class WeaponTracer : MonoBehaviour
                 transform.rotation = Quaternion.LookRotation((this.m_destination - this.m_weaponVisualDef.m_spawnTransforms[m_index].transform.position).normalized);
             }
         }
-        float num = 0f;
-        float sqrMagnitude = (this.m_destination - this.m_start).magnitude;
+        float travelDistance = 0f;
+        float distance = (this.m_destination - this.m_start).magnitude;
 
 
-        if (sqrMagnitude < this.m_definition.m_maxTracerLength)
+        if (distance < this.m_definition.m_maxTracerLength)
         {
-            num = sqrMagnitude * 2f;
+            travelDistance = distance * 2f;
         }
         else
         {
-            num = sqrMagnitude + this.m_definition.m_maxTracerLength;
+            travelDistance = distance + this.m_definition.m_maxTracerLength;
         }
 
-        if (this.m_rayDistance >= sqrMagnitude)
+        if (this.m_rayDistance >= distance)
         {
-            this.transform.position = this.m_start + sqrMagnitude * (this.m_destination - this.m_start).normalized;
+            this.transform.position = this.m_start + distance * (this.m_destination - this.m_start).normalized;
         }
         else
         {
             this.transform.position = this.m_start + this.m_rayDistance * (this.m_destination - this.m_start).normalized;
         }
 
-        float num2 = this.m_rayDistance;
-        if (sqrMagnitude < this.m_definition.m_maxTracerLength && num2 >= sqrMagnitude)
+        float length = this.m_rayDistance;
+        if (distance < this.m_definition.m_maxTracerLength && length >= distance)
         {
-            float num3 = this.m_rayDistance / num;
-            num2 = 1f - (num3 - 0.5f) * 2f;
+            float progress = this.m_rayDistance / travelDistance;
+            length = 1f - (progress - 0.5f) * 2f;
         }
-        else if (sqrMagnitude >= this.m_definition.m_maxTracerLength && num2 >= sqrMagnitude)
+        else if (distance >= this.m_definition.m_maxTracerLength && length >= distance)
         {
-            num2 = num - this.m_rayDistance;
+            length = travelDistance - this.m_rayDistance;
         }
-        if (num2 > this.m_definition.m_maxTracerLength)
+        if (length > this.m_definition.m_maxTracerLength)
         {
-            num2 = this.m_definition.m_maxTracerLength;
+            length = this.m_definition.m_maxTracerLength;
         }
-        this.transform.localScale = new Vector3(1f, 1f, num2);
+        this.transform.localScale = new Vector3(1f, 1f, length);
 
         this.m_rayDistance += Time.deltaTime * m_definition.m_tracerSpeed;
-        if (!this.m_playedVHit && this.m_rayDistance >= num / 2f)
+        if (!this.m_playedVHit && this.m_rayDistance >= travelDistance / 2f)
         {
             this.m_playedVHit = true;
             if (this.m_target != null)
@@ -151,7 +151,7 @@ public class WeaponTracer : MonoBehaviour
             }
         }
 
-        if (this.m_rayDistance >= num)
+        if (this.m_rayDistance >= travelDistance)
         {
             this.m_finished = true;
             this.transform.localScale = new Vector3(1f, 1f, 0f);

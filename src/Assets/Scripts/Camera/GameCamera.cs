@@ -782,7 +782,7 @@ public class GameCamera : MonoBehaviour
 		}
 	}
 
-	private float POITest;
+	private float m_POIDistVelocity;
 	private Vector3 ResolvePOI()
 	{
 		bool foundNull = false;
@@ -843,10 +843,9 @@ public class GameCamera : MonoBehaviour
 			return Vector3.zero;
 		}
 
-		m_POIDistTrack = MathExtensions.SmoothDamp(m_POIDistTrack, m_POIDistDest, ref POITest, m_propertiesCommon.m_poiSmooth);
+		m_POIDistTrack = MathExtensions.SmoothDamp(m_POIDistTrack, m_POIDistDest, ref m_POIDistVelocity, m_propertiesCommon.m_poiSmooth);
 		
-		Vector3 finalResult = m_POINorm * m_POIDistTrack;
-		return finalResult;
+		return m_POINorm * m_POIDistTrack;
 	}
 
 	public void StopRendering()

@@ -114,7 +114,7 @@ public class CarWheel
 
 		if ( particle != null )
 		{
-			m_specialParticleNode = GameObject.Instantiate( particle, m_node.transform.position + particle.transform.position, m_node.rotation * particle.rotation, m_node ) as Transform;
+			m_specialParticleNode = GameObject.Instantiate( particle, m_node.transform.position + particle.transform.position, m_node.rotation * particle.rotation, m_node );
 		}
 	}
 
@@ -194,13 +194,13 @@ public class CarWheel
 		{
 			switch ( m_index )
 			{
-				case Index.First:
+				case Index.FrontLeft:
 				{
 					return ( m_parent.GetWheel( Index.FrontRight ).NodePosition - NodePosition ).normalized;
 				}
 				case Index.FrontRight:
 				{
-					return ( m_parent.GetWheel( Index.First ).NodePosition - NodePosition ).normalized;
+					return ( m_parent.GetWheel( Index.FrontLeft ).NodePosition - NodePosition ).normalized;
 				}
 				case Index.BackLeft:
 				{

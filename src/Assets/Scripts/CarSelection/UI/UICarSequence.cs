@@ -802,7 +802,7 @@ public class UICarSequence : MonoBehaviour
 
         StartCoroutine(MovePart(m_car.GetWheel(CarWheel.Index.BackLeft).Node, m_car.GetWheel(CarWheel.Index.BackLeft).Node.localPosition + (Vector3.left * 16f), 2.2f, 45, "wheel"));
         StartCoroutine(MovePart(m_car.GetWheel(CarWheel.Index.FrontRight).Node, m_car.GetWheel(CarWheel.Index.FrontRight).Node.localPosition + (Vector3.right * 16f), 2.4f, 45, "wheel"));
-        StartCoroutine(MovePart(m_car.GetWheel(CarWheel.Index.First).Node, m_car.GetWheel(CarWheel.Index.First).Node.localPosition + (Vector3.left * 16f), 2.6f, 45, "wheel"));
+        StartCoroutine(MovePart(m_car.GetWheel(CarWheel.Index.FrontLeft).Node, m_car.GetWheel(CarWheel.Index.FrontLeft).Node.localPosition + (Vector3.left * 16f), 2.6f, 45, "wheel"));
         StartCoroutine(MovePart(m_car.GetWheel(CarWheel.Index.BackRight).Node, m_car.GetWheel(CarWheel.Index.BackRight).Node.localPosition + (Vector3.right * 16f), 2.8f, 45, "wheel"));
         StartCoroutine(UpdateSuspension(3.2f));
 
