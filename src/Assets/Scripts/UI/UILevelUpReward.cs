@@ -29,7 +29,7 @@ public class UILevelUpReward : MonoBehaviour
     public void SetUpReward(string description, GameObject mesh)
     {
         m_rewardTemplate.gameObject.SetActive(false);
-        UILevelUpRewardInfo reward = Instantiate(m_rewardTemplate, m_rewardTemplate.transform.parent) as UILevelUpRewardInfo;
+        UILevelUpRewardInfo reward = Instantiate(m_rewardTemplate, m_rewardTemplate.transform.parent);
         reward.gameObject.SetActive(true);
 
         string descLoc = I2.Loc.ScriptLocalization.Get(description);
@@ -46,7 +46,7 @@ public class UILevelUpReward : MonoBehaviour
     public void SetUpCurrencyReward(string currencyID, int amount)
     {
         m_rewardTemplate.gameObject.SetActive(false);
-        UILevelUpRewardInfo reward = Instantiate(m_rewardTemplate, m_rewardTemplate.transform.parent) as UILevelUpRewardInfo;
+        UILevelUpRewardInfo reward = Instantiate(m_rewardTemplate, m_rewardTemplate.transform.parent);
         reward.gameObject.SetActive(true);
         string description;
         if(currencyID == "CN")
@@ -72,7 +72,7 @@ public class UILevelUpReward : MonoBehaviour
 
     public void ShowStamp(int currencyID, int amount)
     {
-        UIRewardStamp stamp = Instantiate(m_rewardStamp, m_rewardStampLocation.parent, false ) as UIRewardStamp;
+        UIRewardStamp stamp = Instantiate(m_rewardStamp, m_rewardStampLocation.parent, false );
         stamp.transform.position = m_rewardStampLocation.position;
         stamp.gameObject.SetActive(true);
         stamp.ShowStamp(currencyID, amount);
@@ -81,7 +81,7 @@ public class UILevelUpReward : MonoBehaviour
     public void AddPrize(string description)
     {
         m_nextPrizeTemplate.SetActive(false);
-        GameObject clone = Instantiate(m_nextPrizeTemplate, m_nextPrizeTemplate.transform.parent, false ) as GameObject;
+        GameObject clone = Instantiate(m_nextPrizeTemplate, m_nextPrizeTemplate.transform.parent, false );
 
         string descLoc = I2.Loc.ScriptLocalization.Get(description);
         if (descLoc == string.Empty)
@@ -107,7 +107,7 @@ public class UILevelUpReward : MonoBehaviour
             description = I2.Loc.ScriptLocalization.Get(m_gemReward);
         }
 
-        GameObject clone = Instantiate(m_nextPrizeTemplate, m_nextPrizeTemplate.transform.parent, false ) as GameObject;
+        GameObject clone = Instantiate(m_nextPrizeTemplate, m_nextPrizeTemplate.transform.parent, false );
         clone.GetComponentInChildren<Text>().text = string.Format(description, amount.ToString());
         clone.SetActive(true);
     }

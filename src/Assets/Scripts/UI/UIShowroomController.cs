@@ -71,7 +71,7 @@ public class UIShowroomController : MonoBehaviour
 	public void GoToResultsScreen()
 	{
 		DisableMenus();
-		m_resultsInstance = (GameObject)Instantiate(m_resultsMenu, m_resultsMenu.transform.parent, false);
+		m_resultsInstance = Instantiate(m_resultsMenu, m_resultsMenu.transform.parent, false);
 		m_resultsInstance.SetActive(true);
 		m_resultsInstance.GetComponent<UIResultsScreen2>().StartAnimating();
 		isEverythingDisabled = false;

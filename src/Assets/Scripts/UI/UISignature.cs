@@ -36,7 +36,7 @@ public class UISignature : MonoBehaviour
 	{
 		m_lastPos = Vector2.zero;
 		drawing = true;
-		m_uiLineDraw = Instantiate(m_uiLineDrawTemplate, Vector3.zero, Quaternion.identity, m_uiLineDrawTemplate.transform.parent) as UILineDrawing;
+		m_uiLineDraw = Instantiate(m_uiLineDrawTemplate, Vector3.zero, Quaternion.identity, m_uiLineDrawTemplate.transform.parent);
 		m_uiLineDraw.transform.localPosition += (Vector3)(m_uiLineDraw.rectTransform.sizeDelta * 0.5f);
 		m_drawings.Enqueue(m_uiLineDraw);
 		if (m_drawings.Count > 8)

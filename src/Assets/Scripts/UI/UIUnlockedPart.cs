@@ -107,7 +107,7 @@ public class UIUnlockedPart : MonoBehaviour
 				break;
 		}
 
-		var v = (GameObject)Instantiate(m_particleEffects[(int)item.m_rarity], transform, false);
+		var v = Instantiate(m_particleEffects[(int)item.m_rarity], transform, false);
 		v.transform.position = m_wheelMesh.transform.position;
 		v.SetActive(true);
 	}

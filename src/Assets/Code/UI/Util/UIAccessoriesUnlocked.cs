@@ -49,35 +49,35 @@ public class UIAccessoriesUnlocked : MonoBehaviour
         m_completionRatio = (float)m_allUnlocked / (float)m_allCount;
     }
 
-    private void SetUp(InventoryManager.ItemGroup item, Text t, Image i, string s)
+    private void SetUp(InventoryManager.ItemGroup group, Text text, Image backingImage, string term)
     {
-        int num = 0;
-        int num2 = 0;
+        int unlocked = 0;
+        int total = 0;
         if (Bootstrap.Instance == null)
         {
             return;
         }
-        foreach (EquipItemProperties item2 in Bootstrap.Instance.InventoryManager.GetItemListSorted(item))
+        foreach (EquipItemProperties equipItem in Bootstrap.Instance.InventoryManager.GetItemListSorted(group))
         {
-            if (Bootstrap.Instance.InventoryManager.HasItem(item2))
+            if (Bootstrap.Instance.InventoryManager.HasItem(equipItem))
             {
-                num++;
+                unlocked++;
                 m_allUnlocked++;
             }
-            num2++;
+            total++;
             m_allCount++;
         }
-        if (item == InventoryManager.ItemGroup.Decals || item == InventoryManager.ItemGroup.Aerials)
+        if (group == InventoryManager.ItemGroup.Decals || group == InventoryManager.ItemGroup.Aerials)
         {
-            num--;
+            unlocked--;
             m_allUnlocked--;
         }
-        t.text = I2.Loc.ScriptLocalization.GetFormat("Unlocked Progress", new object[3]
+        text.text = I2.Loc.ScriptLocalization.GetFormat("Unlocked Progress", new object[3]
         {
-            num.ToString(),
-            num2.ToString(),
-            I2.Loc.ScriptLocalization.Get(s)
+            unlocked.ToString(),
+            total.ToString(),
+            I2.Loc.ScriptLocalization.Get(term)
         });
-        i.fillAmount = (float)num / (float)num2;
+        backingImage.fillAmount = (float)unlocked / (float)total;
     }
 }

@@ -52,7 +52,7 @@ public class UINearbyPlayers : MonoBehaviour
 
         if (m_reusableItems.Count == 0)
         {
-            item = Instantiate(m_template) as UINearbyPlayerItem;
+            item = Instantiate(m_template);
             item.transform.SetParent(transform);
             item.transform.localScale = Vector3.one;//Regular UI style
             item.transform.localRotation = Quaternion.identity;

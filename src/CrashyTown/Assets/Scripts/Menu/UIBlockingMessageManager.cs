@@ -85,7 +85,7 @@ public class UIBlockingMessageManager : MonoBehaviour {
 
     public void CreateGenericMessage(string style, string heading, string body, string button, string button2 = null, Texture image = null)
     {
-        UIMenuGenericMessagePopUp gmp = Instantiate(m_genericMessageTemplate, transform, true) as UIMenuGenericMessagePopUp;
+        UIMenuGenericMessagePopUp gmp = Instantiate(m_genericMessageTemplate, transform, true);
         gmp.SetUpMessage(heading, body, button, image, button2);
         gmp.Style = style;
         CreateGenericMessage(gmp);
@@ -93,7 +93,7 @@ public class UIBlockingMessageManager : MonoBehaviour {
     
     public void CreateMessage(UIMenuGenericMessagePopUp msgType, string heading, string body, string button, string button2 = null, Texture image = null)
     {
-        UIMenuGenericMessagePopUp gmp = Instantiate(msgType, transform, true) as UIMenuGenericMessagePopUp;
+        UIMenuGenericMessagePopUp gmp = Instantiate(msgType, transform, true);
         gmp.SetUpMessage(heading, body, button, image, button2);
         CreateGenericMessage(gmp);
     }
@@ -101,7 +101,7 @@ public class UIBlockingMessageManager : MonoBehaviour {
     public void CreatePrefilledMessage(UIMenuGenericMessagePopUp menu)
     {
         if (menu != null)
-            CreateGenericMessage(Instantiate(menu, transform, true) as UIMenuGenericMessagePopUp);
+            CreateGenericMessage(Instantiate(menu, transform, true));
     }
 
     public bool CanBumpCube() { return m_messages.Count == 0; }

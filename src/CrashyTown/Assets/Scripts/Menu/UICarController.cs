@@ -22,11 +22,11 @@ public class UICarController : MonoBehaviour {
             Destroy(m_car.gameObject);
             if (!m_ignoreRotation)
             {
-                m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), m_parent.rotation * Quaternion.AngleAxis(135f, Vector3.up), transform) as Car;
+                m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), m_parent.rotation * Quaternion.AngleAxis(135f, Vector3.up), transform);
             }
             else
             {
-                m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), Quaternion.identity, transform) as Car;
+                m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), Quaternion.identity, transform);
                 m_car.transform.localRotation = (Quaternion.AngleAxis(255f, Vector3.up));
             }
             m_car.transform.localPosition = new Vector3(0f, -0.189f, 0);
@@ -59,11 +59,11 @@ public class UICarController : MonoBehaviour {
         if (!m_ignoreRotation)
         {
            
-            m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), m_parent.rotation * Quaternion.AngleAxis(135f, Vector3.up), transform) as Car;
+            m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), m_parent.rotation * Quaternion.AngleAxis(135f, Vector3.up), transform);
         }
         else
         {
-            m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), Quaternion.AngleAxis(90, Vector3.up), transform) as Car;
+            m_car = Instantiate(m_prefab, new Vector3(0f, -0.189f, 0), Quaternion.AngleAxis(90, Vector3.up), transform);
         }
         m_car.transform.localPosition = new Vector3(0f, -0.189f, 0);
         m_car.SetLocalPlayer();

@@ -29,7 +29,7 @@ public class UICarLabels : MonoBehaviour {
                 && Vector3.Distance(cr.transform.position, lPPosition) < m_renderDistance
                 && !m_labelledCarList.ContainsKey(cr))
             {
-                UICarLabelTemplate uic = Instantiate(m_labelTemplate, transform, true) as UICarLabelTemplate;
+                UICarLabelTemplate uic = Instantiate(m_labelTemplate, transform, true);
                 uic.myCar = cr;
                 uic.m_carNameString = cr.Nickname;
                 uic.gameObject.SetActive(true);

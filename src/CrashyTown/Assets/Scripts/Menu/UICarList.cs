@@ -44,26 +44,26 @@ public class UICarList : MonoBehaviour
         }
         else
         {
-            float timer = 0;
+            float overshoot = 0;
 
             Vector3 newPos = m_defaultPos;
             if (yDif < m_minY)
             {
-                timer = m_minY - yDif;
-                newPos.y = Mathf.Lerp(m_defaultPos.y, m_bottomScaledYOffset, (timer / m_scaleDistance));
+                overshoot = m_minY - yDif;
+                newPos.y = Mathf.Lerp(m_defaultPos.y, m_bottomScaledYOffset, (overshoot / m_scaleDistance));
                 m_carDisplay.transform.localPosition = newPos;
             }
             else
             {
-                timer = yDif - m_maxY;
-                                newPos.y = Mathf.Lerp(m_defaultPos.y, m_topScaledYOffset, (timer / m_scaleDistance));
+                overshoot = yDif - m_maxY;
+                                newPos.y = Mathf.Lerp(m_defaultPos.y, m_topScaledYOffset, (overshoot / m_scaleDistance));
                 m_carDisplay.transform.localPosition = newPos; 
             }
-            if (timer < m_scaleDistance)
+            if (overshoot < m_scaleDistance)
             {
                 m_carDisplay.SetActive(true);
                 m_loadingDisplay.SetActive(false);
-                m_carDisplay.transform.localScale = Vector3.Lerp(m_maxScale, m_minScale, (timer/m_scaleDistance));
+                m_carDisplay.transform.localScale = Vector3.Lerp(m_maxScale, m_minScale, (overshoot/m_scaleDistance));
             }
             else
             {

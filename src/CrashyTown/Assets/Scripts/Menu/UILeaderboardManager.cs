@@ -37,7 +37,7 @@ public class UILeaderboardManager : MonoBehaviour
 		// a token pops in for each one the car has picked up
 		while (m_tokens.Count < Car.LocalPlayerCar.Tokens)
 		{
-			UITokenAnimation token = Instantiate(m_tokenTemplate, m_tokenTemplate.transform.parent, false) as UITokenAnimation;
+			UITokenAnimation token = Instantiate(m_tokenTemplate, m_tokenTemplate.transform.parent, false);
 			token.gameObject.SetActive(true);
 			m_tokens.Add(token);
 		}

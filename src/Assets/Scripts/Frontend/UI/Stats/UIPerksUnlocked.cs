@@ -30,14 +30,14 @@ public class UIPerksUnlocked : MonoBehaviour {
 
         foreach (PerkDefinition perk in Bootstrap.Instance.InventoryManager.Perks) {
             if (Bootstrap.Instance.PlayfabManager.HasFoundPerk(perk.name)) {
-                GameObject go = Instantiate(m_fullPerk, m_fullPerk.transform.parent, false) as GameObject;
+                GameObject go = Instantiate(m_fullPerk, m_fullPerk.transform.parent, false);
                 go.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
                 go.SetActive(true);
                 m_perks.Add(go);
                 count++;
             }
             else {
-                GameObject go = Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false) as GameObject;
+                GameObject go = Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false);
                 go.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
                 go.SetActive(true);
                 m_perks.Add(go);

@@ -28,18 +28,17 @@ public class UIProgressSmashEvents : MonoBehaviour {
         if (Bootstrap.Instance == null)
             return;
 
-        Dictionary<string, bool> smashes = new Dictionary<string, bool>();
-        smashes = Bootstrap.Instance.ComboManager.GetComboProgess();
+        Dictionary<string, bool> smashes = Bootstrap.Instance.ComboManager.GetComboProgess();
         foreach (KeyValuePair<string,bool> kvp in smashes) {
             if (kvp.Value) {
-                GameObject go = Instantiate(m_foundEvent, m_foundEvent.transform.parent, false) as GameObject;
+                GameObject go = Instantiate(m_foundEvent, m_foundEvent.transform.parent, false);
                 go.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get(kvp.Key);
                 go.SetActive(true);
                 m_perks.Add(go);
                 count++;
             }
             else {
-                GameObject go = Instantiate(m_emptyEvent, m_emptyEvent.transform.parent, false) as GameObject;
+                GameObject go = Instantiate(m_emptyEvent, m_emptyEvent.transform.parent, false);
                 go.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get(kvp.Key);
                 go.SetActive(true);
                 m_perks.Add(go);

@@ -21,7 +21,7 @@ public class UIMarqueeText : MonoBehaviour
 
     private GameObject textCopy;
 
-    private float parentRectWidth;
+    private float copyOffset;
     private RectTransform parentRect;
 
     private RectTransform originalTextRectTransform;
@@ -47,7 +47,7 @@ public class UIMarqueeText : MonoBehaviour
         if (m_text.transform.localPosition.x + originalTextRectTransform.rect.xMax < parentRect.rect.xMin)
         {
             //move "me" to where copy is (then copy will be moved to the end straight after)
-            m_text.transform.localPosition = textCopy.transform.localPosition + Vector3.right * parentRectWidth;
+            m_text.transform.localPosition = textCopy.transform.localPosition + Vector3.right * copyOffset;
         }
         else
         {
@@ -57,7 +57,7 @@ public class UIMarqueeText : MonoBehaviour
         if (textCopy.transform.localPosition.x + originalTextRectTransform.rect.xMax < parentRect.rect.xMin)
         {
             //move copy to where "me" is (then "me will be moved to the end straight after")
-            textCopy.transform.localPosition = m_text.transform.localPosition + Vector3.right * parentRectWidth;
+            textCopy.transform.localPosition = m_text.transform.localPosition + Vector3.right * copyOffset;
         }
         else
         {
@@ -76,10 +76,10 @@ public class UIMarqueeText : MonoBehaviour
 
         m_text.GetComponent<Text>().text = s;
         originalTextRectTransform = m_text.GetComponent<RectTransform>();
-        parentRectWidth = LayoutUtility.GetPreferredWidth(originalTextRectTransform) * m_text.transform.localScale.x + m_messageGap;
+        copyOffset = LayoutUtility.GetPreferredWidth(originalTextRectTransform) * m_text.transform.localScale.x + m_messageGap;
 
-        textCopy = (GameObject)Instantiate(m_text, transform, true);
+        textCopy = Instantiate(m_text, transform, true);
 
-        textCopy.transform.localPosition = textCopy.transform.localPosition + Vector3.right * parentRectWidth;
+        textCopy.transform.localPosition = textCopy.transform.localPosition + Vector3.right * copyOffset;
     }
 }

@@ -95,7 +95,7 @@ public class UIMessageManager : MonoBehaviour
     public void CreateMessage(MessageSprite icon, Color color, string message, float delay = 0f, System.Action displayCallback = null)
     {
         //create message object
-        UIMessageTemplate msgToSpawn = (UIMessageTemplate)Instantiate(m_templateMessage, transform, true);
+        UIMessageTemplate msgToSpawn = Instantiate(m_templateMessage, transform, true);
         msgToSpawn.SetSingleLine(GetSprite(icon), message);
         msgToSpawn.SetMessageColour(color);
 
@@ -105,7 +105,7 @@ public class UIMessageManager : MonoBehaviour
     public void CreateMessage(MessageSprite icon, Color color, string messageTop, string messageBottom, bool largeTextOnTop = false, UIMessageTemplate.WarnLocalisation warnLoc = UIMessageTemplate.WarnLocalisation.Both, float delay = 0f, System.Action displayCallback = null)
     {
         //create message object
-        UIMessageTemplate msgToSpawn = (UIMessageTemplate)Instantiate(m_templateMessage, transform, true);
+        UIMessageTemplate msgToSpawn = Instantiate(m_templateMessage, transform, true);
         msgToSpawn.SetMultiLine(GetSprite(icon), messageTop, messageBottom, largeTextOnTop, warnLoc);
         msgToSpawn.SetMessageColour(color);
 

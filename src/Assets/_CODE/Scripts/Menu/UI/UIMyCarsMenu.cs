@@ -53,7 +53,7 @@ public class UIMyCarsMenu : MonoBehaviour
             m_carList[i].m_garageIndex = i;
 
             //create the gameobject
-            UICarListButton newCarListButton = Instantiate(m_carListButton, m_carListButton.transform.parent, false) as UICarListButton;
+            UICarListButton newCarListButton = Instantiate(m_carListButton, m_carListButton.transform.parent, false);
             //if the current car is this cars index
             bool isCurrentCar = false;
             if (m_carList[i] == Bootstrap.Instance.InventoryManager.CurrentCar)
@@ -74,10 +74,10 @@ public class UIMyCarsMenu : MonoBehaviour
             //add the locked cars
             for (int i = 0; i < (Bootstrap.Instance.InventoryManager.CarSlots - m_carList.Count); ++i)
             {
-                UIEmptyCarSlot newCarListButton = Instantiate(m_emptySlot, m_emptySlot.transform.parent, false) as UIEmptyCarSlot;
-                newCarListButton.SetSlotNumber(m_carList.Count + i + 1);
-                newCarListButton.gameObject.SetActive(true);
-                m_emptySlots.Add(newCarListButton);
+                UIEmptyCarSlot newEmptySlot = Instantiate(m_emptySlot, m_emptySlot.transform.parent, false);
+                newEmptySlot.SetSlotNumber(m_carList.Count + i + 1);
+                newEmptySlot.gameObject.SetActive(true);
+                m_emptySlots.Add(newEmptySlot);
             }
         }
 
