@@ -80,12 +80,11 @@ public class ShopLaunchSequencer : MonoBehaviour
 		float timer = 0f;
 		
 		Vector3 start = Car.LocalPlayerCar.transform.position;
-		Vector3 dest = destination;
 		
 		m_slideCarAudioLink.Play( this.transform, false );
 		while (timer < Car.LocalPlayerCar.PropVisual.m_shopSpringMoveToTime )
 		{
-			Car.LocalPlayerCar.transform.position = Vector3.LerpUnclamped( start, dest, Car.LocalPlayerCar.PropVisual.m_shopSpringMoveToCurve.Evaluate( timer / Car.LocalPlayerCar.PropVisual.m_shopSpringMoveToTime));
+			Car.LocalPlayerCar.transform.position = Vector3.LerpUnclamped( start, destination, Car.LocalPlayerCar.PropVisual.m_shopSpringMoveToCurve.Evaluate( timer / Car.LocalPlayerCar.PropVisual.m_shopSpringMoveToTime));
 			
 			timer += Time.deltaTime;
 			yield return null;

@@ -35,17 +35,17 @@ public class UICarsUnlocked : MonoBehaviour
         }
         m_cars.Clear();
         int count = 0;
-        int temp = 0;
+        int ignoredCount = 0;
 
         CarMakeAndModel[] carLs = new CarMakeAndModel[m_makeList.m_carDefinitionList.Count];
         m_makeList.m_carDefinitionList.CopyTo(carLs);
 
-        IEnumerable<CarMakeAndModel> overEm = carLs.OrderBy(w => w.m_localisationName);
-        foreach (CarMakeAndModel carModel in overEm )
+        IEnumerable<CarMakeAndModel> sortedCars = carLs.OrderBy(w => w.m_localisationName);
+        foreach (CarMakeAndModel carModel in sortedCars )
         {
             if (!carModel.m_ignoreAndDontUpload)
             { 
-                GameObject go = Instantiate(m_carLogo, m_carLogo.transform.parent, false) as GameObject;
+                GameObject go = Instantiate(m_carLogo, m_carLogo.transform.parent, false);
                 go.transform.GetChild(0).GetComponent<Image>().sprite = carModel.m_brandLogo;
                 if (Bootstrap.Instance.PlayfabManager.HasFoundCar(carModel.name))
                 {
@@ -62,12 +62,12 @@ public class UICarsUnlocked : MonoBehaviour
             }
             else
             {
-                temp++;
+                ignoredCount++;
             }
         }
         
 
-        m_heading.text = string.Format(ScriptLocalization.Get("Cars Unlocked Count"), count.ToString(), (m_makeList.m_carDefinitionList.Count - temp).ToString());
-        m_completionRatio = (float)count/ (float)(m_makeList.m_carDefinitionList.Count - temp);
+        m_heading.text = string.Format(ScriptLocalization.Get("Cars Unlocked Count"), count.ToString(), (m_makeList.m_carDefinitionList.Count - ignoredCount).ToString());
+        m_completionRatio = (float)count/ (float)(m_makeList.m_carDefinitionList.Count - ignoredCount);
     }
 }

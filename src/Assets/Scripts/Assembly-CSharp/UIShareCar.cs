@@ -34,7 +34,7 @@ public class UIShareCar : MonoBehaviour
 		{
 			Destroy (m_car.gameObject);
 			var parent = m_car.transform.parent;
-			m_car = Instantiate (m_prefab, parent, false) as Car;
+			m_car = Instantiate (m_prefab, parent, false);
 			m_car.transform.localPosition = new Vector3 (0f, -0.189f, 0f);
 			m_car.InputEnabled = false;
 			m_car.UpdateFromGarageInfo (Bootstrap.Instance.InventoryManager.CurrentCar);

@@ -29,7 +29,7 @@ public class UIShareCarDisplay : MonoBehaviour
 			m_carList = m_carList.OrderBy (x => x.m_garageIndex).ToList ();
 			print (m_carList.Count);
 			var parent = m_car.transform.parent;
-			m_car = Instantiate (m_prefab, parent, false) as Car;
+			m_car = Instantiate (m_prefab, parent, false);
 			m_car.transform.localPosition = new Vector3 (0f, -0.189f, 0f);
 			m_car.InputEnabled = false;
 			if (m_carToLoad < m_carList.Count) {

@@ -122,22 +122,22 @@ public class UIApplyPerk : MonoBehaviour
     {
         Destroy(m_pinMesh);
         m_description.text = ScriptLocalization.Get("Perks/" + perkDef.m_displayDescription);
-        m_pinMesh = Instantiate(perkDef.m_mesh, m_pin, false) as GameObject;
+        m_pinMesh = Instantiate(perkDef.m_mesh, m_pin, false);
         m_backing.color = perkDef.m_color;
         m_perkDef = perkDef;
         m_pin.localPosition = m_originalPosition;
         m_pin.localScale = Vector3.one;
         m_pin.localRotation = Quaternion.identity;
         m_blockInput.alpha = 0f;
-        bool flag = false;
+        bool isDuplicate = false;
         foreach (PerkDefinition perk in Car.LocalPlayerCar.Perks)
         {
             if (perk == perkDef)
             {
-                flag = true;
+                isDuplicate = true;
             }
         }
-        if (flag)
+        if (isDuplicate)
         {
             m_applyButton.isDisabled = true;
             m_statusBacking.color = m_cannotApplyColor;
@@ -197,9 +197,9 @@ public class UIApplyPerk : MonoBehaviour
         }
         m_pin.position = m_destination.position;
         m_pin.localRotation = Quaternion.identity;
-        GameObject pfx = Instantiate(m_pfx, m_destination.parent, false) as GameObject;
+        GameObject pfx = Instantiate(m_pfx, m_destination.parent, false);
         pfx.transform.position = m_destination.position;
-        GameObject confetti = Instantiate(m_confetti, m_destination.parent, false) as GameObject;
+        GameObject confetti = Instantiate(m_confetti, m_destination.parent, false);
         confetti.transform.position = m_confettiNode.position;
         Destroy(m_pinMesh);
         m_blockInput.alpha = 0f;

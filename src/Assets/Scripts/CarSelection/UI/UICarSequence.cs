@@ -508,7 +508,7 @@ public class UICarSequence : MonoBehaviour
         m_prePurchaseMenu.transform.localPosition = -m_moveMenuOffset;
         m_canvasGroup.blocksRaycasts = false;
 
-        var mimic = (GameObject)GameObject.Instantiate(m_carDisplayMenuPart, m_carDisplayMenuPart.transform.parent, false);
+        var mimic = GameObject.Instantiate(m_carDisplayMenuPart, m_carDisplayMenuPart.transform.parent, false);
         mimic.GetComponentInChildren<CarRotationUI>().rotationAngle = m_carRotator.rotationAngle;
         m_carDisplayMenuPart.transform.localPosition = -m_moveMenuOffset;
         m_car.gameObject.SetActive(false);
@@ -575,7 +575,7 @@ public class UICarSequence : MonoBehaviour
     {
         var parentTransform = m_car.transform.parent;
         Destroy(m_car.gameObject);
-        m_car = GameObject.Instantiate(m_carPrefab, new Vector3(0, -0.189f, 0), Quaternion.AngleAxis(135, Vector3.up), parentTransform) as Car;
+        m_car = GameObject.Instantiate(m_carPrefab, new Vector3(0, -0.189f, 0), Quaternion.AngleAxis(135, Vector3.up), parentTransform);
         m_car.transform.localPosition = new Vector3(0, -0.189f, 0);
         m_car.SetLocalPlayer();
         m_car.InputEnabled = false;
@@ -594,8 +594,7 @@ public class UICarSequence : MonoBehaviour
         string[] part1 = makePre.Split(',');
         string[] part2 = makePost.Split(',');
 
-        string finalArray = part1[m_carToShow.m_namePart1 % part1.Length] + part2[m_carToShow.m_namePart2 % part2.Length];
-        m_carName.text = finalArray;
+        m_carName.text = part1[m_carToShow.m_namePart1 % part1.Length] + part2[m_carToShow.m_namePart2 % part2.Length];
 
         foreach (var item in m_tagList)
         {
@@ -630,11 +629,11 @@ public class UICarSequence : MonoBehaviour
         }
 
         m_carInfo.text += owners;
-        if (m_carToShow.m_suspension == 1)
+        if (m_carToShow.m_suspension == (int)PropCarSuspension.SuspensionHeight.Lowered)
         {
             m_carInfo.text += ", " + I2.Loc.ScriptLocalization.Get("Lowered Suspension");
         }
-        if (m_carToShow.m_suspension == 2)
+        if (m_carToShow.m_suspension == (int)PropCarSuspension.SuspensionHeight.Raised)
         {
             m_carInfo.text += ", " + I2.Loc.ScriptLocalization.Get("Raised Suspension");
         }
@@ -646,7 +645,7 @@ public class UICarSequence : MonoBehaviour
         var rareIndex = Car.LocalPlayerCar.m_carDefinition.m_perks.Count;
         for (int i = 0; i < Car.LocalPlayerCar.m_carDefinition.m_perks.Count; i++)
         {
-            var go = GameObject.Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false) as GameObject;
+            var go = GameObject.Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false);
             go.GetComponentInChildren<Text>().text = string.Format(I2.Loc.ScriptLocalization.Get("Empty Perk"), (i + 1).ToString(), Bootstrap.Instance.InventoryManager.m_carValues[i + 1].m_rarityProperties.m_name);            
             go.SetActive(true);
             go.transform.SetAsFirstSibling();
@@ -656,7 +655,7 @@ public class UICarSequence : MonoBehaviour
         for (int i = Car.LocalPlayerCar.m_carDefinition.m_perks.Count - 1; i >= 0; i--)
         {
             var perkDef = Bootstrap.Instance.InventoryManager.GetPerk(Car.LocalPlayerCar.m_carDefinition.m_perks[i]);
-            var go = GameObject.Instantiate(m_perk, m_perk.transform.parent, false) as GameObject;
+            var go = GameObject.Instantiate(m_perk, m_perk.transform.parent, false);
             go.GetComponentInChildren<UnityEngine.UI.Text>().text = I2.Loc.ScriptLocalization.Get("Perks/" + perkDef.m_displayDescription);
             go.transform.SetAsFirstSibling();
             go.transform.Find("FrontImage").gameObject.GetComponent<UnityEngine.UI.Image>().color = m_rareProps[rareIndex].m_color;
@@ -721,7 +720,7 @@ public class UICarSequence : MonoBehaviour
         if (success)
         {
             Debug.LogWarning("Sold car!!!");
-            var tmp = Bootstrap.Instance.InventoryManager.CurrentCar.m_playfabID;
+            var currentCarID = Bootstrap.Instance.InventoryManager.CurrentCar.m_playfabID;
             Bootstrap.Instance.InventoryManager.RemoveCar(m_sellingCarID);
             if (m_sellingCurrentCar)
             {
@@ -729,7 +728,7 @@ public class UICarSequence : MonoBehaviour
             }
             else
             {
-                Bootstrap.Instance.InventoryManager.SelectCar(tmp);
+                Bootstrap.Instance.InventoryManager.SelectCar(currentCarID);
             }
             StartCoroutine(SellSequence());
         }
@@ -758,14 +757,14 @@ public class UICarSequence : MonoBehaviour
         m_carHolder.SetActive(false);
         m_cameraShaker.ApplyForceEffect(m_paintHit);
 
-        var smashCarPFX = (GameObject)GameObject.Instantiate(m_smashCarPFX, m_basePositionNode, false);
+        var smashCarPFX = GameObject.Instantiate(m_smashCarPFX, m_basePositionNode, false);
         Texture2D gradientTexture = m_car.PropVisual.m_BRDFGradient;
         var textureWidth = gradientTexture.width;
         smashCarPFX.transform.FindChild("DebrisColorize").GetComponentInChildren<ParticleSystem>().startColor = gradientTexture.GetPixels32()[(textureWidth * 120) + m_car.m_carDefinition.m_color];
 
         yield return new WaitForSeconds(1f);
 
-        var rs = GameObject.Instantiate(m_rewardStamp, m_rewardStamp.transform.parent, false) as UIRewardStamp;
+        var rs = GameObject.Instantiate(m_rewardStamp, m_rewardStamp.transform.parent, false);
         rs.gameObject.SetActive(true);
         rs.ShowStamp(0, Bootstrap.Instance.PlayfabManager.GetTrashXP(m_carToShow.Value.m_rarityIndex));
         m_stamps.Add(rs);
@@ -899,7 +898,7 @@ public class UICarSequence : MonoBehaviour
         m_car.UpdateFromGarageInfo(m_car.m_carDefinition);
         m_cameraShaker.ApplyForceEffect(m_paintHit);
         Car.LocalPlayerCar.ApplyForceEffect(m_suspensionHit, 1f);
-        var pfx = (GameObject)GameObject.Instantiate(m_finalParticles, m_car.transform.position + Vector3.up * 1f, Quaternion.identity, m_car.transform.parent);
+        var pfx = GameObject.Instantiate(m_finalParticles, m_car.transform.position + Vector3.up * 1f, Quaternion.identity, m_car.transform.parent);
         var pfxs = pfx.GetComponentsInChildren<ParticleSystem>();
         foreach (var p in pfxs)
         {
@@ -915,7 +914,7 @@ public class UICarSequence : MonoBehaviour
         yield return new WaitForSeconds(delay);
         for (int i = 0; i < 2; i++)
         {
-            var pfx = (GameObject)GameObject.Instantiate(m_rarityParticles, m_rarityParticleLocations[i].position, Quaternion.identity, m_car.transform.parent);
+            var pfx = GameObject.Instantiate(m_rarityParticles, m_rarityParticleLocations[i].position, Quaternion.identity, m_car.transform.parent);
             var pfxs = pfx.GetComponentsInChildren<ParticleSystem>();
             foreach (var p in pfxs)
             {

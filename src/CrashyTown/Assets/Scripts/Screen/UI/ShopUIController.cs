@@ -116,7 +116,7 @@ public class ShopUIController : MonoBehaviour
         {
           Bootstrap.Instance.ComboManager.AddCombo("closeCall", gameObject.GetInstanceID());
         }
-        PhotonNetwork.RaiseEvent(57, Car.LocalPlayerCar.NetworkViewID, true, RaiseEventOptions.Default);
+        PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.BUY_REPAIR, Car.LocalPlayerCar.NetworkViewID, true, RaiseEventOptions.Default);
     }
 
     public void RefillBoost()
@@ -385,19 +385,19 @@ public class ShopUIController : MonoBehaviour
 
     public void SetDestLeader()
     {
-        PhotonNetwork.RaiseEvent(64, null, true, RaiseEventOptions.Default);
+        PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.BUY_LANDING, null, true, RaiseEventOptions.Default);
         m_launchDestination = LaunchDestination.Leader;
     }
 
     public void SetDestSafe()
     {
-        PhotonNetwork.RaiseEvent(64, null, true, RaiseEventOptions.Default);
+        PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.BUY_LANDING, null, true, RaiseEventOptions.Default);
         m_launchDestination = LaunchDestination.Safest;
     }
 
     public void BuyShield()
     {
-        PhotonNetwork.RaiseEvent(65, null, true, RaiseEventOptions.Default);
+        PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.BUY_SHIELD, null, true, RaiseEventOptions.Default);
         Car.LocalPlayerCar.QueueShield();
     }
 
