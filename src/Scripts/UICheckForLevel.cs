@@ -179,10 +179,10 @@ public class UICheckForLevel : MonoBehaviour
         yield return new WaitForSeconds(0.500f);
         m_startAudioLink.Play();
 
-        GameObject pfx = Instantiate(m_preExplodePFX, transform, false) as GameObject;
+        GameObject pfx = Instantiate(m_preExplodePFX, transform, false);
         pfx.transform.position = m_lockTransform.position + m_preGlowOffset;
         yield return new WaitForSeconds(1.75f);
-        pfx = Instantiate(m_explodePFX, transform, false) as GameObject;
+        pfx = Instantiate(m_explodePFX, transform, false);
         pfx.transform.position = m_lockTransform.position;
         PlayerPrefs.SetString(m_levelReward.name + "seq", "Seen");
         PlayerPrefs.Save();

@@ -30,7 +30,7 @@ public class UIDebugSmashables : MonoBehaviour
         if (Bootstrap.Instance.PlayfabManager.IsAdmin)
         {
             Debug.Log("Activated");
-            PhotonNetwork.RaiseEvent(106, null, true, RaiseEventOptions.Default);
+            PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Debug.CHECK_SMASHABLE, null, true, RaiseEventOptions.Default);
         }
         else
         {

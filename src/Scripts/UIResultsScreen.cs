@@ -233,11 +233,11 @@ public class UIResultsScreen : MonoBehaviour
         {
             Debug.Log("Adding " + bonus.m_reward.name);
             GameObject awardObj = Instantiate(m_awardTemplate.gameObject, m_awardTemplate.transform.parent, false);
-            UIAward uIAward = awardObj.GetComponent<UIAward>();
-            uIAward.SetUp(bonus.m_reward.m_name, bonus.m_reward.m_description);
-            uIAward.m_awardHolder.transform.localPosition = new Vector3(m_xOffset, 0, 0);
+            UIAward award = awardObj.GetComponent<UIAward>();
+            award.SetUp(bonus.m_reward.m_name, bonus.m_reward.m_description);
+            award.m_awardHolder.transform.localPosition = new Vector3(m_xOffset, 0, 0);
             awardObj.SetActive(true);
-            m_awards.Add(uIAward);
+            m_awards.Add(award);
             m_rewardInstances.Add(bonus);
             bonus = null;
         }

@@ -16,7 +16,7 @@ public class UIScrollAudio : MonoBehaviour
 
     public void OnEnable()
     {
-        gameObject.GetComponent<ScrollRect>().onValueChanged.AddListener(OnScrollChanged); ;
+        gameObject.GetComponent<ScrollRect>().onValueChanged.AddListener(OnScrollChanged);
         m_lastY = -1;
     }
     public void OnDisable()

@@ -24,10 +24,10 @@ public class UISpawnTravellers : MonoBehaviour
 	{
 		m_spawnTravellersPFX.Play ();
 		for (int i = 0; i < count; i++) {
-			var go = Instantiate (m_traveller, m_traveller.transform.position, Quaternion.identity,
-				m_traveller.transform.parent) as UITravellers;
-			go.gameObject.SetActive (true);
-			go.Travel (m_startTransform, m_endTransform);
+			var traveller = Instantiate (m_traveller, m_traveller.transform.position, Quaternion.identity,
+				m_traveller.transform.parent);
+			traveller.gameObject.SetActive (true);
+			traveller.Travel (m_startTransform, m_endTransform);
 		}
 		if (m_onFire != null)
 			m_onFire.Invoke ();

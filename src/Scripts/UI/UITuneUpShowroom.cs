@@ -94,7 +94,7 @@ public class UITuneUpShowroom : MonoBehaviour
             Destroy(m_car.gameObject);
 
             var parent = m_car.transform.parent;
-            m_car = Instantiate(m_prefab, parent, false) as Car;
+            m_car = Instantiate(m_prefab, parent, false);
             m_car.transform.localPosition = new Vector3(0, -0.189f, 0);
             m_car.InputEnabled = false;
             m_car.UpdateFromGarageInfo(Bootstrap.Instance.InventoryManager.CurrentCar);
@@ -118,7 +118,7 @@ public class UITuneUpShowroom : MonoBehaviour
 
         for (int i = 3; i > Bootstrap.Instance.InventoryManager.CurrentCar.m_perks.Count; i--)
         {
-            var empty = Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false) as GameObject;
+            var empty = Instantiate(m_emptyPerk, m_emptyPerk.transform.parent, false);
             empty.GetComponentInChildren<Text>().text = (string.Format(I2.Loc.ScriptLocalization.Get("Empty Perk"), i.ToString(), Bootstrap.Instance.InventoryManager.m_carValues[i].m_rarityProperties.m_name));
             empty.SetActive(true);
             empty.transform.SetAsFirstSibling();
@@ -133,7 +133,7 @@ public class UITuneUpShowroom : MonoBehaviour
         for (int i = Bootstrap.Instance.InventoryManager.CurrentCar.m_perks.Count - 1; i >= 0; i--)
         {
             var perk = Bootstrap.Instance.InventoryManager.GetPerk(Bootstrap.Instance.InventoryManager.CurrentCar.m_perks[i]);
-            var t = Instantiate(m_perk, m_perk.transform.parent, false) as GameObject;
+            var t = Instantiate(m_perk, m_perk.transform.parent, false);
             t.GetComponentInChildren<Text>().text = I2.Loc.ScriptLocalization.Get("Perks/" + perk.m_displayDescription);
             t.SetActive(true);
             t.transform.SetAsFirstSibling();
@@ -221,7 +221,7 @@ public class UITuneUpShowroom : MonoBehaviour
         MasterAudioLoopLink godRayLoop = default(MasterAudioLoopLink);
         m_boxGodRayAudioLink.PlayLoop(m_carHolder.transform, ref godRayLoop);
         
-        var pfx = Instantiate(m_finalParticles, m_PFXNode.position, Quaternion.identity, m_PFXNode.parent) as GameObject;
+        var pfx = Instantiate(m_finalParticles, m_PFXNode.position, Quaternion.identity, m_PFXNode.parent);
         var pfxs = pfx.GetComponentsInChildren<ParticleSystem>();
 
         foreach (var p in pfxs)
@@ -232,7 +232,7 @@ public class UITuneUpShowroom : MonoBehaviour
             }
         }
 
-        var pfx2 = Instantiate(m_preGlowPFX, m_preGlowLocation.position, Quaternion.identity, m_PFXNode.parent) as GameObject;
+        var preGlowPfx = Instantiate(m_preGlowPFX, m_preGlowLocation.position, Quaternion.identity, m_PFXNode.parent);
 
         timer = 0;
         float initY = m_carHolder.localRotation.eulerAngles.y;
@@ -253,7 +253,7 @@ public class UITuneUpShowroom : MonoBehaviour
         
         m_boxExplodeAudioLink.Play(m_carHolder.transform);
 
-        var pfx3 = Instantiate(m_unlockPFX, m_preGlowLocation.position, Quaternion.identity, m_PFXNode.parent) as GameObject;
+        var unlockPfx = Instantiate(m_unlockPFX, m_preGlowLocation.position, Quaternion.identity, m_PFXNode.parent);
 
         yield return new WaitForSeconds(3.5f);
 
@@ -261,8 +261,8 @@ public class UITuneUpShowroom : MonoBehaviour
         m_menuController.ExitShowroom();
 
         Destroy(pfx);
-        Destroy(pfx2);
-        Destroy(pfx3);
+        Destroy(preGlowPfx);
+        Destroy(unlockPfx);
 
     }
 }

@@ -45,7 +45,7 @@ public class UITutorialWheel : MonoBehaviour
 		averageAngle /= m_smoothedAngles.Count;
 		averageAngle *= 0.7f;
 
-		m_wheel.transform.transform.localRotation = Quaternion.AngleAxis(averageAngle, Vector3.back);
+		m_wheel.transform.localRotation = Quaternion.AngleAxis(averageAngle, Vector3.back);
 	}
 
 	public void ShowTutorial()

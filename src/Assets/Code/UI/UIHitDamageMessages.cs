@@ -93,35 +93,35 @@ public class UIHitDamageMessages : MonoBehaviour
 
 	public void CreateMessage(int damage, WeaponInstance.HitType hitType)
 	{
-		UIHitNumber temp = Instantiate(m_template,transform,true);
-		temp.m_damage.text = damage.ToString();
+		UIHitNumber hitNumber = Instantiate(m_template,transform,true);
+		hitNumber.m_damage.text = damage.ToString();
 		if(hitType == WeaponInstance.HitType.Miss)
 		{
-			temp.m_damage.text = I2.Loc.ScriptLocalization.Get(m_missLocalisation);
+			hitNumber.m_damage.text = I2.Loc.ScriptLocalization.Get(m_missLocalisation);
 		}
 
-		StartCoroutine(ShowDamage(temp,hitType,_debugTransforms[0],Vector3.zero,damage,false));
+		StartCoroutine(ShowDamage(hitNumber,hitType,_debugTransforms[0],Vector3.zero,damage,false));
 	}
 	public void CreateMessage(int damage, WeaponInstance.HitType hitType, Transform target, Vector3 targetPosition = default(Vector3), bool isWeaponHit = false)
 	{
-		UIHitNumber temp = Instantiate(m_template,transform,true);
+		UIHitNumber hitNumber = Instantiate(m_template,transform,true);
 		if(!m_isKilledMessage)
 		{
-			temp.m_damage.text = damage.ToString();
+			hitNumber.m_damage.text = damage.ToString();
 		}
 		else
 		{
-			temp.m_damage.text = "+" + damage.ToString();
+			hitNumber.m_damage.text = "+" + damage.ToString();
 		}
 		if(hitType == WeaponInstance.HitType.Miss)
 		{
-			temp.m_damage.text = I2.Loc.ScriptLocalization.Get(m_missLocalisation);
+			hitNumber.m_damage.text = I2.Loc.ScriptLocalization.Get(m_missLocalisation);
 		}
 
-		StartCoroutine(ShowDamage(temp,hitType,target,targetPosition, damage, isWeaponHit));
+		StartCoroutine(ShowDamage(hitNumber,hitType,target,targetPosition, damage, isWeaponHit));
 	}
 
-	private IEnumerator ShowDamage(UIHitNumber g, WeaponInstance.HitType hitType, Transform transformToTrack, Vector3 targetPosition, int damage, bool isWeaponHit)
+	private IEnumerator ShowDamage(UIHitNumber hitNumber, WeaponInstance.HitType hitType, Transform transformToTrack, Vector3 targetPosition, int damage, bool isWeaponHit)
 	{
 		float messageTimer = 0f;
 		float messageTime = m_regularTime.Random();
@@ -170,37 +170,37 @@ public class UIHitDamageMessages : MonoBehaviour
 
 		Vector3 position = transformToTrack != null ? transformToTrack.position : targetPosition;
 
-		g.gameObject.SetActive(true);
-		g.m_desiredPos = new Vector3(Camera.main.WorldToViewportPoint(position).x * m_canvas.rect.width, Camera.main.WorldToViewportPoint(position).y * m_canvas.rect.height);
+		hitNumber.gameObject.SetActive(true);
+		hitNumber.m_desiredPos = new Vector3(Camera.main.WorldToViewportPoint(position).x * m_canvas.rect.width, Camera.main.WorldToViewportPoint(position).y * m_canvas.rect.height);
 
-		g.m_offset.x += UnityEngine.Random.Range(-m_startPositionJitter, m_startPositionJitter);
-		g.m_offset.y += UnityEngine.Random.Range(-m_startPositionJitter, m_startPositionJitter);
-		if(transformToTrack == Car.LocalPlayerCar.transform){g.m_offset.y += 80f;}
-		m_hitPositions.Add(g);
-		g.m_transformPos = transformToTrack;
+		hitNumber.m_offset.x += UnityEngine.Random.Range(-m_startPositionJitter, m_startPositionJitter);
+		hitNumber.m_offset.y += UnityEngine.Random.Range(-m_startPositionJitter, m_startPositionJitter);
+		if(transformToTrack == Car.LocalPlayerCar.transform){hitNumber.m_offset.y += 80f;}
+		m_hitPositions.Add(hitNumber);
+		hitNumber.m_transformPos = transformToTrack;
 
-		g.m_finalPosition = g.MyDesiredClampedPosition();
+		hitNumber.m_finalPosition = hitNumber.MyDesiredClampedPosition();
 		Vector2 spreadVel = Vector2.zero;
 
 		while(messageTimer < messageTime){
 
 			float t = messageTimer/messageTime;
-			g.gameObject.transform.localScale = Vector3.one * scaleCurve.Evaluate(t) * scale * m_damageToScaleCurve.Evaluate(damage);
+			hitNumber.gameObject.transform.localScale = Vector3.one * scaleCurve.Evaluate(t) * scale * m_damageToScaleCurve.Evaluate(damage);
 			col.a = alphaCurve.Evaluate(t);
-			g.m_damage.color = col;
+			hitNumber.m_damage.color = col;
 
-			g.m_movePos = movement * moveCurve.Evaluate(t);
+			hitNumber.m_movePos = movement * moveCurve.Evaluate(t);
 
-			UIHitNumber closestHit = g;
+			UIHitNumber closestHit = hitNumber;
 
 			float closestDist = m_minDistForSpread;
 			bool isTooClose = false;
 
 			for(int i = 0; i < m_hitPositions.Count; i++)
 			{
-				if(Vector2.Distance(m_hitPositions[i].MyDesiredClampedPosition(),g.MyDesiredClampedPosition()) < closestDist  && m_hitPositions[i] != g)
+				if(Vector2.Distance(m_hitPositions[i].MyDesiredClampedPosition(),hitNumber.MyDesiredClampedPosition()) < closestDist  && m_hitPositions[i] != hitNumber)
 				{
-					closestDist = Vector2.Distance(m_hitPositions[i].MyDesiredClampedPosition(),g.MyDesiredClampedPosition());
+					closestDist = Vector2.Distance(m_hitPositions[i].MyDesiredClampedPosition(),hitNumber.MyDesiredClampedPosition());
 					closestHit = m_hitPositions[i];
 					isTooClose = true;
 				}
@@ -208,7 +208,7 @@ public class UIHitDamageMessages : MonoBehaviour
 
 			if(isTooClose)
 			{
-				Vector2 diff = g.MyDesiredClampedPosition() - closestHit.MyDesiredClampedPosition();
+				Vector2 diff = hitNumber.MyDesiredClampedPosition() - closestHit.MyDesiredClampedPosition();
 				spreadVel.x += diff.normalized.x * m_moveAwayFactor * (m_minDistForSpread*1.1f - diff.magnitude);
 				spreadVel.y += diff.normalized.y * m_moveAwayFactor * (m_minDistForSpread*1.1f - diff.magnitude);
 			}
@@ -217,16 +217,16 @@ public class UIHitDamageMessages : MonoBehaviour
 				spreadVel *= m_moveAwayFriction;
 			}
 
-			g.m_offset += spreadVel;
+			hitNumber.m_offset += spreadVel;
 
-			m_uiElementsToAvoid.CheckForOverlap(g);
+			m_uiElementsToAvoid.CheckForOverlap(hitNumber);
 
 			messageTimer += Time.deltaTime;
 
 			yield return null;
 		}
 
-		m_hitPositions.Remove(g);
-		Destroy(g.gameObject);
+		m_hitPositions.Remove(hitNumber);
+		Destroy(hitNumber.gameObject);
 	}
 }

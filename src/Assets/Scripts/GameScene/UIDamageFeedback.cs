@@ -66,7 +66,7 @@ public class UIDamageFeedback : MonoBehaviour
 
     public void Hit(Transform source, int damage)
     {
-        var spike = (UIDamageSpike)GameObject.Instantiate(m_spikeHolder, transform, true);
+        var spike = GameObject.Instantiate(m_spikeHolder, transform, true);
         StartCoroutine(ShowHit(spike, source, 10));
 
         if (m_origFringeColor.a > 0)

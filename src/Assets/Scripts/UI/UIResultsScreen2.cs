@@ -184,11 +184,11 @@ public class UIResultsScreen2 : MonoBehaviour
 			m_newBest.SetActive(true);
 			m_cam.ApplyForceEffect(m_camShake, 1.0f);
 
-			GameObject pfx = (GameObject)Instantiate(m_newBestPFX, m_confetti.transform.parent, false);
+			GameObject pfx = Instantiate(m_newBestPFX, m_confetti.transform.parent, false);
 			pfx.transform.position = m_newBest.transform.position;
 			pfx.SetActive(true);
 
-			pfx = (GameObject)Instantiate(m_confetti, m_confetti.transform.parent, false);
+			pfx = Instantiate(m_confetti, m_confetti.transform.parent, false);
 			pfx.transform.position = m_confetti.transform.position;
 			pfx.SetActive(true);
 
@@ -226,7 +226,7 @@ public class UIResultsScreen2 : MonoBehaviour
 			m_cars[i].localScale = Vector3.one;
 			m_cam.ApplyForceEffect(m_camShake, 1.0f);
 
-			GameObject pfx = (GameObject)Instantiate(m_pfx, m_pfx.transform.parent, false);
+			GameObject pfx = Instantiate(m_pfx, m_pfx.transform.parent, false);
 			pfx.transform.position = m_cars[i].position + new Vector3(0,0.3f,0);
 			pfx.SetActive(true);
 
@@ -248,7 +248,7 @@ public class UIResultsScreen2 : MonoBehaviour
 			m_cam.ApplyForceEffect(m_camShake, 1.0f);
 			m_moreCarsTransform.localScale = Vector3.one;
 
-			GameObject pfx = (GameObject)Instantiate(m_pfx, m_pfx.transform.parent, false);
+			GameObject pfx = Instantiate(m_pfx, m_pfx.transform.parent, false);
 			pfx.transform.position = m_moreCarsTransform.position;
 			pfx.SetActive(true);
 
@@ -277,7 +277,6 @@ public class UIResultsScreen2 : MonoBehaviour
 		if (Bootstrap.Instance.RewardManager.Killed.Count != 0)
 		{
 			m_wreckedByText.text = ScriptLocalization.Get("Cars Wrecked:");
-			int count = Bootstrap.Instance.RewardManager.Killed.Count;
 			float x = 0;
 			float y = 0;
 			float xOffPos = 0;
@@ -303,7 +302,7 @@ public class UIResultsScreen2 : MonoBehaviour
 			{
 				Car car = m_rewardController.GetCar(Bootstrap.Instance.RewardManager.Killed[i]);
 
-				UICarSubMenu container = Instantiate(m_carContainer,m_carContainer.transform.parent,false) as UICarSubMenu;
+				UICarSubMenu container = Instantiate(m_carContainer,m_carContainer.transform.parent,false);
 				container.gameObject.SetActive(true);
 			
 				car.transform.SetParent(container.m_carMesh);
@@ -325,7 +324,7 @@ public class UIResultsScreen2 : MonoBehaviour
 
 			Car car = m_rewardController.GetCar(Bootstrap.Instance.RewardManager.Killer);
 
-			UICarSubMenu container = Instantiate(m_carContainer,m_carContainer.transform.parent,false) as UICarSubMenu;
+			UICarSubMenu container = Instantiate(m_carContainer,m_carContainer.transform.parent,false);
 			container.gameObject.SetActive(true);
 
 			car.transform.SetParent(container.m_carMesh);
@@ -347,7 +346,7 @@ public class UIResultsScreen2 : MonoBehaviour
 
 			Car car = m_rewardController.GetCar(Bootstrap.Instance.InventoryManager.CurrentCar);
 
-			UICarSubMenu container = Instantiate(m_carContainer,m_carContainer.transform.parent,false) as UICarSubMenu;
+			UICarSubMenu container = Instantiate(m_carContainer,m_carContainer.transform.parent,false);
 			container.gameObject.SetActive(true);
 
 			car.transform.SetParent(container.m_carMesh);
@@ -456,7 +455,7 @@ public class UIResultsScreen2 : MonoBehaviour
 		QualitySettings.shadowResolution = UnityEngine.ShadowResolution.VeryHigh;
 
 		yield return new WaitForEndOfFrame();
-		int size = (int)Mathf.Min(Screen.height, Screen.width);
+		int size = Mathf.Min(Screen.height, Screen.width);
 
 		// Build Share Text
 		string shareMessage = string.Format (ScriptLocalization.Get ("Results Share Message"), Bootstrap.Instance.RewardManager.m_rewardsToGive[0].m_whatYouDid.ToString ());

@@ -39,9 +39,9 @@ public class UISelectClubBonus : MonoBehaviour
 			m_bonusTab.gameObject.SetActive(false);
 		}
 
-		foreach (UIBonusTab go in m_tabList)
+		foreach (UIBonusTab tab in m_tabList)
 		{
-			Destroy(go.gameObject);
+			Destroy(tab.gameObject);
 		}
 
 		m_tabList.Clear();
@@ -77,7 +77,7 @@ public class UISelectClubBonus : MonoBehaviour
 			teamSelected = 0;
 		}
 
-		PhotonNetwork.RaiseEvent(59, teamSelected, true, RaiseEventOptions.Default);
+		PhotonNetwork.RaiseEvent(PhotonManager.EvtCode.Player.CHOOSE_TEAM, teamSelected, true, RaiseEventOptions.Default);
 		Car.LocalPlayerCar.m_carDefinition.m_team = teamSelected;
 
 		Car.LocalPlayerCar.UpdateFromGarageInfo(Car.LocalPlayerCar.m_carDefinition);
@@ -111,11 +111,11 @@ public class UISelectClubBonus : MonoBehaviour
 		Game.Instance.m_bonusTeam = bonusTeam;
 		print("set bonus team:    >>" + transform.GetInstanceID().ToString());
 
-		foreach (UIClubSelectButton x in m_clubs)
+		foreach (UIClubSelectButton club in m_clubs)
 		{
-			x.m_button.isDisabled = false;
-			x.m_bonusTag.SetActive(false);
-			x.m_fullTag.SetActive(false);
+			club.m_button.isDisabled = false;
+			club.m_bonusTag.SetActive(false);
+			club.m_fullTag.SetActive(false);
 		}
 
 		m_clubs[bonusTeam].transform.SetAsFirstSibling();
@@ -139,7 +139,7 @@ public class UISelectClubBonus : MonoBehaviour
 
 		if (tokensToGive > 0)
 		{
-			UIBonusTab tab = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false) as UIBonusTab;
+			UIBonusTab tab = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false);
 			print("BONUS TAB: " + tab);
 			tab.m_text.text = string.Format(ScriptLocalization.Get("Tokens Formatted"), tokensToGive);
 			m_tabList.Add(tab);
@@ -150,7 +150,7 @@ public class UISelectClubBonus : MonoBehaviour
 		if (weaponTogive > 0)
 		{
 			string weaponString = ScriptLocalization.Get(Game.Instance.GetWeapon(weaponTogive).m_bottomGetString);
-			UIBonusTab tab = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false) as UIBonusTab;
+			UIBonusTab tab = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false);
 			tab.m_text.text = weaponString;
 			m_tabList.Add(tab);
 			tab.gameObject.SetActive(true);
@@ -160,7 +160,7 @@ public class UISelectClubBonus : MonoBehaviour
 		if (upgradeToGive > 0)
 		{
 			string upgradeString = ScriptLocalization.Get(Game.Instance.GetUpgrade(upgradeToGive).m_nameString);
-			UIBonusTab tab = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false) as UIBonusTab;
+			UIBonusTab tab = Instantiate(m_bonusTab, m_bonusTab.transform.parent, false);
 			tab.m_text.text = upgradeString;
 			m_tabList.Add(tab);
 			tab.gameObject.SetActive(true);

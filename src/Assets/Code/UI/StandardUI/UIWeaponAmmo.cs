@@ -20,7 +20,7 @@ public class UIWeaponAmmo : MonoBehaviour
         m_blipTemplate.gameObject.SetActive(false);
         for (int i = 0; i < amount; i++)
         {
-            UIAmmoBlip blip = Instantiate(m_blipTemplate, m_blipTemplate.transform.parent, false) as UIAmmoBlip;
+            UIAmmoBlip blip = Instantiate(m_blipTemplate, m_blipTemplate.transform.parent, false);
             blip.gameObject.SetActive(true);
             m_blips.Add(blip);
         }

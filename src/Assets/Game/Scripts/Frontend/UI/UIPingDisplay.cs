@@ -6,7 +6,7 @@ public class UIPingDisplay : MonoBehaviour {
     private Text m_pingtext;
 	
 	private void Update () {
-        string t = I2.Loc.ScriptLocalization.Get("Ping Info");
-        m_pingtext.text = string.Format(t, (PhotonNetwork.networkingPeer.RoundTripTime / 2).ToString());
+        string pingFormat = I2.Loc.ScriptLocalization.Get("Ping Info");
+        m_pingtext.text = string.Format(pingFormat, (PhotonNetwork.networkingPeer.RoundTripTime / 2).ToString());
 	}
 }

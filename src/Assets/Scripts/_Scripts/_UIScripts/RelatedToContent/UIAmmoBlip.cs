@@ -30,27 +30,27 @@ public class UIAmmoBlip : MonoBehaviour {
         float timer = 0;
         while (timer < m_flashTime)
         {
-            foreach (var i in m_images)
+            foreach (var image in m_images)
             {
-                i.color = m_flashColour;
+                image.color = m_flashColour;
             }
 
             timer += Time.deltaTime;
             yield return null;
         }
 
-        foreach (var item in m_images)
+        foreach (var image in m_images)
         {
-            item.color = m_spentColour;
+            image.color = m_spentColour;
         }
     }
 
     public void ResetAmmo()
     {
         StopAllCoroutines();
-        foreach (var i in m_images)
+        foreach (var image in m_images)
         {
-            i.color = m_originalColour;
+            image.color = m_originalColour;
         }
     }
 }
