@@ -206,7 +206,7 @@ public class UICurrencySequence : MonoBehaviour
             if (timer > showStampTime && !shownStamp)
             {
                 shownStamp = true;
-                m_stamp = Instantiate(m_rewardStamp, m_rewardStamp.transform.parent, false) as UIRewardStamp;
+                m_stamp = Instantiate(m_rewardStamp, m_rewardStamp.transform.parent, false);
                 m_stamp.gameObject.SetActive(true);
                 m_stamp.ShowStamp(1, (int)amount[0]);
                 m_showStampAudioLink.Play();
