@@ -56,11 +56,11 @@ namespace PlayFab
 		}
 
 		// The answer comes on the next frame: the result to resultCallback, or the error to errorCallback (logged where there is none).
-		static void Answer<TResult>(string api, PlayFabRequestCommon request, TResult result, PlayFabError error, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, object customData, Action delivered = null) where TResult : PlayFabResultCommon
+		static void Answer<TResult>(string api, PlayFabRequestCommon request, TResult result, PlayFabError error, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, object customData, Action delivered = null, string service = "Client") where TResult : PlayFabResultCommon
 		{
 			if (error != null)
 			{
-				error.ApiEndpoint = api.StartsWith("/") ? api : "/Client/" + api;
+				error.ApiEndpoint = "/" + service + "/" + api;
 				error.CustomData = customData;
 			}
 			else
@@ -93,10 +93,10 @@ namespace PlayFab
 
 		// A call of the logged-in player (refused with NotAuthenticated where none is): serve answers with the result, or with the error
 		// that refuses the call.
-		internal static void Serve<TResult>(PlayFabRequestCommon request, Func<StandIn.Account, object> serve, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, object customData, [CallerMemberName] string api = null) where TResult : PlayFabResultCommon
+		internal static void Serve<TResult>(PlayFabRequestCommon request, Func<StandIn.Account, object> serve, Action<TResult> resultCallback, Action<PlayFabError> errorCallback, object customData, [CallerMemberName] string api = null, string service = "Client") where TResult : PlayFabResultCommon
 		{
 			object answer = s_player == null ? StandIn.Error(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method") : serve(s_player);
-			Answer(api, request, answer as TResult, answer as PlayFabError, resultCallback, errorCallback, customData);
+			Answer(api, request, answer as TResult, answer as PlayFabError, resultCallback, errorCallback, customData, null, service);
 		}
 
 		internal static PlayFabError InvalidParams()

@@ -18,7 +18,7 @@ namespace PlayFab
 					return item;
 				player.Inventory.Remove((ItemInstance)item);
 				return new RevokeInventoryResult();
-			}, resultCallback, errorCallback, customData, "/Server/RevokeInventoryItem");
+			}, resultCallback, errorCallback, customData, service: "Server");
 		}
 
 		// A key given a null value is removed, as are the keys in KeysToRemove.
@@ -42,7 +42,7 @@ namespace PlayFab
 					foreach (string key in request.KeysToRemove)
 						item.CustomData.Remove(key);
 				return new EmptyResponse();
-			}, resultCallback, errorCallback, customData, "/Server/UpdateUserInventoryItemCustomData");
+			}, resultCallback, errorCallback, customData, service: "Server");
 		}
 	}
 }
